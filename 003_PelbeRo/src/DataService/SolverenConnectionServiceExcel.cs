@@ -1,0 +1,240 @@
+using LanteNor.Classes;
+using LanteNor.DataService;
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Linq;
+
+namespace PelbeRo.DataService
+{
+    public class SolverenConnectionServiceExcel: SolverenConnectionService
+    {
+        private static string fileName = "SolverenDBC.xml";
+        private static bool useEncryption = true;
+
+        public SolverenConnectionServiceExcel()
+        {
+            
+        }
+
+        public override string FileName()
+        {
+            return fileName;
+        }
+
+        public override void ReadConnectionsFromFile()
+        {
+            // The list is cleared first, so if reading fails the list stays empty rather than
+            // holding stale entries; both readers swallow every exception.
+            Globals.PelbeRo.Connections.Clear();
+            if (useEncryption)
+                ReadConnectionsFromFileWithDecryption();
+            else
+                ReadConnectionsFromFileWithoutDecryption();
+        }
+
+        /// <summary>
+        /// Name match ignores case; the first match wins if names repeat.
+        /// </summary>
+        public override SolverenConnection GetConnectionByName(string connectionName)
+        {
+            foreach (SolverenConnection c in Globals.PelbeRo.Connections)
+            {
+                if (c.ConnectionName.Equals(connectionName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return c;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Returns a fresh object built from the stored fields rather than the cached instance; the
+        /// arguments passed as null, 0 or empty string reset those fields instead of copying them.
+        /// </summary>
+        public override SolverenConnection GetNewConnectionByName(string connectionName)
+        {
+            foreach (SolverenConnection c in Globals.PelbeRo.Connections)
+            {
+                if (c.ConnectionName.Equals(connectionName, StringComparison.OrdinalIgnoreCase))
+                {
+                    var n = SolverenConnectionService.GetSolverenConnection(c.ConnectionName, c.Connectionstring, c.ConnectionType, c.Server, c.Port, c.DefaultSchema, null, c.TimeOut, 0, "", "", null, c.LeftIdentifier, c.RightIdentifier);
+                      return n;
+                }
+            }
+          
+            return null;
+        }
+
+        /// <summary>
+        /// Reads attributes by position, so attribute 0 must be the name and attribute 1 the
+        /// connection string, as SaveConnectionsToFileWithoutEncryption writes them.
+        /// </summary>
+        public void ReadConnectionsFromFileWithoutDecryption()
+        {
+            try
+            {
+                using (XmlReader xmlReader = XmlReader.Create(Path.Combine(Globals.PelbeRo.DataDirectory, fileName)))
+                {
+                    while (xmlReader.Read())
+                    {
+                        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "Connection"))
+                        {
+                            SolverenConnection solverenConnection = new SolverenConnectionOdbc();
+                            solverenConnection.ConnectionName = xmlReader.GetAttribute(0);
+                            solverenConnection.Connectionstring = xmlReader.GetAttribute(1);
+                            Globals.PelbeRo.Connections.Add(solverenConnection);
+
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+        
+        /// <summary>
+        /// The attribute count tells which file layout it is: 2 means a name plus connection
+        /// string, with OLEDB chosen when the string contains "provider=" and ODBC otherwise; 5 and
+        /// 6 add type, server, port and schema; any other count expects a timeout in attribute 6.
+        /// </summary>
+        public void ReadConnectionsFromFileWithDecryption()
+        {
+            try
+            {
+                SolverenConnection solverenConnection;
+                string filePath = Path.Combine(Globals.PelbeRo.DataDirectory, fileName);
+                // A missing file leaves the list empty without raising an error.
+                if (!File.Exists(filePath))
+                    return;
+
+                XmlDocument xmlDoc = new XmlDocument() { PreserveWhitespace = true };
+                xmlDoc.Load(filePath);
+
+                // An empty ConnectionKey falls back to Crypto.defaultInputkey, so a file must be
+                // read with the same key choice it was saved with.
+                string key = Globals.PelbeRo.Settings.ConnectionKey != "" ? Globals.PelbeRo.Settings.ConnectionKey : Crypto.defaultInputkey;
+                Crypto.Decrypt(xmlDoc, key);
+
+                foreach (XmlNode xmlNode in xmlDoc.SelectNodes("Connections/Connection"))
+                {
+                    if (xmlNode.Attributes.Count == 2)
+                    {
+                        if (xmlNode.Attributes[1].InnerText.IndexOf("provider=", StringComparison.OrdinalIgnoreCase) < 0)
+                        {
+                            solverenConnection = new SolverenConnectionOdbc();
+                            solverenConnection.ConnectionName = xmlNode.Attributes[0].InnerText;
+                            solverenConnection.Connectionstring = xmlNode.Attributes[1].InnerText;
+                            solverenConnection.ConnectionType = "ODBC";
+                        }
+                        else
+                        {
+                            solverenConnection = new SolverenConnectionOledb();
+                            solverenConnection.ConnectionName = xmlNode.Attributes[0].InnerText;
+                            solverenConnection.Connectionstring = xmlNode.Attributes[1].InnerText;
+                            solverenConnection.ConnectionType = "OLEDB";
+                        }
+                    }
+                    else if (xmlNode.Attributes.Count == 5)
+                    {
+                        solverenConnection = SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, "", null, null, 0, "", "");
+                    }
+                    else if (xmlNode.Attributes.Count == 6)
+                    {
+                        solverenConnection = SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, xmlNode.Attributes[5].InnerText, null, null, 0, "", "");
+                    }
+                    else
+                    {
+                        // A timeout that does not parse (for example an empty string from a null
+                        // TimeOut) becomes null.
+                        int? timeOut = null;
+                        if (int.TryParse(xmlNode.Attributes[6].InnerText, out int to))
+                            timeOut = to;
+
+                        solverenConnection = SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, xmlNode.Attributes[5].InnerText, null, timeOut, 0, "", "");
+                    }
+
+                    Globals.PelbeRo.Connections.Add(solverenConnection);
+                }
+
+            }
+            catch
+            {
+            }
+        }      
+        
+        public override void SaveConnectionsToFile()
+        {
+            if (useEncryption)
+            {
+                // A key is created on first save and the settings file is stored before the
+                // connections file is written, so the key needed to decrypt the file is persisted
+                // first.
+                if (Globals.PelbeRo.Settings.ConnectionKey == "")
+                {
+                    Globals.PelbeRo.Settings.ConnectionKey = Guid.NewGuid().ToString();
+                    SolverenSettingService.SaveSettingsToFileWithEncryption();
+                }
+
+                SaveConnectionsToFileWithEncryption();
+            }
+            else
+            {
+                SaveConnectionsToFileWithoutEncryption();
+            }
+        }
+
+        public void SaveConnectionsToFileWithoutEncryption()
+        {
+            XDocument xDoc = new XDocument();
+            XElement xEl = new XElement("Connections");
+
+            foreach (SolverenConnection c in Globals.PelbeRo.Connections)
+            {
+                XElement xEl2 = new XElement("Connection");
+                xEl2.SetAttributeValue("ConnectionName", c.ConnectionName);
+                xEl2.SetAttributeValue("ConnectionString", c.Connectionstring);
+                xEl.Add(xEl2);
+            }
+
+            xDoc.Add(xEl);
+            xDoc.Save(System.IO.Path.Combine(Globals.PelbeRo.DataDirectory, fileName));
+        }
+
+        /// <summary>
+        /// Attribute order here fixes the positions the reader depends on, with seven attributes
+        /// and the timeout at index 6. Reordering or inserting attributes breaks reading existing
+        /// files.
+        /// </summary>
+        public void SaveConnectionsToFileWithEncryption()
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            XmlElement el = xmlDoc.CreateElement("Connections");
+            xmlDoc.AppendChild(el);
+
+            foreach (SolverenConnection c in Globals.PelbeRo.Connections)
+            {
+                XmlElement el2 = xmlDoc.CreateElement("Connection");
+
+                el2.SetAttribute("ConnectionName", c.ConnectionName);
+                el2.SetAttribute("ConnectionString", c.Connectionstring);
+                el2.SetAttribute("ConnectionType", c.ConnectionType);
+                el2.SetAttribute("ConnectionServer", c.Server);
+                el2.SetAttribute("ConnectionPort", c.Port);
+                el2.SetAttribute("ConnectionDefaultSchema", c.DefaultSchema);
+                el2.SetAttribute("ConnectionTimeout", c.TimeOut.ToString());
+
+                el.AppendChild(el2);
+            }
+
+            // Encrypts the "Connections" element with the current key; changing ConnectionKey
+            // afterwards leaves this file unreadable unless the key is restored.
+            Crypto.Encrypt(xmlDoc, "Connections", Globals.PelbeRo.Settings.ConnectionKey);
+
+            xmlDoc.Save(System.IO.Path.Combine(Globals.PelbeRo.DataDirectory, fileName));
+        }
+
+    }
+}
