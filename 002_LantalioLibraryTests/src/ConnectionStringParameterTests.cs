@@ -39,7 +39,7 @@ namespace Lantalio.Library.Tests
                 .Should()
                 .Be(2);
 
-            foreach (var parameter in connection.SolverenConnectionStringParameters)
+            foreach (var parameter in connection.SolverenConnectionStringParameters.Values)
             {
                 // Writes each parameter to the xUnit test output for inspection; the test passes
                 // or fails on the count alone.

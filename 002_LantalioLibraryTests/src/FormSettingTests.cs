@@ -33,7 +33,7 @@ namespace Lantalio.Library.Tests
 
             // calling the "pure" Newtonsoft JsonConvert.SerializeObject
             var serializedJson1
-                = JsonConvert.SerializeObject(obj: formSetting);
+                = JsonConvert.SerializeObject(value: formSetting);
 
             // and our own static method
             var serializedJson2
@@ -100,7 +100,7 @@ namespace Lantalio.Library.Tests
 
             // calling the "pure" Newtonsoft JsonConvert.SerializeObject
             var serializedJson
-                = JsonConvert.SerializeObject(obj: formSetting);
+                = JsonConvert.SerializeObject(value: formSetting);
 
             // call our own static method for deserialization
             var deserializedFormSetting

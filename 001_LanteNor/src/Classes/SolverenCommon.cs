@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.IO;
 using System.Net.Http.Headers;
 using System.Text;
-using LanteNor.Providers.DataProviders;
 using System.Web;
 using System.Security.Cryptography;
 

@@ -13,7 +13,6 @@ using System.IO;
 using System.Net.Http.Headers;
 using LanteNor.Providers.LantaLioSystems;
 using System.Data.Odbc;
-using LanteNor.Providers.DataProviders;
 using System.Web;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;

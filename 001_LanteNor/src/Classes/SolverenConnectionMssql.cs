@@ -198,8 +198,7 @@ namespace LanteNor.Classes
                                     }
                                     else if (com.Parameters[i].ParameterName.ToUpper() == "@EOSFS")
                                     {
-                                        com.Parameters.Add(new SqlParameter("@EosFs", SqlDbType.NVarChar));
-                                        com.Parameters["@EosFs"].Value = ",";
+                                        com.Parameters[i].Value = ",";
                                     }
                                     else
                                     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
 using System.Data.SqlClient;
@@ -713,6 +714,29 @@ namespace LanteNor.Classes
             myConnection.Close();
 
             return schemaTable;
+        }
+
+        public override void ExecuteNonQuery(string query)
+        {
+            using (OdbcConnection myConnection = new OdbcConnection(Connectionstring))
+            {
+                myConnection.Open();
+                new OdbcCommand(query, myConnection) { CommandTimeout = TimeOut }.ExecuteNonQuery();
+                myConnection.Close();
+            }
+        }
+
+        /// <summary>
+        /// Import procedures are called through SqlClient, so only MSSQL connections have them.
+        /// </summary>
+        public override List<Tuple<string, SqlDbType>> getImportProcedureSchema(string procedureName)
+        {
+            throw new NotSupportedException("Import procedures only work with MSSQL connections!");
+        }
+
+        public override void SetProcedureParameters(List<Tuple<string, SqlDbType>> paramsList, SqlCommand com, string[] paramStrings)
+        {
+            throw new NotSupportedException("Import procedures only work with MSSQL connections!");
         }
         #endregion methods private & public
     }

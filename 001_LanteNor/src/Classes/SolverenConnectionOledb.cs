@@ -398,5 +398,76 @@ namespace LanteNor.Classes
             return schemaTable;
         }
 
+        public override void ExecuteNonQuery(string query)
+        {
+            using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
+            {
+                oleConnection.Open();
+                new OleDbCommand(query, oleConnection) { CommandTimeout = this.TimeOut }.ExecuteNonQuery();
+                oleConnection.Close();
+            }
+        }
+
+        /// <summary>
+        /// The restriction order is catalog, schema, table; an empty argument leaves that level
+        /// open.
+        /// </summary>
+        public override DataTable GetColumnsSchema(string schema, string tableOrView)
+        {
+            using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
+            {
+                oleConnection.Open();
+                string[] restrictions = { null, string.IsNullOrEmpty(schema) ? null : schema, string.IsNullOrEmpty(tableOrView) ? null : tableOrView };
+                return oleConnection.GetSchema("Columns", restrictions);
+            }
+        }
+
+        public override DataTable GetSolverenColumnShema()
+        {
+            using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
+            {
+                oleConnection.Open();
+                return oleConnection.GetSchema("Columns");
+            }
+        }
+
+        /// <summary>
+        /// The whole list of tables or of views, narrowed to DefaultSchema when one is set.
+        /// </summary>
+        public override DataTable GetSolverenTableShema(bool showTables)
+        {
+            using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
+            {
+                oleConnection.Open();
+                string[] restrictions = { null, DefaultSchema, null, showTables ? TABLE : VIEW };
+                return oleConnection.GetSchema("Tables", restrictions);
+            }
+        }
+
+        public override int getTableSize(string schema, string tableName)
+        {
+            using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
+            {
+                var count = "SELECT Count(*) FROM " +
+                    (string.IsNullOrEmpty(DefaultSchema) && !string.IsNullOrEmpty(schema) ? LeftIdentifier + schema + RightIdentifier + "." : "") +
+                    LeftIdentifier + tableName + RightIdentifier;
+                oleConnection.Open();
+                var oleCmd = new OleDbCommand(count, oleConnection) { CommandTimeout = this.TimeOut };
+                return Convert.ToInt32(oleCmd.ExecuteScalar());
+            }
+        }
+
+        /// <summary>
+        /// Import procedures are called through SqlClient, so only MSSQL connections have them.
+        /// </summary>
+        public override System.Collections.Generic.List<Tuple<string, SqlDbType>> getImportProcedureSchema(string procedureName)
+        {
+            throw new NotSupportedException("Import procedures only work with MSSQL connections!");
+        }
+
+        public override void SetProcedureParameters(System.Collections.Generic.List<Tuple<string, SqlDbType>> paramsList, SqlCommand com, string[] paramStrings)
+        {
+            throw new NotSupportedException("Import procedures only work with MSSQL connections!");
+        }
     }
 }

@@ -101,5 +101,18 @@ namespace LanteNor.Classes
         public abstract List<Tuple<string, SolverenRangeStyle>> GetDesignAndValue(SolverenRange designRange, bool useValue2);
         public abstract string GetConnectionNameFromInfoSet(string rangeString);
         public abstract string GetWorkbookName();
+
+        public SolverenRange Range(string rangeString) => get_Range(rangeString);
+
+        /// <summary>
+        /// An empty range string is accepted here.
+        /// </summary>
+        public bool IsValidExcelRange(string s) => IsValidExcelRange(s, true);
+
+        public object[,] GetRangeValue2(string rangeString) => GetRangeValue2(rangeString, AProviderFunction.UseValue2);
+
+        public string GetRangeValue2(string rangeString, string delimiter) => GetRangeValue2(rangeString, delimiter, AProviderFunction.UseValue2);
+
+        public void SetCellValue2(object value, CellAddress cellAddress) => SetCellValue2(value, cellAddress.ToString());
     }
 }

@@ -713,6 +713,8 @@ namespace LanteNor.Providers.LantaLioSystems
             return range;
         }
 
+        protected bool GetFunctionIntersects(SolverenRange cell, string rangeString) => GetFunctionIntersects(cell, rangeString, null);
+
         protected bool GetFunctionIntersects(SolverenRange cell, string verticalRangeString, string horizontalRangeString)
         {
             if (cell == null)
@@ -899,6 +901,8 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             return ArgumentList[IdxQueryArea];
         }
+
+        public string ToSolverenString() => ToSolverenString("");
 
         public virtual string ToSolverenString(string formulaString)
         {

@@ -86,6 +86,31 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             SolverenSpreadSheet.SetCellValue2(s, ArgumentList[IdxPrintArea]);
         }
+        public override void Print(object[,] os)
+        {
+            SolverenSpreadSheet.SetCellValue2(os, ArgumentList[IdxPrintArea]);
+        }
+        /// <summary>
+        /// The calendar is always horizontal, so the values go to one row.
+        /// </summary>
+        public override void Print(object[] o)
+        {
+            var os = new object[1, o.Length];
+            for (int i = 0; i < o.Length; i++)
+            {
+                os[0, i] = o[i];
+            }
+            Print(os);
+        }
+        /// <summary>
+        /// A load copies the chosen date to the output area, which the reports read.
+        /// </summary>
+        public override void Run(SolverenRange drillDownRange, Inspect inspect)
+        {
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
+            PrintToOutputArea();
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
+        }
         public override string ReadOne()
         {
             string returnString;

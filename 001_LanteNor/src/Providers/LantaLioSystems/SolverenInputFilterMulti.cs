@@ -190,6 +190,16 @@ namespace LanteNor.Providers.LantaLioSystems
             SolverenSpreadSheet.SetCellValue2(os, ArgumentList[IdxPrintArea]);
         }
 
+        /// <summary>
+        /// A load copies the current selection to the output area, which the reports read.
+        /// </summary>
+        public override void Run(SolverenRange drillDownRange, Inspect inspect)
+        {
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
+            PrintToOutputArea();
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
+        }
+
         private DataTable GetDataTable(object[,] o)
         {
             var dt = new DataTable("FromSheet");

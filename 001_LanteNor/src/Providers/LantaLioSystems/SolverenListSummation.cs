@@ -53,9 +53,8 @@ namespace LanteNor.Providers.LantaLioSystems
 
             var trigger = SolverenSpreadSheet.get_Range(ArgumentList[IdxTrigger]);
             var summationRange = SolverenSpreadSheet.get_Range(ArgumentList[IdxSummationRange]);
-            // Both conditions must differ to fail, so ranges with the same starting row pass even
-            // if their row counts differ.
-            if (trigger.startingRow != summationRange.startingRow && trigger.RowsCount() != summationRange.RowsCount()) throw new InvalidOperationException($"TriggerRange {trigger} rows does not match with {summationRange} rows.");
+            // The trigger and summation ranges must start on the same row and have as many rows.
+            if (trigger.startingRow != summationRange.startingRow || trigger.RowsCount() != summationRange.RowsCount()) throw new InvalidOperationException($"TriggerRange {trigger} rows does not match with {summationRange} rows.");
 
             var accumulationValues = new decimal[summationRange.ColumnsCount()];
             var rangeAddress = new RangeAddress(summationRange.GetAddress());

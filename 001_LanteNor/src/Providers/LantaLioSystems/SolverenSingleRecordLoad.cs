@@ -1,6 +1,5 @@
 using System;
 using LanteNor.Classes;
-using LanteNor.Classes.Connection;
 
 namespace LanteNor.Providers.LantaLioSystems
 {
