@@ -54,7 +54,7 @@ namespace PelbeRo
             {
                 // If no workbook is open, ActiveWorkbook is null and reading ActiveSheet throws.
                 // The catch below logs that instead of letting it reach Office.
-                ReportingFunc.UpdateReport(Globals.ThisAddIn.Context.Application.ActiveWorkbook.ActiveSheet);
+                ReportingFunc.UpdateReport(Globals.ThisAddIn.Application.ActiveWorkbook.ActiveSheet);
             }
             catch (Exception ex)
             {
@@ -66,7 +66,7 @@ namespace PelbeRo
         {
             try
             {
-                ReportingFunc.UpdateReport(Globals.ThisAddIn.Context.Application.ActiveWorkbook);
+                ReportingFunc.UpdateReport(Globals.ThisAddIn.Application.ActiveWorkbook);
             }
             catch (Exception ex)
             {
@@ -92,7 +92,7 @@ namespace PelbeRo
             {
                 // Passes the active sheet, while the workbook button passes the whole workbook.
                 // The overload of Save that runs is picked from the argument.
-                ReportingFunc.Save(Globals.ThisAddIn.Context.Application.ActiveWorkbook.ActiveSheet);
+                ReportingFunc.Save(Globals.ThisAddIn.Application.ActiveWorkbook.ActiveSheet);
             }
             catch (Exception ex)
             {
@@ -104,7 +104,7 @@ namespace PelbeRo
         {
             try
             {
-                ReportingFunc.Save(Globals.ThisAddIn.Context.Application.ActiveWorkbook);
+                ReportingFunc.Save(Globals.ThisAddIn.Application.ActiveWorkbook);
             }
             catch (Exception ex)
             {

@@ -4,11 +4,9 @@ using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Excel;
 using LanteNor.Classes;
-using LanteNor.Authentication;
 using Microsoft.Office.Interop.Excel;
 using Newtonsoft.Json;
 using System.IO;
-using LanteNor.Tasks;
 using System.Xml;
 
 namespace PelbeRo.Classes

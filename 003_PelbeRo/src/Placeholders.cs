@@ -1,0 +1,122 @@
+// Placeholders for the ribbon's callees whose issues have not come yet: each member throws
+// NotImplementedException, which the ribbon shows. README lists them; each moves out with its issue.
+using System;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace Lantalio.Report.Reporting
+{
+    public static class ReportingFunc
+    {
+        public static void LoadData() => throw new NotImplementedException("Load Data is not implemented yet.");
+        public static void UpdateReport(Excel.Worksheet sheet) => throw new NotImplementedException("Load Data Sheet is not implemented yet.");
+        public static void UpdateReport(Excel.Workbook workbook) => throw new NotImplementedException("Load Data Workbook is not implemented yet.");
+        public static void StoreData() => throw new NotImplementedException("Store Data is not implemented yet.");
+        public static void Save(Excel.Worksheet sheet) => throw new NotImplementedException("Store Data Sheet is not implemented yet.");
+        public static void Save(Excel.Workbook workbook) => throw new NotImplementedException("Store Data Workbook is not implemented yet.");
+        public static void DrillToPivotTable(bool empty) => throw new NotImplementedException("Drill to Pivot Table is not implemented yet.");
+    }
+
+    public static class ParseFunc
+    {
+        private static void NotYet(string job) => throw new NotImplementedException(job + " is not implemented yet.");
+
+        public static void execOpenDocument() => NotYet("Open Document");
+        public static void execSaveDocument() => NotYet("Publish Document");
+        public static void execManageDocument() => NotYet("Manage Documents");
+        public static void execWizard() => NotYet("Function Wizard");
+        public static void execFunc() => NotYet("Run Function");
+        public static void execEvaluateSQL() => NotYet("Show Eval Query");
+        public static void execShowDataSQL() => NotYet("Show Query Data");
+        public static void execDrillDown2() => NotYet("Drill Down");
+        public static void execTraceFunction() => NotYet("Trace Function");
+        public static void execUserLogOnOff() => NotYet("Login");
+        public static void execLog() => NotYet("Log");
+        public static void execSettings() => NotYet("Settings");
+        public static void execAdminGroup() => NotYet("Groups");
+        public static void execAdminUser() => NotYet("Users");
+        public static void execReportRights() => NotYet("Report Permissions");
+        public static void execDimensions() => NotYet("Dimensions");
+        public static void execAccessObjects() => NotYet("Access Objects");
+        public static void execViews() => NotYet("Infosets");
+        public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
+        public static void execLocalAdmin() => NotYet("Local Admin Mode");
+        public static void execDeveloperMode() => NotYet("Developer Mode");
+        public static void execGenInit() => NotYet("Generate INI File");
+        public static void execRegisterSpreadsheet() => NotYet("Register Server Spreadsheet");
+    }
+
+    public static class ValidationFunc
+    {
+        public static void ShowValidationList() => throw new NotImplementedException("Validation List is not implemented yet.");
+    }
+
+    public class ConvertForm
+    {
+        public const string Tag = nameof(ConvertForm);
+    }
+
+    public class ConvertAoSForm
+    {
+        public const string Tag = nameof(ConvertAoSForm);
+    }
+}
+
+namespace Lantalio.Report.Results
+{
+    public class slickGridForm
+    {
+        public void showSlickGridForm(string result) => throw new NotImplementedException("The result grid is not implemented yet.");
+    }
+
+    public class MiscToolsForm
+    {
+        public void Show() => throw new NotImplementedException("Misc Tools is not implemented yet.");
+    }
+
+    public class test_generic_grid
+    {
+        public void generated_query() => throw new NotImplementedException("The help editor is not implemented yet.");
+    }
+
+    public class ListDatabase
+    {
+        public void Show() => throw new NotImplementedException("List Database is not implemented yet.");
+    }
+}
+
+namespace Lantalio.Report.Analytics
+{
+    using Lantalio.Library.Data;
+
+    public class QueryDB
+    {
+        public string QueryDataSet(string connectionName, string query) => throw new NotImplementedException("Compare is not implemented yet.");
+    }
+
+    public class AnalysisFunc
+    {
+        public void ShowAnaViewRights(ConnectionDB connection) => throw new NotImplementedException("Analysis view rights are not implemented yet.");
+    }
+
+    public class RdiFunc
+    {
+        public void ShowJobs() => throw new NotImplementedException("Jobs are not implemented yet.");
+        public void ShowLog() => throw new NotImplementedException("The log viewer is not implemented yet.");
+    }
+}
+
+namespace Lantalio.Report.Security
+{
+    public static class Configuration_Database
+    {
+        public static void change_database() => throw new NotImplementedException("The Connections editor is not implemented yet.");
+    }
+}
+
+namespace Lantalio.Library.Data
+{
+    public class ConnectionDB
+    {
+        public static ConnectionDB GetInstance() => throw new NotImplementedException("Analysis connections are not implemented yet.");
+    }
+}

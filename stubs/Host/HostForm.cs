@@ -1,0 +1,209 @@
+// Stand-in for Excel's window: the add-in's ribbon tab with its groups, split buttons, menus and buttons, the active
+// sheet in an editable grid, the sheet tabs and the status bar.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Ribbon;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ExcelHost
+{
+    public class HostForm : Form
+    {
+        private readonly Excel.Application _application;
+        private readonly List<RibbonBase> _ribbons;
+        private readonly Dictionary<RibbonControl, object> _views = new Dictionary<RibbonControl, object>();
+        private readonly DataGridView _grid = new DataGridView();
+        private readonly ToolStrip _sheetTabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
+        private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
+
+        public HostForm(Excel.Application application, List<RibbonBase> ribbons)
+        {
+            _application = application;
+            _ribbons = ribbons;
+            Text = "Excel stand-in";
+            Size = new Size(1200, 800);
+
+            _grid.Dock = DockStyle.Fill;
+            _grid.AllowUserToAddRows = false;
+            _grid.RowHeadersWidth = 60;
+            _grid.CellBeginEdit += (s, e) => _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
+            _grid.CellEndEdit += (s, e) =>
+            {
+                Cell(e.RowIndex, e.ColumnIndex).Formula = _grid[e.ColumnIndex, e.RowIndex].Value?.ToString() ?? "";
+                ShowSheet();
+            };
+            Controls.Add(_grid);
+            Controls.Add(_sheetTabs);
+            var statusStrip = new StatusStrip();
+            statusStrip.Items.Add(_status);
+            Controls.Add(statusStrip);
+            Controls.Add(BuildRibbon());
+
+            var refresh = new Timer { Interval = 500 };
+            refresh.Tick += (s, e) => RefreshRibbon();
+            refresh.Start();
+            Load += (s, e) =>
+            {
+                foreach (var ribbon in _ribbons) ribbon.OnLoad();
+                ShowSheet();
+            };
+        }
+
+        private Excel.Range Cell(int gridRow, int gridColumn) => _application.ActiveSheet.Cells[gridRow + 1, gridColumn + 1];
+
+        private Control BuildRibbon()
+        {
+            var tabs = new TabControl { Dock = DockStyle.Top, Height = 210 };
+            foreach (var tab in _ribbons.SelectMany(r => r.Tabs))
+            {
+                var page = new TabPage(tab.Label);
+                var groups = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+                foreach (var group in tab.Groups)
+                {
+                    var box = new GroupBox { Text = group.Label };
+                    var items = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false };
+                    foreach (var control in group.Items.Where(c => !(c is RibbonSeparator)))
+                    {
+                        items.Controls.Add(BuildControl(control));
+                    }
+                    box.Controls.Add(items);
+                    box.Size = new Size(items.PreferredSize.Width + 12, items.PreferredSize.Height + 24);
+                    groups.Controls.Add(box);
+                }
+                page.Controls.Add(groups);
+                tabs.TabPages.Add(page);
+            }
+            return tabs;
+        }
+
+        private Control BuildControl(RibbonControl control)
+        {
+            var button = new Button { Text = control.Label, AutoSize = true, Tag = control };
+            if (control is RibbonMenu menu)
+            {
+                var dropDown = new ContextMenuStrip();
+                AddItems(dropDown.Items, menu);
+                var isSplit = control is RibbonSplitButton;
+                button.Text = control.Label + " \u25BE";
+                button.Click += (s, e) =>
+                {
+                    if (isSplit && button.PointToClient(Cursor.Position).X < button.Width - 18) Press(control);
+                    else dropDown.Show(button, new Point(0, button.Height));
+                };
+            }
+            else
+            {
+                button.Click += (s, e) => Press(control);
+            }
+            new ToolTip().SetToolTip(button, control.SuperTip ?? control.ScreenTip ?? "");
+            _views[control] = button;
+            return button;
+        }
+
+        private void AddItems(ToolStripItemCollection items, RibbonMenu menu)
+        {
+            foreach (var control in menu.Items)
+            {
+                if (control is RibbonSeparator)
+                {
+                    items.Add(new ToolStripSeparator());
+                    continue;
+                }
+                var item = new ToolStripMenuItem(control.Label);
+                if (control is RibbonMenu subMenu && !(control is RibbonSplitButton)) AddItems(item.DropDownItems, subMenu);
+                else item.Click += (s, e) => Press(control);
+                _views[control] = item;
+                items.Add(item);
+            }
+        }
+
+        private void RefreshRibbon()
+        {
+            foreach (var view in _views)
+            {
+                if (view.Value is Control c) c.Enabled = view.Key.Enabled;
+                if (view.Value is ToolStripItem i) i.Enabled = view.Key.Enabled;
+            }
+            _status.Text = _application.StatusBar is string text ? text : "Ready";
+        }
+
+        /// <summary>
+        /// Presses the ribbon control of that name; false when there is none or it is disabled.
+        /// </summary>
+        public bool Press(string name)
+        {
+            var control = _views.Keys.FirstOrDefault(c => c.Name == name);
+            if (control == null)
+            {
+                Console.WriteLine("no enabled control " + name);
+                return false;
+            }
+            return Press(control);
+        }
+
+        private bool Press(RibbonControl control)
+        {
+            var pressed = false;
+            try
+            {
+                if (control is RibbonToggleButton toggle && toggle.Enabled) toggle.Checked = !toggle.Checked;
+                pressed = control.PerformClick();
+                if (!pressed) Console.WriteLine("no enabled control " + control.Name);
+            }
+            catch (Exception ex)
+            {
+                // Excel shows an error of an add-in's handler instead of stopping.
+                MessageBox.Show(this, ex.Message, control.Label, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            RefreshRibbon();
+            ShowSheet();
+            return pressed;
+        }
+
+        /// <summary>
+        /// Shows the active sheet: its used cells, and the tabs of the workbook's sheets.
+        /// </summary>
+        public void ShowSheet()
+        {
+            var sheet = _application.ActiveSheet;
+            var used = sheet.UsedCells.Select(c => c.Key).ToList();
+            var rows = Math.Max(50, used.Count == 0 ? 0 : used.Max(k => k.Item1) + 10);
+            var columns = Math.Max(26, used.Count == 0 ? 0 : used.Max(k => k.Item2) + 3);
+            _grid.Columns.Clear();
+            for (var column = 1; column <= columns; column++)
+            {
+                _grid.Columns.Add(column.ToString(), Excel.CellRange.ColumnName(column));
+                _grid.Columns[column - 1].Visible = !sheet.HiddenColumns.Contains(column);
+                _grid.Columns[column - 1].SortMode = DataGridViewColumnSortMode.NotSortable;
+            }
+            _grid.Rows.Add(rows);
+            for (var row = 1; row <= rows; row++)
+            {
+                _grid.Rows[row - 1].HeaderCell.Value = row.ToString();
+                _grid.Rows[row - 1].Visible = !sheet.HiddenRows.Contains(row);
+            }
+            foreach (var cell in sheet.UsedCells)
+            {
+                var value = cell.Value.Value ?? cell.Value.Formula;
+                _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = value is double d ? d.ToString(System.Globalization.CultureInfo.InvariantCulture) : value;
+            }
+
+            _sheetTabs.Items.Clear();
+            foreach (var each in _application.ActiveWorkbook.Worksheets)
+            {
+                var tab = new ToolStripButton(each.Name) { Checked = each == sheet };
+                var target = each;
+                tab.Click += (s, e) =>
+                {
+                    target.Activate();
+                    ShowSheet();
+                };
+                _sheetTabs.Items.Add(tab);
+            }
+            Text = _application.ActiveWorkbook.Name + " - Excel stand-in";
+        }
+    }
+}

@@ -1,0 +1,103 @@
+// Stand-in for Excel: opens a workbook (or a blank one), loads the add-in as Excel does, shows the ribbon and the
+// active sheet. Scripted runs: ExcelHost.exe [workbook.xlsx] [--press CONTROL]... [--save PATH] press the named
+// ribbon controls in order, save the workbook and exit; dialogs the add-in opens are printed and closed.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Office.Tools;
+using Microsoft.Office.Tools.Ribbon;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ExcelHost
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            string workbookPath = null, savePath = null;
+            string addInPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PelbeRo.dll");
+            var presses = new List<string>();
+            for (var i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--press": presses.Add(args[++i]); break;
+                    case "--save": savePath = args[++i]; break;
+                    case "--addin": addInPath = args[++i]; break;
+                    default: workbookPath = args[i]; break;
+                }
+            }
+            var scripted = presses.Count > 0 || savePath != null;
+
+            System.Windows.Forms.Application.EnableVisualStyles();
+            var application = new Excel.Application();
+            if (workbookPath != null) application.Workbooks.Open(workbookPath);
+            else application.Workbooks.Add();
+
+            var addIn = StartAddIn(application, addInPath);
+            var form = new HostForm(application, addIn.Ribbons.OfType<RibbonBase>().ToList());
+            application.ActiveWindow.Hwnd = (int)form.Handle;
+
+            var exitCode = 0;
+            if (scripted)
+            {
+                var dialogCloser = new Timer { Interval = 300 };
+                dialogCloser.Tick += (s, e) => CloseDialogs(form);
+                dialogCloser.Start();
+                form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
+                {
+                    foreach (var name in presses)
+                    {
+                        Console.WriteLine("press " + name);
+                        if (!form.Press(name)) exitCode = 1;
+                    }
+                    if (savePath != null)
+                    {
+                        application.ActiveWorkbook.SaveAs(savePath);
+                        Console.WriteLine("saved " + Path.GetFullPath(savePath));
+                    }
+                    form.Close();
+                }));
+            }
+            System.Windows.Forms.Application.Run(form);
+            addIn.Stop();
+            return exitCode;
+        }
+
+        /// <summary>
+        /// Creates the add-in class of the assembly and runs its start-up, as Excel does.
+        /// </summary>
+        public static AddInBase StartAddIn(Excel.Application application, string addInPath)
+        {
+            var assembly = Assembly.LoadFrom(addInPath);
+            var addInType = assembly.GetTypes().Single(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
+            var addIn = (AddInBase)Activator.CreateInstance(addInType);
+            addIn.Start(application);
+            return addIn;
+        }
+
+        private static void CloseDialogs(Form main)
+        {
+            foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != main && f.Visible).ToList())
+            {
+                // Mono's message box draws its text instead of holding it in a control.
+                var message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog);
+                Console.WriteLine("dialog [" + dialog.Text + "] " + string.Join(" | ", new[] { message as string }.Concat(Texts(dialog)).Where(t => !string.IsNullOrEmpty(t))));
+                dialog.Close();
+            }
+        }
+
+        private static IEnumerable<string> Texts(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child.Text;
+                foreach (var text in Texts(child)) yield return text;
+            }
+        }
+    }
+}

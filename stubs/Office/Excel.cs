@@ -1,0 +1,551 @@
+// Stand-in for Microsoft.Office.Interop.Excel: an in-memory workbook model. Cells hold values and formulas (a
+// formula is stored, not evaluated); addresses are A1 form, several areas joined with ",". Open and save of .xlsx
+// files are handed to ClosedXML.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ClosedXML.Excel;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    public enum XlCalculation
+    {
+        xlCalculationAutomatic = -4105,
+        xlCalculationManual = -4135,
+        xlCalculationSemiautomatic = 2
+    }
+
+    public class Application
+    {
+        public Application()
+        {
+            Workbooks = new Workbooks(this);
+        }
+
+        public Workbooks Workbooks { get; }
+        public Workbook ActiveWorkbook => Workbooks.Active;
+        public Worksheet ActiveSheet => ActiveWorkbook?.ActiveSheet;
+        public Window ActiveWindow { get; } = new Window();
+        public bool ScreenUpdating { get; set; } = true;
+        public bool EnableEvents { get; set; } = true;
+        public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
+        public object StatusBar { get; set; } = false;
+    }
+
+    public class Window
+    {
+        /// <summary>
+        /// The handle of the host's main window, set by the host.
+        /// </summary>
+        public int Hwnd { get; set; }
+    }
+
+    public class Workbooks : IEnumerable<Workbook>
+    {
+        private readonly Application _application;
+        private readonly List<Workbook> _workbooks = new List<Workbook>();
+
+        internal Workbooks(Application application)
+        {
+            _application = application;
+        }
+
+        public Workbook Active { get; internal set; }
+        public int Count => _workbooks.Count;
+        public Workbook this[int index] => _workbooks[index - 1];
+
+        public Workbook Add()
+        {
+            var workbook = new Workbook(_application, "Book" + (_workbooks.Count + 1));
+            workbook.Worksheets.Add();
+            return Activate(workbook);
+        }
+
+        /// <summary>
+        /// Reads the values and formulas of every sheet of an .xlsx file.
+        /// </summary>
+        public Workbook Open(string filename)
+        {
+            var workbook = new Workbook(_application, Path.GetFileName(filename)) { FullName = Path.GetFullPath(filename) };
+            using (var xl = new XLWorkbook(filename))
+            {
+                foreach (var xlSheet in xl.Worksheets)
+                {
+                    var sheet = workbook.Worksheets.Add();
+                    sheet.Name = xlSheet.Name;
+                    foreach (var xlCell in xlSheet.CellsUsed())
+                    {
+                        var cell = sheet.GetCell(xlCell.Address.RowNumber, xlCell.Address.ColumnNumber, true);
+                        if (xlCell.HasFormula)
+                        {
+                            cell.Formula = "=" + xlCell.FormulaA1;
+                            cell.Value = xlCell.CachedValue is string cached && cached == "" ? null : xlCell.CachedValue;
+                        }
+                        else if (!xlCell.IsEmpty())
+                        {
+                            cell.Value = xlCell.DataType == XLDataType.Number ? xlCell.GetDouble()
+                                : xlCell.DataType == XLDataType.Boolean ? xlCell.GetBoolean()
+                                : xlCell.DataType == XLDataType.DateTime ? xlCell.GetDateTime().ToOADate()
+                                : (object)xlCell.GetString();
+                        }
+                    }
+                    foreach (var row in xlSheet.RowsUsed(r => r.IsHidden)) sheet.HiddenRows.Add(row.RowNumber());
+                    foreach (var column in xlSheet.ColumnsUsed(c => c.IsHidden)) sheet.HiddenColumns.Add(column.ColumnNumber());
+                }
+                var active = xl.Worksheets.FirstOrDefault(s => s.TabActive) ?? xl.Worksheets.FirstOrDefault();
+                if (active != null) workbook.ActiveSheet = workbook.Worksheets[active.Name];
+            }
+            if (workbook.Worksheets.Count == 0) workbook.Worksheets.Add();
+            return Activate(workbook);
+        }
+
+        private Workbook Activate(Workbook workbook)
+        {
+            _workbooks.Add(workbook);
+            Active = workbook;
+            return workbook;
+        }
+
+        public IEnumerator<Workbook> GetEnumerator() => _workbooks.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Workbook
+    {
+        private Worksheet _activeSheet;
+
+        internal Workbook(Application application, string name)
+        {
+            Application = application;
+            Name = name;
+            FullName = name;
+            Worksheets = new Sheets(this);
+        }
+
+        public Application Application { get; }
+        public string Name { get; private set; }
+        public string FullName { get; internal set; }
+        public Sheets Worksheets { get; }
+        public Sheets Sheets => Worksheets;
+
+        public Worksheet ActiveSheet
+        {
+            get { return _activeSheet ?? Worksheets.FirstOrDefault(); }
+            internal set { _activeSheet = value; }
+        }
+
+        /// <summary>
+        /// Writes the values and formulas of every sheet to an .xlsx file.
+        /// </summary>
+        public void SaveAs(string filename)
+        {
+            using (var xl = new XLWorkbook())
+            {
+                foreach (var sheet in Worksheets)
+                {
+                    var xlSheet = xl.Worksheets.Add(sheet.Name);
+                    foreach (var entry in sheet.UsedCells)
+                    {
+                        var xlCell = xlSheet.Cell(entry.Key.Item1, entry.Key.Item2);
+                        if (entry.Value.Formula != null)
+                        {
+                            xlCell.FormulaA1 = entry.Value.Formula.Substring(1);
+                        }
+                        else if (entry.Value.Value != null)
+                        {
+                            xlCell.Value = entry.Value.Value;
+                        }
+                    }
+                    foreach (var row in sheet.HiddenRows) xlSheet.Row(row).Hide();
+                    foreach (var column in sheet.HiddenColumns) xlSheet.Column(column).Hide();
+                    xlSheet.TabActive = sheet == ActiveSheet;
+                }
+                xl.SaveAs(filename);
+            }
+            FullName = Path.GetFullPath(filename);
+            Name = Path.GetFileName(filename);
+        }
+    }
+
+    public class Sheets : IEnumerable<Worksheet>
+    {
+        private readonly Workbook _workbook;
+        private readonly List<Worksheet> _sheets = new List<Worksheet>();
+
+        internal Sheets(Workbook workbook)
+        {
+            _workbook = workbook;
+        }
+
+        public int Count => _sheets.Count;
+
+        /// <summary>
+        /// A sheet by its 1-based position or by its name.
+        /// </summary>
+        public Worksheet this[object index] =>
+            index is string name ? _sheets.First(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)) : _sheets[Convert.ToInt32(index) - 1];
+
+        public Worksheet Add()
+        {
+            var number = _sheets.Count + 1;
+            while (_sheets.Any(s => s.Name == "Sheet" + number)) number++;
+            var sheet = new Worksheet(_workbook, "Sheet" + number);
+            _sheets.Add(sheet);
+            return sheet;
+        }
+
+        internal int IndexOf(Worksheet sheet) => _sheets.IndexOf(sheet) + 1;
+
+        public IEnumerator<Worksheet> GetEnumerator() => _sheets.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>
+    /// What one cell holds.
+    /// </summary>
+    public class CellValue
+    {
+        public object Value;
+        public string Formula;
+
+        /// <summary>
+        /// Text typed into a cell: a number, TRUE/FALSE or the text itself.
+        /// </summary>
+        public static object FromText(string text)
+        {
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)) return number;
+            if (bool.TryParse(text, out var flag)) return flag;
+            return text;
+        }
+    }
+
+    public class Worksheet
+    {
+        public const int MaxRows = 1048576;
+        public const int MaxColumns = 16384;
+        private readonly Dictionary<Tuple<int, int>, CellValue> _cells = new Dictionary<Tuple<int, int>, CellValue>();
+
+        internal Worksheet(Workbook workbook, string name)
+        {
+            Parent = workbook;
+            Name = name;
+        }
+
+        public string Name { get; set; }
+        public Workbook Parent { get; }
+        public Application Application => Parent.Application;
+        public int Index => Parent.Worksheets.IndexOf(this);
+        public HashSet<int> HiddenRows { get; } = new HashSet<int>();
+        public HashSet<int> HiddenColumns { get; } = new HashSet<int>();
+
+        public IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> UsedCells =>
+            _cells.Where(c => c.Value.Value != null || c.Value.Formula != null);
+
+        /// <summary>
+        /// The whole sheet; its indexer takes an A1 address.
+        /// </summary>
+        public Range Range => Cells;
+        public Range Cells => new CellRange(this, new[] { new Area(1, 1, MaxRows, MaxColumns) }, RangeKind.Cells);
+
+        public void Activate()
+        {
+            Parent.ActiveSheet = this;
+        }
+
+        public CellValue GetCell(int row, int column, bool create)
+        {
+            var key = Tuple.Create(row, column);
+            if (!_cells.TryGetValue(key, out var cell) && create)
+            {
+                cell = new CellValue();
+                _cells[key] = cell;
+            }
+            return cell;
+        }
+    }
+
+    /// <summary>
+    /// A range of cells. Its indexer takes an A1 address relative to the range's first cell, a row and a column
+    /// (Cells[row, column]), or a position (the n-th cell, row or column, as the range is a cell, row or column
+    /// collection).
+    /// </summary>
+    public interface Range : IEnumerable
+    {
+        Range this[object rowIndex, object columnIndex = null] { get; }
+        Worksheet Worksheet { get; }
+        Application Application { get; }
+        int Row { get; }
+        int Column { get; }
+        int Count { get; }
+        Range Rows { get; }
+        Range Columns { get; }
+        Range Cells { get; }
+        Range EntireRow { get; }
+        Range EntireColumn { get; }
+        object Value2 { get; set; }
+        object Value { get; set; }
+        object Formula { get; set; }
+        object Text { get; }
+        object Hidden { get; set; }
+        string get_Address(object rowAbsolute = null, object columnAbsolute = null);
+        void ClearContents();
+    }
+
+    internal enum RangeKind
+    {
+        Cells,
+        Rows,
+        Columns
+    }
+
+    internal struct Area
+    {
+        public readonly int Row1, Column1, Row2, Column2;
+
+        public Area(int row1, int column1, int row2, int column2)
+        {
+            Row1 = Math.Min(row1, row2);
+            Column1 = Math.Min(column1, column2);
+            Row2 = Math.Max(row1, row2);
+            Column2 = Math.Max(column1, column2);
+        }
+
+        public int Rows => Row2 - Row1 + 1;
+        public int Columns => Column2 - Column1 + 1;
+    }
+
+    public class CellRange : Range
+    {
+        private static readonly Regex PartPattern = new Regex(@"^(\$?)([A-Za-z]{0,3})(\$?)(\d*)$");
+        private readonly Area[] _areas;
+        private readonly RangeKind _kind;
+
+        internal CellRange(Worksheet worksheet, Area[] areas, RangeKind kind)
+        {
+            Worksheet = worksheet;
+            _areas = areas;
+            _kind = kind;
+        }
+
+        private Area First => _areas[0];
+        public Worksheet Worksheet { get; }
+        public Application Application => Worksheet.Application;
+        public int Row => First.Row1;
+        public int Column => First.Column1;
+
+        public int Count => _kind == RangeKind.Rows ? _areas.Sum(a => a.Rows)
+            : _kind == RangeKind.Columns ? _areas.Sum(a => a.Columns)
+            : _areas.Sum(a => (long)a.Rows * a.Columns) > int.MaxValue ? int.MaxValue : _areas.Sum(a => a.Rows * a.Columns);
+
+        public Range Rows => new CellRange(Worksheet, _areas, RangeKind.Rows);
+        public Range Columns => new CellRange(Worksheet, _areas, RangeKind.Columns);
+        public Range Cells => new CellRange(Worksheet, _areas, RangeKind.Cells);
+        public Range EntireRow => new CellRange(Worksheet, _areas.Select(a => new Area(a.Row1, 1, a.Row2, Worksheet.MaxColumns)).ToArray(), RangeKind.Rows);
+        public Range EntireColumn => new CellRange(Worksheet, _areas.Select(a => new Area(1, a.Column1, Worksheet.MaxRows, a.Column2)).ToArray(), RangeKind.Columns);
+
+        public Range this[object rowIndex, object columnIndex = null]
+        {
+            get
+            {
+                if (rowIndex is string address) return Parse(Worksheet, address, First);
+                var first = Convert.ToInt32(rowIndex);
+                if (columnIndex != null && columnIndex != Type.Missing)
+                {
+                    var cellRow = First.Row1 + first - 1;
+                    var cellColumn = First.Column1 + Convert.ToInt32(columnIndex) - 1;
+                    return new CellRange(Worksheet, new[] { new Area(cellRow, cellColumn, cellRow, cellColumn) }, RangeKind.Cells);
+                }
+                if (_kind == RangeKind.Rows) return new CellRange(Worksheet, new[] { new Area(First.Row1 + first - 1, First.Column1, First.Row1 + first - 1, First.Column2) }, RangeKind.Rows);
+                if (_kind == RangeKind.Columns) return new CellRange(Worksheet, new[] { new Area(First.Row1, First.Column1 + first - 1, First.Row2, First.Column1 + first - 1) }, RangeKind.Columns);
+                var row = First.Row1 + (first - 1) / First.Columns;
+                var column = First.Column1 + (first - 1) % First.Columns;
+                return new CellRange(Worksheet, new[] { new Area(row, column, row, column) }, RangeKind.Cells);
+            }
+        }
+
+        /// <summary>
+        /// An A1 address ("A1", "A1:B2", "A:B", "1:2", "Sheet1!A1", several joined with ",") relative to the first
+        /// cell of bounds; whole rows or columns span the bounds.
+        /// </summary>
+        internal static CellRange Parse(Worksheet worksheet, string address, Area bounds)
+        {
+            var areas = new List<Area>();
+            foreach (var text in address.Split(','))
+            {
+                var part = text.Trim();
+                var sheetEnd = part.LastIndexOf('!');
+                if (sheetEnd >= 0)
+                {
+                    worksheet = worksheet.Parent.Worksheets[part.Substring(0, sheetEnd).Trim('\'')];
+                    part = part.Substring(sheetEnd + 1);
+                }
+                var ends = part.Split(':');
+                var start = PartPattern.Match(ends[0]);
+                var end = PartPattern.Match(ends[ends.Length - 1]);
+                if (ends.Length > 2 || !start.Success || !end.Success || ends[0] == "") throw new ArgumentException("Invalid address: " + address);
+                var startColumn = ColumnIndex(start.Groups[2].Value);
+                var endColumn = ColumnIndex(end.Groups[2].Value);
+                var startRow = start.Groups[4].Value;
+                var endRow = end.Groups[4].Value;
+                if ((startColumn == 0 && startRow == "") || (startColumn == 0) != (endColumn == 0) || (startRow == "") != (endRow == "")) throw new ArgumentException("Invalid address: " + address);
+                var row1 = startRow == "" ? bounds.Row1 : int.Parse(startRow) + bounds.Row1 - 1;
+                var row2 = endRow == "" ? bounds.Row2 : int.Parse(endRow) + bounds.Row1 - 1;
+                var column1 = startColumn == 0 ? bounds.Column1 : startColumn + bounds.Column1 - 1;
+                var column2 = endColumn == 0 ? bounds.Column2 : endColumn + bounds.Column1 - 1;
+                areas.Add(new Area(row1, column1, row2, column2));
+            }
+            return new CellRange(worksheet, areas.ToArray(), RangeKind.Cells);
+        }
+
+        private static int ColumnIndex(string letters)
+        {
+            var index = 0;
+            foreach (var c in letters.ToUpperInvariant()) index = index * 26 + (c - 'A' + 1);
+            return index;
+        }
+
+        public static string ColumnName(int column)
+        {
+            var name = "";
+            for (; column > 0; column = (column - 1) / 26) name = (char)('A' + (column - 1) % 26) + name;
+            return name;
+        }
+
+        private IEnumerable<Tuple<int, int>> CellKeys()
+        {
+            foreach (var area in _areas)
+                for (var row = area.Row1; row <= area.Row2; row++)
+                    for (var column = area.Column1; column <= area.Column2; column++)
+                        yield return Tuple.Create(row, column);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            if (_kind == RangeKind.Rows) return Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
+            if (_kind == RangeKind.Columns) return Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
+            return CellKeys().Select(k => (Range)new CellRange(Worksheet, new[] { new Area(k.Item1, k.Item2, k.Item1, k.Item2) }, RangeKind.Cells)).GetEnumerator();
+        }
+
+        /// <summary>
+        /// One cell gives its value; more give a 1-based array of the first area.
+        /// </summary>
+        private object Read(Func<CellValue, object> read)
+        {
+            if (First.Rows == 1 && First.Columns == 1) return read(Worksheet.GetCell(Row, Column, false) ?? new CellValue());
+            var values = (object[,])Array.CreateInstance(typeof(object), new[] { First.Rows, First.Columns }, new[] { 1, 1 });
+            for (var row = 1; row <= First.Rows; row++)
+                for (var column = 1; column <= First.Columns; column++)
+                    values[row, column] = read(Worksheet.GetCell(First.Row1 + row - 1, First.Column1 + column - 1, false) ?? new CellValue());
+            return values;
+        }
+
+        /// <summary>
+        /// An array is written from the first cell on, whatever its lower bounds; a single value goes to every cell.
+        /// </summary>
+        private void Write(object value, Action<CellValue, object> write)
+        {
+            if (value is object[,] values)
+            {
+                int rowBase = values.GetLowerBound(0), columnBase = values.GetLowerBound(1);
+                for (var row = 0; row < Math.Min(values.GetLength(0), First.Rows); row++)
+                    for (var column = 0; column < Math.Min(values.GetLength(1), First.Columns); column++)
+                        write(Worksheet.GetCell(First.Row1 + row, First.Column1 + column, true), values[row + rowBase, column + columnBase]);
+                return;
+            }
+            foreach (var key in CellKeys()) write(Worksheet.GetCell(key.Item1, key.Item2, true), value);
+        }
+
+        private static void WriteValue(CellValue cell, object value)
+        {
+            cell.Formula = null;
+            cell.Value = value is string text && text == "" ? null : value;
+        }
+
+        private static void WriteFormula(CellValue cell, object value)
+        {
+            var text = value?.ToString() ?? "";
+            if (text.StartsWith("="))
+            {
+                cell.Formula = text;
+                cell.Value = null;
+            }
+            else
+            {
+                cell.Formula = null;
+                cell.Value = text == "" ? null : CellValue.FromText(text);
+            }
+        }
+
+        public object Value2
+        {
+            get { return Read(c => c.Value); }
+            set { Write(value, WriteValue); }
+        }
+
+        public object Value
+        {
+            get { return Value2; }
+            set { Value2 = value; }
+        }
+
+        public object Formula
+        {
+            get { return Read(c => c.Formula ?? (c.Value is double d ? d.ToString(CultureInfo.InvariantCulture) : c.Value?.ToString() ?? "")); }
+            set { Write(value, WriteFormula); }
+        }
+
+        public object Text => Read(c => c.Value is double d ? d.ToString(CultureInfo.InvariantCulture) : c.Value?.ToString() ?? "");
+
+        public object Hidden
+        {
+            get
+            {
+                return _kind == RangeKind.Columns
+                    ? _areas.All(a => Enumerable.Range(a.Column1, a.Columns).All(Worksheet.HiddenColumns.Contains))
+                    : _areas.All(a => Enumerable.Range(a.Row1, a.Rows).All(Worksheet.HiddenRows.Contains));
+            }
+            set
+            {
+                var hide = Convert.ToBoolean(value);
+                foreach (var area in _areas)
+                {
+                    var set = _kind == RangeKind.Columns ? Worksheet.HiddenColumns : Worksheet.HiddenRows;
+                    var from = _kind == RangeKind.Columns ? area.Column1 : area.Row1;
+                    var to = _kind == RangeKind.Columns ? area.Column2 : area.Row2;
+                    for (var i = from; i <= to; i++)
+                    {
+                        if (hide) set.Add(i);
+                        else set.Remove(i);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The A1 address of every area, absolute unless asked otherwise, such as "$B$12" or "$A$1:$C$3".
+        /// </summary>
+        public string get_Address(object rowAbsolute = null, object columnAbsolute = null)
+        {
+            var row = rowAbsolute == null || rowAbsolute == Type.Missing || Convert.ToBoolean(rowAbsolute) ? "$" : "";
+            var column = columnAbsolute == null || columnAbsolute == Type.Missing || Convert.ToBoolean(columnAbsolute) ? "$" : "";
+            return string.Join(",", _areas.Select(a =>
+            {
+                var start = column + ColumnName(a.Column1) + row + a.Row1;
+                var end = column + ColumnName(a.Column2) + row + a.Row2;
+                return start == end ? start : start + ":" + end;
+            }));
+        }
+
+        public void ClearContents()
+        {
+            foreach (var key in CellKeys().Where(k => Worksheet.GetCell(k.Item1, k.Item2, false) != null).ToList())
+            {
+                WriteValue(Worksheet.GetCell(key.Item1, key.Item2, false), null);
+            }
+        }
+    }
+}
