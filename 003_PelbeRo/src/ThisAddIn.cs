@@ -26,6 +26,7 @@ namespace PelbeRo
         public List<SolverenAdminConnection> AdminConnections = new List<SolverenAdminConnection>();
         public SolverenAdminConnection AdminConnection;
         public List<SolverenHelp> HelpIndex = new List<SolverenHelp>();
+        public SolverenSpreadSheetExcel SolverenSpreadSheet = new SolverenSpreadSheetExcel();
 
         protected override void Initialize()
         {

@@ -19,6 +19,18 @@ namespace Microsoft.Office.Interop.Excel
         xlCalculationSemiautomatic = 2
     }
 
+    public enum XlCellType
+    {
+        xlCellTypeConstants = 2,
+        xlCellTypeFormulas = -4123
+    }
+
+    public enum XlReferenceStyle
+    {
+        xlA1 = 1,
+        xlR1C1 = -4150
+    }
+
     public class Application
     {
         public Application()
@@ -211,6 +223,10 @@ namespace Microsoft.Office.Interop.Excel
     {
         public object Value;
         public string Formula;
+        public int? Color;
+        public bool Bold;
+        public bool Italic;
+        public string Hyperlink;
 
         /// <summary>
         /// Text typed into a cell: a number, TRUE/FALSE or the text itself.
@@ -233,6 +249,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Parent = workbook;
             Name = name;
+            Shapes = new Shapes(this);
         }
 
         public string Name { get; set; }
@@ -240,7 +257,10 @@ namespace Microsoft.Office.Interop.Excel
         public Application Application => Parent.Application;
         public int Index => Parent.Worksheets.IndexOf(this);
         public HashSet<int> HiddenRows { get; } = new HashSet<int>();
+        public Shapes Shapes { get; }
         public HashSet<int> HiddenColumns { get; } = new HashSet<int>();
+
+        internal IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> AllCells => _cells;
 
         public IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> UsedCells =>
             _cells.Where(c => c.Value.Value != null || c.Value.Formula != null);
@@ -250,6 +270,19 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public Range Range => Cells;
         public Range Cells => new CellRange(this, new[] { new Area(1, 1, MaxRows, MaxColumns) }, RangeKind.Cells);
+
+        /// <summary>
+        /// From the first to the last used row and column; A1 on an empty sheet.
+        /// </summary>
+        public Range UsedRange
+        {
+            get
+            {
+                var used = UsedCells.Select(c => c.Key).ToList();
+                return used.Count == 0 ? Cells[1, 1]
+                    : new CellRange(this, new[] { new Area(used.Min(k => k.Item1), used.Min(k => k.Item2), used.Max(k => k.Item1), used.Max(k => k.Item2)) }, RangeKind.Cells);
+            }
+        }
 
         public void Activate()
         {
@@ -269,13 +302,26 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// A range of cells. Its indexer takes an A1 address relative to the range's first cell, a row and a column
+    /// A range of cells (its variant members are dynamic, as in the embedded interop types). Its indexer takes an A1 address relative to the range's first cell, a row and a column
     /// (Cells[row, column]), or a position (the n-th cell, row or column, as the range is a cell, row or column
     /// collection).
     /// </summary>
     public interface Range : IEnumerable
     {
         Range this[object rowIndex, object columnIndex = null] { get; }
+        Range Range { get; }
+        Range get_Range(object cell1, object cell2 = null);
+        Range get_Resize(object rowSize, object columnSize);
+        object get_Value(object rangeValueDataType = null);
+        Range SpecialCells(XlCellType type);
+        Interior Interior { get; }
+        Font Font { get; }
+        Hyperlinks Hyperlinks { get; }
+        dynamic MergeCells { get; }
+        Range MergeArea { get; }
+        dynamic HasFormula { get; }
+        double Left { get; }
+        double Top { get; }
         Worksheet Worksheet { get; }
         Application Application { get; }
         int Row { get; }
@@ -286,13 +332,153 @@ namespace Microsoft.Office.Interop.Excel
         Range Cells { get; }
         Range EntireRow { get; }
         Range EntireColumn { get; }
-        object Value2 { get; set; }
-        object Value { get; set; }
-        object Formula { get; set; }
-        object Text { get; }
-        object Hidden { get; set; }
-        string get_Address(object rowAbsolute = null, object columnAbsolute = null);
+        dynamic Value2 { get; set; }
+        dynamic Value { get; set; }
+        dynamic Formula { get; set; }
+        dynamic Text { get; }
+        dynamic Hidden { get; set; }
+        string get_Address(object rowAbsolute = null, object columnAbsolute = null, XlReferenceStyle referenceStyle = XlReferenceStyle.xlA1);
         void ClearContents();
+        void ClearHyperlinks();
+        void Clear();
+    }
+
+    public class Interior
+    {
+        private readonly CellRange _range;
+
+        internal Interior(CellRange range)
+        {
+            _range = range;
+        }
+
+        /// <summary>
+        /// The fill as Excel's BGR number; DBNull when the cells differ.
+        /// </summary>
+        public object Color
+        {
+            get { return _range.Common(c => c.Color.HasValue ? (object)(double)c.Color.Value : 16777215d); }
+            set { _range.Each(c => c.Color = System.Convert.ToInt32(value)); }
+        }
+
+        /// <summary>
+        /// 0 or xlColorIndexNone (-4142) removes the fill.
+        /// </summary>
+        public object ColorIndex
+        {
+            get { return _range.Common(c => c.Color.HasValue ? (object)1 : -4142); }
+            set { _range.Each(c => c.Color = null); }
+        }
+    }
+
+    public class Font
+    {
+        private readonly CellRange _range;
+
+        internal Font(CellRange range)
+        {
+            _range = range;
+        }
+
+        public object Bold
+        {
+            get { return _range.Common(c => c.Bold); }
+            set { _range.Each(c => c.Bold = System.Convert.ToBoolean(value)); }
+        }
+
+        public object Italic
+        {
+            get { return _range.Common(c => c.Italic); }
+            set { _range.Each(c => c.Italic = System.Convert.ToBoolean(value)); }
+        }
+    }
+
+    public class Hyperlink
+    {
+        public string Address { get; internal set; }
+        public string TextToDisplay { get; internal set; }
+    }
+
+    public class Hyperlinks : IEnumerable<Hyperlink>
+    {
+        private readonly CellRange _range;
+
+        internal Hyperlinks(CellRange range)
+        {
+            _range = range;
+        }
+
+        public int Count => this.Count();
+
+        public Hyperlink Add(object anchor, string address, object subAddress = null, object screenTip = null, object textToDisplay = null)
+        {
+            var target = (CellRange)anchor;
+            target.Each(c =>
+            {
+                c.Hyperlink = address;
+                if (textToDisplay != null) c.Value = textToDisplay;
+            });
+            return new Hyperlink { Address = address, TextToDisplay = textToDisplay?.ToString() };
+        }
+
+        public IEnumerator<Hyperlink> GetEnumerator() =>
+            _range.Values().Where(c => c.Hyperlink != null).Select(c => new Hyperlink { Address = c.Hyperlink, TextToDisplay = c.Value?.ToString() }).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>
+    /// A picture placed on a sheet with its top-left corner in a cell. Data (the image file's bytes) is the
+    /// stand-in's own member: Excel gives no way to read a picture back.
+    /// </summary>
+    public class Shape
+    {
+        private readonly Shapes _shapes;
+
+        internal Shape(Shapes shapes, Range topLeftCell, byte[] data)
+        {
+            _shapes = shapes;
+            TopLeftCell = topLeftCell;
+            Data = data;
+        }
+
+        public Range TopLeftCell { get; }
+        public byte[] Data { get; }
+
+        public void Delete()
+        {
+            _shapes.Remove(this);
+        }
+    }
+
+    public class Shapes : IEnumerable<Shape>
+    {
+        private readonly Worksheet _sheet;
+        private readonly List<Shape> _shapes = new List<Shape>();
+
+        internal Shapes(Worksheet sheet)
+        {
+            _sheet = sheet;
+        }
+
+        public int Count => _shapes.Count;
+
+        /// <summary>
+        /// Places the picture of the file in the cell at left (column) and top (row), in the units Range.Left and
+        /// Range.Top give.
+        /// </summary>
+        public Shape AddPicture(string filename, object linkToFile, object saveWithDocument, float left, float top, float width, float height)
+        {
+            var cell = CellRange.At(_sheet, (int)top / CellRange.RowHeight + 1, (int)left / CellRange.ColumnWidth + 1);
+            var shape = new Shape(this, cell, File.ReadAllBytes(filename));
+            _shapes.Add(shape);
+            return shape;
+        }
+
+        internal void Remove(Shape shape) => _shapes.Remove(shape);
+
+        public IEnumerator<Shape> GetEnumerator() => _shapes.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     internal enum RangeKind
@@ -331,7 +517,62 @@ namespace Microsoft.Office.Interop.Excel
             _kind = kind;
         }
 
+        internal const int RowHeight = 15;
+        internal const int ColumnWidth = 48;
+
         private Area First => _areas[0];
+
+        internal static CellRange At(Worksheet worksheet, int row, int column) =>
+            new CellRange(worksheet, new[] { new Area(row, column, row, column) }, RangeKind.Cells);
+
+        public Range Range => this;
+        public Range get_Range(object cell1, object cell2 = null) => this[cell1];
+        public Range get_Resize(object rowSize, object columnSize) =>
+            new CellRange(Worksheet, new[] { new Area(Row, Column, Row + Convert.ToInt32(rowSize) - 1, Column + Convert.ToInt32(columnSize) - 1) }, RangeKind.Cells);
+        public object get_Value(object rangeValueDataType = null) => Value2;
+        public Interior Interior => new Interior(this);
+        public Font Font => new Font(this);
+        public Hyperlinks Hyperlinks => new Hyperlinks(this);
+        public object MergeCells => false;
+        public Range MergeArea => this;
+        public object HasFormula => Common(c => c.Formula != null);
+        public double Left => (Column - 1) * ColumnWidth;
+        public double Top => (Row - 1) * RowHeight;
+
+        /// <summary>
+        /// The cells holding a value and no formula (constants) or a formula; Excel throws when there are none.
+        /// </summary>
+        public Range SpecialCells(XlCellType type)
+        {
+            var found = CellKeys().Where(k =>
+            {
+                var cell = Worksheet.GetCell(k.Item1, k.Item2, false);
+                return cell != null && (type == XlCellType.xlCellTypeFormulas ? cell.Formula != null : cell.Formula == null && cell.Value != null);
+            }).Select(k => new Area(k.Item1, k.Item2, k.Item1, k.Item2)).ToArray();
+            if (found.Length == 0) throw new InvalidOperationException("No cells were found.");
+            return new CellRange(Worksheet, found, RangeKind.Cells);
+        }
+
+        /// <summary>
+        /// The one value every cell of the range shares, or DBNull when they differ.
+        /// </summary>
+        internal object Common(Func<CellValue, object> read)
+        {
+            var values = CellKeys().Select(k => read(Worksheet.GetCell(k.Item1, k.Item2, false) ?? new CellValue())).Distinct().Take(2).ToList();
+            return values.Count == 1 ? values[0] : DBNull.Value;
+        }
+
+        internal void Each(Action<CellValue> write)
+        {
+            foreach (var key in CellKeys()) write(Worksheet.GetCell(key.Item1, key.Item2, true));
+        }
+
+        /// <summary>
+        /// The cells of the range that hold anything.
+        /// </summary>
+        internal IEnumerable<CellValue> Values() =>
+            Worksheet.AllCells.Where(c => _areas.Any(a => c.Key.Item1 >= a.Row1 && c.Key.Item1 <= a.Row2 && c.Key.Item2 >= a.Column1 && c.Key.Item2 <= a.Column2))
+                .Select(c => c.Value).ToList();
         public Worksheet Worksheet { get; }
         public Application Application => Worksheet.Application;
         public int Row => First.Row1;
@@ -391,7 +632,9 @@ namespace Microsoft.Office.Interop.Excel
                 var endColumn = ColumnIndex(end.Groups[2].Value);
                 var startRow = start.Groups[4].Value;
                 var endRow = end.Groups[4].Value;
-                if ((startColumn == 0 && startRow == "") || (startColumn == 0) != (endColumn == 0) || (startRow == "") != (endRow == "")) throw new ArgumentException("Invalid address: " + address);
+                // A single part is a cell; whole columns or rows need both ends ("A:B", "1:2").
+                if ((startColumn == 0 && startRow == "") || (startColumn == 0) != (endColumn == 0) || (startRow == "") != (endRow == "")
+                    || (ends.Length == 1 && (startColumn == 0 || startRow == ""))) throw new ArgumentException("Invalid address: " + address);
                 var row1 = startRow == "" ? bounds.Row1 : int.Parse(startRow) + bounds.Row1 - 1;
                 var row2 = endRow == "" ? bounds.Row2 : int.Parse(endRow) + bounds.Row1 - 1;
                 var column1 = startColumn == 0 ? bounds.Column1 : startColumn + bounds.Column1 - 1;
@@ -462,7 +705,7 @@ namespace Microsoft.Office.Interop.Excel
         private static void WriteValue(CellValue cell, object value)
         {
             cell.Formula = null;
-            cell.Value = value is string text && text == "" ? null : value;
+            cell.Value = value is string text && text == "" || value is DBNull ? null : value;
         }
 
         private static void WriteFormula(CellValue cell, object value)
@@ -528,7 +771,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// The A1 address of every area, absolute unless asked otherwise, such as "$B$12" or "$A$1:$C$3".
         /// </summary>
-        public string get_Address(object rowAbsolute = null, object columnAbsolute = null)
+        public string get_Address(object rowAbsolute = null, object columnAbsolute = null, XlReferenceStyle referenceStyle = XlReferenceStyle.xlA1)
         {
             var row = rowAbsolute == null || rowAbsolute == Type.Missing || Convert.ToBoolean(rowAbsolute) ? "$" : "";
             var column = columnAbsolute == null || columnAbsolute == Type.Missing || Convert.ToBoolean(columnAbsolute) ? "$" : "";
@@ -540,11 +783,31 @@ namespace Microsoft.Office.Interop.Excel
             }));
         }
 
+        public void ClearHyperlinks()
+        {
+            foreach (var cell in Values()) cell.Hyperlink = null;
+        }
+
+        /// <summary>
+        /// Clears values, formulas, formats and hyperlinks.
+        /// </summary>
+        public void Clear()
+        {
+            ClearContents();
+            foreach (var cell in Values())
+            {
+                cell.Color = null;
+                cell.Bold = false;
+                cell.Italic = false;
+                cell.Hyperlink = null;
+            }
+        }
+
         public void ClearContents()
         {
-            foreach (var key in CellKeys().Where(k => Worksheet.GetCell(k.Item1, k.Item2, false) != null).ToList())
+            foreach (var cell in Values())
             {
-                WriteValue(Worksheet.GetCell(key.Item1, key.Item2, false), null);
+                WriteValue(cell, null);
             }
         }
     }

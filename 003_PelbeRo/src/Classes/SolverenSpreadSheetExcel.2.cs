@@ -3,19 +3,14 @@ using Microsoft.Office.Interop.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Collections.Generic;
 using LanteNor.Classes;
-using LanteNor.Helpers;
-using Microsoft.Office.Tools.Excel.Extensions;
 using NLog;
 using Microsoft.Office.Core;
 using NLog.Fluent;
-using SolverenSQL = LanteNor.Classes.SolverenSQL;
-using Microsoft.Identity.Client;
 using System.Data;
 using System.Linq;
 using SolverenSpreadSheetExcel = PelbeRo.Classes.SolverenSpreadSheetExcel;
 using PelbeRo.Classes;
 using System.Data.SqlClient;
-using DevExpress.XtraEditors.Filtering;
 
 namespace PelbeRo.Classes
 {
@@ -229,12 +224,10 @@ namespace PelbeRo.Classes
                 else
                 {
                     // Writes below or right of the header: vertical clears from row 2, horizontal
-                    // from column B. Horizontal uses the row count for both the end column letter
-                    // and the end row, so a 5-row by 3-column range clears B1:E5.
+                    // from column B, to the last column and row of the range, so a 5-row by
+                    // 3-column range clears B1:C5.
                     var clearRange = (orientation == "\"VERTICAL\"" ? "A2:" : "B1:") +
-                                     GetColumnName(orientation == "\"VERTICAL\""
-                                         ? range.Columns.Count
-                                         : range.Rows.Count) + (orientation == "\"VERTICAL\""
+                                     GetColumnName(range.Columns.Count) + (orientation == "\"VERTICAL\""
                         ? range.Rows.Count.ToString()
                         : range.Rows.Count.ToString());
 

@@ -300,16 +300,15 @@ namespace PelbeRo.Classes
                             // read before the cell is written.
                             object rV = SolverenCore.ReturnResult(oldData[i + 1, j + 1], dataSummation[i, j], outputOperation, round);
 
-                            if (round != null)
+                            if (round != null && rV != null)
                             {
                                 Type atype = rV.GetType();
                                 if (SolverenCore.IsNumeric(atype))
                                 {
-                                    // The cast to double assumes ReturnResult produced a boxed
-                                    // double whenever the type tests as numeric. For example,
+                                    // Any numeric type is converted to double first. For example,
                                     // 12.345 rounded to 2 places gives 12.35, and to 0 places
                                     // gives 12.
-                                    rV = Math.Round((double)rV, Convert.ToInt32(round));
+                                    rV = Math.Round(Convert.ToDouble(rV), Convert.ToInt32(round));
                                 }
                             }
                             // With show-zero set to never, a numeric zero result is written as
