@@ -17,24 +17,16 @@ using Excel = Microsoft.Office.Interop.Excel;
 /// The Excel sheet layer (SolverenSpreadSheetExcel, SolverenRangeExcel) on the stand-in's sheets, with the add-in
 /// started as the host starts it.
 /// </summary>
+[Collection("AddIn")]
 public class SheetLayerTests
 {
-    private static readonly Excel.Application Application = new Excel.Application();
-
-    private static readonly Lazy<ThisAddIn> AddIn = new Lazy<ThisAddIn>(() =>
-    {
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "lantalio-sheet-" + Guid.NewGuid().ToString("N")));
-        Application.Workbooks.Add();
-        return (ThisAddIn)ExcelHost.Program.StartAddIn(Application, typeof(ThisAddIn).Assembly.Location);
-    });
-
     private readonly Excel.Worksheet _sheet;
     private readonly SolverenSpreadSheetExcel _spreadSheet;
 
     public SheetLayerTests()
     {
-        _spreadSheet = AddIn.Value.SolverenSpreadSheet;
-        var workbook = Application.Workbooks.Add();
+        _spreadSheet = AddInHost.AddIn.SolverenSpreadSheet;
+        var workbook = AddInHost.Application.Workbooks.Add();
         _sheet = workbook.ActiveSheet;
         _spreadSheet.setWorksheet(_sheet);
     }
@@ -74,6 +66,9 @@ public class SheetLayerTests
         found[0].ArgumentList[found[0].IdxQueryArea].ShouldBe("H1");
         found[1].ArgumentList[found[1].IdxSummationRange].ShouldBe("I1:J5");
         found[8].ArgumentList[found[8].IdxUdtName].ShouldBe("\"dbo.Pic\"");
+        _sheet.Range["C20"].Formula = "=CHOOSE(1,\"SolverenApi\",\"\",\"Api\",H30,H31:J40)";
+        var api = _spreadSheet.FindFunctions("C20", false).Single();
+        (api.FunctionName, api.ArgumentList[api.IdxPrintArea]).ShouldBe(("SolverenApi", "H31:J40"));
 
         _spreadSheet.FindFunctions("A3:A4", false).Select(f => f.FunctionName).ShouldBe(new[] { "SolverenActiveUser", "SolverenEnvironment" });
         _spreadSheet.FindFunctions("", AProviderFunction.SelectionFunctionType).Select(f => f.FunctionName)
@@ -184,7 +179,7 @@ public class SheetLayerTests
         (RowHidden(10), RowHidden(11), _sheet.HiddenColumns.Contains(2), _sheet.HiddenColumns.Contains(3)).ShouldBe((true, false, false, true));
 
         _spreadSheet.PasteDataToNewSheet(new object[,] { { 1d, "a" } }, new object[,] { { "N", "T" } });
-        var pasted = Application.ActiveSheet;
+        var pasted = AddInHost.Application.ActiveSheet;
         pasted.ShouldNotBe(_sheet);
         (pasted.Range["A1"].Value2, pasted.Range["B2"].Value2).ShouldBe(("N", "a"));
     }

@@ -5,18 +5,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Lantalio.Report.Reporting
 {
-    public static class ReportingFunc
-    {
-        public static void LoadData() => throw new NotImplementedException("Load Data is not implemented yet.");
-        public static void UpdateReport(Excel.Worksheet sheet) => throw new NotImplementedException("Load Data Sheet is not implemented yet.");
-        public static void UpdateReport(Excel.Workbook workbook) => throw new NotImplementedException("Load Data Workbook is not implemented yet.");
-        public static void StoreData() => throw new NotImplementedException("Store Data is not implemented yet.");
-        public static void Save(Excel.Worksheet sheet) => throw new NotImplementedException("Store Data Sheet is not implemented yet.");
-        public static void Save(Excel.Workbook workbook) => throw new NotImplementedException("Store Data Workbook is not implemented yet.");
-        public static void DrillToPivotTable(bool empty) => throw new NotImplementedException("Drill to Pivot Table is not implemented yet.");
-    }
-
-    public static class ParseFunc
+    public static partial class ParseFunc
     {
         private static void NotYet(string job) => throw new NotImplementedException(job + " is not implemented yet.");
 
@@ -24,11 +13,7 @@ namespace Lantalio.Report.Reporting
         public static void execSaveDocument() => NotYet("Publish Document");
         public static void execManageDocument() => NotYet("Manage Documents");
         public static void execWizard() => NotYet("Function Wizard");
-        public static void execFunc() => NotYet("Run Function");
-        public static void execEvaluateSQL() => NotYet("Show Eval Query");
-        public static void execShowDataSQL() => NotYet("Show Query Data");
         public static void execDrillDown2() => NotYet("Drill Down");
-        public static void execTraceFunction() => NotYet("Trace Function");
         public static void execUserLogOnOff() => NotYet("Login");
         public static void execLog() => NotYet("Log");
         public static void execSettings() => NotYet("Settings");
@@ -102,14 +87,6 @@ namespace Lantalio.Report.Analytics
     {
         public void ShowJobs() => throw new NotImplementedException("Jobs are not implemented yet.");
         public void ShowLog() => throw new NotImplementedException("The log viewer is not implemented yet.");
-    }
-}
-
-namespace Lantalio.Report.Security
-{
-    public static class Configuration_Database
-    {
-        public static void change_database() => throw new NotImplementedException("The Connections editor is not implemented yet.");
     }
 }
 

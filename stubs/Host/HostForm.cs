@@ -18,6 +18,7 @@ namespace ExcelHost
         private readonly DataGridView _grid = new DataGridView();
         private readonly ToolStrip _sheetTabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
+        private bool _showing;
 
         public HostForm(Excel.Application application, List<RibbonBase> ribbons)
         {
@@ -30,6 +31,13 @@ namespace ExcelHost
             _grid.AllowUserToAddRows = false;
             _grid.RowHeadersWidth = 60;
             _grid.CellBeginEdit += (s, e) => _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
+            _grid.SelectionChanged += (s, e) =>
+            {
+                var cells = _grid.SelectedCells.Cast<DataGridViewCell>().ToList();
+                if (cells.Count == 0 || _showing) return;
+                int top = cells.Min(c => c.RowIndex), left = cells.Min(c => c.ColumnIndex);
+                Cell(top, left).get_Resize(cells.Max(c => c.RowIndex) - top + 1, cells.Max(c => c.ColumnIndex) - left + 1).Select();
+            };
             _grid.CellEndEdit += (s, e) =>
             {
                 Cell(e.RowIndex, e.ColumnIndex).Formula = _grid[e.ColumnIndex, e.RowIndex].Value?.ToString() ?? "";
@@ -169,6 +177,8 @@ namespace ExcelHost
         public void ShowSheet()
         {
             var sheet = _application.ActiveSheet;
+            Excel.Range selection = _application.Selection;
+            _showing = true;
             var used = sheet.UsedCells.Select(c => c.Key).ToList();
             var rows = Math.Max(50, used.Count == 0 ? 0 : used.Max(k => k.Item1) + 10);
             var columns = Math.Max(26, used.Count == 0 ? 0 : used.Max(k => k.Item2) + 3);
@@ -190,6 +200,12 @@ namespace ExcelHost
                 var value = cell.Value.Value ?? cell.Value.Formula;
                 _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = value is double d ? d.ToString(System.Globalization.CultureInfo.InvariantCulture) : value;
             }
+            _grid.ClearSelection();
+            foreach (Excel.Range cell in selection.Cells)
+            {
+                if (cell.Row <= rows && cell.Column <= columns) _grid[cell.Column - 1, cell.Row - 1].Selected = true;
+            }
+            _showing = false;
 
             _sheetTabs.Items.Clear();
             foreach (var each in _application.ActiveWorkbook.Worksheets)

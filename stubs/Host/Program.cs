@@ -1,6 +1,7 @@
 // Stand-in for Excel: opens a workbook (or a blank one), loads the add-in as Excel does, shows the ribbon and the
-// active sheet. Scripted runs: ExcelHost.exe [workbook.xlsx] [--press CONTROL]... [--save PATH] press the named
-// ribbon controls in order, save the workbook and exit; dialogs the add-in opens are printed and closed.
+// active sheet. Scripted runs: ExcelHost.exe [workbook.xlsx] [--select RANGE | --press CONTROL]... [--save PATH]
+// select cells and press the named ribbon controls in order, save the workbook and exit; each dialog the add-in opens
+// is printed and answered with its default button.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,18 +21,19 @@ namespace ExcelHost
         {
             string workbookPath = null, savePath = null;
             string addInPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PelbeRo.dll");
-            var presses = new List<string>();
+            var steps = new List<Tuple<string, string>>();
             for (var i = 0; i < args.Length; i++)
             {
                 switch (args[i])
                 {
-                    case "--press": presses.Add(args[++i]); break;
+                    case "--press":
+                    case "--select": steps.Add(Tuple.Create(args[i], args[++i])); break;
                     case "--save": savePath = args[++i]; break;
                     case "--addin": addInPath = args[++i]; break;
                     default: workbookPath = args[i]; break;
                 }
             }
-            var scripted = presses.Count > 0 || savePath != null;
+            var scripted = steps.Count > 0 || savePath != null;
 
             System.Windows.Forms.Application.EnableVisualStyles();
             var application = new Excel.Application();
@@ -45,15 +47,14 @@ namespace ExcelHost
             var exitCode = 0;
             if (scripted)
             {
-                var dialogCloser = new Timer { Interval = 300 };
-                dialogCloser.Tick += (s, e) => CloseDialogs(form);
-                dialogCloser.Start();
+                AnswerDialogs(form, Console.WriteLine);
                 form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
                 {
-                    foreach (var name in presses)
+                    foreach (var step in steps)
                     {
-                        Console.WriteLine("press " + name);
-                        if (!form.Press(name)) exitCode = 1;
+                        Console.WriteLine(step.Item1.Substring(2) + " " + step.Item2);
+                        if (step.Item1 == "--select") application.ActiveSheet.Range[step.Item2].Select();
+                        else if (!form.Press(step.Item2)) exitCode = 1;
                     }
                     if (savePath != null)
                     {
@@ -80,15 +81,26 @@ namespace ExcelHost
             return addIn;
         }
 
-        private static void CloseDialogs(Form main)
+        /// <summary>
+        /// For runs without a user: every dialog other than main that opens is reported (title and texts) and
+        /// answered with its accept button, or closed when it has none.
+        /// </summary>
+        public static Timer AnswerDialogs(Form main, Action<string> report)
         {
-            foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != main && f.Visible).ToList())
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) =>
             {
-                // Mono's message box draws its text instead of holding it in a control.
-                var message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog);
-                Console.WriteLine("dialog [" + dialog.Text + "] " + string.Join(" | ", new[] { message as string }.Concat(Texts(dialog)).Where(t => !string.IsNullOrEmpty(t))));
-                dialog.Close();
-            }
+                foreach (var dialog in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != main && f.Visible).ToList())
+                {
+                    // Mono's message box draws its text instead of holding it in a control.
+                    var message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog);
+                    report("dialog [" + dialog.Text + "] " + string.Join(" | ", new[] { message as string }.Concat(Texts(dialog)).Where(t => !string.IsNullOrEmpty(t))));
+                    dialog.AcceptButton?.PerformClick();
+                    if (dialog.Visible) dialog.Close();
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         private static IEnumerable<string> Texts(Control control)

@@ -46,6 +46,19 @@ namespace Microsoft.Office.Interop.Excel
         public bool EnableEvents { get; set; } = true;
         public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
         public object StatusBar { get; set; } = false;
+
+        private Range _selection;
+
+        /// <summary>
+        /// What Range.Select selected last, while its sheet is the active one; else A1 of the active sheet.
+        /// </summary>
+        public dynamic Selection
+        {
+            get { return _selection != null && _selection.Worksheet == ActiveSheet ? _selection : ActiveSheet?.Cells[1, 1]; }
+            internal set { _selection = value; }
+        }
+
+        public Range ActiveCell => ((Range)Selection)?.Cells[1, 1];
     }
 
     public class Window
@@ -339,6 +352,7 @@ namespace Microsoft.Office.Interop.Excel
         dynamic Hidden { get; set; }
         string get_Address(object rowAbsolute = null, object columnAbsolute = null, XlReferenceStyle referenceStyle = XlReferenceStyle.xlA1);
         void ClearContents();
+        void Select();
         void ClearHyperlinks();
         void Clear();
     }
@@ -781,6 +795,12 @@ namespace Microsoft.Office.Interop.Excel
                 var end = column + ColumnName(a.Column2) + row + a.Row2;
                 return start == end ? start : start + ":" + end;
             }));
+        }
+
+        public void Select()
+        {
+            Worksheet.Activate();
+            Application.Selection = this;
         }
 
         public void ClearHyperlinks()

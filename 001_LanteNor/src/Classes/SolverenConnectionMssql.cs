@@ -512,9 +512,8 @@ namespace LanteNor.Classes
         {
             if (testForServer)
             {
-                if (Server != "" && Port != "")
+                if (!string.IsNullOrEmpty(Server) && !string.IsNullOrEmpty(Port))
                 {
-                    // A Port that is null converts to zero before the server test.
                     if (!TestForServer(Server, SolverenCommon.ConvertToIntNullAsZero(Port)))
                     {
                         return false;

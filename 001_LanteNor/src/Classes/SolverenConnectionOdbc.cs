@@ -598,10 +598,9 @@ namespace LanteNor.Classes
         {
             if (testForServer == true)
             {
-                // A TCP check is made only when both Server and Port are filled in; an empty Port
-                // becomes an open/close test instead. The port text is converted with null treated
-                // as zero.
-                if(Server != "" && Port != "")
+                // A TCP check is made only when both Server and Port are filled in; an empty or
+                // missing Port becomes an open/close test instead.
+                if (!string.IsNullOrEmpty(Server) && !string.IsNullOrEmpty(Port))
                 {
                     if(TestForServer(Server, SolverenCommon.ConvertToIntNullAsZero(Port))== false)
                     {

@@ -26,10 +26,9 @@ namespace LanteNor.Classes
             {
                 // The reachability probe runs only when both Server and Port are set; otherwise an
                 // open/close test is forced so the connection is still checked some other way.
-                if (Server != "" && Port != "")
+                if (!string.IsNullOrEmpty(Server) && !string.IsNullOrEmpty(Port))
                 {
-                    // A Port that is empty-like converts to zero rather than failing; a probe that
-                    // fails ends the check before any connection is opened.
+                    // A probe that fails ends the check before any connection is opened.
                     if (!TestForServer(Server, SolverenCommon.ConvertToIntNullAsZero(Port)))
                     {
                         return false;

@@ -98,7 +98,8 @@ namespace PelbeRo.DataService
         /// <summary>
         /// The attribute count tells which file layout it is: 2 means a name plus connection
         /// string, with OLEDB chosen when the string contains "provider=" and ODBC otherwise; 5 and
-        /// 6 add type, server, port and schema; any other count expects a timeout in attribute 6.
+        /// 6 add type, server, port and schema; any other count expects a timeout in attribute 6,
+        /// and from 9 attributes on the left and right identifiers in 7 and 8.
         /// </summary>
         public void ReadConnectionsFromFileWithDecryption()
         {
@@ -153,7 +154,9 @@ namespace PelbeRo.DataService
                         if (int.TryParse(xmlNode.Attributes[6].InnerText, out int to))
                             timeOut = to;
 
-                        solverenConnection = SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, xmlNode.Attributes[5].InnerText, null, timeOut, 0, "", "");
+                        solverenConnection = xmlNode.Attributes.Count < 9
+                            ? SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, xmlNode.Attributes[5].InnerText, null, timeOut, 0, "", "")
+                            : SolverenConnectionService.GetSolverenConnection(xmlNode.Attributes[0].InnerText, xmlNode.Attributes[1].InnerText, xmlNode.Attributes[2].InnerText, xmlNode.Attributes[3].InnerText, xmlNode.Attributes[4].InnerText, xmlNode.Attributes[5].InnerText, null, timeOut, 0, "", "", null, xmlNode.Attributes[7].InnerText, xmlNode.Attributes[8].InnerText);
                     }
 
                     Globals.PelbeRo.Connections.Add(solverenConnection);
@@ -204,9 +207,10 @@ namespace PelbeRo.DataService
         }
 
         /// <summary>
-        /// Attribute order here fixes the positions the reader depends on, with seven attributes
-        /// and the timeout at index 6. Reordering or inserting attributes breaks reading existing
-        /// files.
+        /// Attribute order here fixes the positions the reader depends on, with the timeout at
+        /// index 6 and the identifiers after it. Reordering or inserting attributes breaks reading
+        /// existing files. The connection string is the stored one, with its credential
+        /// placeholders.
         /// </summary>
         public void SaveConnectionsToFileWithEncryption()
         {
@@ -219,12 +223,14 @@ namespace PelbeRo.DataService
                 XmlElement el2 = xmlDoc.CreateElement("Connection");
 
                 el2.SetAttribute("ConnectionName", c.ConnectionName);
-                el2.SetAttribute("ConnectionString", c.Connectionstring);
+                el2.SetAttribute("ConnectionString", c._storedConnectionstring ?? c.Connectionstring);
                 el2.SetAttribute("ConnectionType", c.ConnectionType);
                 el2.SetAttribute("ConnectionServer", c.Server);
                 el2.SetAttribute("ConnectionPort", c.Port);
                 el2.SetAttribute("ConnectionDefaultSchema", c.DefaultSchema);
                 el2.SetAttribute("ConnectionTimeout", c.TimeOut.ToString());
+                el2.SetAttribute("ConnectionLeftIdentifier", c.LeftIdentifier);
+                el2.SetAttribute("ConnectionRightIdentifier", c.RightIdentifier);
 
                 el.AppendChild(el2);
             }

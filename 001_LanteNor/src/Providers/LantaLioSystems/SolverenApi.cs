@@ -8,7 +8,7 @@ namespace LanteNor.Providers.LantaLioSystems
     {
         public SolverenApi()
         {
-            FunctionName = AProviderFunction.SolverenListLoad;
+            FunctionName = nameof(SolverenApi);
             // Seven slots, one per index assigned below; the defaults then fill checksum,
             // orientation and hide-trailing.
             ArgumentList = new string[] { "", "", "", "", "", "", "" };

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using LanteNor.Classes;
+using LanteNor.Classes.SolverenLog;
+using LanteNor.Providers.LantaLioSystems;
+using PelbeRo;
+using PelbeRo.DataService;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace Lantalio.Report.Reporting
+{
+    /// <summary>
+    /// The function tools of the ribbon, working on the selected cells.
+    /// </summary>
+    public static partial class ParseFunc
+    {
+        /// <summary>
+        /// The selected cells; the shared sheet is set to their sheet.
+        /// </summary>
+        private static Excel.Range SelectedRange()
+        {
+            Excel.Range selection = Globals.PelbeRo.Application.Selection;
+            Globals.PelbeRo.SolverenSpreadSheet.setWorksheet(selection.Worksheet);
+            return selection;
+        }
+
+        /// <summary>
+        /// Runs the functions in the selected cells, whatever their type.
+        /// </summary>
+        public static void execFunc()
+        {
+            string address = SelectedRange().get_Address(false, false);
+            var errors = new List<string>();
+            SolverenLogger.Run();
+            try
+            {
+                ReportingFunc.RunFunctions(Globals.PelbeRo.SolverenSpreadSheet.FindFunctions(address, false), errors);
+            }
+            finally
+            {
+                SolverenLogger.EndRun();
+            }
+            ReportingFunc.ShowErrors("Run Function", errors);
+        }
+
+        /// <summary>
+        /// Shows the query of the selected area as Excel evaluates it.
+        /// </summary>
+        public static void execEvaluateSQL()
+        {
+            string address = SelectedRange().get_Address(false, false);
+            ShowText("Evaluated Query", string.Join(Environment.NewLine, Globals.PelbeRo.SolverenSpreadSheet.GetEvaluatedQuery(address)));
+        }
+
+        /// <summary>
+        /// Runs the query of the selected area on a connection the user picks and pastes the rows,
+        /// under a header of the column names, to a new sheet.
+        /// </summary>
+        public static void execShowDataSQL()
+        {
+            string address = SelectedRange().get_Address(false, false);
+            string query = string.Join(" ", Globals.PelbeRo.SolverenSpreadSheet.GetDataQuery(address));
+            string connectionName = ChooseConnection();
+            if (connectionName == null)
+            {
+                return;
+            }
+            SolverenConnection connection = new SolverenConnectionServiceExcel().GetNewConnectionByName(connectionName);
+            connection.Query = query;
+            DataTable data = connection.getDbData(true);
+            var header = new object[1, data.Columns.Count];
+            for (int c = 0; c < data.Columns.Count; c++)
+            {
+                header[0, c] = data.Columns[c].ColumnName;
+            }
+            Globals.PelbeRo.SolverenSpreadSheet.PasteDataToNewSheet(SolverenCore.ConvertDataTableToObjectArray(data, AProviderFunction.VerticalArg, false), header);
+        }
+
+        /// <summary>
+        /// Lists the functions of the sheet that operate on the selected cell.
+        /// </summary>
+        public static void execTraceFunction()
+        {
+            Excel.Range cell = SelectedRange().Cells[1, 1];
+            var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
+            SolverenRange target = spreadSheet.get_Range(cell.get_Address(false, false));
+            var functions = spreadSheet.FindFunctions(null, false)
+                .Where(f => f.FunctionIntersects(target, "Trace"))
+                .Select(f => f.FunctionName + " (" + f.FunctionAddress + ")")
+                .ToList();
+            ShowText("Trace Function " + cell.get_Address(false, false),
+                functions.Count > 0 ? string.Join(Environment.NewLine, functions) : "No function operates on this cell.");
+        }
+
+        private static void ShowText(string title, string text)
+        {
+            using (var form = new Form { Text = title, Width = 640, Height = 400, StartPosition = FormStartPosition.CenterParent })
+            {
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                form.Controls.Add(new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Text = text });
+                form.Controls.Add(ok);
+                form.AcceptButton = ok;
+                form.ShowDialog(new PelbeRo.LantaLioRibbon.ParentWnd());
+            }
+        }
+
+        /// <summary>
+        /// The name of the connection picked, or null when the user cancels.
+        /// </summary>
+        private static string ChooseConnection()
+        {
+            using (var form = new Form { Text = "Run the query on", Width = 360, Height = 120, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
+            {
+                var list = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Top };
+                list.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
+                if (list.Items.Count > 0)
+                {
+                    list.SelectedIndex = 0;
+                }
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                form.Controls.Add(list);
+                form.Controls.Add(ok);
+                form.AcceptButton = ok;
+                return form.ShowDialog(new PelbeRo.LantaLioRibbon.ParentWnd()) == DialogResult.OK ? list.SelectedItem as string : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+-- The example database of the README: a few customers with their sales, and a budget table that
+-- Store Data fills. Run as the PostgreSQL superuser: psql -f examples/example.sql
+DROP DATABASE IF EXISTS lantalio_example;
+DROP ROLE IF EXISTS lantalio;
+CREATE ROLE lantalio LOGIN PASSWORD 'lantalio';
+CREATE DATABASE lantalio_example OWNER lantalio;
+\connect lantalio_example
+SET ROLE lantalio;
+
+CREATE TABLE customers (id integer PRIMARY KEY, name text NOT NULL, city text NOT NULL);
+CREATE TABLE sales (customer_id integer REFERENCES customers (id), month integer, amount numeric(12, 2));
+CREATE TABLE budget (account text, amount numeric(12, 2));
+
+INSERT INTO customers VALUES (1, 'Nordic Boats', 'Oslo'), (2, 'Fjord Foods', 'Bergen'), (3, 'Arctic Air', 'Tromso');
+INSERT INTO sales VALUES (1, 1, 1200.50), (1, 2, 980.00), (2, 1, 450.25), (3, 2, 2200.00);
