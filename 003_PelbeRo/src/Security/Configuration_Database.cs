@@ -47,7 +47,7 @@ namespace Lantalio.Report.Security
                     SolverenConnection.CONN_TYPE_IFS_APPLICATIONS
                 });
 
-                var fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+                var fields = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
                 fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 130));
                 fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
                 AddField(fields, "Name", txtName);
