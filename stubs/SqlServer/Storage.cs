@@ -1,0 +1,144 @@
+// The storage of the SQL Server stand-in: a PostgreSQL database. Plain statements are run after a few T-SQL forms are
+// rewritten to PostgreSQL's; procedures are looked up in Procedures.
+using System.Data;
+using System.Text.RegularExpressions;
+using Npgsql;
+
+namespace SqlServerStandIn;
+
+public class ProcResult
+{
+    public List<DataTable> Tables = new();
+    public int ReturnValue;
+    public int Affected;
+}
+
+public class Storage
+{
+    private readonly string _connectionString;
+    private readonly string _serverName;
+
+    public Storage(string connectionString, string serverName)
+    {
+        _connectionString = connectionString;
+        _serverName = serverName;
+    }
+
+    public NpgsqlConnection Open()
+    {
+        var connection = new NpgsqlConnection(_connectionString);
+        connection.Open();
+        return connection;
+    }
+
+    public void CreateSchema(string sql)
+    {
+        using var connection = Open();
+        new NpgsqlCommand(sql, connection).ExecuteNonQuery();
+    }
+
+    /// <summary>
+    /// T-SQL as the add-in sends it, rewritten where PostgreSQL differs: @@SERVERNAME, getdate(), TOP n, OUTPUT
+    /// inserted.x, [names] and N'...' strings.
+    /// </summary>
+    public string Translate(string sql)
+    {
+        sql = Regex.Replace(sql, @"@@SERVERNAME", "'" + _serverName + "'", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"@@trancount", "0", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bgetdate\(\)", "localtimestamp", RegexOptions.IgnoreCase);
+        sql = Regex.Replace(sql, @"\bN'", "'");
+        sql = Regex.Replace(sql, @"\[([^\]]*)\]", "$1");
+        var top = Regex.Match(sql, @"\bselect\s+top\s+\(?(\d+)\)?\s+", RegexOptions.IgnoreCase);
+        if (top.Success) sql = sql.Remove(top.Index, top.Length).Insert(top.Index, "select ").TrimEnd(' ', ';', '\r', '\n') + " limit " + top.Groups[1].Value;
+        var output = Regex.Match(sql, @"\boutput\s+inserted\.(\w+)\s*", RegexOptions.IgnoreCase);
+        if (output.Success) sql = sql.Remove(output.Index, output.Length).TrimEnd(' ', ';', '\r', '\n') + " returning " + output.Groups[1].Value;
+        return sql;
+    }
+
+    public (List<DataTable> Tables, int Affected) Execute(string tsql, IEnumerable<TdsParameter> parameters) => Run(Translate(tsql), parameters);
+
+    /// <summary>
+    /// Runs PostgreSQL statements with the parameters bound by name; every result set comes back as a table.
+    /// </summary>
+    public (List<DataTable> Tables, int Affected) Run(string sql, IEnumerable<TdsParameter> parameters)
+    {
+        using var connection = Open();
+        using var command = new NpgsqlCommand(sql, connection);
+        foreach (var p in parameters.Where(p => p.Value is not DataTable))
+        {
+            var name = p.Name.TrimStart('@');
+            if (!command.Parameters.Contains(name)) command.Parameters.AddWithValue(name, p.Value ?? DBNull.Value);
+        }
+        var tables = new List<DataTable>();
+        var affected = 0;
+        using (var reader = command.ExecuteReader())
+        {
+            do
+            {
+                if (reader.FieldCount == 0) continue;
+                var table = new DataTable();
+                for (var i = 0; i < reader.FieldCount; i++) table.Columns.Add(reader.GetName(i), reader.GetFieldType(i));
+                while (reader.Read())
+                {
+                    var values = new object[reader.FieldCount];
+                    reader.GetValues(values);
+                    table.Rows.Add(values);
+                }
+                tables.Add(table);
+            } while (reader.NextResult());
+            affected = Math.Max(reader.RecordsAffected, 0);
+        }
+        return (tables, affected);
+    }
+
+    public ProcResult Call(string name, List<TdsParameter> parameters)
+    {
+        name = Regex.Replace(name, @"[\[\]]", "");
+        name = name.Substring(name.LastIndexOf('.') + 1);
+        if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        {
+            var (tables, affected) = Execute((string)parameters[0].Value, parameters.Skip(2));
+            return new ProcResult { Tables = tables, Affected = affected };
+        }
+        if (!Procedures.All.TryGetValue(name, out var procedure)) throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
+        return procedure(new ProcCall(this, parameters));
+    }
+}
+
+/// <summary>
+/// One call of a procedure: its parameters by name (with or without "@", any case) and the storage.
+/// </summary>
+public class ProcCall
+{
+    private readonly Storage _storage;
+
+    public ProcCall(Storage storage, List<TdsParameter> parameters)
+    {
+        _storage = storage;
+        Parameters = parameters;
+    }
+
+    public List<TdsParameter> Parameters { get; }
+
+    private TdsParameter Find(string name) =>
+        Parameters.FirstOrDefault(p => p.Name.TrimStart('@').Equals(name.TrimStart('@'), StringComparison.OrdinalIgnoreCase));
+
+    public object this[string name] => Find(name)?.Value;
+
+    public void Set(string name, object value)
+    {
+        var p = Find(name);
+        if (p != null) p.Value = value;
+    }
+
+    /// <summary>
+    /// The first result set of the statements, the parameters bound by name.
+    /// </summary>
+    public DataTable Query(string sql) => _storage.Run(sql, Parameters).Tables.FirstOrDefault() ?? new DataTable();
+
+    public int Execute(string sql) => _storage.Run(sql, Parameters).Affected;
+
+    public ProcResult Result(params DataTable[] tables) => new ProcResult { Tables = tables.ToList() };
+
+    public Storage Storage => _storage;
+}
