@@ -85,7 +85,7 @@ public class BulkInsert
             else if (token == 0xD1)
             {
                 var values = columns.Select((c, i) => new TdsParameter { Name = "p" + i, Value = reader.Value(c) }).ToList();
-                _storage.Run("insert into " + _table + " (" + string.Join(", ", columns.Select(c => c.Name)) + ") values ("
+                _storage.Run("insert into " + _table + " (" + string.Join(", ", columns.Select(c => "\"" + c.Name + "\"")) + ") values ("
                     + string.Join(", ", values.Select(v => "@" + v.Name)) + ")", values);
                 rows++;
             }

@@ -131,12 +131,28 @@ public class ProcCall
         if (p != null) p.Value = value;
     }
 
+    public bool Has(string name) => Find(name) != null;
+
+    /// <summary>
+    /// The rows of a table-valued parameter; none when it was not sent.
+    /// </summary>
+    public DataTable Table(string name) => this[name] as DataTable ?? new DataTable();
+
+    /// <summary>
+    /// The call's parameters and the extra ones, which also stand in for parameters the call left out.
+    /// </summary>
+    private List<TdsParameter> With((string Name, object Value)[] extra) =>
+        Parameters.Concat(extra.Where(e => !Has(e.Name))
+            .Select(e => new TdsParameter { Name = e.Name, Value = e.Value })).ToList();
+
     /// <summary>
     /// The first result set of the statements, the parameters bound by name.
     /// </summary>
-    public DataTable Query(string sql) => _storage.Run(sql, Parameters).Tables.FirstOrDefault() ?? new DataTable();
+    public DataTable Query(string sql, params (string Name, object Value)[] extra) => _storage.Run(sql, With(extra)).Tables.FirstOrDefault() ?? new DataTable();
 
-    public int Execute(string sql) => _storage.Run(sql, Parameters).Affected;
+    public int Execute(string sql, params (string Name, object Value)[] extra) => _storage.Run(sql, With(extra)).Affected;
+
+    public ProcResult Write(string sql) => new ProcResult { Affected = Execute(sql) };
 
     public ProcResult Result(params DataTable[] tables) => new ProcResult { Tables = tables.ToList() };
 

@@ -214,7 +214,7 @@ public class TdsReader
                 TypeInfo(column);
                 column.Name = BVarChar();
                 columns.Add(column);
-                table.Columns.Add(column.Name == "" ? "Column" + (i + 1) : column.Name);
+                table.Columns.Add(column.Name == "" ? "Column" + (i + 1) : column.Name, TdsWriter.ClrType(column.Type));
             }
         }
         for (var token = Byte(); token != 0; token = Byte())
