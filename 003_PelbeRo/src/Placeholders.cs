@@ -1,7 +1,6 @@
 // Placeholders for the ribbon's callees whose issues have not come yet: each member throws
 // NotImplementedException, which the ribbon shows. README lists them; each moves out with its issue.
 using System;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Lantalio.Report.Reporting
 {
