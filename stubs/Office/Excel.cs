@@ -682,8 +682,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public IEnumerator GetEnumerator()
         {
-            if (_kind == RangeKind.Rows) return Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
-            if (_kind == RangeKind.Columns) return Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
+            if (_kind != RangeKind.Cells) return Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
             return CellKeys().Select(k => (Range)new CellRange(Worksheet, new[] { new Area(k.Item1, k.Item2, k.Item1, k.Item2) }, RangeKind.Cells)).GetEnumerator();
         }
 

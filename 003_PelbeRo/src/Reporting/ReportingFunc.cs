@@ -23,45 +23,29 @@ namespace Lantalio.Report.Reporting
 
         private static readonly string[] StoreTypes = { AProviderFunction.StoreFunctionType };
 
-        /// <summary>
-        /// The sheet, or the whole workbook when the sheet's SolverenPublish function names the
-        /// workbook.
-        /// </summary>
-        public static void LoadData()
-        {
-            Excel.Application application = Globals.PelbeRo.Application;
-            if (PublishesWorkbook(application.ActiveSheet))
-            {
-                UpdateReport(application.ActiveWorkbook);
-            }
-            else
-            {
-                UpdateReport(application.ActiveSheet);
-            }
-        }
+        public static void LoadData() => Run("Load Data", PublishedSheets(), LoadTypes);
 
         public static void UpdateReport(Excel.Worksheet sheet) => Run("Load Data", new[] { sheet }, LoadTypes);
 
         public static void UpdateReport(Excel.Workbook workbook) => Run("Load Data", workbook.Worksheets, LoadTypes);
 
-        public static void StoreData()
-        {
-            Excel.Application application = Globals.PelbeRo.Application;
-            if (PublishesWorkbook(application.ActiveSheet))
-            {
-                Save(application.ActiveWorkbook);
-            }
-            else
-            {
-                Save(application.ActiveSheet);
-            }
-        }
+        public static void StoreData() => Run("Store Data", PublishedSheets(), StoreTypes);
 
         public static void Save(Excel.Worksheet sheet) => Run("Store Data", new[] { sheet }, StoreTypes);
 
         public static void Save(Excel.Workbook workbook) => Run("Store Data", workbook.Worksheets, StoreTypes);
 
         public static void DrillToPivotTable(bool empty) => throw new NotImplementedException("Drill to Pivot Table is not implemented yet.");
+
+        /// <summary>
+        /// The active sheet, or every sheet of the workbook when the sheet's SolverenPublish
+        /// function names the workbook.
+        /// </summary>
+        private static IEnumerable<Excel.Worksheet> PublishedSheets()
+        {
+            Excel.Application application = Globals.PelbeRo.Application;
+            return PublishesWorkbook(application.ActiveSheet) ? application.ActiveWorkbook.Worksheets : new[] { application.ActiveSheet };
+        }
 
         private static bool PublishesWorkbook(Excel.Worksheet sheet)
         {
