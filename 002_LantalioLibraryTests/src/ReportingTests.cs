@@ -104,6 +104,13 @@ public class ReportingTests
     }
 
     [Fact]
+    public void The_Server_Check_Refuses_A_Closed_Port()
+    {
+        LanteNor.DataService.SolverenConnectionService.GetSolverenConnection("Closed", AddInHost.ExampleConnectionString, "ODBC", "127.0.0.1", "1", "")
+            .isValidConnection(true, false).ShouldBeFalse();
+    }
+
+    [Fact]
     public void Connections_Editor_Tests_And_Saves_A_Connection_With_Its_Credential_Placeholders()
     {
         const string withPlaceholder = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=lantalio_example;Uid=#SolverenCredUserName;Pwd=x;";

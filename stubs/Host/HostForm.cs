@@ -163,7 +163,8 @@ namespace ExcelHost
             }
             catch (Exception ex)
             {
-                // Excel shows an error of an add-in's handler instead of stopping.
+                // Excel shows an error of an add-in's handler instead of stopping; the control was pressed.
+                pressed = true;
                 MessageBox.Show(this, ex.Message, control.Label, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             RefreshRibbon();

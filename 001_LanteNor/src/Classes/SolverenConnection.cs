@@ -441,7 +441,7 @@ namespace LanteNor.Classes
       try {
         using (System.Net.Sockets.Socket s = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)) {
           IAsyncResult result = s.BeginConnect(address, port, null, null);
-          isConnected = result.AsyncWaitHandle.WaitOne(timeOut, true);
+          isConnected = result.AsyncWaitHandle.WaitOne(timeOut, true) && s.Connected;
           s.Close();
         }
         return isConnected;
