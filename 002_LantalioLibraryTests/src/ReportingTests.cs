@@ -33,6 +33,16 @@ public class ReportingTests
     }
 
     [Fact]
+    public void Load_Data_Sheet_Runs_The_Query_Formula_With_The_Typed_Input()
+    {
+        Sheet("Report").Range["B2"].Value2 = 2;
+
+        AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
+
+        (Cell("Report", "A4"), Cell("Report", "B4"), Cell("Report", "C4")).ShouldBe(("SolverenSingleRecordLoad", "Fjord Foods", "Bergen"));
+    }
+
+    [Fact]
     public void Load_Data_Workbook_Fills_Every_Sheet()
     {
         AddInHost.Press("btnUpdateWorkbook").ShouldBeEmpty();

@@ -41,7 +41,8 @@ namespace ExcelHost
             _grid.CellEndEdit += (s, e) =>
             {
                 Cell(e.RowIndex, e.ColumnIndex).Formula = _grid[e.ColumnIndex, e.RowIndex].Value?.ToString() ?? "";
-                ShowSheet();
+                // After the grid has finished the edit (Enter moves on to the next cell), as it is drawn anew.
+                BeginInvoke(new Action(ShowSheet));
             };
             Controls.Add(_grid);
             Controls.Add(_sheetTabs);
@@ -198,8 +199,7 @@ namespace ExcelHost
             }
             foreach (var cell in sheet.UsedCells)
             {
-                var value = cell.Value.Value ?? cell.Value.Formula;
-                _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = value is double d ? d.ToString(System.Globalization.CultureInfo.InvariantCulture) : value;
+                _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = sheet.Cells[cell.Key.Item1, cell.Key.Item2].Text;
             }
             _grid.ClearSelection();
             foreach (Excel.Range cell in selection.Cells)

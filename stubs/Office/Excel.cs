@@ -1,12 +1,13 @@
 // Stand-in for Microsoft.Office.Interop.Excel: an in-memory workbook model. Cells hold values and formulas (a
-// formula is stored, not evaluated); addresses are A1 form, several areas joined with ",". Open and save of .xlsx
-// files are handed to ClosedXML.
+// formula's value is computed when read, by ClosedXML's formula engine); addresses are A1 form, several areas joined
+// with ",". Open and save of .xlsx files are handed to ClosedXML.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 
@@ -168,23 +169,11 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public void SaveAs(string filename)
         {
-            using (var xl = new XLWorkbook())
+            using (var xl = ToClosedXml())
             {
                 foreach (var sheet in Worksheets)
                 {
-                    var xlSheet = xl.Worksheets.Add(sheet.Name);
-                    foreach (var entry in sheet.UsedCells)
-                    {
-                        var xlCell = xlSheet.Cell(entry.Key.Item1, entry.Key.Item2);
-                        if (entry.Value.Formula != null)
-                        {
-                            xlCell.FormulaA1 = entry.Value.Formula.Substring(1);
-                        }
-                        else if (entry.Value.Value != null)
-                        {
-                            xlCell.Value = entry.Value.Value;
-                        }
-                    }
+                    var xlSheet = xl.Worksheet(sheet.Name);
                     foreach (var row in sheet.HiddenRows) xlSheet.Row(row).Hide();
                     foreach (var column in sheet.HiddenColumns) xlSheet.Column(column).Hide();
                     xlSheet.TabActive = sheet == ActiveSheet;
@@ -193,6 +182,95 @@ namespace Microsoft.Office.Interop.Excel
             }
             FullName = Path.GetFullPath(filename);
             Name = Path.GetFileName(filename);
+        }
+
+        private XLWorkbook ToClosedXml()
+        {
+            var xl = new XLWorkbook();
+            foreach (var sheet in Worksheets)
+            {
+                var xlSheet = xl.Worksheets.Add(sheet.Name);
+                foreach (var entry in sheet.UsedCells)
+                {
+                    var xlCell = xlSheet.Cell(entry.Key.Item1, entry.Key.Item2);
+                    if (entry.Value.Formula != null)
+                    {
+                        xlCell.FormulaA1 = entry.Value.Formula.Substring(1);
+                    }
+                    else if (entry.Value.Value is string text)
+                    {
+                        xlCell.SetValue(text);
+                    }
+                    else if (entry.Value.Value != null)
+                    {
+                        xlCell.Value = entry.Value.Value;
+                    }
+                }
+            }
+            return xl;
+        }
+
+        private XLWorkbook _calculation;
+        private int _calculationVersion;
+
+        /// <summary>
+        /// The result of a cell's formula, computed by ClosedXML's formula engine on a copy of the workbook's values
+        /// and formulas, made anew after a change; a formula it cannot compute gives Excel's error text.
+        /// </summary>
+        internal object Compute(Worksheet sheet, int row, int column)
+        {
+            if (_calculation == null || _calculationVersion != CellValue.Version)
+            {
+                _calculation?.Dispose();
+                _calculation = ToClosedXml();
+                foreach (var xlSheet in _calculation.Worksheets) RegisterChoose(xlSheet);
+                _calculationVersion = CellValue.Version;
+            }
+            try
+            {
+                var value = _calculation.Worksheet(sheet.Name).Cell(row, column).Value;
+                return value is DateTime date ? date.ToOADate() : value is string || value is bool ? value : System.Convert.ToDouble(value);
+            }
+            catch (Exception ex)
+            {
+                while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
+                switch (ex.GetType().Name)
+                {
+                    case "DivisionByZeroException": return "#DIV/0!";
+                    case "CellReferenceException": return "#REF!";
+                    case "NoValueAvailableException": return "#N/A";
+                    case "NumberException": return "#NUM!";
+                    case "NullValueException": return "#NULL!";
+                    case "NameNotRecognizedException":
+                    case "ExpressionParseException": return "#NAME?";
+                    default: return "#VALUE!";
+                }
+            }
+        }
+
+        /// <summary>
+        /// ClosedXML 0.95.4's engine lacks CHOOSE; it is registered in each sheet's engine through the engine's own
+        /// (internal) RegisterFunction.
+        /// </summary>
+        private static void RegisterChoose(IXLWorksheet xlSheet)
+        {
+            var engine = xlSheet.GetType().GetProperty("CalcEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(xlSheet);
+            var register = engine.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .First(m => m.Name == "RegisterFunction" && m.GetParameters().Length == 4);
+            var choose = Delegate.CreateDelegate(register.GetParameters()[3].ParameterType,
+                typeof(Workbook).GetMethod(nameof(Choose), BindingFlags.NonPublic | BindingFlags.Static));
+            register.Invoke(engine, new object[] { "CHOOSE", 2, 255, choose });
+        }
+
+        /// <summary>
+        /// CHOOSE(index, value1, value2, ...): the value at the index, given the engine's argument expressions.
+        /// </summary>
+        private static object Choose(IList arguments)
+        {
+            object Evaluate(object expression) => expression.GetType().GetMethod("Evaluate", Type.EmptyTypes).Invoke(expression, null);
+            var index = System.Convert.ToInt32(Evaluate(arguments[0]));
+            if (index < 1 || index >= arguments.Count) throw new ArgumentOutOfRangeException(nameof(arguments));
+            return Evaluate(arguments[index]);
         }
     }
 
@@ -220,6 +298,7 @@ namespace Microsoft.Office.Interop.Excel
             while (_sheets.Any(s => s.Name == "Sheet" + number)) number++;
             var sheet = new Worksheet(_workbook, "Sheet" + number);
             _sheets.Add(sheet);
+            CellValue.Version++;
             return sheet;
         }
 
@@ -234,8 +313,28 @@ namespace Microsoft.Office.Interop.Excel
     /// </summary>
     public class CellValue
     {
-        public object Value;
-        public string Formula;
+        private object _value;
+        private string _formula;
+
+        /// <summary>
+        /// Counts the changes of values, formulas and sheets, after which formulas are computed anew.
+        /// </summary>
+        internal static int Version;
+
+        internal int Row, Column;
+
+        public object Value
+        {
+            get { return _value; }
+            set { _value = value; Version++; }
+        }
+
+        public string Formula
+        {
+            get { return _formula; }
+            set { _formula = value; Version++; }
+        }
+
         public int? Color;
         public bool Bold;
         public bool Italic;
@@ -265,7 +364,14 @@ namespace Microsoft.Office.Interop.Excel
             Shapes = new Shapes(this);
         }
 
-        public string Name { get; set; }
+        private string _name;
+
+        public string Name
+        {
+            get { return _name; }
+            set { _name = value; CellValue.Version++; }
+        }
+
         public Workbook Parent { get; }
         public Application Application => Parent.Application;
         public int Index => Parent.Worksheets.IndexOf(this);
@@ -307,7 +413,7 @@ namespace Microsoft.Office.Interop.Excel
             var key = Tuple.Create(row, column);
             if (!_cells.TryGetValue(key, out var cell) && create)
             {
-                cell = new CellValue();
+                cell = new CellValue { Row = row, Column = column };
                 _cells[key] = cell;
             }
             return cell;
@@ -700,6 +806,12 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
+        /// The value of a cell, or of its formula.
+        /// </summary>
+        private object Result(CellValue cell) =>
+            cell.Formula == null ? cell.Value : Worksheet.Parent.Compute(Worksheet, cell.Row, cell.Column);
+
+        /// <summary>
         /// An array is written from the first cell on, whatever its lower bounds; a single value goes to every cell.
         /// </summary>
         private void Write(object value, Action<CellValue, object> write)
@@ -738,7 +850,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public object Value2
         {
-            get { return Read(c => c.Value); }
+            get { return Read(Result); }
             set { Write(value, WriteValue); }
         }
 
@@ -754,7 +866,7 @@ namespace Microsoft.Office.Interop.Excel
             set { Write(value, WriteFormula); }
         }
 
-        public object Text => Read(c => c.Value is double d ? d.ToString(CultureInfo.InvariantCulture) : c.Value?.ToString() ?? "");
+        public object Text => Read(c => Result(c) is double d ? d.ToString(CultureInfo.InvariantCulture) : Result(c)?.ToString() ?? "");
 
         public object Hidden
         {
