@@ -13,3 +13,10 @@ CREATE TABLE budget (account text, amount numeric(12, 2));
 
 INSERT INTO customers VALUES (1, 'Nordic Boats', 'Oslo'), (2, 'Fjord Foods', 'Bergen'), (3, 'Arctic Air', 'Tromso');
 INSERT INTO sales VALUES (1, 1, 1200.50), (1, 2, 980.00), (2, 1, 450.25), (3, 2, 2200.00);
+
+-- For the load functions of sheet Loads (README): a picture for SolverenSinglePictureLoad (a 1x1 PNG) and the
+-- links of SolverenHyperlink.
+CREATE TABLE pictures (id integer PRIMARY KEY, image bytea);
+CREATE TABLE links (id integer PRIMARY KEY, url text, title text);
+INSERT INTO pictures VALUES (1, decode('iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=', 'base64'));
+INSERT INTO links VALUES (1, 'https://www.postgresql.org', 'PostgreSQL'), (2, 'https://www.mono-project.com', 'Mono');

@@ -32,11 +32,11 @@ namespace LanteNor.Classes
             // 2020-01-01 02:00:10 as 2020-01-01 represented as float = 43831.0
             if (dataType == typeof(TimeSpan))
             {
-              newDt = DateTime.FromOADate((Double) mob);
+              newDt = DateTime.FromOADate(Convert.ToDouble(mob));
               return newDt.TimeOfDay;
             }
 
-            return DateTime.FromOADate((Double) mob);
+            return DateTime.FromOADate(Convert.ToDouble(mob));
           }
 
           throw new Exception("Unknown date format");
@@ -125,7 +125,7 @@ namespace LanteNor.Classes
         }
         else if(Double.TryParse(mob.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate((Double)mob).ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).ToString() + "'";
         }
         else
         {
@@ -140,7 +140,7 @@ namespace LanteNor.Classes
         }
         else if (Double.TryParse(mob.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate((Double)mob).TimeOfDay.ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).TimeOfDay.ToString() + "'";
         }
         else
         {
@@ -169,7 +169,7 @@ namespace LanteNor.Classes
         }
         else if (Double.TryParse(mob.ToString(), out _))
         {
-          return "#" + DateTime.FromOADate((Double)mob).ToString("MM'/'dd'/'yyyy") + "#";
+          return "#" + DateTime.FromOADate(Convert.ToDouble(mob)).ToString("MM'/'dd'/'yyyy") + "#";
         }
         else
         {
@@ -184,7 +184,7 @@ namespace LanteNor.Classes
         }
         else if (Double.TryParse(mob.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate((Double)mob).TimeOfDay.ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).TimeOfDay.ToString() + "'";
         }
         else
         {
@@ -1270,12 +1270,12 @@ namespace LanteNor.Classes
           {
             if (dataBaseVal is TimeSpan)
             {
-              var dVal = DateTime.FromOADate((Double) matchValue);
+              var dVal = DateTime.FromOADate(Convert.ToDouble(matchValue));
               matchValue = dVal.TimeOfDay;
             }
             else
             {
-              matchValue = DateTime.FromOADate((Double) matchValue);
+              matchValue = DateTime.FromOADate(Convert.ToDouble(matchValue));
             }
           }
           else

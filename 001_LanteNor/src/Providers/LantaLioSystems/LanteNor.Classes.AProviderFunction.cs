@@ -870,6 +870,12 @@ namespace LanteNor.Providers.LantaLioSystems
         public virtual void GetAndSetQuery()
         {
             string[] sqlQueryAsArray = SolverenSpreadSheet.GetEvaluatedQuery(ArgumentList[IdxQueryArea]);
+            // With the info set placeholder the first line names the info set (SolverenInfoSet writes it above
+            // the SQL), as GetAndSetConnection reads it.
+            if (GetConnectionName().Equals(UseInfoSet, StringComparison.OrdinalIgnoreCase))
+            {
+                sqlQueryAsArray = sqlQueryAsArray.Skip(1).ToArray();
+            }
             // The query lines are joined with newlines, and those newlines are then replaced by
             // spaces, so the connection gets a single-line query.
             string sqlQueryString = string.Join(Environment.NewLine, sqlQueryAsArray);
