@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using LanteNor.Classes;
+
+namespace LanteNor.Providers.LantaLioSystems
+{
+    /// <summary>
+    /// Writes one row per key of the horizontal range with the values of its column in the rows of the vertical
+    /// range; the query returns the key columns and then the value columns.
+    /// Slots: Ver, Connection, QueryArea, VerticalRange, HorizontalRange, UpdateMode, MarkUpdatedCells, TransactionsOff, ImportFromColor, IgnoreMinus, AutoFieldId, SpecialOptions, TrimMatch.
+    /// </summary>
+    public class SolverenRowImport : AProviderStoreFunction
+    {
+        public SolverenRowImport() : base(nameof(SolverenRowImport), 13)
+        {
+            SetImportSlots();
+        }
+
+        protected override List<Tuple<object[], object[], bool>> ReadRecords(DataTable table, List<SolverenRange> cells)
+        {
+            return CrossingRecords(cells, false, true);
+        }
+    }
+}
