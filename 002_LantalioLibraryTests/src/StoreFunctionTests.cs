@@ -142,4 +142,12 @@ public class StoreFunctionTests
         _store.Range["B15:C15"].Interior.Color.ShouldBe((double)System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.Yellow));
         _store.Range["B16:C16"].Interior.ColorIndex.ShouldBe(-4142);
     }
+
+    [Fact]
+    public void Trace_Function_Names_The_Function_Whose_Crossing_Holds_The_Cell()
+    {
+        _store.Range["C5"].Select();
+
+        AddInHost.Press("btnTraceFunction").Single().ShouldContain("SolverenMatrixImport (A2)");
+    }
 }
