@@ -100,7 +100,7 @@ public class ReportingTests
         AddInHost.Press("btnExecSql").Single().ShouldContain("Example");
 
         Excel.Worksheet pasted = AddInHost.Application.ActiveSheet;
-        _workbook.Worksheets.Count.ShouldBe(4);
+        _workbook.Worksheets.Count.ShouldBe(5);
         (pasted.Range["A1"].Value2, pasted.Range["B1"].Value2, pasted.Range["A2"].Value2, pasted.Range["B2"].Value2)
             .ShouldBe(("name", "city", "Arctic Air", "Tromso"));
     }
