@@ -96,11 +96,12 @@ public class ReportingTests
     public void Show_Query_Data_Pastes_The_Rows_To_A_New_Sheet()
     {
         Sheet("Tromso").Range["H1"].Select();
+        var sheets = _workbook.Worksheets.Count;
 
         AddInHost.Press("btnExecSql").Single().ShouldContain("Example");
 
         Excel.Worksheet pasted = AddInHost.Application.ActiveSheet;
-        _workbook.Worksheets.Count.ShouldBe(5);
+        _workbook.Worksheets.Count.ShouldBe(sheets + 1);
         (pasted.Range["A1"].Value2, pasted.Range["B1"].Value2, pasted.Range["A2"].Value2, pasted.Range["B2"].Value2)
             .ShouldBe(("name", "city", "Arctic Air", "Tromso"));
     }

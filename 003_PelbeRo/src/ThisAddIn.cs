@@ -63,9 +63,22 @@ namespace PelbeRo
             SolverenHelpService.ReadHelpFromFile();
         }
 
+        private CustomTaskPane _selectionsPane;
+
+        /// <summary>
+        /// Shows the Selections pane, filled anew from the active sheet, or hides it when it is shown.
+        /// </summary>
         public void ToggleSelectionsPane()
         {
-            throw new NotImplementedException("Selections are not implemented yet.");
+            if (_selectionsPane == null)
+            {
+                _selectionsPane = CustomTaskPanes.Add(new SelectionsPane(), "Selections");
+            }
+            if (!_selectionsPane.Visible)
+            {
+                ((SelectionsPane)_selectionsPane.Control).Fill(Application.ActiveSheet);
+            }
+            _selectionsPane.Visible = !_selectionsPane.Visible;
         }
 
         public void TogglePublishOptions()

@@ -19,6 +19,7 @@ namespace ExcelHost
         private readonly ToolStrip _sheetTabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
         private bool _showing;
+        private bool _changed;
 
         public HostForm(Excel.Application application, List<RibbonBase> ribbons)
         {
@@ -51,6 +52,17 @@ namespace ExcelHost
             Controls.Add(statusStrip);
             Controls.Add(BuildRibbon());
 
+            // Cells written outside a press, such as from the add-in's task pane, are shown once the writing is done.
+            _application.SheetChange += (sheet, target) =>
+            {
+                if (_changed || !IsHandleCreated) return;
+                _changed = true;
+                BeginInvoke(new Action(() =>
+                {
+                    _changed = false;
+                    ShowSheet();
+                }));
+            };
             var refresh = new Timer { Interval = 500 };
             refresh.Tick += (s, e) => RefreshRibbon();
             refresh.Start();

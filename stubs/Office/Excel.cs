@@ -48,6 +48,13 @@ namespace Microsoft.Office.Interop.Excel
         public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
         public object StatusBar { get; set; } = false;
 
+        /// <summary>
+        /// Raised after cells of a sheet are written, while events are enabled.
+        /// </summary>
+        public event AppEvents_SheetChangeEventHandler SheetChange;
+
+        internal void OnSheetChange(Worksheet sheet, Range target) => SheetChange?.Invoke(sheet, target);
+
         private Range _selection;
 
         /// <summary>
@@ -61,6 +68,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range ActiveCell => ((Range)Selection)?.Cells[1, 1];
     }
+
+    public delegate void AppEvents_SheetChangeEventHandler(object Sh, Range Target);
 
     public class Window
     {
@@ -822,9 +831,12 @@ namespace Microsoft.Office.Interop.Excel
                 for (var row = 0; row < Math.Min(values.GetLength(0), First.Rows); row++)
                     for (var column = 0; column < Math.Min(values.GetLength(1), First.Columns); column++)
                         write(Worksheet.GetCell(First.Row1 + row, First.Column1 + column, true), values[row + rowBase, column + columnBase]);
-                return;
             }
-            foreach (var key in CellKeys()) write(Worksheet.GetCell(key.Item1, key.Item2, true), value);
+            else
+            {
+                foreach (var key in CellKeys()) write(Worksheet.GetCell(key.Item1, key.Item2, true), value);
+            }
+            if (Application.EnableEvents) Application.OnSheetChange(Worksheet, this);
         }
 
         private static void WriteValue(CellValue cell, object value)
