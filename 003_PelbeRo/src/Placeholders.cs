@@ -25,13 +25,7 @@ namespace Lantalio.Report.Reporting
         public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
         public static void execLocalAdmin() => NotYet("Local Admin Mode");
         public static void execDeveloperMode() => NotYet("Developer Mode");
-        public static void execGenInit() => NotYet("Generate INI File");
         public static void execRegisterSpreadsheet() => NotYet("Register Server Spreadsheet");
-    }
-
-    public static class ValidationFunc
-    {
-        public static void ShowValidationList() => throw new NotImplementedException("Validation List is not implemented yet.");
     }
 
     public class ConvertForm
@@ -45,37 +39,9 @@ namespace Lantalio.Report.Reporting
     }
 }
 
-namespace Lantalio.Report.Results
-{
-    public class slickGridForm
-    {
-        public void showSlickGridForm(string result) => throw new NotImplementedException("The result grid is not implemented yet.");
-    }
-
-    public class MiscToolsForm
-    {
-        public void Show() => throw new NotImplementedException("Misc Tools is not implemented yet.");
-    }
-
-    public class test_generic_grid
-    {
-        public void generated_query() => throw new NotImplementedException("The help editor is not implemented yet.");
-    }
-
-    public class ListDatabase
-    {
-        public void Show() => throw new NotImplementedException("List Database is not implemented yet.");
-    }
-}
-
 namespace Lantalio.Report.Analytics
 {
     using Lantalio.Library.Data;
-
-    public class QueryDB
-    {
-        public string QueryDataSet(string connectionName, string query) => throw new NotImplementedException("Compare is not implemented yet.");
-    }
 
     public class AnalysisFunc
     {

@@ -1,5 +1,5 @@
 // Stand-in for Excel's window: the add-in's ribbon tab with its groups, split buttons, menus and buttons, the active
-// sheet in an editable grid, the sheet tabs and the status bar.
+// sheet in an editable grid (a cell with a list validation offers a drop-down), the sheet tabs and the status bar.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -19,6 +19,7 @@ namespace ExcelHost
         private readonly ToolStrip _sheetTabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel();
         private bool _showing;
+        private string _shownSelection;
 
         public HostForm(Excel.Application application, List<RibbonBase> ribbons)
         {
@@ -30,13 +31,25 @@ namespace ExcelHost
             _grid.Dock = DockStyle.Fill;
             _grid.AllowUserToAddRows = false;
             _grid.RowHeadersWidth = 60;
-            _grid.CellBeginEdit += (s, e) => _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
+            _grid.CellBeginEdit += (s, e) =>
+            {
+                if (!(_grid[e.ColumnIndex, e.RowIndex] is DataGridViewComboBoxCell)) _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
+            };
+            _grid.DataError += (s, e) => e.ThrowException = false;
+            // A click on a cell with a drop-down opens it.
+            _grid.CellClick += (s, e) =>
+            {
+                if (e.RowIndex < 0 || e.ColumnIndex < 0 || !(_grid[e.ColumnIndex, e.RowIndex] is DataGridViewComboBoxCell)) return;
+                _grid.BeginEdit(false);
+                if (_grid.EditingControl is ComboBox box) box.DroppedDown = true;
+            };
             _grid.SelectionChanged += (s, e) =>
             {
                 var cells = _grid.SelectedCells.Cast<DataGridViewCell>().ToList();
                 if (cells.Count == 0 || _showing) return;
                 int top = cells.Min(c => c.RowIndex), left = cells.Min(c => c.ColumnIndex);
                 Cell(top, left).get_Resize(cells.Max(c => c.RowIndex) - top + 1, cells.Max(c => c.ColumnIndex) - left + 1).Select();
+                _shownSelection = SelectionKey();
             };
             _grid.CellEndEdit += (s, e) =>
             {
@@ -52,7 +65,12 @@ namespace ExcelHost
             Controls.Add(BuildRibbon());
 
             var refresh = new Timer { Interval = 500 };
-            refresh.Tick += (s, e) => RefreshRibbon();
+            refresh.Tick += (s, e) =>
+            {
+                RefreshRibbon();
+                // The add-in may select cells from a window of its own.
+                if (!_grid.IsCurrentCellInEditMode && SelectionKey() != _shownSelection) ShowSheet();
+            };
             refresh.Start();
             Load += (s, e) =>
             {
@@ -62,6 +80,18 @@ namespace ExcelHost
         }
 
         private Excel.Range Cell(int gridRow, int gridColumn) => _application.ActiveSheet.Cells[gridRow + 1, gridColumn + 1];
+
+        private string SelectionKey() => _application.ActiveSheet.Name + "!" + ((Excel.Range)_application.Selection).get_Address();
+
+        /// <summary>
+        /// The values a list validation's Formula1 offers: the values it lists, or those of the cells it names.
+        /// </summary>
+        private object[] ListValues(string formula)
+        {
+            if (!formula.StartsWith("=")) return formula.Split(',');
+            var values = _application.ActiveSheet.Range[formula.Substring(1)].Value2;
+            return (values is object[,] array ? array.Cast<object>() : new object[] { values }).Where(v => v != null).Select(v => (object)v.ToString()).ToArray();
+        }
 
         private Control BuildRibbon()
         {
@@ -201,12 +231,26 @@ namespace ExcelHost
             {
                 _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = sheet.Cells[cell.Key.Item1, cell.Key.Item2].Text;
             }
+            // A cell with a list validation offers its values in a drop-down.
+            for (var row = 1; row <= rows; row++)
+                for (var column = 1; column <= columns; column++)
+                {
+                    var formula = sheet.GetCell(row, column, false)?.Validation;
+                    if (formula == null) continue;
+                    var list = new DataGridViewComboBoxCell { DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox };
+                    list.Items.AddRange(ListValues(formula));
+                    list.Value = _grid[column - 1, row - 1].Value;
+                    _grid[column - 1, row - 1] = list;
+                    // Mono's cell collection inserts a cell set by index: the old one, now after it, goes.
+                    if (_grid.Rows[row - 1].Cells.Count > columns) _grid.Rows[row - 1].Cells.RemoveAt(column);
+                }
             _grid.ClearSelection();
             foreach (Excel.Range cell in selection.Cells)
             {
                 if (cell.Row <= rows && cell.Column <= columns) _grid[cell.Column - 1, cell.Row - 1].Selected = true;
             }
             _showing = false;
+            _shownSelection = SelectionKey();
 
             _sheetTabs.Items.Clear();
             foreach (var each in _application.ActiveWorkbook.Worksheets)

@@ -32,6 +32,16 @@ namespace Microsoft.Office.Interop.Excel
         xlR1C1 = -4150
     }
 
+    public enum XlDVType
+    {
+        xlValidateList = 3
+    }
+
+    public enum XlDVAlertStyle
+    {
+        xlValidAlertStop = 1
+    }
+
     public class Application
     {
         public Application()
@@ -119,6 +129,11 @@ namespace Microsoft.Office.Interop.Excel
                                 : (object)xlCell.GetString();
                         }
                     }
+                    foreach (var validation in xlSheet.DataValidations.Where(v => v.AllowedValues == XLAllowedValues.List))
+                    {
+                        var formula = validation.Value.StartsWith("\"") ? validation.Value.Trim('"') : "=" + validation.Value;
+                        foreach (var xlCell in validation.Ranges.SelectMany(r => r.Cells())) sheet.GetCell(xlCell.Address.RowNumber, xlCell.Address.ColumnNumber, true).Validation = formula;
+                    }
                     foreach (var row in xlSheet.RowsUsed(r => r.IsHidden)) sheet.HiddenRows.Add(row.RowNumber());
                     foreach (var column in xlSheet.ColumnsUsed(c => c.IsHidden)) sheet.HiddenColumns.Add(column.ColumnNumber());
                 }
@@ -174,6 +189,11 @@ namespace Microsoft.Office.Interop.Excel
                 foreach (var sheet in Worksheets)
                 {
                     var xlSheet = xl.Worksheet(sheet.Name);
+                    foreach (var cell in sheet.AllCells.Where(c => c.Value.Validation != null))
+                    {
+                        var formula = cell.Value.Validation;
+                        xlSheet.Cell(cell.Key.Item1, cell.Key.Item2).SetDataValidation().List(formula.StartsWith("=") ? formula.Substring(1) : "\"" + formula + "\"");
+                    }
                     foreach (var row in sheet.HiddenRows) xlSheet.Row(row).Hide();
                     foreach (var column in sheet.HiddenColumns) xlSheet.Column(column).Hide();
                     xlSheet.TabActive = sheet == ActiveSheet;
@@ -341,6 +361,11 @@ namespace Microsoft.Office.Interop.Excel
         public string Hyperlink;
 
         /// <summary>
+        /// The Formula1 of the cell's list validation, or null.
+        /// </summary>
+        public string Validation;
+
+        /// <summary>
         /// Text typed into a cell: a number, TRUE/FALSE or the text itself.
         /// </summary>
         public static object FromText(string text)
@@ -436,6 +461,7 @@ namespace Microsoft.Office.Interop.Excel
         Interior Interior { get; }
         Font Font { get; }
         Hyperlinks Hyperlinks { get; }
+        Validation Validation { get; }
         dynamic MergeCells { get; }
         Range MergeArea { get; }
         dynamic HasFormula { get; }
@@ -548,6 +574,32 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
+    /// The data validation of a range: list validation only, its Formula1 the values joined by "," or "=" and the
+    /// address of the cells that hold them.
+    /// </summary>
+    public class Validation
+    {
+        private readonly CellRange _range;
+
+        internal Validation(CellRange range)
+        {
+            _range = range;
+        }
+
+        public string Formula1 => _range.Common(c => c.Validation) as string;
+
+        public void Add(XlDVType type, object alertStyle = null, object @operator = null, object formula1 = null, object formula2 = null)
+        {
+            _range.Each(c => c.Validation = formula1?.ToString());
+        }
+
+        public void Delete()
+        {
+            foreach (var cell in _range.Values()) cell.Validation = null;
+        }
+    }
+
+    /// <summary>
     /// A picture placed on a sheet with its top-left corner in a cell. Data (the image file's bytes) is the
     /// stand-in's own member: Excel gives no way to read a picture back.
     /// </summary>
@@ -653,6 +705,7 @@ namespace Microsoft.Office.Interop.Excel
         public Interior Interior => new Interior(this);
         public Font Font => new Font(this);
         public Hyperlinks Hyperlinks => new Hyperlinks(this);
+        public Validation Validation => new Validation(this);
         public object MergeCells => false;
         public Range MergeArea => this;
         public object HasFormula => Common(c => c.Formula != null);

@@ -179,6 +179,18 @@ public static class Procedures
         ["SOLVEREN_uspSetTraceLogDebug"] = c => c.Write(
             @"insert into solveren_tracelogdebug (""UserName"", ""Description"", ""LogDate"", ""Source"", ""Severity"")
               values (@UserName, @Description, localtimestamp, @Source::text, 0)"),
+
+        // The catalog's columns, which SqlConnection.GetSchema("Columns") asks for; a null restriction matches all.
+        ["sp_columns_managed"] = c => c.Result(c.Query(
+            @"select table_catalog as ""TABLE_CATALOG"", table_schema as ""TABLE_SCHEMA"", table_name as ""TABLE_NAME"",
+                column_name as ""COLUMN_NAME"", ordinal_position as ""ORDINAL_POSITION"", column_default as ""COLUMN_DEFAULT"",
+                is_nullable as ""IS_NULLABLE"", case data_type when 'integer' then 'int' when 'text' then 'nvarchar' when 'bytea' then 'varbinary'
+                  when 'timestamp without time zone' then 'datetime' when 'numeric' then 'decimal' when 'boolean' then 'bit' else data_type end as ""DATA_TYPE"",
+                character_maximum_length as ""CHARACTER_MAXIMUM_LENGTH"", numeric_precision as ""NUMERIC_PRECISION"", numeric_scale as ""NUMERIC_SCALE""
+              from information_schema.columns
+              where (@Catalog::text is null or table_catalog = @Catalog) and (@Owner::text is null or table_schema = @Owner)
+                and (@Table::text is null or table_name = @Table) and (@Column::text is null or column_name = @Column)
+              order by table_schema, table_name, ordinal_position")),
     };
 
     private static string AccountingObjects(string condition) =>

@@ -55,7 +55,16 @@ public class Storage
         return sql;
     }
 
-    public (List<DataTable> Tables, int Affected) Execute(string tsql, IEnumerable<TdsParameter> parameters) => Run(Translate(tsql), parameters);
+    /// <summary>
+    /// A statement, or "EXEC procedure @a, @b", which calls the procedure with the statement's parameters by name.
+    /// </summary>
+    public (List<DataTable> Tables, int Affected) Execute(string tsql, IEnumerable<TdsParameter> parameters)
+    {
+        var exec = Regex.Match(tsql, @"^\s*exec(ute)?\s+([\w.\[\]]+)", RegexOptions.IgnoreCase);
+        if (!exec.Success) return Run(Translate(tsql), parameters);
+        var result = Call(exec.Groups[2].Value, parameters.ToList());
+        return (result.Tables, result.Affected);
+    }
 
     /// <summary>
     /// Runs PostgreSQL statements with the parameters bound by name; every result set comes back as a table.

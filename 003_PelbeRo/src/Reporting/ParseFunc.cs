@@ -95,6 +95,32 @@ namespace Lantalio.Report.Reporting
                 functions.Count > 0 ? string.Join(Environment.NewLine, functions) : "No function operates on this cell.");
         }
 
+        /// <summary>
+        /// Writes the local settings and the connections (no connection strings, so no credentials, and not the
+        /// keys that encrypt the connection files) as an INI file where the user chooses: a section each.
+        /// </summary>
+        public static void execGenInit()
+        {
+            using (var dialog = new SaveFileDialog { Title = "Generate INI File", Filter = "INI files (*.ini)|*.ini", FileName = "Lantalio.ini", InitialDirectory = Globals.PelbeRo.DataDirectory })
+            {
+                if (dialog.ShowDialog(new PelbeRo.LantaLioRibbon.ParentWnd()) != DialogResult.OK)
+                {
+                    return;
+                }
+                var ini = new System.Text.StringBuilder("[Settings]" + Environment.NewLine);
+                foreach (var setting in Globals.PelbeRo.Settings.GetSettings().Where(s => !s.Key.EndsWith("Key")))
+                {
+                    ini.AppendLine(setting.Key + "=" + setting.Value);
+                }
+                foreach (SolverenConnection c in Globals.PelbeRo.Connections)
+                {
+                    ini.AppendLine().AppendLine("[" + c.ConnectionName + "]").AppendLine("Name=" + c.ConnectionName).AppendLine("Type=" + c.ConnectionType)
+                        .AppendLine("Server=" + c.Server).AppendLine("Port=" + c.Port).AppendLine("Schema=" + c.DefaultSchema).AppendLine("Timeout=" + c.TimeOut);
+                }
+                System.IO.File.WriteAllText(dialog.FileName, ini.ToString());
+            }
+        }
+
         private static void ShowText(string title, string text)
         {
             using (var form = new Form { Text = title, Width = 640, Height = 400, StartPosition = FormStartPosition.CenterParent })
