@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LanteNor.Classes;
+using LanteNor.Providers.LantaLioSystems;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Ribbon;
 using NLog;
@@ -81,19 +83,74 @@ namespace PelbeRo
             _selectionsPane.Visible = !_selectionsPane.Visible;
         }
 
+        /// <summary>
+        /// Whether the publish options are applied, so that the toggle takes them back next: its designed label,
+        /// "Undo Pub.Opt.", starts so.
+        /// </summary>
+        private bool _publishOptionsDone = true;
+
         public void TogglePublishOptions()
         {
-            throw new NotImplementedException("Publish options are not implemented yet.");
+            SetPublishOptions(!_publishOptionsDone);
         }
 
         public void DoPublishOptions()
         {
-            throw new NotImplementedException("Publish options are not implemented yet.");
+            SetPublishOptions(true);
         }
 
         public void UndoPublishOptions()
         {
-            throw new NotImplementedException("Publish options are not implemented yet.");
+            SetPublishOptions(false);
+        }
+
+        /// <summary>
+        /// Applies the SolverenPublish settings of the active sheet (hidden gridlines and headers, freeze panes,
+        /// protection, collapsed groupings), or takes them back; the toggle's label then names what comes next.
+        /// </summary>
+        private void SetPublishOptions(bool apply)
+        {
+            Excel.Worksheet sheet = Application.ActiveSheet;
+            SolverenSpreadSheet.setWorksheet(sheet);
+            SolverenPublish publish = SolverenSpreadSheet.FindFunctions(null, false).OfType<SolverenPublish>().FirstOrDefault();
+            if (publish == null)
+            {
+                throw new InvalidOperationException("The sheet " + sheet.Name + " has no SolverenPublish function.");
+            }
+            Excel.Window window = Application.ActiveWindow;
+            if (publish.IsSet(publish.IdxHideGridlines))
+            {
+                window.DisplayGridlines = !apply;
+            }
+            if (publish.IsSet(publish.IdxHideHeaders))
+            {
+                window.DisplayHeadings = !apply;
+            }
+            if (publish.GetFreezePanes() != "")
+            {
+                Excel.Range cell = sheet.Range[publish.GetFreezePanes()];
+                window.FreezePanes = false;
+                window.SplitRow = apply ? cell.Row - 1 : 0;
+                window.SplitColumn = apply ? cell.Column - 1 : 0;
+                window.FreezePanes = apply;
+            }
+            if (publish.IsSet(publish.IdxProtectSheet))
+            {
+                if (apply)
+                {
+                    SolverenSpreadSheet.Protect("");
+                }
+                else
+                {
+                    sheet.Unprotect();
+                }
+            }
+            if (publish.IsSet(publish.IdxCollapseGroupings))
+            {
+                sheet.Outline.ShowLevels(apply ? 1 : 8, apply ? 1 : 8);
+            }
+            _publishOptionsDone = apply;
+            Ribbons.OfType<LantaLioRibbon>().Single().sbtnTogglePublishOptions.Label = apply ? "Undo Pub.Opt." : "Do Pub.Opt.";
         }
 
         public void changePassword()

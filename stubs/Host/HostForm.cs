@@ -34,7 +34,10 @@ namespace ExcelHost
             _grid.RowHeadersWidth = 60;
             _grid.CellBeginEdit += (s, e) =>
             {
-                if (!(_grid[e.ColumnIndex, e.RowIndex] is DataGridViewComboBoxCell)) _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
+                // Excel refuses to edit a locked cell of a protected sheet.
+                e.Cancel = _application.ActiveSheet.ProtectContents && true.Equals(Cell(e.RowIndex, e.ColumnIndex).Locked);
+                if (e.Cancel) MessageBox.Show(this, "The cell is on a protected sheet.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                else if (!(_grid[e.ColumnIndex, e.RowIndex] is DataGridViewComboBoxCell)) _grid[e.ColumnIndex, e.RowIndex].Value = Cell(e.RowIndex, e.ColumnIndex).Formula;
             };
             _grid.DataError += (s, e) => e.ThrowException = false;
             // A click on a cell with a drop-down opens it.
@@ -256,6 +259,11 @@ namespace ExcelHost
                     // Mono's cell collection inserts a cell set by index: the old one, now after it, goes.
                     if (_grid.Rows[row - 1].Cells.Count > columns) _grid.Rows[row - 1].Cells.RemoveAt(column);
                 }
+            var window = _application.ActiveWindow;
+            _grid.CellBorderStyle = window.DisplayGridlines ? DataGridViewCellBorderStyle.Single : DataGridViewCellBorderStyle.None;
+            _grid.RowHeadersVisible = _grid.ColumnHeadersVisible = window.DisplayHeadings;
+            for (var row = 0; window.FreezePanes && row < Math.Min(window.SplitRow, rows); row++) _grid.Rows[row].Frozen = true;
+            for (var column = 0; window.FreezePanes && column < Math.Min(window.SplitColumn, columns); column++) _grid.Columns[column].Frozen = true;
             _grid.ClearSelection();
             foreach (Excel.Range cell in selection.Cells)
             {

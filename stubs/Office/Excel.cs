@@ -87,6 +87,16 @@ namespace Microsoft.Office.Interop.Excel
         /// The handle of the host's main window, set by the host.
         /// </summary>
         public int Hwnd { get; set; }
+
+        public bool DisplayGridlines { get; set; } = true;
+        public bool DisplayHeadings { get; set; } = true;
+
+        /// <summary>
+        /// While set, the rows above SplitRow and the columns left of SplitColumn stay in view.
+        /// </summary>
+        public bool FreezePanes { get; set; }
+        public int SplitRow { get; set; }
+        public int SplitColumn { get; set; }
     }
 
     public class Workbooks : IEnumerable<Workbook>
@@ -145,6 +155,11 @@ namespace Microsoft.Office.Interop.Excel
                     }
                     foreach (var row in xlSheet.RowsUsed(r => r.IsHidden)) sheet.HiddenRows.Add(row.RowNumber());
                     foreach (var column in xlSheet.ColumnsUsed(c => c.IsHidden)) sheet.HiddenColumns.Add(column.ColumnNumber());
+                    foreach (var row in xlSheet.RowsUsed(r => r.OutlineLevel > 0)) sheet.RowLevels[row.RowNumber()] = row.OutlineLevel;
+                    foreach (var column in xlSheet.ColumnsUsed(c => c.OutlineLevel > 0)) sheet.ColumnLevels[column.ColumnNumber()] = column.OutlineLevel;
+                    foreach (var xlCell in xlSheet.CellsUsed(XLCellsUsedOptions.All, c => !c.Style.Protection.Locked))
+                        sheet.GetCell(xlCell.Address.RowNumber, xlCell.Address.ColumnNumber, true).Unlocked = true;
+                    sheet.ProtectContents = xlSheet.IsProtected;
                 }
                 var active = xl.Worksheets.FirstOrDefault(s => s.TabActive) ?? xl.Worksheets.FirstOrDefault();
                 if (active != null) workbook.ActiveSheet = workbook.Worksheets[active.Name];
@@ -205,6 +220,10 @@ namespace Microsoft.Office.Interop.Excel
                     }
                     foreach (var row in sheet.HiddenRows) xlSheet.Row(row).Hide();
                     foreach (var column in sheet.HiddenColumns) xlSheet.Column(column).Hide();
+                    foreach (var row in sheet.RowLevels) xlSheet.Row(row.Key).OutlineLevel = row.Value;
+                    foreach (var column in sheet.ColumnLevels) xlSheet.Column(column.Key).OutlineLevel = column.Value;
+                    foreach (var entry in sheet.AllCells.Where(c => c.Value.Unlocked)) xlSheet.Cell(entry.Key.Item1, entry.Key.Item2).Style.Protection.Locked = false;
+                    if (sheet.ProtectContents) xlSheet.Protect();
                     xlSheet.TabActive = sheet == ActiveSheet;
                 }
                 xl.SaveAs(filename);
@@ -368,6 +387,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool Bold;
         public bool Italic;
         public string Hyperlink;
+        public bool Unlocked;
 
         /// <summary>
         /// The Formula1 of the cell's list validation, or null.
@@ -413,6 +433,29 @@ namespace Microsoft.Office.Interop.Excel
         public Shapes Shapes { get; }
         public HashSet<int> HiddenColumns { get; } = new HashSet<int>();
 
+        /// <summary>
+        /// The outline (grouping) level of the grouped rows and columns, 1 for the outermost group.
+        /// </summary>
+        public Dictionary<int, int> RowLevels { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> ColumnLevels { get; } = new Dictionary<int, int>();
+        public Outline Outline => new Outline(this);
+
+        /// <summary>
+        /// While set, the host refuses the user's edits of locked cells; the code still writes to them, as Excel
+        /// allows with UserInterfaceOnly.
+        /// </summary>
+        public bool ProtectContents { get; internal set; }
+
+        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null, object UserInterfaceOnly = null)
+        {
+            ProtectContents = true;
+        }
+
+        public void Unprotect(object Password = null)
+        {
+            ProtectContents = false;
+        }
+
         internal IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> AllCells => _cells;
 
         public IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> UsedCells =>
@@ -454,6 +497,35 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
+    public class Outline
+    {
+        private readonly Worksheet _sheet;
+
+        internal Outline(Worksheet sheet)
+        {
+            _sheet = sheet;
+        }
+
+        /// <summary>
+        /// Shows the grouped rows and columns up to Excel's level (1: none of them), hides the deeper ones.
+        /// </summary>
+        public void ShowLevels(object RowLevels = null, object ColumnLevels = null)
+        {
+            Show(_sheet.RowLevels, _sheet.HiddenRows, RowLevels);
+            Show(_sheet.ColumnLevels, _sheet.HiddenColumns, ColumnLevels);
+        }
+
+        private static void Show(Dictionary<int, int> levels, HashSet<int> hidden, object level)
+        {
+            if (level == null || level == Type.Missing) return;
+            foreach (var entry in levels)
+            {
+                if (entry.Value < Convert.ToInt32(level)) hidden.Remove(entry.Key);
+                else hidden.Add(entry.Key);
+            }
+        }
+    }
+
     /// <summary>
     /// A range of cells (its variant members are dynamic, as in the embedded interop types). Its indexer takes an A1 address relative to the range's first cell, a row and a column
     /// (Cells[row, column]), or a position (the n-th cell, row or column, as the range is a cell, row or column
@@ -491,6 +563,7 @@ namespace Microsoft.Office.Interop.Excel
         dynamic Formula { get; set; }
         dynamic Text { get; }
         dynamic Hidden { get; set; }
+        dynamic Locked { get; set; }
         string get_Address(object rowAbsolute = null, object columnAbsolute = null, XlReferenceStyle referenceStyle = XlReferenceStyle.xlA1);
         void ClearContents();
         void Select();
@@ -929,6 +1002,15 @@ namespace Microsoft.Office.Interop.Excel
         {
             get { return Read(c => c.Formula ?? (c.Value is double d ? d.ToString(CultureInfo.InvariantCulture) : c.Value?.ToString() ?? "")); }
             set { Write(value, WriteFormula); }
+        }
+
+        /// <summary>
+        /// Whether the cells are closed to the user while the sheet is protected; DBNull when they differ.
+        /// </summary>
+        public object Locked
+        {
+            get { return Common(c => !c.Unlocked); }
+            set { Each(c => c.Unlocked = !Convert.ToBoolean(value)); }
         }
 
         public object Text => Read(c => Result(c) is double d ? d.ToString(CultureInfo.InvariantCulture) : Result(c)?.ToString() ?? "");

@@ -1,3 +1,4 @@
+using LanteNor.DataService;
 using LanteNor.Providers.LantaLioSystems;
 using System;
 using System.Collections.Generic;
@@ -102,6 +103,12 @@ namespace LanteNor.Classes
         public abstract string GetConnectionNameFromInfoSet(string rangeString);
         public abstract string GetWorkbookName();
 
+        /// <summary>
+        /// Protects the sheet against the user's edits (the code still writes to it); the cells of the range, when
+        /// one is given, stay open to the user.
+        /// </summary>
+        public abstract void Protect(string unlockedRangeString);
+
         public SolverenRange Range(string rangeString) => get_Range(rangeString);
 
         /// <summary>
@@ -114,5 +121,41 @@ namespace LanteNor.Classes
         public string GetRangeValue2(string rangeString, string delimiter) => GetRangeValue2(rangeString, delimiter, AProviderFunction.UseValue2);
 
         public void SetCellValue2(object value, CellAddress cellAddress) => SetCellValue2(value, cellAddress.ToString());
+
+        /// <summary>
+        /// The query's lines with each query function in them (SolverenInRange, SolverenInQuery,
+        /// SolverenInPermission, SolverenFormatValue) replaced by its SQL: texts are the lines as the sheet shows
+        /// them, where a function shows as its name, and formulas the lines' formulas, which hold the functions
+        /// with their arguments.
+        /// </summary>
+        public List<string> ExpandQueryFunctions(string[] texts, string[] formulas, SolverenConnectionService connectionService)
+        {
+            string call = "CHOOSE(1" + SolverenCore.listSeparator + "\"";
+            var query = new List<string>();
+            for (int i = 0; i < texts.Length; i++)
+            {
+                string rest = texts[i];
+                query.Add("");
+                for (int start = formulas[i].IndexOf(call, StringComparison.OrdinalIgnoreCase); start >= 0;
+                     start = formulas[i].IndexOf(call, start + 1, StringComparison.OrdinalIgnoreCase))
+                {
+                    int end = formulas[i].IndexOf(")", start, StringComparison.Ordinal);
+                    AProviderFunction function = end < 0 ? null
+                        : SolverenCore.IsProviderFunction(formulas[i].Substring(start, end + 1 - start), this, connectionService);
+                    int at = function?.FunctionType == AProviderFunction.QueryFunctionType
+                        ? rest.IndexOf(function.FunctionName, StringComparison.Ordinal) : -1;
+                    if (at < 0)
+                    {
+                        continue;
+                    }
+                    query[i] += rest.Substring(0, at);
+                    rest = rest.Substring(at + function.FunctionName.Length);
+                    string sql = function.GetSql(query);
+                    query[i] += sql;
+                }
+                query[i] += rest;
+            }
+            return query;
+        }
     }
 }

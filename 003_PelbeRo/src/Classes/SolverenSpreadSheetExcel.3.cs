@@ -181,13 +181,17 @@ namespace PelbeRo.Classes
         }
 
         /// <summary>
-        /// The query lines as Excel shows them: the text of each filled cell, row by row.
+        /// The query lines as Excel shows them: the text of each filled cell, row by row, with the query functions
+        /// in it expanded into SQL.
         /// </summary>
         public override string[] GetEvaluatedQuery(string rangeString)
         {
             Excel.Range range = GetRange(rangeString);
             object text = range.Text;
-            return (text is object[,] texts ? Texts(texts) : new[] { text?.ToString() ?? "" }).Where(s => s != "").ToArray();
+            object formula = range.Formula;
+            string[] texts = (text is object[,] textArray ? Texts(textArray) : new[] { text?.ToString() ?? "" }).ToArray();
+            string[] formulas = (formula is object[,] formulaArray ? Texts(formulaArray) : new[] { formula?.ToString() ?? "" }).ToArray();
+            return ExpandQueryFunctions(texts, formulas, new SolverenConnectionServiceExcel()).Where(s => s != "").ToArray();
         }
 
         /// <summary>
@@ -271,6 +275,18 @@ namespace PelbeRo.Classes
             {
                 range.Columns[j + 1].EntireColumn.Hidden = emptyCol[j];
             }
+        }
+
+        /// <summary>
+        /// Protected for the user's interface only, as the loads still write to the sheet.
+        /// </summary>
+        public override void Protect(string unlockedRangeString)
+        {
+            if (!string.IsNullOrWhiteSpace(unlockedRangeString))
+            {
+                GetRange(unlockedRangeString).Locked = false;
+            }
+            _xlWorkSheet.Protect(Type.Missing, Type.Missing, true, Type.Missing, true);
         }
 
         public override bool IsValidExcelRange(string s, bool acceptEmpty)

@@ -16,20 +16,26 @@ namespace Lantalio.Report.Reporting
     public static class ReportingFunc
     {
         /// <summary>
-        /// Selections first, as the loads read what they print.
+        /// The order in which Load Data runs a sheet's functions, by name or else by type: selections first, as the
+        /// loads read what they print; the sheet functions (ClearArea) before the loads, FormatArea and Hide after
+        /// them, then the checks, and the protection last.
         /// </summary>
         private static readonly string[] LoadTypes =
-            { AProviderFunction.SelectionFunctionType, AProviderFunction.SheetFunctionType, AProviderFunction.LoadFunctionType };
+        {
+            AProviderFunction.SelectionFunctionType, AProviderFunction.SheetFunctionType, AProviderFunction.LoadFunctionType,
+            AProviderFunction.SolverenFormatArea, AProviderFunction.SolverenHide, AProviderFunction.VerifyFunctionType,
+            AProviderFunction.LockFunctionType
+        };
 
         private static readonly string[] StoreTypes = { AProviderFunction.StoreFunctionType };
 
-        public static void LoadData() => Run("Load Data", PublishedSheets(), LoadTypes);
+        public static void LoadData() => Run("Load Data", PublishedSheets(false), LoadTypes);
 
         public static void UpdateReport(Excel.Worksheet sheet) => Run("Load Data", new[] { sheet }, LoadTypes);
 
         public static void UpdateReport(Excel.Workbook workbook) => Run("Load Data", workbook.Worksheets, LoadTypes);
 
-        public static void StoreData() => Run("Store Data", PublishedSheets(), StoreTypes);
+        public static void StoreData() => Run("Store Data", PublishedSheets(true), StoreTypes);
 
         public static void Save(Excel.Worksheet sheet) => Run("Store Data", new[] { sheet }, StoreTypes);
 
@@ -38,28 +44,31 @@ namespace Lantalio.Report.Reporting
         public static void DrillToPivotTable(bool empty) => throw new NotImplementedException("Drill to Pivot Table is not implemented yet.");
 
         /// <summary>
-        /// The active sheet, or every sheet of the workbook when the sheet's SolverenPublish
-        /// function names the workbook.
+        /// The active sheet, or every sheet of the workbook when the sheet's SolverenPublish function names the
+        /// workbook for Load Data (or Store Data).
         /// </summary>
-        private static IEnumerable<Excel.Worksheet> PublishedSheets()
+        private static IEnumerable<Excel.Worksheet> PublishedSheets(bool store)
         {
             Excel.Application application = Globals.PelbeRo.Application;
-            return PublishesWorkbook(application.ActiveSheet) ? application.ActiveWorkbook.Worksheets : new[] { application.ActiveSheet };
+            return PublishesWorkbook(application.ActiveSheet, store) ? application.ActiveWorkbook.Worksheets : new[] { application.ActiveSheet };
         }
 
-        private static bool PublishesWorkbook(Excel.Worksheet sheet)
+        private static bool PublishesWorkbook(Excel.Worksheet sheet, bool store)
         {
-            foreach (Excel.Range cell in sheet.UsedRange.Cells)
-            {
-                string formula = cell.Formula?.ToString() ?? "";
-                if (formula.ContainsCi("\"" + AProviderFunction.SolverenPublish + "\""))
-                {
-                    return formula.ContainsCi(AProviderFunction.WorkbookArg);
-                }
-            }
-            return false;
+            var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
+            spreadSheet.setWorksheet(sheet);
+            return spreadSheet.FindFunctions(null, false).OfType<SolverenPublish>().FirstOrDefault()?.PublishesWorkbook(store) ?? false;
         }
 
+        private static int Position(string[] types, AProviderFunction function)
+        {
+            int byName = Array.IndexOf(types, function.FunctionName);
+            return byName >= 0 ? byName : Array.IndexOf(types, function.FunctionType);
+        }
+
+        /// <summary>
+        /// A sheet's stores run only when its verify functions find no wrong value.
+        /// </summary>
         private static void Run(string label, IEnumerable<Excel.Worksheet> sheets, string[] types)
         {
             var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
@@ -70,9 +79,17 @@ namespace Lantalio.Report.Reporting
                 foreach (Excel.Worksheet sheet in sheets.ToList())
                 {
                     spreadSheet.setWorksheet(sheet);
-                    RunFunctions(spreadSheet.FindFunctions(null, false)
-                        .Where(f => types.Contains(f.FunctionType))
-                        .OrderBy(f => Array.IndexOf(types, f.FunctionType)), errors);
+                    List<AProviderFunction> functions = spreadSheet.FindFunctions(null, false);
+                    if (types == StoreTypes)
+                    {
+                        int errorCount = errors.Count;
+                        RunFunctions(functions.Where(f => f.FunctionType == AProviderFunction.VerifyFunctionType), errors, VerifyBeforeStore);
+                        if (errors.Count > errorCount)
+                        {
+                            continue;
+                        }
+                    }
+                    RunFunctions(functions.Where(f => Position(types, f) >= 0).OrderBy(f => Position(types, f)), errors);
                 }
             }
             finally
@@ -82,10 +99,22 @@ namespace Lantalio.Report.Reporting
             ShowErrors(label, errors);
         }
 
+        private static void VerifyBeforeStore(AProviderFunction function)
+        {
+            var inspect = new Inspect();
+            if (!function.Verify(inspect, AProviderFunction.StoreFunctionType))
+            {
+                throw new ArgumentException(string.Join(" ", inspect.DataSets.Select(d => d.Item1.Rows[0][0])) + " Store Data is stopped.");
+            }
+        }
+
+        internal static void RunFunctions(IEnumerable<AProviderFunction> functions, List<string> errors) =>
+            RunFunctions(functions, errors, function => function.Run(null, new Inspect()));
+
         /// <summary>
         /// Runs each function with its arguments checked; an error is logged and added to errors.
         /// </summary>
-        internal static void RunFunctions(IEnumerable<AProviderFunction> functions, List<string> errors)
+        internal static void RunFunctions(IEnumerable<AProviderFunction> functions, List<string> errors, Action<AProviderFunction> run)
         {
             var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
             spreadSheet.SheetUpdateOff();
@@ -97,7 +126,7 @@ namespace Lantalio.Report.Reporting
                     {
                         function.CheckOfArguments = true;
                         function.CheckArgumentList();
-                        function.Run(null, new Inspect());
+                        run(function);
                     }
                     catch (Exception ex)
                     {

@@ -426,6 +426,63 @@ namespace LanteNor.Providers.LantaLioSystems
             return true;
         }
 
+        /// <summary>
+        /// A query function's SQL, which stands for its name where the query is evaluated: query holds the query's
+        /// lines up to the function, and a condition on the column before the function takes that column out of
+        /// them. Other functions have none.
+        /// </summary>
+        public virtual string GetSql(List<string> query)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// "column IN ('a','b')" over the values, each once; NUMERIC values go without quotes. Without a column the
+        /// one before the function in the query is taken out of it, with an IN or NOT written before the function
+        /// ("column NOT IN (...)"). No values give a true condition with TRUEIFEMPTY, else a false one.
+        /// </summary>
+        protected string GetInCondition(List<string> query, string column, IEnumerable<object> values)
+        {
+            bool negate = false;
+            if (column == null)
+            {
+                int row = query.FindLastIndex(line => line.Trim() != "");
+                if (row < 0)
+                {
+                    throw new ArgumentException("(" + FunctionAddress + ") " + FunctionName + ": No column before the function in the query!");
+                }
+                var columnOrExpression = SolverenCore.getWhereColumnOrExpression(query, row);
+                column = columnOrExpression.Item1.Trim();
+                negate = columnOrExpression.Item2;
+            }
+
+            bool numeric = ArgumentList[IdxNumeric].EqualsTrimArgCi(NumericArg);
+            var list = new List<string>();
+            foreach (object value in values)
+            {
+                string text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)?.Trim() ?? "";
+                if (text == "")
+                {
+                    continue;
+                }
+                if (numeric && !double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
+                {
+                    throw new ArgumentException("(" + FunctionAddress + ") " + FunctionName + ": " + text + " is not numeric!");
+                }
+                text = numeric ? text : "'" + text.Replace("'", "''") + "'";
+                if (!list.Contains(text))
+                {
+                    list.Add(text);
+                }
+            }
+
+            if (list.Count == 0)
+            {
+                return IdxTrueIfEmpty < ArgumentList.Length && ArgumentList[IdxTrueIfEmpty].EqualsTrimArgCi(TrueIfEmptyArg) ? "1=1" : "1=0";
+            }
+            return column + (negate ? " NOT IN (" : " IN (") + string.Join(",", list) + ")";
+        }
+
         protected string GetValueOrRef(int idx)
         {
             // An argument counts as a cell reference only if it is non-empty, not quoted and a
