@@ -180,6 +180,8 @@ namespace ExcelHost
             {
                 if (view.Value is Control c) c.Enabled = view.Key.Enabled;
                 if (view.Value is ToolStripItem i) i.Enabled = view.Key.Enabled;
+                // A handler may change a label, such as the publish options toggle's.
+                if (view.Value is Button b) b.Text = view.Key.Label + (view.Key is RibbonMenu ? " \u25BE" : "");
             }
             _status.Text = _application.StatusBar is string text ? text : "Ready";
         }

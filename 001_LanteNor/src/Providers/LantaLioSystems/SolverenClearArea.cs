@@ -7,6 +7,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Sheet function that clears up to ten areas before the loads write. An argument "CLEARALL" clears their
     /// formats too, "ONLYCONSTANTS" leaves their formulas; else their contents are cleared.
+    /// Slots: Ver, OutputArea1 ... OutputArea10 (each an area or an option).
     /// </summary>
     public class SolverenClearArea : AProviderFunction
     {

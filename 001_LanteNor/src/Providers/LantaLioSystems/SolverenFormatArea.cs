@@ -8,6 +8,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Sheet function that formats its output area after the loads: each cell that shows the value of a cell of
     /// the design area gets that cell's format (fill colour, bold, italic).
+    /// Slots: Ver, DesignArea, OutputArea.
     /// </summary>
     public class SolverenFormatArea : AProviderFunction
     {

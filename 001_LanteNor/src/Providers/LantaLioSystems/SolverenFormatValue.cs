@@ -7,6 +7,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Query value function: a cell's date written as an SQL literal, 'yyyy-MM-dd' or with "ODBCFORMAT"
     /// {d 'yyyy-MM-dd'}.
+    /// Slots: Ver, InputArea, OdbcFormat.
     /// </summary>
     public class SolverenFormatValue : AProviderFunction
     {

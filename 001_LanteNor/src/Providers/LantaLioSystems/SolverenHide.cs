@@ -8,6 +8,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Sheet function that, after the loads, hides the rows ("ROWS", the default), the columns ("COLUMNS") or
     /// both ("ROWSANDCOLUMNS") of its area whose cells are all empty or zero, and shows the others.
+    /// Slots: Ver, Hide (the area), HideEmpty (the direction).
     /// </summary>
     public class SolverenHide : AProviderFunction
     {

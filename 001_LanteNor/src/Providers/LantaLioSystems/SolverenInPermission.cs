@@ -10,6 +10,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Query condition function: its column is in the codes of the accounting objects of its dimension that the
     /// logged-in user may see (system DB).
+    /// Slots: Ver, Dimension, ColumnName, Numeric ("NUMERIC" or "TEXT").
     /// </summary>
     public class SolverenInPermission : AProviderFunction
     {

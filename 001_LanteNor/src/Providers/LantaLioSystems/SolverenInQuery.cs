@@ -9,6 +9,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Query condition function: the column before it in the query is in the first column of the rows that its
     /// own query returns on its connection.
+    /// Slots: Ver, Connection, QueryArea, Numeric, TrueIfEmpty.
     /// </summary>
     public class SolverenInQuery : AProviderFunction
     {

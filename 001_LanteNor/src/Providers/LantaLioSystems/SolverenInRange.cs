@@ -7,6 +7,7 @@ namespace LanteNor.Providers.LantaLioSystems
 {
     /// <summary>
     /// Query condition function: the column before it in the query is in the values of a sheet range.
+    /// Slots: Ver, InputArea, Numeric ("NUMERIC"), TrueIfEmpty ("TRUEIFEMPTY").
     /// </summary>
     public class SolverenInRange : AProviderFunction
     {

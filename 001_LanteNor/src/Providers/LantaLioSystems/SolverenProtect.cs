@@ -5,6 +5,7 @@ namespace LanteNor.Providers.LantaLioSystems
 {
     /// <summary>
     /// Lock function that protects the sheet after the load; the cells of its input area stay open to the user.
+    /// Slots: Ver, InputArea.
     /// </summary>
     public class SolverenProtect : AProviderFunction
     {

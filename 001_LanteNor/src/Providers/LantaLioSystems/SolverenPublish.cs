@@ -8,6 +8,8 @@ namespace LanteNor.Providers.LantaLioSystems
     /// Store Data, "LOADONOPEN", "LOADAFTERSTORE", and "TRUE" or "FALSE" for hiding the gridlines and the headers,
     /// protecting the sheet and collapsing its groupings; the freeze panes cell. The ribbon's publish options apply
     /// them.
+    /// Slots: Ver, LoadDefaultMode, StoreDefaultMode, UpdateOnOpen, UpdateAfterSave, HideGridlines, HideHeaders,
+    /// FreezePanes, ProtectSheet, CollapseGroupings.
     /// </summary>
     public class SolverenPublish : AProviderFunction
     {

@@ -16,6 +16,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// pattern in it, ISEQUAL with its values cell for cell. It checks Load Data's values after the loads and
     /// Store Data's before the stores, which do not run while a value is wrong; its events argument ("UPDATE",
     /// "SAVE") may name only one of the two.
+    /// Slots: Ver, VerifyArea, Function (the rule), ComparisonArea, OnEvents, WarningMessage, OutputArea.
     /// </summary>
     public class SolverenVerify : AProviderFunction
     {

@@ -7,6 +7,7 @@ namespace LanteNor.Providers.LantaLioSystems
     /// <summary>
     /// Verify function whose rules compare with the values its query returns on its connection, row by row
     /// (ISINRANGE: any of them, ISINREGEXP: the first, ISEQUAL: cell for cell).
+    /// Slots: Ver, Connection, QueryArea, VerifyArea, Function, OnEvents, WarningMessage, OutputArea.
     /// </summary>
     public class SolverenVerifyQuery : SolverenVerify
     {
