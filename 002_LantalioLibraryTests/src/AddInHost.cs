@@ -63,6 +63,7 @@ internal static class AddInHost
             .Single(c => c.Name == name);
         using (ExcelHost.Program.AnswerDialogs(null, dialogs.Add))
         {
+            if (control is RibbonToggleButton toggle && toggle.Enabled) toggle.Checked = !toggle.Checked;
             Assert.True(control.PerformClick(), name + " is not enabled");
         }
         return dialogs;

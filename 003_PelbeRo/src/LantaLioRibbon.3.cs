@@ -52,8 +52,25 @@ public partial class LantaLioRibbon : RibbonBase
         throw new NotImplementedException("Convert is not implemented yet.");
     }
 
-    private void setRepoDBButtons()
+    /// <summary>
+    /// Sets the controls from the login to SolverenSystem: the 14 that the designer disables are enabled while a
+    /// user is logged in (SolverenSystem Connections also in Local Admin Mode), the Login button reads Logout, and
+    /// the two mode buttons show their state.
+    /// </summary>
+    internal void setRepoDBButtons()
     {
-        throw new NotImplementedException("The system database buttons are not implemented yet.");
+        bool loggedIn = Globals.PelbeRo.AdminConnection != null;
+        foreach (RibbonButton button in new[]
+        {
+            btnOpenDocument, btnSaveDocument, btnManageDocument, btnGroups, btnUsers, btnReportRights, btnDimensions, btnAccObj,
+            btnAccObjRights, btnViews, btnLogDb, btnJobs, btnRegisterSpreadsheet
+        })
+        {
+            button.Enabled = loggedIn;
+        }
+        btnRepoDBConnections.Enabled = loggedIn || Globals.PelbeRo.Settings.LocalAdminMode;
+        btnLogin.Label = loggedIn ? "Logout" : "Login";
+        btnAdminMode.Label = "&Local Admin Mode" + (Globals.PelbeRo.Settings.LocalAdminMode ? " (on)" : "");
+        btnDevMode.Label = "Developer Mode" + (Globals.PelbeRo.Settings.DeveloperMode ? " (on)" : "");
     }
 }

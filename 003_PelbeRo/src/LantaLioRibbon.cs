@@ -18,6 +18,7 @@ namespace PelbeRo
         /// </summary>
         private void RepoRibbon_Load(object sender, RibbonUIEventArgs e)
         {
+            setRepoDBButtons();
         }
 
         private void btnSelection_Click(object sender, RibbonControlEventArgs e)
@@ -477,7 +478,7 @@ namespace PelbeRo
         /// </summary>
         private void btnTestEnvironment_Click(object sender, RibbonControlEventArgs e)
         {
-            Globals.ThisAddIn.GoProduction(true);
+            Globals.ThisAddIn.GoProduction(!btnTestEnvironment.Checked);
             setRepoDBButtons();
         }
     }

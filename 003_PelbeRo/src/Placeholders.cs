@@ -13,9 +13,7 @@ namespace Lantalio.Report.Reporting
         public static void execManageDocument() => NotYet("Manage Documents");
         public static void execWizard() => NotYet("Function Wizard");
         public static void execDrillDown2() => NotYet("Drill Down");
-        public static void execUserLogOnOff() => NotYet("Login");
         public static void execLog() => NotYet("Log");
-        public static void execSettings() => NotYet("Settings");
         public static void execAdminGroup() => NotYet("Groups");
         public static void execAdminUser() => NotYet("Users");
         public static void execReportRights() => NotYet("Report Permissions");
@@ -23,8 +21,6 @@ namespace Lantalio.Report.Reporting
         public static void execAccessObjects() => NotYet("Access Objects");
         public static void execViews() => NotYet("Infosets");
         public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
-        public static void execLocalAdmin() => NotYet("Local Admin Mode");
-        public static void execDeveloperMode() => NotYet("Developer Mode");
         public static void execRegisterSpreadsheet() => NotYet("Register Server Spreadsheet");
     }
 

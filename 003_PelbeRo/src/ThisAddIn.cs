@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Lantalio.Report.Security;
 using LanteNor.Classes;
 using LanteNor.Providers.LantaLioSystems;
 using Microsoft.Office.Tools;
@@ -26,7 +27,11 @@ namespace PelbeRo
         public Settings Settings = new Settings();
         public List<SolverenConnection> Connections = new List<SolverenConnection>();
         public List<SolverenAdminConnection> AdminConnections = new List<SolverenAdminConnection>();
+        // The login to SolverenSystem: the chosen system connection with the user, and that user; null when logged out.
         public SolverenAdminConnection AdminConnection;
+        public SolverenDbUser DbUser;
+        // Test Env.: every function runs on the fixed test connection (TraceInfo.TestNoData).
+        public bool UseTestEnvironment;
         public List<SolverenHelp> HelpIndex = new List<SolverenHelp>();
         public SolverenSpreadSheetExcel SolverenSpreadSheet = new SolverenSpreadSheetExcel();
 
@@ -155,17 +160,23 @@ namespace PelbeRo
 
         public void changePassword()
         {
-            throw new NotImplementedException("Change password is not implemented yet.");
+            SystemLogin.ChangePassword();
         }
 
         public void ChangeSystemDatabase()
         {
-            throw new NotImplementedException("System database connections are not implemented yet.");
+            using (var form = new SystemConnectionsForm())
+            {
+                form.ShowDialog(new LantaLioRibbon.ParentWnd());
+            }
         }
 
+        /// <summary>
+        /// true goes to production, false to the test environment.
+        /// </summary>
         public void GoProduction(bool toggle)
         {
-            throw new NotImplementedException("The test environment switch is not implemented yet.");
+            UseTestEnvironment = !toggle;
         }
     }
 
@@ -174,5 +185,14 @@ namespace PelbeRo
         internal static ThisAddIn ThisAddIn { get; set; }
         internal static ThisAddIn PelbeRo => ThisAddIn;
         internal static Microsoft.Office.Tools.Excel.ApplicationFactory Factory { get; } = new Microsoft.Office.Tools.Excel.ApplicationFactory();
+        internal static ThisRibbonCollection Ribbons { get; } = new ThisRibbonCollection();
+    }
+
+    /// <summary>
+    /// The add-in's ribbons by name.
+    /// </summary>
+    internal class ThisRibbonCollection
+    {
+        internal LantaLioRibbon LantaLioRibbon => Globals.ThisAddIn.Ribbons.OfType<LantaLioRibbon>().Single();
     }
 }

@@ -4,7 +4,8 @@ namespace PelbeRo.Classes
 {
     /// <summary>
     /// The local settings that SolverenSettingService keeps in SolverenSetting.xml. The two keys
-    /// are "" until set; then they encrypt the connection files.
+    /// are "" until set; then they encrypt the connection files. The local admin password is kept
+    /// as its hash, "" until it is set.
     /// </summary>
     public class Settings
     {
@@ -12,6 +13,9 @@ namespace PelbeRo.Classes
         public string CurrentUser { get; set; } = "";
         public string ConnectionKey { get; set; } = "";
         public string AdminConnectionKey { get; set; } = "";
+        public bool LocalAdminMode { get; set; }
+        public bool DeveloperMode { get; set; }
+        public string LocalAdminPasswordHash { get; set; } = "";
 
         public Dictionary<string, string> GetSettings()
         {
@@ -20,7 +24,10 @@ namespace PelbeRo.Classes
                 { nameof(ComputerName), ComputerName },
                 { nameof(CurrentUser), CurrentUser },
                 { nameof(ConnectionKey), ConnectionKey },
-                { nameof(AdminConnectionKey), AdminConnectionKey }
+                { nameof(AdminConnectionKey), AdminConnectionKey },
+                { nameof(LocalAdminMode), LocalAdminMode.ToString() },
+                { nameof(DeveloperMode), DeveloperMode.ToString() },
+                { nameof(LocalAdminPasswordHash), LocalAdminPasswordHash }
             };
         }
 
@@ -34,6 +41,9 @@ namespace PelbeRo.Classes
             if (settings.TryGetValue(nameof(CurrentUser), out value)) CurrentUser = value;
             if (settings.TryGetValue(nameof(ConnectionKey), out value)) ConnectionKey = value;
             if (settings.TryGetValue(nameof(AdminConnectionKey), out value)) AdminConnectionKey = value;
+            if (settings.TryGetValue(nameof(LocalAdminMode), out value)) LocalAdminMode = value == bool.TrueString;
+            if (settings.TryGetValue(nameof(DeveloperMode), out value)) DeveloperMode = value == bool.TrueString;
+            if (settings.TryGetValue(nameof(LocalAdminPasswordHash), out value)) LocalAdminPasswordHash = value;
         }
     }
 }

@@ -55,13 +55,13 @@ namespace PelbeRo.Classes
             return Globals.PelbeRo.AdminConnection?.Connection;
         }
 
-        // Sending the trace to the system database is switched on by the logged-in user's
-        // settings, which come with the login.
-        public bool GetSendTraceInfoRunningToDatabase() => false;
+        // Sending the trace to the system database is switched on by the level bits of the
+        // logged-in user's settings.
+        public bool GetSendTraceInfoRunningToDatabase() => Globals.PelbeRo.DbUser?.SendTraceInfoRunningToDatabaseEwr() == true;
 
-        public bool GetSendTraceInfoDataToDatabase() => false;
+        public bool GetSendTraceInfoDataToDatabase() => Globals.PelbeRo.DbUser?.SendTraceInfoDataToDatabaseEwr() == true;
 
-        public bool GetSendTraceInfoDebugToDatabase() => false;
+        public bool GetSendTraceInfoDebugToDatabase() => Globals.PelbeRo.DbUser?.SendTraceInfoDebugToDatabaseEwr() == true;
 
         public void SetTraceLog(string uspName, string userName, string description)
         {
@@ -82,7 +82,7 @@ namespace PelbeRo.Classes
 
         public bool TestNoData()
         {
-            return false;
+            return Globals.PelbeRo.UseTestEnvironment;
         }
     }
 }

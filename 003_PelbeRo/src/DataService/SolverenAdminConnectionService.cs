@@ -131,17 +131,17 @@ namespace PelbeRo.DataService
                     }
                     else if (node.Attributes.Count == 8)
                     {
-                        // Index 5 is passed both to the connection and as the first profile value,
-                        // so these positions must stay in step with the saved attribute order.
+                        // These positions must stay in step with the saved attribute order; index 5
+                        // is the user name, and no default schema is saved.
                         SolverenAdminConnection conn = new SolverenAdminConnection(SolverenConnectionService.GetSolverenConnection(node.Attributes[0].InnerText, node.Attributes[1].InnerText, node.Attributes[2].InnerText,
-                                                node.Attributes[3].InnerText, node.Attributes[4].InnerText, node.Attributes[5].InnerText, null, null, 0, "", ""),
+                                                node.Attributes[3].InnerText, node.Attributes[4].InnerText, "", null, null, 0, "", ""),
                                                 node.Attributes[5].InnerText, node.Attributes[6].InnerText, node.Attributes[7].InnerText, null);
                         Globals.PelbeRo.AdminConnections.Add(conn);
                     }
                     else
                     {
                         SolverenAdminConnection conn = new SolverenAdminConnection(SolverenConnectionService.GetSolverenConnection(node.Attributes[0].InnerText, node.Attributes[1].InnerText, node.Attributes[2].InnerText,
-                                                node.Attributes[3].InnerText, node.Attributes[4].InnerText, node.Attributes[5].InnerText, null, null, 0, "", ""),
+                                                node.Attributes[3].InnerText, node.Attributes[4].InnerText, "", null, null, 0, "", ""),
                                                 node.Attributes[5].InnerText, node.Attributes[6].InnerText, node.Attributes[7].InnerText, node.Attributes[8].InnerText);
                         Globals.PelbeRo.AdminConnections.Add(conn);
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -23,92 +24,40 @@ namespace Lantalio.Report.Security
             }
         }
 
-        private class ConnectionsForm : Form
+        private class ConnectionsForm : ConnectionsEditorForm
         {
-            private readonly ListBox lstConnections = new ListBox { Name = "lstConnections", Dock = DockStyle.Left, Width = 180 };
-            private readonly TextBox txtName = new TextBox { Name = "txtName" };
             private readonly ComboBox cmbType = new ComboBox { Name = "cmbType", DropDownStyle = ComboBoxStyle.DropDownList };
-            private readonly TextBox txtConnectionString = new TextBox { Name = "txtConnectionString", Multiline = true, Height = 60 };
-            private readonly TextBox txtServer = new TextBox { Name = "txtServer" };
-            private readonly TextBox txtPort = new TextBox { Name = "txtPort" };
             private readonly TextBox txtSchema = new TextBox { Name = "txtSchema" };
             private readonly TextBox txtTimeout = new TextBox { Name = "txtTimeout" };
             private readonly TextBox txtLeftIdentifier = new TextBox { Name = "txtLeftIdentifier" };
             private readonly TextBox txtRightIdentifier = new TextBox { Name = "txtRightIdentifier" };
 
             public ConnectionsForm()
+                : base("Connections")
             {
-                Text = "Connections";
-                Size = new Size(720, 460);
-                StartPosition = FormStartPosition.CenterParent;
                 cmbType.Items.AddRange(new object[]
                 {
                     SolverenConnection.CONN_TYPE_ODBC, SolverenConnection.CONN_TYPE_MSSQL, SolverenConnection.CONN_TYPE_OLEDB,
                     SolverenConnection.CONN_TYPE_IFS_APPLICATIONS
                 });
-
-                var fields = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
-                fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 130));
-                fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-                AddField(fields, "Name", txtName);
-                AddField(fields, "Type", cmbType);
-                AddField(fields, "Connection string", txtConnectionString);
-                AddField(fields, "Server", txtServer);
-                AddField(fields, "Port", txtPort);
-                AddField(fields, "Schema", txtSchema);
-                AddField(fields, "Timeout (s)", txtTimeout);
-                AddField(fields, "Left identifier", txtLeftIdentifier);
-                AddField(fields, "Right identifier", txtRightIdentifier);
-
-                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
-                var btnClose = AddButton(buttons, "btnClose", "Close", (s, e) => Close());
-                AddButton(buttons, "btnDelete", "Delete", (s, e) => DeleteConnection());
-                AddButton(buttons, "btnTest", "Test", (s, e) => TestConnection());
-                AddButton(buttons, "btnSave", "Save", (s, e) => SaveConnection());
-                AddButton(buttons, "btnNew", "New", (s, e) => ShowConnection(null));
-                AcceptButton = btnClose;
-                CancelButton = btnClose;
-
-                Controls.Add(fields);
-                Controls.Add(lstConnections);
-                Controls.Add(buttons);
-                lstConnections.SelectedIndexChanged += (s, e) => ShowConnection(lstConnections.SelectedItem as string);
+                AddField("Name", txtName);
+                AddField("Type", cmbType);
+                AddField("Connection string", txtConnectionString);
+                AddField("Server", txtServer);
+                AddField("Port", txtPort);
+                AddField("Schema", txtSchema);
+                AddField("Timeout (s)", txtTimeout);
+                AddField("Left identifier", txtLeftIdentifier);
+                AddField("Right identifier", txtRightIdentifier);
                 ListConnections(null);
             }
 
-            private static void AddField(TableLayoutPanel fields, string label, Control control)
-            {
-                control.Dock = DockStyle.Fill;
-                fields.Controls.Add(new Label { Text = label, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft });
-                fields.Controls.Add(control);
-            }
-
-            private static Button AddButton(FlowLayoutPanel buttons, string name, string text, EventHandler click)
-            {
-                var button = new Button { Name = name, Text = text };
-                button.Click += click;
-                buttons.Controls.Add(button);
-                return button;
-            }
-
-            private void ListConnections(string selected)
-            {
-                lstConnections.Items.Clear();
-                lstConnections.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
-                if (selected != null && lstConnections.Items.Contains(selected))
-                {
-                    lstConnections.SelectedItem = selected;
-                }
-                else
-                {
-                    ShowConnection(null);
-                }
-            }
+            protected override IEnumerable<string> Names => Globals.PelbeRo.Connections.Select(c => c.ConnectionName);
 
             /// <summary>
             /// The fields of the named connection, or empty ones for a new ODBC connection.
             /// </summary>
-            private void ShowConnection(string name)
+            protected override bool ShowConnection(string name)
             {
                 SolverenConnection connection = name == null ? null : new SolverenConnectionServiceExcel().GetConnectionByName(name);
                 txtName.Text = connection?.ConnectionName ?? "";
@@ -120,10 +69,7 @@ namespace Lantalio.Report.Security
                 txtTimeout.Text = (connection?.TimeOut ?? 300).ToString();
                 txtLeftIdentifier.Text = connection?.LeftIdentifier ?? "";
                 txtRightIdentifier.Text = connection?.RightIdentifier ?? "";
-                if (connection == null)
-                {
-                    lstConnections.ClearSelected();
-                }
+                return connection != null;
             }
 
             private SolverenConnection ConnectionFromFields()
@@ -134,45 +80,153 @@ namespace Lantalio.Report.Security
                     0, "", "", null, txtLeftIdentifier.Text, txtRightIdentifier.Text);
             }
 
-            /// <summary>
-            /// Replaces the selected connection, or the one of the same name, or adds a new one.
-            /// </summary>
-            private void SaveConnection()
+            protected override void Store(string replaced)
             {
-                SolverenConnection connection = ConnectionFromFields();
-                if (connection.ConnectionName == "")
-                {
-                    MessageBox.Show(this, "A connection needs a name.", Text);
-                    return;
-                }
-                string replaced = lstConnections.SelectedItem as string ?? connection.ConnectionName;
-                int index = Globals.PelbeRo.Connections.FindIndex(c => c.ConnectionName.Equals(replaced, StringComparison.OrdinalIgnoreCase));
-                if (index >= 0)
-                {
-                    Globals.PelbeRo.Connections[index] = connection;
-                }
-                else
-                {
-                    Globals.PelbeRo.Connections.Add(connection);
-                }
+                Put(Globals.PelbeRo.Connections, c => c.ConnectionName, replaced, ConnectionFromFields());
                 new SolverenConnectionServiceExcel().SaveConnectionsToFile();
-                ListConnections(connection.ConnectionName);
             }
 
-            private void DeleteConnection()
+            protected override void Remove(string name)
             {
-                if (lstConnections.SelectedItem is string name)
-                {
-                    Globals.PelbeRo.Connections.RemoveAll(c => c.ConnectionName == name);
-                    new SolverenConnectionServiceExcel().SaveConnectionsToFile();
-                    ListConnections(null);
-                }
+                Globals.PelbeRo.Connections.RemoveAll(c => c.ConnectionName == name);
+                new SolverenConnectionServiceExcel().SaveConnectionsToFile();
             }
 
-            private void TestConnection()
+            protected override bool Works() => ConnectionFromFields().isValidConnection(true, true);
+        }
+    }
+
+    /// <summary>
+    /// The frame of a connections editor: the names on the left, the fields, and New, Save, Test, Delete and Close;
+    /// the editor of each kind of connection adds its fields and says how a connection is shown, kept and tested.
+    /// </summary>
+    internal abstract class ConnectionsEditorForm : Form
+    {
+        private readonly ListBox lstConnections = new ListBox { Name = "lstConnections", Dock = DockStyle.Left, Width = 180 };
+        private readonly TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
+        protected readonly TextBox txtName = new TextBox { Name = "txtName" };
+        protected readonly TextBox txtConnectionString = new TextBox { Name = "txtConnectionString", Multiline = true, Height = 60 };
+        protected readonly TextBox txtServer = new TextBox { Name = "txtServer" };
+        protected readonly TextBox txtPort = new TextBox { Name = "txtPort" };
+
+        protected ConnectionsEditorForm(string text)
+        {
+            Text = text;
+            Size = new Size(720, 460);
+            StartPosition = FormStartPosition.CenterParent;
+            fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 130));
+            fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
+            var btnClose = AddButton(buttons, "btnClose", "Close", (s, e) => Close());
+            AddButton(buttons, "btnDelete", "Delete", (s, e) => DeleteConnection());
+            AddButton(buttons, "btnTest", "Test", (s, e) => MessageBox.Show(this, Works() ? "The connection works." : "The connection does not work.", Text));
+            AddButton(buttons, "btnSave", "Save", (s, e) => SaveConnection());
+            AddButton(buttons, "btnNew", "New", (s, e) => ShowOrClear(null));
+            AcceptButton = btnClose;
+            CancelButton = btnClose;
+
+            Controls.Add(fields);
+            Controls.Add(lstConnections);
+            Controls.Add(buttons);
+            lstConnections.SelectedIndexChanged += (s, e) => ShowOrClear(lstConnections.SelectedItem as string);
+        }
+
+        protected abstract IEnumerable<string> Names { get; }
+
+        /// <summary>
+        /// Fills the fields from the named connection, or empties them for a new one; false when there is none.
+        /// </summary>
+        protected abstract bool ShowConnection(string name);
+
+        /// <summary>
+        /// Keeps the connection of the fields in place of the one named replaced, or as a new one, and saves the file.
+        /// </summary>
+        protected abstract void Store(string replaced);
+
+        protected abstract void Remove(string name);
+
+        /// <summary>
+        /// Puts the connection in place of the one named replaced, or adds it.
+        /// </summary>
+        protected static void Put<T>(List<T> connections, Func<T, string> name, string replaced, T connection)
+        {
+            int index = connections.FindIndex(c => name(c).Equals(replaced, StringComparison.OrdinalIgnoreCase));
+            if (index >= 0)
             {
-                SolverenConnection connection = ConnectionFromFields();
-                MessageBox.Show(this, connection.isValidConnection(true, true) ? "The connection works." : "The connection does not work.", Text);
+                connections[index] = connection;
+            }
+            else
+            {
+                connections.Add(connection);
+            }
+        }
+
+        protected abstract bool Works();
+
+        protected void AddField(string label, Control control)
+        {
+            AddField(fields, label, control);
+        }
+
+        internal static void AddField(TableLayoutPanel fields, string label, Control control)
+        {
+            control.Dock = DockStyle.Fill;
+            fields.Controls.Add(new Label { Text = label, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft });
+            fields.Controls.Add(control);
+        }
+
+        private static Button AddButton(FlowLayoutPanel buttons, string name, string text, EventHandler click)
+        {
+            var button = new Button { Name = name, Text = text };
+            button.Click += click;
+            buttons.Controls.Add(button);
+            return button;
+        }
+
+        protected void ListConnections(string selected)
+        {
+            lstConnections.Items.Clear();
+            lstConnections.Items.AddRange(Names.Select(n => (object)n).ToArray());
+            if (selected != null && lstConnections.Items.Contains(selected))
+            {
+                lstConnections.SelectedItem = selected;
+            }
+            else
+            {
+                ShowOrClear(null);
+            }
+        }
+
+        private void ShowOrClear(string name)
+        {
+            if (!ShowConnection(name))
+            {
+                lstConnections.ClearSelected();
+            }
+        }
+
+        /// <summary>
+        /// Replaces the selected connection, or the one of the same name, or adds a new one.
+        /// </summary>
+        private void SaveConnection()
+        {
+            string name = txtName.Text.Trim();
+            if (name == "")
+            {
+                MessageBox.Show(this, "A connection needs a name.", Text);
+                return;
+            }
+            Store(lstConnections.SelectedItem as string ?? name);
+            ListConnections(name);
+        }
+
+        private void DeleteConnection()
+        {
+            if (lstConnections.SelectedItem is string name)
+            {
+                Remove(name);
+                ListConnections(null);
             }
         }
     }
