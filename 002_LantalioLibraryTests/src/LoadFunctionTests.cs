@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LanteNor.Classes.SolverenLog;
 using LanteNor.DataService;
-using PelbeRo.Classes;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -132,10 +131,7 @@ public class LoadFunctionTests
     [Fact]
     public void Info_Set_Brings_Its_Sql_For_The_Loads_That_Use_It()
     {
-        // As the login sets them: the system database's connection string and the user.
-        InfoSetService.connectionString = "Data Source=127.0.0.1,14330;Initial Catalog=SolverenSystem;User ID=solveren;Password=solveren";
-        AddInHost.AddIn.AdminConnection = new SolverenAdminConnection(null, "admin", "admin", "", "");
-        try
+        using (SystemDb.LogIn())
         {
             var name = "Cities " + Guid.NewGuid().ToString("N");
             InfoSetService.InsertUpdateView("admin", "c", 0, name, "", "select name, city\nfrom customers where id = 2", "Example");
@@ -147,11 +143,6 @@ public class LoadFunctionTests
 
             Cells("J60:J62").ShouldBe(new object[] { name, "select name, city", "from customers where id = 2" });
             Cells("B65:C65").ShouldBe(new object[] { "Fjord Foods", "Bergen" });
-        }
-        finally
-        {
-            AddInHost.AddIn.AdminConnection = null;
-            InfoSetService.connectionString = null;
         }
     }
 

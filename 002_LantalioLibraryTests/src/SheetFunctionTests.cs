@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using LanteNor.DataService;
 using Microsoft.Office.Tools.Ribbon;
-using PelbeRo.Classes;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -221,10 +220,7 @@ public class SheetFunctionTests
     [Fact]
     public void In_Permission_Writes_The_Keys_Of_Its_Dimension_That_The_User_May_See()
     {
-        // As the login sets them: the system database's connection string and the user.
-        AccountingObjectService.Connstring = "Data Source=127.0.0.1,14330;Initial Catalog=SolverenSystem;User ID=solveren;Password=solveren";
-        AddInHost.AddIn.AdminConnection = new SolverenAdminConnection(null, "admin", "admin", "", "");
-        try
+        using (SystemDb.LogIn())
         {
             int dimension = new Random().Next(100000, int.MaxValue);
             AccountingObjectService.InsertUpdateAccountingObject("admin", "c", 0, "Nordic Boats", 0, dimension, "1");
@@ -232,11 +228,6 @@ public class SheetFunctionTests
 
             EvaluatedQuery("=\"select name from customers where \"&CHOOSE(1,\"SolverenInPermission\",\"1\"," + dimension + ",\"id\",\"NUMERIC\")")
                 .ShouldContain("select name from customers where id IN (1,3)");
-        }
-        finally
-        {
-            AddInHost.AddIn.AdminConnection = null;
-            AccountingObjectService.Connstring = null;
         }
     }
 }
