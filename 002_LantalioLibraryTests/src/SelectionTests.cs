@@ -71,6 +71,20 @@ public class SelectionTests
     }
 
     [Fact]
+    public void A_Logged_In_Users_Choice_Is_Kept_Under_Its_Input_Tag_And_Shown_Again()
+    {
+        using (SystemDb.LogIn())
+        {
+            Input<ListBox>(ShowPane(), "A3").SelectedItem = "Tromso";
+            AddInHost.Press("btnSelection").ShouldBeEmpty();
+            _sheet.Range["B3"].Value2 = "Oslo";
+
+            Input<ListBox>(ShowPane(), "A3").SelectedItem.ShouldBe("Tromso");
+            Cell("B3").ShouldBe("Tromso");
+        }
+    }
+
+    [Fact]
     public void Input_Text_Shows_The_Sheets_Text_And_Prints_The_Typed_One()
     {
         _sheet.Range["B4"].Value2 = "urgent";
