@@ -12,7 +12,6 @@ namespace Lantalio.Report.Reporting
         public static void execSaveDocument() => NotYet("Publish Document");
         public static void execManageDocument() => NotYet("Manage Documents");
         public static void execWizard() => NotYet("Function Wizard");
-        public static void execDrillDown2() => NotYet("Drill Down");
         public static void execUserLogOnOff() => NotYet("Login");
         public static void execLog() => NotYet("Log");
         public static void execSettings() => NotYet("Settings");

@@ -181,6 +181,7 @@ namespace Microsoft.Office.Interop.Excel
         public string FullName { get; internal set; }
         public Sheets Worksheets { get; }
         public Sheets Sheets => Worksheets;
+        public PivotCaches PivotCaches() => new PivotCaches();
 
         public Worksheet ActiveSheet
         {
@@ -333,6 +334,13 @@ namespace Microsoft.Office.Interop.Excel
 
         internal int IndexOf(Worksheet sheet) => _sheets.IndexOf(sheet) + 1;
 
+        internal void Remove(Worksheet sheet)
+        {
+            _sheets.Remove(sheet);
+            if (_workbook.ActiveSheet == sheet) _workbook.ActiveSheet = null;
+            CellValue.Version++;
+        }
+
         public IEnumerator<Worksheet> GetEnumerator() => _sheets.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -412,6 +420,9 @@ namespace Microsoft.Office.Interop.Excel
         public HashSet<int> HiddenRows { get; } = new HashSet<int>();
         public Shapes Shapes { get; }
         public HashSet<int> HiddenColumns { get; } = new HashSet<int>();
+        internal List<PivotTable> Pivots { get; } = new List<PivotTable>();
+        public object PivotTables(object index) => Pivots[Convert.ToInt32(index) - 1];
+        public void Delete() => Parent.Worksheets.Remove(this);
 
         internal IEnumerable<KeyValuePair<Tuple<int, int>, CellValue>> AllCells => _cells;
 

@@ -13,7 +13,7 @@ namespace Lantalio.Report.Reporting
     /// Load Data and Store Data: the functions of a sheet or of every sheet of a workbook are found
     /// and run; an error of one function is logged and shown at the end, and the others still run.
     /// </summary>
-    public static class ReportingFunc
+    public static partial class ReportingFunc
     {
         /// <summary>
         /// Selections first, as the loads read what they print.
@@ -34,8 +34,6 @@ namespace Lantalio.Report.Reporting
         public static void Save(Excel.Worksheet sheet) => Run("Store Data", new[] { sheet }, StoreTypes);
 
         public static void Save(Excel.Workbook workbook) => Run("Store Data", workbook.Worksheets, StoreTypes);
-
-        public static void DrillToPivotTable(bool empty) => throw new NotImplementedException("Drill to Pivot Table is not implemented yet.");
 
         /// <summary>
         /// The active sheet, or every sheet of the workbook when the sheet's SolverenPublish

@@ -80,7 +80,7 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            LoadValues(dt);
+            LoadValues(dt, drillDownRange, inspect);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 
@@ -90,9 +90,10 @@ namespace LanteNor.Providers.LantaLioSystems
         /// several rows meet (a key part written "-" subtracts). A function without one of the key ranges has one
         /// output row or column there (OutputRows, OutputColumns). With a pivot orientation, the last column of the
         /// vertical range (INCOLREF) or the last row of the horizontal range (INROWREF) names the value column of
-        /// each key, among the DataValues ("a:b", by default the columns after the keys).
+        /// each key, among the DataValues ("a:b", by default the columns after the keys). In drill-down mode the sheet
+        /// stays as it is: the rows that reach the cell drillDownRange go to inspect, with the default pivot fields.
         /// </summary>
-        protected void LoadValues(DataTable dt)
+        protected void LoadValues(DataTable dt, SolverenRange drillDownRange, Inspect inspect)
         {
             bool vKeys = IdxVerticalRange < ArgumentList.Length;
             bool hKeys = IdxHorizontalRange < ArgumentList.Length;
@@ -104,9 +105,9 @@ namespace LanteNor.Providers.LantaLioSystems
             int hKeyColumns = hKeys ? RangeOf(IdxHorizontalRange).RowsCount() - (hNames ? 1 : 0) : 0;
 
             // Auto fill writes the query's keys into the key range before the keys are read.
-            if (vKeys && !vNames && autoFill.Contains("VERTICAL"))
+            if (!IsDrillDown && vKeys && !vNames && autoFill.Contains("VERTICAL"))
                 AutoFillVertical(dt, vKeyColumns, RangeOf(IdxVerticalRange).RowsCount(), ArgumentList[IdxVerticalRange], hideTrailing);
-            if (hKeys && !hNames && autoFill.Contains("HORIZONTAL"))
+            if (!IsDrillDown && hKeys && !hNames && autoFill.Contains("HORIZONTAL"))
                 AutoFillHorizontal(dt, hKeyColumns, RangeOf(IdxHorizontalRange).ColumnsCount(), ArgumentList[IdxHorizontalRange], hideTrailing, vKeyColumns);
 
             string ignoreMinus = Arg(IdxIgnoreMinus);
@@ -134,6 +135,7 @@ namespace LanteNor.Providers.LantaLioSystems
             if (warning != "") GetWarningsDataTable(dt, vKeyColumns + hKeyColumns);
             bool trimAll = Arg(IdxTrimOutput) == TrimAll[1];
             var single = new List<Tuple<int, bool, string>> { Tuple.Create(0, true, (string)null) };
+            DataTable drilled = IsDrillDown ? dt.Clone() : null;
             foreach (DataRow row in dt.Rows)
             {
                 var vMatches = vKeys ? SolverenCore.GetMatches(true, vSheet, row, 0, valueFields, vNames) : single;
@@ -155,6 +157,11 @@ namespace LanteNor.Providers.LantaLioSystems
                         if (field != null && !valueFields.Contains(field, StringComparer.OrdinalIgnoreCase)) continue;
                         object value = field != null ? row[field] : row[vKeyColumns + hKeyColumns];
                         if (value is DBNull) continue;
+                        if (IsDrillDown)
+                        {
+                            if (v.Item1 == drillDownRange.Row() - rows.Row() && h.Item1 == drillDownRange.Column() - columns.Column()) drilled.ImportRow(row);
+                            continue;
+                        }
                         if (trimAll && value is string text) value = text.Trim();
                         if (value.GetType().IsNumeric())
                             value = Convert.ToDouble(value) * (v.Item2 == h.Item2 ? 1 : -1) +
@@ -162,6 +169,16 @@ namespace LanteNor.Providers.LantaLioSystems
                         values[v.Item1, h.Item1] = value;
                         markers[v.Item1, h.Item1] = 1;
                     }
+            }
+
+            if (IsDrillDown)
+            {
+                string name = FunctionName + " " + FunctionAddress;
+                inspect.DataSets.Add(Tuple.Create(drilled, name, Enumerable.Range(0, vKeyColumns + hKeyColumns).ToArray()));
+                if (vKeys && hKeys) inspect.AddDefaultFieldsForWebPivot(name, drilled, vKeyColumns, hKeyColumns);
+                else if (vKeys) inspect.AddDefaultFieldsForWebPivotRowLoad(name, drilled, vKeyColumns);
+                else inspect.AddDefaultFieldsForWebPivotColumnLoad(name, drilled, hKeyColumns);
+                return;
             }
 
             // Without its slot (the column replace load) the values replace what is there and the rest stays.
@@ -203,8 +220,12 @@ namespace LanteNor.Providers.LantaLioSystems
             return Enumerable.Range(0, count).Select(i => i > last || (i == 0 && !Filled(keys, 0, rows))).ToArray();
         }
 
+        /// <summary>
+        /// A drill down reaches the cells of the output area; a trace also the query and the keys.
+        /// </summary>
         public override bool FunctionIntersects(SolverenRange cell, string type)
         {
+            if (type.Equals("DrillDown", StringComparison.OrdinalIgnoreCase)) return GetFunctionIntersects(cell, OutputRows(), OutputColumns());
             if (!type.Equals("Trace", StringComparison.OrdinalIgnoreCase)) return false;
             foreach (var idx in new[] { IdxQueryArea, IdxVerticalRange, IdxHorizontalRange })
                 if (Arg(idx) != "" && GetFunctionIntersects(cell, ArgumentList[idx]))
