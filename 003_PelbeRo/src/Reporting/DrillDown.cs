@@ -44,6 +44,7 @@ namespace Lantalio.Report.Reporting
                 function.IsDrillDown = true;
                 function.Run(target, inspect);
             }
+            TraceInfo.StatusBar("Ready");
 
             var definition = functions.OfType<SolverenDrillDown>().FirstOrDefault();
             var extraFields = definition?.GetExtraFields(target) ?? new List<Tuple<string, object>>();
