@@ -196,6 +196,7 @@ namespace Microsoft.Office.Interop.Excel
         public string FullName { get; internal set; }
         public Sheets Worksheets { get; }
         public Sheets Sheets => Worksheets;
+        public PivotCaches PivotCaches() => new PivotCaches();
 
         public Worksheet ActiveSheet
         {
@@ -352,6 +353,13 @@ namespace Microsoft.Office.Interop.Excel
 
         internal int IndexOf(Worksheet sheet) => _sheets.IndexOf(sheet) + 1;
 
+        internal void Remove(Worksheet sheet)
+        {
+            _sheets.Remove(sheet);
+            if (_workbook.ActiveSheet == sheet) _workbook.ActiveSheet = null;
+            CellValue.Version++;
+        }
+
         public IEnumerator<Worksheet> GetEnumerator() => _sheets.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -432,6 +440,9 @@ namespace Microsoft.Office.Interop.Excel
         public HashSet<int> HiddenRows { get; } = new HashSet<int>();
         public Shapes Shapes { get; }
         public HashSet<int> HiddenColumns { get; } = new HashSet<int>();
+        internal List<PivotTable> Pivots { get; } = new List<PivotTable>();
+        public object PivotTables(object index) => Pivots[Convert.ToInt32(index) - 1];
+        public void Delete() => Parent.Worksheets.Remove(this);
 
         /// <summary>
         /// The outline (grouping) level of the grouped rows and columns, 1 for the outermost group.
