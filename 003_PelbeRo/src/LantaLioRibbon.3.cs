@@ -44,7 +44,7 @@ public partial class LantaLioRibbon : RibbonBase
 
     private void DoLicense()
     {
-        throw new NotImplementedException("Register is not implemented yet.");
+        Lantalio.Report.Security.Registration.Register();
     }
 
     private void Convert(string tag)

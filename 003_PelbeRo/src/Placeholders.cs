@@ -20,7 +20,6 @@ namespace Lantalio.Report.Reporting
         public static void execAccessObjects() => NotYet("Access Objects");
         public static void execViews() => NotYet("Infosets");
         public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
-        public static void execRegisterSpreadsheet() => NotYet("Register Server Spreadsheet");
     }
 
     public class ConvertForm

@@ -5,7 +5,8 @@ namespace PelbeRo.Classes
     /// <summary>
     /// The local settings that SolverenSettingService keeps in SolverenSetting.xml. The two keys
     /// are "" until set; then they encrypt the connection files. The local admin password is kept
-    /// as its hash, "" until it is set.
+    /// as its hash, "" until it is set. LicenseService is the address of the licence service, by default this
+    /// machine's stand-in (stubs/License).
     /// </summary>
     public class Settings
     {
@@ -16,6 +17,7 @@ namespace PelbeRo.Classes
         public bool LocalAdminMode { get; set; }
         public bool DeveloperMode { get; set; }
         public string LocalAdminPasswordHash { get; set; } = "";
+        public string LicenseService { get; set; } = "http://127.0.0.1:14340/";
 
         public Dictionary<string, string> GetSettings()
         {
@@ -27,7 +29,8 @@ namespace PelbeRo.Classes
                 { nameof(AdminConnectionKey), AdminConnectionKey },
                 { nameof(LocalAdminMode), LocalAdminMode.ToString() },
                 { nameof(DeveloperMode), DeveloperMode.ToString() },
-                { nameof(LocalAdminPasswordHash), LocalAdminPasswordHash }
+                { nameof(LocalAdminPasswordHash), LocalAdminPasswordHash },
+                { nameof(LicenseService), LicenseService }
             };
         }
 
@@ -44,6 +47,7 @@ namespace PelbeRo.Classes
             if (settings.TryGetValue(nameof(LocalAdminMode), out value)) LocalAdminMode = value == bool.TrueString;
             if (settings.TryGetValue(nameof(DeveloperMode), out value)) DeveloperMode = value == bool.TrueString;
             if (settings.TryGetValue(nameof(LocalAdminPasswordHash), out value)) LocalAdminPasswordHash = value;
+            if (settings.TryGetValue(nameof(LicenseService), out value)) LicenseService = value;
         }
     }
 }

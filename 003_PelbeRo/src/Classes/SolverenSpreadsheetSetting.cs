@@ -12,6 +12,10 @@ namespace PelbeRo.Classes
         public string ComputerName { get; set; }
         public string Key { get; set; }
 
+        public SolverenSpreadsheetSetting()
+        {
+        }
+
         public SolverenSpreadsheetSetting(DataSet dataset)
         {
             DataRow row = dataset.Tables[0].Rows[0];

@@ -170,10 +170,11 @@ namespace Lantalio.Report.Security
             Settings local = Globals.PelbeRo.Settings;
             var txtComputerName = new TextBox { Name = "txtComputerName", Text = local.ComputerName };
             var txtCurrentUser = new TextBox { Name = "txtCurrentUser", Text = local.CurrentUser };
+            var txtLicenseService = new TextBox { Name = "txtLicenseService", Text = local.LicenseService };
             var txtDefaultSmartScreen = new TextBox { Name = "txtDefaultSmartScreen" };
             var lstLevel = new CheckedListBox { Name = "lstLevel", Height = 230, CheckOnClick = true };
             var txtDefaultConnection = new TextBox { Name = "txtDefaultConnection" };
-            var fields = new List<(string, Control)> { ("Computer name", txtComputerName), ("Current user", txtCurrentUser) };
+            var fields = new List<(string, Control)> { ("Computer name", txtComputerName), ("Current user", txtCurrentUser), ("Licence service", txtLicenseService) };
             DataRow common = Globals.PelbeRo.AdminConnection == null ? null : ReadUserSettings();
             if (common != null)
             {
@@ -195,6 +196,7 @@ namespace Lantalio.Report.Security
                 }
                 local.ComputerName = txtComputerName.Text.Trim();
                 local.CurrentUser = txtCurrentUser.Text.Trim();
+                local.LicenseService = txtLicenseService.Text.Trim();
                 SolverenSettingService.SaveSettingsToFileWithEncryption();
                 if (common != null)
                 {
