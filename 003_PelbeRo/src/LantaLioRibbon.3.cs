@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Lantalio.Report.Reporting;
 using Microsoft.Office.Tools.Ribbon;
 using NLog;
 
@@ -47,9 +48,18 @@ public partial class LantaLioRibbon : RibbonBase
         Lantalio.Report.Security.Registration.Register();
     }
 
-    private void Convert(string tag)
+    /// <summary>
+    /// Opens the converter form that the tag names.
+    /// </summary>
+    private void Convert(object tag)
     {
-        throw new NotImplementedException("Convert is not implemented yet.");
+        CommonRun(() =>
+        {
+            using (var form = ConvertAoSForm.Tag.Equals(tag) ? new ConvertAoSForm() : new ConvertForm())
+            {
+                form.ShowDialog(new ParentWnd());
+            }
+        }, "Convert");
     }
 
     /// <summary>

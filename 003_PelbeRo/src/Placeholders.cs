@@ -21,16 +21,6 @@ namespace Lantalio.Report.Reporting
         public static void execViews() => NotYet("Infosets");
         public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
     }
-
-    public class ConvertForm
-    {
-        public const string Tag = nameof(ConvertForm);
-    }
-
-    public class ConvertAoSForm
-    {
-        public const string Tag = nameof(ConvertAoSForm);
-    }
 }
 
 namespace Lantalio.Report.Analytics

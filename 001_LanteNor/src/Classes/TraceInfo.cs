@@ -144,7 +144,7 @@ namespace LanteNor.Classes
         {
             string s = "(" + functionAddress + ") " + functionName + Environment.NewLine + message;
 			Log.Log(LogLevel.Info, s);
-			TsDebug.TraceInformation(s);
+			TsDebug.TraceEvent(TraceEventType.Information, 0, s);
 			if (traceInfoImp?.GetSendTraceInfoDebugToDatabase() == true)
 			{
 				traceInfoImp.SetTraceLog("SOLVEREN_uspSetTraceLogDebug", traceInfoImp.GetEosUserVariableReal(), s);

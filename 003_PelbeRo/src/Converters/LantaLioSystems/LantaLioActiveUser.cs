@@ -1,5 +1,4 @@
 using LanteNor.Providers.LantaLioSystems;
-using PelbeRo.Attributes;
 using static LanteNor.Classes.TraceInfo;
 
 namespace PelbeRo.Converters.LantaLioSystems

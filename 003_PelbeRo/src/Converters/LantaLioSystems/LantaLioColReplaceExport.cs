@@ -1,6 +1,5 @@
 using LanteNor.Classes;
 using LanteNor.Providers.LantaLioSystems;
-using PelbeRo.Attributes;
 using System;
 using static LanteNor.Classes.TraceInfo;
 

@@ -1,0 +1,83 @@
+namespace Lantalio.Library.Tests;
+
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using PelbeRo.Converters.LantaLioSystems;
+using Shouldly;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+/// <summary>
+/// Tools > Convert EOX4 to EOX6 on the example workbook Convert.xlsx (README): one cell of each old function.
+/// </summary>
+[Collection("AddIn")]
+public class ConvertTests
+{
+    private readonly Excel.Worksheet _sheet = AddInHost.Application.Workbooks
+        .Open(Path.Combine(Path.GetDirectoryName(AddInHost.OpenExample().FullName), "Convert.xlsx")).Worksheets["Convert"];
+
+    /// <summary>
+    /// Presses Convert; in its window, clicks the named buttons in order and returns the preview's text.
+    /// </summary>
+    private static string PressConvert(params string[] buttons)
+    {
+        string preview = null;
+        var timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && f.Text == "Convert EOX4 to EOX6");
+            if (form == null) return;
+            timer.Stop();
+            foreach (var button in buttons)
+            {
+                ((Button)form.Controls.Find(button, true).Single()).PerformClick();
+                preview = form.Controls.Find("txtPreview", true).Single().Text;
+            }
+            if (form.Visible) form.Close();
+        };
+        using (timer)
+        {
+            timer.Start();
+            AddInHost.Press("btnConvert");
+        }
+        return preview;
+    }
+
+    [Fact]
+    public void Preview_Lists_The_Old_And_New_Formulas_And_Convert_Writes_Them_For_Load_Data()
+    {
+        var preview = PressConvert("btnPreview");
+
+        preview.ShouldStartWith("To convert on sheet Convert: 10 formulas.");
+        preview.ShouldContain("Convert!A8  =LantaLioMatrixExport(");
+        preview.ShouldContain("    -> =CHOOSE(1,\"SolverenColumnReplaceLoad\",,\"EXAMPLE\",J3,B3:B5,)");
+        preview.ShouldContain("!!!Warning you have to adjust this dimension: UserKey = \"Department\"");
+        ((string)_sheet.Range["A3"].Formula).ShouldBe("=LantaLioColReplaceExport(\"Example\",J3,B3:B5)");
+
+        PressConvert("btnConvert").ShouldStartWith("Converted on sheet Convert: 10 formulas.");
+        ((string)_sheet.Range["A15"].Formula).ShouldStartWith("=CHOOSE(1,\"SolverenMatrixMultiLoad\"");
+        AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
+
+        ((object[,])_sheet.Range["B3:B5"].Value2).ShouldBe(new object[,] { { "Nordic Boats" }, { "Fjord Foods" }, { 3.0 } });
+        ((object[,])_sheet.Range["C9:D11"].Value2).ShouldBe(new object[,] { { 1200.5, 980.0 }, { 450.25, "0" }, { "0", 2200.0 } });
+        ((object[,])_sheet.Range["C17:F17"].Value2).ShouldBe(new object[,] { { 1200.5, 1.0, 980.0, 1.0 } });
+        ((object)_sheet.Range["C26"].Value2).ShouldBe(60.0);
+        ((object)_sheet.Range["D23"].Value2).ShouldBeNull();
+        PressConvert("btnPreview").ShouldStartWith("Nothing to convert on sheet Convert.");
+    }
+
+    /// <summary>
+    /// InQuery and InUserKeys keep the text around the call; MatrixExport maps its options.
+    /// </summary>
+    [Theory]
+    [InlineData("J3", "=\"select id, name from customers where id \"&CHOOSE(1,\"SolverenInQuery\",,\"EXAMPLE\",J6,\"NUMERIC\",)&\" order by id\"")]
+    [InlineData("H35", "=\"select code from accobj where code \"&CHOOSE(1,\"SolverenInPermission\",,\"Department\",\"code\",\"TEXT\")")]
+    [InlineData("A8", "=CHOOSE(1,\"SolverenMatrixLoad\",,\"EXAMPLE\",J8,B9:B11,C8:D8,,,\"ROWS\",,,\"VERTICALNOMATCH\",,2,\"MATCH\",\"ALWAYS\")")]
+    public void A_Converter_Maps_Its_Arguments_By_Its_Own_Rule(string cell, string formula)
+    {
+        LantaLioFunction.FindConverters(_sheet).Single(c => c.FunctionAddress == cell).Convert(false);
+
+        ((string)_sheet.Range[cell].Formula).ShouldBe(formula);
+    }
+}
