@@ -49,7 +49,7 @@ public partial class LantaLioRibbon : RibbonBase
     }
 
     /// <summary>
-    /// Opens the converter form that the tag names.
+    /// Opens the converter form that the tag names; what its Convert did is shown once it is closed.
     /// </summary>
     private void Convert(object tag)
     {
@@ -57,7 +57,10 @@ public partial class LantaLioRibbon : RibbonBase
         {
             using (var form = ConvertAoSForm.Tag.Equals(tag) ? new ConvertAoSForm() : new ConvertForm())
             {
-                form.ShowDialog(new ParentWnd());
+                if (form.ShowDialog(new ParentWnd()) == DialogResult.OK)
+                {
+                    MessageBox.Show(new ParentWnd(), form.Result, form.Text);
+                }
             }
         }, "Convert");
     }

@@ -34,6 +34,11 @@ namespace Lantalio.Report.Reporting
             Name = "txtPreview", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill
         };
 
+        /// <summary>
+        /// What Convert did, once the form closes with OK.
+        /// </summary>
+        public string Result { get; private set; }
+
         public ConvertForm()
         {
             Text = "Convert EOX4 to EOX6";
@@ -46,10 +51,9 @@ namespace Lantalio.Report.Reporting
             btnPreview.Click += (s, e) => Run(true);
             btnConvert.Click += (s, e) =>
             {
-                string result = Run(false);
-                if (result != null)
+                Result = Run(false);
+                if (Result != null)
                 {
-                    MessageBox.Show(this, result, Text);
                     DialogResult = DialogResult.OK;
                 }
             };
