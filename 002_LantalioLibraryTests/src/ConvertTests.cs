@@ -68,14 +68,18 @@ public class ConvertTests
     }
 
     /// <summary>
-    /// InQuery and InUserKeys keep the text around the call; MatrixExport maps its options.
+    /// InQuery and InUserKeys keep the text around the call; MatrixExport maps its options; DrillDown spreads its
+    /// range lists over its fixed and target cell slots.
     /// </summary>
     [Theory]
     [InlineData("J3", "=\"select id, name from customers where id \"&CHOOSE(1,\"SolverenInQuery\",,\"EXAMPLE\",J6,\"NUMERIC\",)&\" order by id\"")]
     [InlineData("H35", "=\"select code from accobj where code \"&CHOOSE(1,\"SolverenInPermission\",,\"Department\",\"code\",\"TEXT\")")]
     [InlineData("A8", "=CHOOSE(1,\"SolverenMatrixLoad\",,\"EXAMPLE\",J8,B9:B11,C8:D8,,,\"ROWS\",,,\"VERTICALNOMATCH\",,2,\"MATCH\",\"ALWAYS\")")]
-    public void A_Converter_Maps_Its_Arguments_By_Its_Own_Rule(string cell, string formula)
+    [InlineData("A40", "=CHOOSE(1,\"SolverenDrillDown\",,C9:D11,B9:B11,C8:D8,\"\",\"SALES\",B8,C8,,,,,,,,,E1,F1,,,,,,,,,\"\")",
+        "=LantaLioDrillDown(\"\",\"Sales\",LantaLioRangeList(E1,F1),B9:B11,C8:D8,C9:D11,LantaLioRangeList(B8,C8),,)")]
+    public void A_Converter_Maps_Its_Arguments_By_Its_Own_Rule(string cell, string formula, string old = null)
     {
+        if (old != null) _sheet.Range[cell].Formula = old;
         LantaLioFunction.FindConverters(_sheet).Single(c => c.FunctionAddress == cell).Convert(false);
 
         ((string)_sheet.Range[cell].Formula).ShouldBe(formula);

@@ -54,7 +54,7 @@ namespace PelbeRo.Converters.LantaLioSystems
 
             // A plain cell reference in the target cells argument loses its quotes and has ':'
             // turned into '|', matching the range-list separator.
-            if (theArgsArray[2].ToUpper().IndexOf("LantaLioRangeList(") == -1)
+            if (theArgsArray[2].ToUpper().IndexOf("LANTALIORANGELIST(") == -1)
             {
                 theArgsArray[2] = theArgsArray[2].Trim('"').Replace(':', '|');
             }
@@ -78,8 +78,8 @@ namespace PelbeRo.Converters.LantaLioSystems
             theProvider.ArgumentList[theProvider.IdxWorkbook] = this.ArgumentList[(int)Fields.TargetWorkbook];
             theProvider.ArgumentList[theProvider.IdxWorksheet] = this.ArgumentList[(int)Fields.TargetPage];
 
-            string[] fromFixed = this.ArgumentList[(int)Fields.FromFixedCells].ToUpper().Replace("EXOPENRANGELIST(", "").Replace(")", "").Split('|');
-            string[] extraFields = this.ArgumentList[(int)Fields.TargetCells].ToUpper().Replace("EXOPENRANGELIST(", "").Replace(")", "").Split('|');
+            string[] fromFixed = this.ArgumentList[(int)Fields.FromFixedCells].ToUpper().Replace("LANTALIORANGELIST(", "").Replace(")", "").Split('|');
+            string[] extraFields = this.ArgumentList[(int)Fields.TargetCells].ToUpper().Replace("LANTALIORANGELIST(", "").Replace(")", "").Split('|');
             // Fixed cells are shifted right by the excess of target cells, so the two lists end
             // aligned. For example, 3 target cells and 2 fixed cells give offset 1, filling slots
             // 7 and 8.
