@@ -29,7 +29,7 @@ public class ToolsMenuTests
     /// <summary>
     /// Fills the add-in's modal window of that title once it is open, before the press's own answering of dialogs.
     /// </summary>
-    private static Timer Fill(string title, Action<Form, Func<string, Control>> fill)
+    internal static Timer Fill(string title, Action<Form, Func<string, Control>> fill)
     {
         var timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>

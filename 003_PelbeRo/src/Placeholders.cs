@@ -11,7 +11,6 @@ namespace Lantalio.Report.Reporting
         public static void execOpenDocument() => NotYet("Open Document");
         public static void execSaveDocument() => NotYet("Publish Document");
         public static void execManageDocument() => NotYet("Manage Documents");
-        public static void execWizard() => NotYet("Function Wizard");
         public static void execLog() => NotYet("Log");
         public static void execAdminGroup() => NotYet("Groups");
         public static void execAdminUser() => NotYet("Users");

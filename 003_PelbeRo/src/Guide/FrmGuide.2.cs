@@ -1,25 +1,8 @@
-using DevExpress.XtraEditors;
-using LanteNor.Classes.Resource;
-using LanteNor.Core;
-using LanteNor.Core.Models;
-using LanteNor.Helpers;
-using LanteNor.Helpers.Sources;
-using LanteNor.Libs;
-using LanteNor.Models;
-using LanteNor.Providers.SolverenTools;
-using LanteNor.Providers.SolverenTools.Libs;
-using LanteNor.Providers.SolverenTools.Windows;
 using LanteNor.Providers.LantaLioSystems;
-using LanteNor.Providers.LantaLioSystems.Controls;
-using LanteNor.Providers.LantaLioSystems.Controls.Events;
-using LanteNor.Providers.LantaLioSystems.Controls.Forms;
-using LanteNor.Providers.LantaLioSystems.Enumerations;
 using PelbeRo.Classes;
-using PelbeRo.IncludeFiles;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PelbeRo.Workbook;
 
 namespace PelbeRo.Guide
 {

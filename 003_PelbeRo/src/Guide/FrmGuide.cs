@@ -1,30 +1,13 @@
-using LanteNor.Helpers;
 using LanteNor.Providers.LantaLioSystems;
 using PelbeRo.Classes;
 using System;
 using System.Windows.Forms;
 using LanteNor.Providers;
-using static LanteNor.Providers.LantaLioSystems.SolverenProcData;
-using static LanteNor.CreatePass;
 using Newtonsoft.Json;
-using LanteNor.Nlog.Targets;
-using LanteNor.Nlog;
 using Microsoft.Office.Tools;
-using LanteNor.Types.SolverenMsg;
-using static LanteNor.Types.SolverenMsg.Msg;
 using static LanteNor.Providers.LantaLioSystems.AProviderFunction;
-using LanteNor.Excel;
-using DevExpress.XtraEditors.Controls;
-using LanteNor.Enumerator;
-using LanteNor.Exceptions;
-using LanteNor.Providers.LantaLioSystems.UtilsLantalio;
-using LanteNor.Providers.SolverenApi;
-using LanteNor.Types;
 using PelbeRo.Properties;
-using PelbeRo.StaticNodes;
 using MSExcel = Microsoft.Office.Interop.Excel;
-using LanteNor.Excel.Controllers;
-using LanteNor.Helpers.Abstractions;
 
 namespace PelbeRo.Guide
 {

@@ -121,6 +121,17 @@ namespace Lantalio.Report.Reporting
             }
         }
 
+        /// <summary>
+        /// Opens the function wizard on the selected cell: with the cell's function, or with none.
+        /// </summary>
+        public static void execWizard()
+        {
+            using (var form = new PelbeRo.Guide.FrmGuide(SelectedRange().Cells[1, 1]))
+            {
+                form.ShowDialog(new PelbeRo.LantaLioRibbon.ParentWnd());
+            }
+        }
+
         private static void ShowText(string title, string text)
         {
             using (var form = new Form { Text = title, Width = 640, Height = 400, StartPosition = FormStartPosition.CenterParent })
