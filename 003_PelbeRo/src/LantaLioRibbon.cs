@@ -459,7 +459,7 @@ namespace PelbeRo
         private void btnLogDb_Click(object sender, RibbonControlEventArgs e)
         {
             RdiFunc rdiFunc = new RdiFunc();
-            rdiFunc.ShowLog();
+            rdiFunc.ShowLog("RDI");
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ namespace Lantalio.Report.Reporting
         public static void execSaveDocument() => NotYet("Publish Document");
         public static void execManageDocument() => NotYet("Manage Documents");
         public static void execWizard() => NotYet("Function Wizard");
-        public static void execLog() => NotYet("Log");
         public static void execAdminGroup() => NotYet("Groups");
         public static void execAdminUser() => NotYet("Users");
         public static void execReportRights() => NotYet("Report Permissions");
@@ -20,29 +19,5 @@ namespace Lantalio.Report.Reporting
         public static void execAccessObjects() => NotYet("Access Objects");
         public static void execViews() => NotYet("Infosets");
         public static void execAccessObjectsRights() => NotYet("Access Objects Permissions");
-    }
-}
-
-namespace Lantalio.Report.Analytics
-{
-    using Lantalio.Library.Data;
-
-    public class AnalysisFunc
-    {
-        public void ShowAnaViewRights(ConnectionDB connection) => throw new NotImplementedException("Analysis view rights are not implemented yet.");
-    }
-
-    public class RdiFunc
-    {
-        public void ShowJobs() => throw new NotImplementedException("Jobs are not implemented yet.");
-        public void ShowLog() => throw new NotImplementedException("The log viewer is not implemented yet.");
-    }
-}
-
-namespace Lantalio.Library.Data
-{
-    public class ConnectionDB
-    {
-        public static ConnectionDB GetInstance() => throw new NotImplementedException("Analysis connections are not implemented yet.");
     }
 }

@@ -128,9 +128,12 @@ public static class Procedures
             "update solveren_accountingobject set dimid = @DimId::int, parentid = nullif(@SelectedParentID::int, 0), description = @Description::text, " +
             "code = @Code::text where id = @ID and clientid = " + Client + " returning id",
             "delete from solveren_accountingobject where id = @ID and clientid = " + Client + " returning id"),
+        // A row per info set and group that may use it (View Permissions).
         ["SOLVEREN_uspSelectInfoSetWhereClient"] = c => c.Result(c.Query(
-            @"select id as ""ID"", name as ""Name"", description as ""Description"", sql as ""Sql"", connectionname as ""ConnectionName""
-              from solveren_infoset where @SeeAllViews = 1 or clientid = " + Client + " order by id")),
+            @"select i.id as ""ID"", i.name as ""Name"", i.description as ""Description"", i.sql as ""Sql"", i.connectionname as ""ConnectionName"",
+                g.id as ""GroupID"", g.name as ""GroupName""
+              from solveren_infoset i left join solveren_infosetgroup ig on ig.infosetid = i.id left join solveren_group g on g.id = ig.groupid
+              where @SeeAllViews = 1 or i.clientid = " + Client + " order by i.id, g.name")),
         ["SOLVEREN_uspSelectInfoSetByName"] = c => c.Result(c.Query(
             @"select id as ""ID"", name as ""Name"", description as ""Description"", sql as ""Sql"", connectionname as ""ConnectionName""
               from solveren_infoset where name = @ViewName and clientid = " + Client + " order by id")),
@@ -191,7 +194,48 @@ public static class Procedures
               where (@Catalog::text is null or table_catalog = @Catalog) and (@Owner::text is null or table_schema = @Owner)
                 and (@Table::text is null or table_name = @Table) and (@Column::text is null or column_name = @Column)
               order by table_schema, table_name, ordinal_position")),
+
+        // The trace logs, read or deleted (@CRUDstatus "r" or "d") as the log window filters them; View Permissions; RDI jobs.
+        ["SOLVEREN_uspTraceLogRunning"] = c => TraceLog(c, "solveren_tracelogrunning"),
+        ["SOLVEREN_uspTraceLogData"] = c => TraceLog(c, "solveren_tracelogdata"),
+        ["SOLVEREN_uspTraceLogDebug"] = c => TraceLog(c, "solveren_tracelogdebug"),
+        ["SOLVEREN_uspSelectGroupWhereClient"] = c => c.Result(c.Query(
+            @"select id as ""ID"", name as ""Name"", description as ""Description"", grouptype as ""GroupType"" from solveren_group where clientid = " + Client + " order by name")),
+        ["SOLVEREN_uspDeleteAndAddGroupsForInfoSet"] = c =>
+        {
+            c.Execute("delete from solveren_infosetgroup where infosetid = (select id from solveren_infoset where id = @InfoSetID and clientid = " + Client + ")");
+            foreach (DataRow row in c.Table("GroupList").Rows)
+            {
+                c.Execute("insert into solveren_infosetgroup (infosetid, groupid) select i.id, g.id from solveren_infoset i, solveren_group g " +
+                          "where i.id = @InfoSetID and g.id = @Group and i.clientid = " + Client + " and g.clientid = i.clientid on conflict do nothing", ("Group", row[0]));
+            }
+            return new ProcResult();
+        },
+        ["SOLVEREN_uspRdiJob"] = c => (string)c["CRUDstatus"] == "r"
+            ? c.Result(c.Query(
+                @"select j.id as ""ID"", j.name as ""Name"", j.documentid as ""DocumentID"", d.description as ""Report"", j.schedule as ""Schedule"", j.active as ""Active""
+                  from solveren_rdijob j left join solveren_document d on d.id = j.documentid where j.clientid = " + Client + " order by j.id"))
+            : Crud(c,
+                "insert into solveren_rdijob (clientid, name, documentid, schedule, active) values (" + Client +
+                ", @Name::text, @DocumentID::int, @Schedule::text, @Active::int) returning id",
+                "update solveren_rdijob set name = @Name::text, documentid = @DocumentID::int, schedule = @Schedule::text, active = @Active::int " +
+                "where id = @ID and clientid = " + Client + " returning id",
+                "delete from solveren_rdijob where id = @ID and clientid = " + Client + " returning id"),
     };
+
+    /// <summary>
+    /// The rows of the client's users that the filter gives, newest first: a source and a user each when not empty,
+    /// the days from @DateFrom to @DateTom, at most @Top (0: all); "d" deletes those rows.
+    /// </summary>
+    private static ProcResult TraceLog(ProcCall c, string table)
+    {
+        var shown = "from " + table + @" where ""UserName"" in (select username from solveren_user where clientid = " + Client + @")
+              and (coalesce(@Source::text, '') = '' or ""Source"" = @Source) and (coalesce(@UserNameFilter::text, '') = '' or ""UserName"" = @UserNameFilter)
+              and ""LogDate"" >= @DateFrom::date and ""LogDate"" < @DateTom::date + 1 order by ""LogDate"" desc, ""ID"" desc limit nullif(@Top::int, 0)";
+        return (string)c["CRUDstatus"] == "d"
+            ? c.Write("delete from " + table + @" where ""ID"" in (select ""ID"" " + shown + ")")
+            : c.Result(c.Query(@"select ""ID"", ""UserName"", ""LogDate"", ""Source"", ""Severity"", ""Description"" " + shown));
+    }
 
     private static string AccountingObjects(string condition) =>
         @"select a.id as ""ID"", a.dimid as ""DimID"", a.parentid as ""ParentID"", a.description as ""Description"", a.code as ""Code""

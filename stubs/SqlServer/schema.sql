@@ -38,6 +38,10 @@ CREATE TABLE IF NOT EXISTS solveren_userinputtag (
 CREATE TABLE IF NOT EXISTS solveren_tracelogrunning ("ID" serial PRIMARY KEY, "UserName" text, "Description" text, "LogDate" timestamp, "Source" text, "Severity" int);
 CREATE TABLE IF NOT EXISTS solveren_tracelogdata ("ID" serial PRIMARY KEY, "UserName" text, "Description" text, "LogDate" timestamp, "Source" text, "Severity" int);
 CREATE TABLE IF NOT EXISTS solveren_tracelogdebug ("ID" serial PRIMARY KEY, "UserName" text, "Description" text, "LogDate" timestamp, "Source" text, "Severity" int);
+-- View Permissions (the groups that may use an info set) and the RDI jobs (a published report run on a schedule).
+CREATE TABLE IF NOT EXISTS solveren_infosetgroup (infosetid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (infosetid, groupid));
+CREATE TABLE IF NOT EXISTS solveren_rdijob (
+    id serial PRIMARY KEY, clientid int NOT NULL, name text NOT NULL, documentid int, schedule text, active int NOT NULL DEFAULT 1);
 
 INSERT INTO solveren_client (id, name) SELECT 59, 'Example client' WHERE NOT EXISTS (SELECT 1 FROM solveren_client);
 INSERT INTO solveren_role (id, name, securitylevel) SELECT 1, 'Administrator', 100 WHERE NOT EXISTS (SELECT 1 FROM solveren_role);

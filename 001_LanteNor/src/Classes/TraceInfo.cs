@@ -39,7 +39,8 @@ namespace LanteNor.Classes
 
     /// <summary>
     /// Static front for logging: every message goes to NLog, and some also go to in-memory trace
-    /// sources and the database through traceInfoImp.
+    /// sources and the database through traceInfoImp. The sources are written with TraceEvent, as Mono's
+    /// TraceInformation writes nothing.
     /// </summary>
     public static class TraceInfo
     {
@@ -132,7 +133,7 @@ namespace LanteNor.Classes
 			// Logged at both Info and Debug, so NLog may write the same message twice.
 			Log.Log(LogLevel.Info, s);
             Log.Log(LogLevel.Debug, s);
-            TsDebug.TraceInformation(s);
+            TsDebug.TraceEvent(TraceEventType.Information, 0, s);
             // The null-conditional check lets debug tracing work before traceInfoImp is set.
             if (traceInfoImp?.GetSendTraceInfoDebugToDatabase() == true)
             {
@@ -155,16 +156,16 @@ namespace LanteNor.Classes
         public static void RunningTraceInfo(string s)
 		{
 			Log.Log(LogLevel.Info, s);
-            TsRunning.TraceInformation(s);
-            TsData.TraceInformation(s);
+            TsRunning.TraceEvent(TraceEventType.Information, 0, s);
+            TsData.TraceEvent(TraceEventType.Information, 0, s);
         }
 
         public static void RunningTraceInfo(string functionName, string functionAddress, string message)
         {
             string s = "(" + functionAddress + ") " + functionName + Environment.NewLine + message;
 			Log.Log(LogLevel.Info, s);
-			TsRunning.TraceInformation(s);
-            TsData.TraceInformation(s);
+			TsRunning.TraceEvent(TraceEventType.Information, 0, s);
+            TsData.TraceEvent(TraceEventType.Information, 0, s);
         }
 
         // Data
@@ -176,14 +177,14 @@ namespace LanteNor.Classes
 			{
 				return;
 			}
-			TsData.TraceInformation(s);
+			TsData.TraceEvent(TraceEventType.Information, 0, s);
         }
 
         public static void DataTraceInfo(string functionName, string functionAddress, string message)
         {
             string s = "(" + functionAddress + ") " + functionName + Environment.NewLine + message;
 			Log.Log(LogLevel.Info, s);
-			TsData.TraceInformation(s);
+			TsData.TraceEvent(TraceEventType.Information, 0, s);
         }
 
         /// <summary>

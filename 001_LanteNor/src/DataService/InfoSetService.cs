@@ -15,7 +15,7 @@ namespace LanteNor.DataService
         public static string connectionString;
         /// <summary>
         /// Rebuilds dic from the database and keys it by Name. When two rows have the same Name,
-        /// the first one is kept and later ones are skipped. If the select failed and returned
+        /// the first one is kept and later ones only add their group. If the select failed and returned
         /// null, the Tables access throws a NullReferenceException, and dic is left already
         /// cleared.
         /// </summary>
@@ -39,12 +39,17 @@ namespace LanteNor.DataService
                         );
                     dic.Add(_item.Name, _item);
                 }
+                // A row per group that may use the info set; none gives a row without a group.
+                if (row.Table.Columns.Contains("GroupID") && row["GroupID"] != DBNull.Value)
+                {
+                    _item.Groups[row["GroupName"].ToString()] = SolverenCommon.ConvertToIntNullAsZero(row["GroupID"].ToString());
+                }
             }
         }
 
         /// <summary>
         /// Writes pending changes back by each item's Status, where "d" deletes, "c" creates and
-        /// "u" updates. Any other status, including null, is skipped. The status is compared
+        /// "u" updates, its groups too. Any other status, including null, is skipped. The status is compared
         /// case-sensitively, and the statuses are not reset here.
         /// </summary>
         public static void SaveInfoSetsToDb(string clientUserName, Dictionary<string, SolverenViewItem> dic)
@@ -67,7 +72,53 @@ namespace LanteNor.DataService
                 {
                     InsertUpdateView(clientUserName, "u",
                     solverenViewItem.ID, solverenViewItem.Name, solverenViewItem.Description, solverenViewItem.Sql, solverenViewItem.ConnectionName);
+                    DeleteAndAddGroupsForInfoSet(clientUserName, solverenViewItem);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the groups that may use the info set with its Groups, in one table-valued parameter.
+        /// Errors are traced and swallowed.
+        /// </summary>
+        public static void DeleteAndAddGroupsForInfoSet(string userName, SolverenViewItem infoSet)
+        {
+            SqlConnection sqlCon = null;
+            SqlCommand sqlCmd = null;
+            try
+            {
+                sqlCon = new SqlConnection(connectionString);
+                sqlCmd = new SqlCommand();
+                sqlCmd.CommandText = "SOLVEREN_uspDeleteAndAddGroupsForInfoSet";
+                sqlCmd.CommandType = CommandType.StoredProcedure;
+                sqlCmd.Connection = sqlCon;
+
+                DataTable groups = new DataTable("GroupList");
+                groups.Columns.Add("ID", typeof(int));
+                foreach (int groupId in infoSet.Groups.Values)
+                {
+                    groups.Rows.Add(groupId);
+                }
+                sqlCmd.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256));
+                sqlCmd.Parameters.Add(new SqlParameter("@GroupList", SqlDbType.Structured));
+                sqlCmd.Parameters.Add(new SqlParameter("@InfoSetID", SqlDbType.Int));
+
+                sqlCmd.Parameters["@UserName"].Value = userName;
+                sqlCmd.Parameters["@GroupList"].Value = groups;
+                sqlCmd.Parameters["@InfoSetID"].Value = infoSet.ID;
+
+                sqlCon.Open();
+                sqlCmd.ExecuteNonQuery();
+                sqlCon.Close();
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in DeleteAndAddGroupsForInfoSet! " + ex);
+            }
+            finally
+            {
+                sqlCon?.Dispose();
+                sqlCmd?.Dispose();
             }
         }
 

@@ -786,6 +786,41 @@ namespace LanteNor.DataService
         }
 
         /// <summary>
+        /// The client's groups (ID, Name, Description, GroupType). Errors are logged and give null.
+        /// </summary>
+        public static DataSet SelectGroupWhereClient(string userName)
+        {
+            SqlConnection sqlConnection = null;
+            SqlCommand sqlCommand = null;
+            try
+            {
+                sqlConnection = new SqlConnection(connstring);
+                sqlCommand = new SqlCommand
+                {
+                    CommandText = "SOLVEREN_uspSelectGroupWhereClient",
+                    CommandType = CommandType.StoredProcedure,
+                    Connection = sqlConnection
+                };
+
+                sqlCommand.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256));
+                sqlCommand.Parameters["@UserName"].Value = userName;
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(sqlCommand).Fill(ds);
+                return ds;
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in SelectGroupWhereClient! " + ex);
+                return null;
+            }
+            finally
+            {
+                sqlConnection?.Dispose();
+                sqlCommand?.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Stores a login for one user on one named connection. Failures are only logged.
         /// </summary>
         public static void SetConnectionUserCredentials(string userName, string connectionName,

@@ -24,7 +24,7 @@ namespace LanteNor.Properties
         public const string ErrorLogTable =
             "<h3>Errors, run {0}, sheet {1}</h3><table><tr><th>Cell</th><th>Function</th><th>Message</th></tr>{2}</table>";
 
-        public const string ErrorLogTableRows = "<tr><td {0}>{1}</td><td {2}>{3}</td><td {4}>{5}</td></tr>";
+        public const string ErrorLogTableRows = "<tr class=\"error\"><td {0}>{1}</td><td {2}>{3}</td><td {4}>{5}</td></tr>";
 
         public const string TimingLogTable =
             "<h3>Timings, run {0}, sheet {1}</h3><table><tr><th>Cell</th><th>Function</th><th>Matches</th><th>Rows</th>" +

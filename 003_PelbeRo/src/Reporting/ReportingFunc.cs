@@ -110,7 +110,8 @@ namespace Lantalio.Report.Reporting
             RunFunctions(functions, errors, function => function.Run(null, new Inspect()));
 
         /// <summary>
-        /// Runs each function with its arguments checked; an error is logged and added to errors.
+        /// Runs each function with its arguments checked and its time logged (SolverenLogger); an error is logged and
+        /// added to errors.
         /// </summary>
         internal static void RunFunctions(IEnumerable<AProviderFunction> functions, List<string> errors, Action<AProviderFunction> run)
         {
@@ -124,7 +125,9 @@ namespace Lantalio.Report.Reporting
                     {
                         function.CheckOfArguments = true;
                         function.CheckArgumentList();
+                        var timing = new SolverenLog_Timing(function);
                         run(function);
+                        timing.Stop();
                     }
                     catch (Exception ex)
                     {

@@ -135,6 +135,7 @@ namespace Lantalio.Report.Security
             DocService.connstring = connstring;
             InputTagService.connstring = connstring;
             TraceLogService.connstring = connstring;
+            RdiJobService.connstring = connstring;
             UserClientService.connstring = connstring;
             AccountingObjectService.Connstring = connstring;
             InfoSetService.connectionString = connstring;
