@@ -81,9 +81,9 @@ public class LogTests
         {
             var box = (RichTextBox)find("rtbReport");
             (text, trace) = (box.Text, find("txtTrace").Text);
-            box.Select(box.Text.IndexOf("A12\t"), 3);
+            box.Select(box.Text.IndexOf("A12 "), 3);
             error = box.SelectionColor;
-            box.Select(box.Text.IndexOf("A4\t"), 2);
+            box.Select(box.Text.IndexOf("A4 "), 2);
             timing = box.SelectionColor;
             ((Button)find("btnClear")).PerformClick();
             cleared = box.Text + find("txtTrace").Text;
@@ -94,8 +94,8 @@ public class LogTests
         }
 
         text.ShouldContain("sheet Report");
-        text.ShouldMatch(@"A4\tSolverenSingleRecordLoad\t\t0\t\t\d+\t\t\d+\t\d+");
-        text.ShouldContain("A12\tSolverenSingleRecordLoad\tConnection NOWHERE not found!");
+        text.ShouldMatch(@"(?m)^A4 +SolverenSingleRecordLoad +0 +\d+ +\d+ +\d+$");
+        text.ShouldMatch(@"(?m)^A12 +SolverenSingleRecordLoad +Connection NOWHERE not found!");
         (error, timing).ShouldBe((Color.Red, Color.Black));
         trace.ShouldContain("(A4) SolverenSingleRecordLoad");
         cleared.ShouldBeEmpty();

@@ -79,7 +79,7 @@ namespace Lantalio.Report.Analytics
                 TraceLogService.DeleteTraceLog(Procedure, userName, cmbSource.Text.Trim(), dtpFrom.Value.Date, dtpTo.Value.Date, (int)numTop.Value, txtUser.Text.Trim());
                 ShowRows();
             };
-            var filters = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
+            var filters = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             foreach (var (label, control) in new (string, Control)[] { ("Log", cmbLog), ("User", txtUser), ("Source", cmbSource), ("From", dtpFrom), ("To", dtpTo), ("Top", numTop) })
             {
                 filters.Controls.Add(new Label { Text = label, AutoSize = true, Margin = new Padding(6, 8, 0, 0) });

@@ -27,12 +27,15 @@ namespace Lantalio.Report.Reporting
     /// errors) and the trace: running messages, with the data messages in Local Admin Mode; the debug messages in
     /// Developer Mode. Clear sends the trace to SolverenSystem where the login's level asks for it
     /// (TraceInfo.ClearTraceInfo), then empties the report and the trace. Mono's WebBrowser has no engine here, so
-    /// the report's tables are shown as lines of text, a row marked as an error in red and as a warning in orange.
+    /// the report's tables are shown as lines of text in columns, a row marked as an error in red and as a warning in orange.
     /// </summary>
     public class LogForm : Form
     {
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
-        private readonly RichTextBox rtbReport = new RichTextBox { Name = "rtbReport", ReadOnly = true, WordWrap = false, Dock = DockStyle.Fill };
+        private readonly RichTextBox rtbReport = new RichTextBox
+        {
+            Name = "rtbReport", ReadOnly = true, WordWrap = false, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9)
+        };
         private readonly TextBox txtTrace = new TextBox { Name = "txtTrace", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
         private readonly TextBox txtDebug = new TextBox { Name = "txtDebug", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
 
@@ -75,11 +78,17 @@ namespace Lantalio.Report.Reporting
                 foreach (Match table in Regex.Matches(html, "<h3>(.*?)</h3><table>(.*?)</table>").Cast<Match>().Where(t => t.Groups[2].Value.Contains("<td")))
                 {
                     AppendLine(table.Groups[1].Value, Color.Black, FontStyle.Bold);
-                    foreach (Match row in Regex.Matches(table.Groups[2].Value, "<tr.*?</tr>"))
+                    // Each row's cells, a cell over several columns followed by empty ones, in columns as wide as their widest cell.
+                    var rows = Regex.Matches(table.Groups[2].Value, "<tr.*?</tr>").Cast<Match>().Select(row => (Html: row.Value,
+                        Cells: Regex.Matches(row.Value, "<t[hd](?: colspan=\"(\\d+)\")?[^>]*>(.*?)</t[hd]>").Cast<Match>()
+                            .SelectMany(c => new[] { c.Groups[2].Value }.Concat(Enumerable.Repeat("", c.Groups[1].Success ? int.Parse(c.Groups[1].Value) - 1 : 0)))
+                            .Select(WebUtility.HtmlDecode).ToArray())).ToList();
+                    int[] widths = Enumerable.Range(0, rows.Max(r => r.Cells.Length)).Select(i => rows.Where(r => i < r.Cells.Length).Max(r => r.Cells[i].Length)).ToArray();
+                    foreach (var row in rows)
                     {
-                        AppendLine(string.Join("\t", Regex.Matches(row.Value, "<t[hd][^>]*>(.*?)</t[hd]>").Cast<Match>().Select(c => c.Groups[1].Value)),
-                            row.Value.Contains("class=\"error\"") ? Color.Red : row.Value.Contains("class=\"warning\"") ? Color.DarkOrange : Color.Black,
-                            row.Value.Contains("<th") ? FontStyle.Bold : FontStyle.Regular);
+                        AppendLine(string.Join("  ", row.Cells.Select((cell, i) => cell.PadRight(widths[i]))).TrimEnd(),
+                            row.Html.Contains("class=\"error\"") ? Color.Red : row.Html.Contains("class=\"warning\"") ? Color.DarkOrange : Color.Black,
+                            row.Html.Contains("<th") ? FontStyle.Bold : FontStyle.Regular);
                     }
                 }
             }
@@ -92,7 +101,7 @@ namespace Lantalio.Report.Reporting
             rtbReport.SelectionStart = rtbReport.TextLength;
             rtbReport.SelectionColor = color;
             rtbReport.SelectionFont = new Font(rtbReport.Font, style);
-            rtbReport.SelectedText = WebUtility.HtmlDecode(text) + Environment.NewLine;
+            rtbReport.SelectedText = text + Environment.NewLine;
         }
 
         private void Clear()
