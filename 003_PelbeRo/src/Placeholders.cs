@@ -8,9 +8,6 @@ namespace Lantalio.Report.Reporting
     {
         private static void NotYet(string job) => throw new NotImplementedException(job + " is not implemented yet.");
 
-        public static void execOpenDocument() => NotYet("Open Document");
-        public static void execSaveDocument() => NotYet("Publish Document");
-        public static void execManageDocument() => NotYet("Manage Documents");
         public static void execWizard() => NotYet("Function Wizard");
         public static void execLog() => NotYet("Log");
         public static void execAdminGroup() => NotYet("Groups");

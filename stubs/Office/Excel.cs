@@ -205,9 +205,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Writes the values and formulas of every sheet to an .xlsx file.
+        /// Writes the workbook to an .xlsx file, which it is named after from then on.
         /// </summary>
         public void SaveAs(string filename)
+        {
+            SaveCopyAs(filename);
+            FullName = Path.GetFullPath(filename);
+            Name = Path.GetFileName(filename);
+        }
+
+        /// <summary>
+        /// Writes the values and formulas of every sheet to an .xlsx file; the workbook keeps its name.
+        /// </summary>
+        public void SaveCopyAs(string filename)
         {
             using (var xl = ToClosedXml())
             {
@@ -229,8 +239,6 @@ namespace Microsoft.Office.Interop.Excel
                 }
                 xl.SaveAs(filename);
             }
-            FullName = Path.GetFullPath(filename);
-            Name = Path.GetFileName(filename);
         }
 
         private XLWorkbook ToClosedXml()
