@@ -51,7 +51,7 @@ public class LogTests
     /// <summary>
     /// Runs a statement with one parameter on the system DB stand-in; its first value.
     /// </summary>
-    private static object SystemSql(string sql, object value)
+    internal static object SystemSql(string sql, object value)
     {
         using (var connection = new SqlConnection(SystemDb.ConnectionString))
         using (var command = new SqlCommand(sql, connection))

@@ -67,19 +67,20 @@ public partial class LantaLioRibbon : RibbonBase
 
     /// <summary>
     /// Sets the controls from the login to SolverenSystem: the 14 that the designer disables are enabled while a
-    /// user is logged in (SolverenSystem Connections also in Local Admin Mode), the Login button reads Logout, and
-    /// the two mode buttons show their state.
+    /// user is logged in (SolverenSystem Connections also in Local Admin Mode; the Admin menu's dialogs of
+    /// SolverenSystem only for an administrator), the Login button reads Logout, and the two mode buttons show their state.
     /// </summary>
     internal void setRepoDBButtons()
     {
         bool loggedIn = Globals.PelbeRo.AdminConnection != null;
-        foreach (RibbonButton button in new[]
-        {
-            btnOpenDocument, btnSaveDocument, btnManageDocument, btnGroups, btnUsers, btnReportRights, btnDimensions, btnAccObj,
-            btnAccObjRights, btnViews, btnLogDb, btnJobs, btnRegisterSpreadsheet
-        })
+        foreach (RibbonButton button in new[] { btnOpenDocument, btnSaveDocument, btnManageDocument, btnLogDb, btnJobs, btnRegisterSpreadsheet })
         {
             button.Enabled = loggedIn;
+        }
+        bool administrator = loggedIn && Globals.PelbeRo.DbUser.RoleSecurityLevel == LanteNor.Classes.SolverenDbUser.AdministratorSecurityLevel;
+        foreach (RibbonButton button in new[] { btnGroups, btnUsers, btnReportRights, btnDimensions, btnAccObj, btnAccObjRights, btnViews })
+        {
+            button.Enabled = administrator;
         }
         btnRepoDBConnections.Enabled = loggedIn || Globals.PelbeRo.Settings.LocalAdminMode;
         btnLogin.Label = loggedIn ? "Logout" : "Login";

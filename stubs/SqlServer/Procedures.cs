@@ -120,8 +120,8 @@ public static class Procedures
             "delete from solveren_license; insert into solveren_license values (@ComputerName::text, @CustomerNumber::text, @CustomerPin::text, @Key::text)"),
 
         // Accounting objects and info sets.
-        ["SOLVEREN_uspSelectAccountingObject"] = c => c.Result(c.Query(AccountingObjects(""))),
-        ["SOLVEREN_uspSelectAccountingObjectWithoutNull"] = c => c.Result(c.Query(AccountingObjects(" and a.parentid is not null"))),
+        ["SOLVEREN_uspSelectAccountingObject"] = c => c.Result(c.Query(AccountingObjects("")), c.Query(AccountingObjectGroups)),
+        ["SOLVEREN_uspSelectAccountingObjectWithoutNull"] = c => c.Result(c.Query(AccountingObjects(" and a.parentid is not null")), c.Query(AccountingObjectGroups)),
         ["SOLVEREN_uspAccountingObject"] = c => Crud(c,
             "insert into solveren_accountingobject (clientid, dimid, parentid, description, code) values (" + Client +
             ", @DimId::int, nullif(@SelectedParentID::int, 0), @Description::text, @Code::text) returning id",
@@ -158,8 +158,10 @@ public static class Procedures
                 "created = localtimestamp where id = @ID and clientid = " + Client + " returning id", null)
         },
         ["SOLVEREN_uspSelectDoc"] = c => c.Result(c.Query(
-            "select " + DocumentColumns + " from solveren_document d where (@SeeAllfiles = 1 or d.clientid = " + Client + ")" +
-            " and (@ShowUnderscore::int = 1 or d.description not like '\\_%') order by d.parentid nulls first, d.description", ("ShowUnderscore", 0))),
+            "select " + DocumentColumns + " from solveren_document d where d.clientid = " + Client + " and " + Permitted("@SeeAllfiles", "solveren_documentgroup", "documentid", "d.id") +
+            " and (@ShowUnderscore::int = 1 or d.description not like '\\_%') order by d.parentid nulls first, d.description", ("ShowUnderscore", 0)),
+            c.Query(@"select l.documentid as ""DocumentID"", g.id as ""GroupID"", g.name as ""GroupName"" from solveren_documentgroup l
+                join solveren_group g on g.id = l.groupid where g.clientid = " + Client + " order by g.name")),
         ["SOLVEREN_uspSelectDocsForExport"] = c => c.Result(c.Query(
             "with recursive tree as (select id from solveren_document where id = @ID and clientid = " + Client +
             " union all select d.id from solveren_document d join tree on d.parentid = tree.id) select " + DocumentColumns +
@@ -221,7 +223,48 @@ public static class Procedures
                 "update solveren_rdijob set name = @Name::text, documentid = @DocumentID::int, schedule = @Schedule::text, active = @Active::int " +
                 "where id = @ID and clientid = " + Client + " returning id",
                 "delete from solveren_rdijob where id = @ID and clientid = " + Client + " returning id"),
+
+        // The Admin menu: groups (a deleted one takes its memberships and permissions), dimensions (a deleted one takes its
+        // objects), the groups that may open a document or folder and that may see an accounting object.
+        ["SOLVEREN_uspGroup"] = c => Crud(c,
+            "insert into solveren_group (clientid, name, description) values (" + Client + ", @Name::text, @Description::text) returning id",
+            "update solveren_group set name = @Name::text, description = @Description::text where id = @ID and clientid = " + Client + " returning id",
+            string.Concat(new[] { "solveren_usergroup", "solveren_infosetgroup", "solveren_documentgroup", "solveren_accountingobjectgroup" }
+                .Select(links => "delete from " + links + " where groupid = (select id from solveren_group where id = @ID and clientid = " + Client + "); ")) +
+            "delete from solveren_group where id = @ID and clientid = " + Client + " returning id"),
+        ["SOLVEREN_uspSelectDimension"] = c => c.Result(c.Query(@"select id as ""ID"", name as ""Name"" from solveren_dimension where clientid = " + Client + " order by id")),
+        ["SOLVEREN_uspDimension"] = c => Crud(c,
+            "insert into solveren_dimension (clientid, name) values (" + Client + ", @Name::text) returning id",
+            "update solveren_dimension set name = @Name::text where id = @ID and clientid = " + Client + " returning id",
+            "delete from solveren_accountingobject where dimid = (select id from solveren_dimension where id = @ID and clientid = " + Client + "); " +
+            "delete from solveren_dimension where id = @ID and clientid = " + Client + " returning id"),
+        ["SOLVEREN_uspDeleteAndAddGroupsForDoc"] = c => ReplaceGroups(c, "solveren_documentgroup", "documentid", "solveren_document", "DocID"),
+        ["SOLVEREN_uspDeleteAndAddGroupsForAccountingObject"] = c => ReplaceGroups(c, "solveren_accountingobjectgroup", "accobjid", "solveren_accountingobject", "AccObjID"),
     };
+
+    /// <summary>
+    /// Whether the user may see the row of that id: with @seeAll 1, as an administrator (the role's security level 100) or
+    /// through one of the user's groups in the table of links.
+    /// </summary>
+    private static string Permitted(string seeAll, string links, string column, string id) =>
+        "(" + seeAll + " = 1 or exists (select 1 from solveren_user u join solveren_role r on r.id = u.rolesid where u.username = @UserName and r.securitylevel = 100)" +
+        " or exists (select 1 from " + links + " l join solveren_usergroup ug on ug.groupid = l.groupid join solveren_user u on u.id = ug.userid" +
+        " where l." + column + " = " + id + " and u.username = @UserName))";
+
+    /// <summary>
+    /// Replaces the groups linked to the client's row of @idParameter in the owners' table with those of @GroupList.
+    /// </summary>
+    private static ProcResult ReplaceGroups(ProcCall c, string links, string column, string owners, string idParameter)
+    {
+        var owner = "(select id from " + owners + " where id = @" + idParameter + " and clientid = " + Client + ")";
+        c.Execute("delete from " + links + " where " + column + " = " + owner);
+        foreach (DataRow row in c.Table("GroupList").Rows)
+        {
+            c.Execute("insert into " + links + " (" + column + ", groupid) select " + owner + ", id from solveren_group where id = @Group and clientid = " + Client +
+                      " and " + owner + " is not null on conflict do nothing", ("Group", row[0]));
+        }
+        return new ProcResult();
+    }
 
     /// <summary>
     /// The rows of the client's users that the filter gives, newest first: a source and a user each when not empty,
@@ -239,7 +282,12 @@ public static class Procedures
 
     private static string AccountingObjects(string condition) =>
         @"select a.id as ""ID"", a.dimid as ""DimID"", a.parentid as ""ParentID"", a.description as ""Description"", a.code as ""Code""
-          from solveren_accountingobject a where a.dimid = @DimID and (@SeeAllAccObj = 1 or a.clientid = " + Client + ")" + condition + " order by a.id";
+          from solveren_accountingobject a where a.dimid = @DimID and a.clientid = " + Client + " and " +
+        Permitted("@SeeAllAccObj", "solveren_accountingobjectgroup", "accobjid", "a.id") + condition + " order by a.id";
+
+    private const string AccountingObjectGroups =
+        @"select l.accobjid as ""AccObjID"", g.id as ""GroupID"", g.name as ""GroupName"" from solveren_accountingobjectgroup l
+          join solveren_group g on g.id = l.groupid join solveren_accountingobject a on a.id = l.accobjid where a.dimid = @DimID and g.clientid = " + Client + " order by g.name";
 
     /// <summary>
     /// @CRUDstatus "c" creates, "u" updates, "d" deletes; the return value is the row's id, 0 when there is none.

@@ -42,6 +42,10 @@ CREATE TABLE IF NOT EXISTS solveren_tracelogdebug ("ID" serial PRIMARY KEY, "Use
 CREATE TABLE IF NOT EXISTS solveren_infosetgroup (infosetid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (infosetid, groupid));
 CREATE TABLE IF NOT EXISTS solveren_rdijob (
     id serial PRIMARY KEY, clientid int NOT NULL, name text NOT NULL, documentid int, schedule text, active int NOT NULL DEFAULT 1);
+-- Dimensions (the objects hang on one each), and the groups that may see a document or folder and an accounting object.
+CREATE TABLE IF NOT EXISTS solveren_dimension (id serial PRIMARY KEY, clientid int NOT NULL, name text NOT NULL);
+CREATE TABLE IF NOT EXISTS solveren_documentgroup (documentid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (documentid, groupid));
+CREATE TABLE IF NOT EXISTS solveren_accountingobjectgroup (accobjid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (accobjid, groupid));
 
 INSERT INTO solveren_client (id, name) SELECT 59, 'Example client' WHERE NOT EXISTS (SELECT 1 FROM solveren_client);
 INSERT INTO solveren_role (id, name, securitylevel) SELECT 1, 'Administrator', 100 WHERE NOT EXISTS (SELECT 1 FROM solveren_role);

@@ -6,6 +6,11 @@ namespace LanteNor.Classes
 {
     public class SolverenDbUser
     {
+        /// <summary>
+        /// The security level of the administrator's role: only its users get the Admin menu's dialogs of SolverenSystem.
+        /// </summary>
+        public const int AdministratorSecurityLevel = 100;
+
         public int Id;
         public string PasswordHash { get; set; }
         public int RoleSecurityLevel { get; set; }

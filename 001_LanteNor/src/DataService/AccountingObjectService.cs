@@ -20,7 +20,8 @@ namespace LanteNor.DataService
         /// <summary>
         /// Returns the stored procedure's result sets, or null on any error, so callers must check
         /// for null before reading Tables. The adapter opens and closes the connection itself,
-        /// which is why there is no Open call.
+        /// which is why there is no Open call. Tables[0] holds the objects of the dimension that the
+        /// user may see (all with seeAllAccObj 1), Tables[1] their groups (AccObjID, GroupID, GroupName).
         /// </summary>
         public static DataSet SelectAccountingObject(string userName, int dimID, int seeAllAccObj)
         {
@@ -259,5 +260,76 @@ namespace LanteNor.DataService
             return returnValue;
         }
 
+        /// <summary>
+        /// Replaces the groups that may see the object with its Groups. Errors are traced and swallowed.
+        /// </summary>
+        public static void DeleteAndAddGroupsForAccountingObject(string userName, SolverenAccObj accObj) =>
+            UserClientService.DeleteAndAddGroups(Connstring, "SOLVEREN_uspDeleteAndAddGroupsForAccountingObject", userName, "@AccObjID", accObj.ID, accObj.Groups.Values);
+
+        /// <summary>
+        /// The client's dimensions (ID, Name), the dimID the objects hang on; null on any error, which is traced.
+        /// </summary>
+        public static DataSet SelectDimensions(string userName)
+        {
+            SqlConnection sqlCon = null;
+            SqlCommand sqlCmd = null;
+            try
+            {
+                sqlCon = new SqlConnection(Connstring);
+                sqlCmd = new SqlCommand("SOLVEREN_uspSelectDimension", sqlCon) { CommandType = CommandType.StoredProcedure };
+                sqlCmd.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256)).Value = userName;
+
+                DataSet dataSet = new DataSet();
+                new SqlDataAdapter(sqlCmd).Fill(dataSet);
+                return dataSet;
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in SelectDimensions! " + ex);
+                return null;
+            }
+            finally
+            {
+                sqlCon?.Dispose();
+                sqlCmd?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Creates ("c"), renames ("u") or deletes ("d", with its objects) one dimension through SOLVEREN_uspDimension.
+        /// Returns the dimension's ID, or 0 on any error, which is traced.
+        /// </summary>
+        public static int SaveDimension(string userName, string mode, int id, string name)
+        {
+            SqlConnection sqlCon = null;
+            SqlCommand sqlCmd = null;
+            try
+            {
+                sqlCon = new SqlConnection(Connstring);
+                sqlCmd = new SqlCommand("SOLVEREN_uspDimension", sqlCon) { CommandType = CommandType.StoredProcedure };
+
+                SqlParameter returnParameter = sqlCmd.Parameters.Add("RetVal", SqlDbType.Int);
+                returnParameter.Direction = ParameterDirection.ReturnValue;
+                sqlCmd.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256)).Value = userName;
+                sqlCmd.Parameters.Add(new SqlParameter("@CRUDstatus", SqlDbType.VarChar, 1)).Value = mode;
+                sqlCmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int)).Value = id;
+                sqlCmd.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 256)).Value = (object)name ?? DBNull.Value;
+
+                sqlCon.Open();
+                sqlCmd.ExecuteNonQuery();
+                sqlCon.Close();
+                return (int)returnParameter.Value;
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in SaveDimension! " + ex);
+                return 0;
+            }
+            finally
+            {
+                sqlCon?.Dispose();
+                sqlCmd?.Dispose();
+            }
+        }
     }
 }

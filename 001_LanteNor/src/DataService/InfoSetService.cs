@@ -49,7 +49,7 @@ namespace LanteNor.DataService
 
         /// <summary>
         /// Writes pending changes back by each item's Status, where "d" deletes, "c" creates and
-        /// "u" updates, its groups too. Any other status, including null, is skipped. The status is compared
+        /// "u" updates, their groups too. Any other status, including null, is skipped. The status is compared
         /// case-sensitively, and the statuses are not reset here.
         /// </summary>
         public static void SaveInfoSetsToDb(string clientUserName, Dictionary<string, SolverenViewItem> dic)
@@ -67,6 +67,13 @@ namespace LanteNor.DataService
                 {
                     InsertUpdateView(clientUserName, "c",
                     solverenViewItem.ID, solverenViewItem.Name, solverenViewItem.Description, solverenViewItem.Sql, solverenViewItem.ConnectionName);
+                    // The create returns no ID: the newest info set of that name is the one made.
+                    DataSet made = solverenViewItem.Groups.Count == 0 ? null : SelectInfoSetByName(clientUserName, solverenViewItem.Name);
+                    if (made != null && made.Tables[0].Rows.Count > 0)
+                    {
+                        solverenViewItem.ID = (int)made.Tables[0].Rows[made.Tables[0].Rows.Count - 1]["ID"];
+                        DeleteAndAddGroupsForInfoSet(clientUserName, solverenViewItem);
+                    }
                 }
                 else if (item.Value.Status == "u")
                 {
@@ -78,49 +85,10 @@ namespace LanteNor.DataService
         }
 
         /// <summary>
-        /// Replaces the groups that may use the info set with its Groups, in one table-valued parameter.
-        /// Errors are traced and swallowed.
+        /// Replaces the groups that may use the info set with its Groups. Errors are traced and swallowed.
         /// </summary>
-        public static void DeleteAndAddGroupsForInfoSet(string userName, SolverenViewItem infoSet)
-        {
-            SqlConnection sqlCon = null;
-            SqlCommand sqlCmd = null;
-            try
-            {
-                sqlCon = new SqlConnection(connectionString);
-                sqlCmd = new SqlCommand();
-                sqlCmd.CommandText = "SOLVEREN_uspDeleteAndAddGroupsForInfoSet";
-                sqlCmd.CommandType = CommandType.StoredProcedure;
-                sqlCmd.Connection = sqlCon;
-
-                DataTable groups = new DataTable("GroupList");
-                groups.Columns.Add("ID", typeof(int));
-                foreach (int groupId in infoSet.Groups.Values)
-                {
-                    groups.Rows.Add(groupId);
-                }
-                sqlCmd.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256));
-                sqlCmd.Parameters.Add(new SqlParameter("@GroupList", SqlDbType.Structured));
-                sqlCmd.Parameters.Add(new SqlParameter("@InfoSetID", SqlDbType.Int));
-
-                sqlCmd.Parameters["@UserName"].Value = userName;
-                sqlCmd.Parameters["@GroupList"].Value = groups;
-                sqlCmd.Parameters["@InfoSetID"].Value = infoSet.ID;
-
-                sqlCon.Open();
-                sqlCmd.ExecuteNonQuery();
-                sqlCon.Close();
-            }
-            catch (Exception ex)
-            {
-                TraceInfo.DebugTraceInfo("Error in DeleteAndAddGroupsForInfoSet! " + ex);
-            }
-            finally
-            {
-                sqlCon?.Dispose();
-                sqlCmd?.Dispose();
-            }
-        }
+        public static void DeleteAndAddGroupsForInfoSet(string userName, SolverenViewItem infoSet) =>
+            UserClientService.DeleteAndAddGroups(connectionString, "SOLVEREN_uspDeleteAndAddGroupsForInfoSet", userName, "@InfoSetID", infoSet.ID, infoSet.Groups.Values);
 
         /// <summary>
         /// Returns null on any error. ReadInfoSetsFromDb does not check for that null.

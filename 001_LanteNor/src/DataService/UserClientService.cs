@@ -786,6 +786,44 @@ namespace LanteNor.DataService
         }
 
         /// <summary>
+        /// Replaces the groups of one document, object or info set (the procedure's idParameter) with the groups given, in
+        /// one table-valued parameter, over the connection string given. Errors are logged and swallowed.
+        /// </summary>
+        public static void DeleteAndAddGroups(string connectionString, string procedure, string userName, string idParameter, int id, IEnumerable<int> groupIds)
+        {
+            SqlConnection sqlConnection = null;
+            SqlCommand sqlCommand = null;
+            try
+            {
+                sqlConnection = new SqlConnection(connectionString);
+                sqlCommand = new SqlCommand(procedure, sqlConnection) { CommandType = CommandType.StoredProcedure };
+
+                DataTable groups = new DataTable("GroupList");
+                groups.Columns.Add("ID", typeof(int));
+                foreach (int groupId in groupIds)
+                {
+                    groups.Rows.Add(groupId);
+                }
+                sqlCommand.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256)).Value = userName;
+                sqlCommand.Parameters.Add(new SqlParameter("@GroupList", SqlDbType.Structured)).Value = groups;
+                sqlCommand.Parameters.Add(new SqlParameter(idParameter, SqlDbType.Int)).Value = id;
+
+                sqlConnection.Open();
+                sqlCommand.ExecuteNonQuery();
+                sqlConnection.Close();
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in " + procedure + "! " + ex);
+            }
+            finally
+            {
+                sqlConnection?.Dispose();
+                sqlCommand?.Dispose();
+            }
+        }
+
+        /// <summary>
         /// The client's groups (ID, Name, Description, GroupType). Errors are logged and give null.
         /// </summary>
         public static DataSet SelectGroupWhereClient(string userName)
@@ -812,6 +850,49 @@ namespace LanteNor.DataService
             {
                 TraceInfo.DebugTraceInfo("Error in SelectGroupWhereClient! " + ex);
                 return null;
+            }
+            finally
+            {
+                sqlConnection?.Dispose();
+                sqlCommand?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Creates ("c"), renames ("u") or deletes ("d", with its memberships and permissions) one group of the client
+        /// through SOLVEREN_uspGroup. Returns the group's ID, or 0 on any error, which is logged.
+        /// </summary>
+        public static int SaveGroup(string userName, string mode, int id, string name, string description)
+        {
+            SqlConnection sqlConnection = null;
+            SqlCommand sqlCommand = null;
+            try
+            {
+                sqlConnection = new SqlConnection(connstring);
+                sqlCommand = new SqlCommand
+                {
+                    CommandText = "SOLVEREN_uspGroup",
+                    CommandType = CommandType.StoredProcedure,
+                    Connection = sqlConnection
+                };
+
+                SqlParameter returnParameter = sqlCommand.Parameters.Add("RetVal", SqlDbType.Int);
+                returnParameter.Direction = ParameterDirection.ReturnValue;
+                sqlCommand.Parameters.Add(new SqlParameter("@UserName", SqlDbType.VarChar, 256)).Value = userName;
+                sqlCommand.Parameters.Add(new SqlParameter("@CRUDstatus", SqlDbType.VarChar, 1)).Value = mode;
+                sqlCommand.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int)).Value = id;
+                sqlCommand.Parameters.Add(new SqlParameter("@Name", SqlDbType.VarChar, 256)).Value = (object)name ?? DBNull.Value;
+                sqlCommand.Parameters.Add(new SqlParameter("@Description", SqlDbType.VarChar, 256)).Value = (object)description ?? DBNull.Value;
+
+                sqlConnection.Open();
+                sqlCommand.ExecuteNonQuery();
+                sqlConnection.Close();
+                return (int)returnParameter.Value;
+            }
+            catch (Exception ex)
+            {
+                TraceInfo.DebugTraceInfo("Error in SaveGroup! " + ex);
+                return 0;
             }
             finally
             {

@@ -67,7 +67,8 @@ namespace PelbeRo.DataService
         }
 
         /// <summary>
-        /// Lists documents visible to the user. Returns null on any error after tracing it, so
+        /// Lists documents visible to the user (those of the user's groups; all with seeAllFiles 1), and in Tables[1]
+        /// their groups (DocumentID, GroupID, GroupName). Returns null on any error after tracing it, so
         /// callers must check for null before using the tables.
         /// </summary>
         public static DataSet SelectDocs(string userName, int seeAllFiles, int? historyId, string lantaLioDbVersionId, int showUnderscore)
@@ -630,5 +631,11 @@ namespace PelbeRo.DataService
                 cmd?.Dispose();
             }
         }
+
+        /// <summary>
+        /// Replaces the groups that may open the document or folder with its Groups. Errors are traced and swallowed.
+        /// </summary>
+        public static void DeleteAndAddGroupsForDoc(string userName, SolverenDoc doc) =>
+            LanteNor.DataService.UserClientService.DeleteAndAddGroups(connstring, "SOLVEREN_uspDeleteAndAddGroupsForDoc", userName, "@DocID", doc.ID, doc.Groups.Values);
     }
 }
