@@ -529,7 +529,10 @@ namespace Lantalio.Report.Security
 
         public DataTable Table => Grid.DataSource as DataTable;
 
-        public DataRow Chosen => (Grid.CurrentRow?.DataBoundItem as DataRowView)?.Row;
+        /// <summary>
+        /// The row selected (a click on its header selects it and leaves the current cell where it was), else the current row.
+        /// </summary>
+        public DataRow Chosen => ((Grid.SelectedRows.Cast<DataGridViewRow>().FirstOrDefault() ?? Grid.CurrentRow)?.DataBoundItem as DataRowView)?.Row;
 
         /// <summary>
         /// A change beside the grid (a tick) marks the row changed.
@@ -544,11 +547,18 @@ namespace Lantalio.Report.Security
 
         public void Reload()
         {
-            Grid.DataSource = Read();
+            DataTable table = Read();
+            // The columns shown come first, in their order.
+            foreach (string name in columns.Where(name => table != null && table.Columns.Contains(name)))
+            {
+                table.Columns[name].SetOrdinal(Array.IndexOf(columns, name));
+            }
+            Grid.DataSource = table;
             foreach (DataGridViewColumn column in Grid.Columns)
             {
                 column.Visible = columns.Contains(column.Name);
                 column.ReadOnly = column.Name == "ID";
+                column.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
             RowChosen?.Invoke(Chosen);
         }
