@@ -47,7 +47,8 @@ namespace LanteNor.Providers.LantaLioSystems
             {
                 for (int column = 0; column < output.ColumnsCount(); column++)
                 {
-                    int index = design.FindIndex(d => d.Item1 == output.GetCellValue(row + rowStart, column + columnStart, UseValue2));
+                    string value = output.GetCellValue(row + rowStart, column + columnStart, UseValue2);
+                    int index = design.FindIndex(d => d.Item1 == value);
                     if (index >= 0)
                     {
                         formats[index].Item2.Add(SolverenSpreadSheet.GetColumnRowName(output.Column() + column, output.Row() + row));
