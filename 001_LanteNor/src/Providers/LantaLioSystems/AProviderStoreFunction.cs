@@ -123,14 +123,17 @@ namespace LanteNor.Providers.LantaLioSystems
             var vertical = SolverenSpreadSheet.get_Range(ArgumentList[IdxVerticalRange]);
             var horizontal = SolverenSpreadSheet.get_Range(ArgumentList[IdxHorizontalRange]);
             var data = InputArea();
+            // Each key row and key column is read once, not once for every crossing.
+            var rowKeys = Enumerable.Range(1, verticalKeys ? data.RowsCount() : 1)
+                .Select(row => verticalKeys ? Values(vertical.Get_row(row)) : new object[0]).ToArray();
+            var columnKeys = Enumerable.Range(1, horizontalKeys ? data.ColumnsCount() : 1)
+                .Select(column => horizontalKeys ? Values(horizontal.Get_column(column)) : new object[0]).ToArray();
             var records = new List<Tuple<object[], object[], bool>>();
-            for (var row = 1; row <= (verticalKeys ? data.RowsCount() : 1); row++)
+            for (var row = 1; row <= rowKeys.Length; row++)
             {
-                for (var column = 1; column <= (horizontalKeys ? data.ColumnsCount() : 1); column++)
+                for (var column = 1; column <= columnKeys.Length; column++)
                 {
-                    var keys = new List<object>();
-                    if (verticalKeys) keys.AddRange(Values(vertical.Get_row(row)));
-                    if (horizontalKeys) keys.AddRange(Values(horizontal.Get_column(column)));
+                    var keys = rowKeys[row - 1].Concat(columnKeys[column - 1]);
                     var valueCells = !horizontalKeys ? data.Get_row(row)
                         : !verticalKeys ? data.Get_column(column)
                         : SolverenSpreadSheet.get_Range(data.Row() + row - 1, data.Column() + column - 1);
