@@ -138,7 +138,6 @@ namespace Microsoft.Office.Interop.Excel
                         if (xlCell.HasFormula)
                         {
                             cell.Formula = "=" + xlCell.FormulaA1;
-                            cell.Value = xlCell.CachedValue is string cached && cached == "" ? null : xlCell.CachedValue;
                         }
                         else if (!xlCell.IsEmpty())
                         {
