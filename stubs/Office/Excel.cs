@@ -1018,7 +1018,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public object Formula
         {
-            get { return Read(c => c.Formula ?? (c.Value is double d ? d.ToString(CultureInfo.InvariantCulture) : c.Value?.ToString() ?? "")); }
+            get { return Read(c => c.Formula ?? AsText(c.Value)); }
             set { Write(value, WriteFormula); }
         }
 
@@ -1031,7 +1031,9 @@ namespace Microsoft.Office.Interop.Excel
             set { Each(c => c.Unlocked = !Convert.ToBoolean(value)); }
         }
 
-        public object Text => Read(c => Result(c) is double d ? d.ToString(CultureInfo.InvariantCulture) : Result(c)?.ToString() ?? "");
+        public object Text => Read(c => AsText(Result(c)));
+
+        private static string AsText(object value) => value is double d ? d.ToString(CultureInfo.InvariantCulture) : value?.ToString() ?? "";
 
         public object Hidden
         {
