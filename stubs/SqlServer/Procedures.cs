@@ -203,16 +203,7 @@ public static class Procedures
         ["SOLVEREN_uspTraceLogDebug"] = c => TraceLog(c, "solveren_tracelogdebug"),
         ["SOLVEREN_uspSelectGroupWhereClient"] = c => c.Result(c.Query(
             @"select id as ""ID"", name as ""Name"", description as ""Description"", grouptype as ""GroupType"" from solveren_group where clientid = " + Client + " order by name")),
-        ["SOLVEREN_uspDeleteAndAddGroupsForInfoSet"] = c =>
-        {
-            c.Execute("delete from solveren_infosetgroup where infosetid = (select id from solveren_infoset where id = @InfoSetID and clientid = " + Client + ")");
-            foreach (DataRow row in c.Table("GroupList").Rows)
-            {
-                c.Execute("insert into solveren_infosetgroup (infosetid, groupid) select i.id, g.id from solveren_infoset i, solveren_group g " +
-                          "where i.id = @InfoSetID and g.id = @Group and i.clientid = " + Client + " and g.clientid = i.clientid on conflict do nothing", ("Group", row[0]));
-            }
-            return new ProcResult();
-        },
+        ["SOLVEREN_uspDeleteAndAddGroupsForInfoSet"] = c => ReplaceGroups(c, "solveren_infosetgroup", "infosetid", "solveren_infoset", "InfoSetID"),
         ["SOLVEREN_uspRdiJob"] = c => (string)c["CRUDstatus"] == "r"
             ? c.Result(c.Query(
                 @"select j.id as ""ID"", j.name as ""Name"", j.documentid as ""DocumentID"", d.description as ""Report"", j.schedule as ""Schedule"", j.active as ""Active""
