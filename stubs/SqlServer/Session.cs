@@ -33,7 +33,7 @@ public class Session
                 var answer = new TdsWriter();
                 switch (type)
                 {
-                    case 0x12: PreLogin(); continue;
+                    case 0x12: PreLogin(answer); break;
                     case 0x10:
                         if (!Login(payload, answer)) { answer.Send(_stream, _packetSize); return; }
                         break;
@@ -86,7 +86,7 @@ public class Session
     /// <summary>
     /// Version 16, and no encryption: the login and all that follows go in the clear.
     /// </summary>
-    private void PreLogin()
+    private static void PreLogin(TdsWriter answer)
     {
         var options = new (byte Token, byte[] Data)[]
         {
@@ -96,23 +96,18 @@ public class Session
             (0x03, new byte[0]),
             (0x04, new byte[] { 0 })
         };
-        var payload = new MemoryStream();
         var offset = options.Length * 5 + 1;
         foreach (var (token, data) in options)
         {
-            payload.WriteByte(token);
-            payload.WriteByte((byte)(offset >> 8));
-            payload.WriteByte((byte)offset);
-            payload.WriteByte((byte)(data.Length >> 8));
-            payload.WriteByte((byte)data.Length);
+            answer.Byte(token);
+            answer.Byte((byte)(offset >> 8));
+            answer.Byte((byte)offset);
+            answer.Byte((byte)(data.Length >> 8));
+            answer.Byte((byte)data.Length);
             offset += data.Length;
         }
-        payload.WriteByte(0xFF);
-        foreach (var (_, data) in options) payload.Write(data, 0, data.Length);
-        var body = payload.ToArray();
-        var header = new byte[] { 0x04, 1, (byte)((body.Length + 8) >> 8), (byte)(body.Length + 8), 0, 0, 1, 0 };
-        _stream.Write(header, 0, 8);
-        _stream.Write(body, 0, body.Length);
+        answer.Byte(0xFF);
+        foreach (var (_, data) in options) answer.Bytes(data);
     }
 
     /// <summary>
