@@ -72,15 +72,7 @@ public class BulkInsert
             if (token == 0x81)
             {
                 var count = reader.UShort();
-                for (var i = 0; i < count; i++)
-                {
-                    reader.Int();
-                    reader.UShort();
-                    var column = new TdsParameter();
-                    reader.TypeInfo(column);
-                    column.Name = reader.BVarChar();
-                    columns.Add(column);
-                }
+                for (var i = 0; i < count; i++) columns.Add(reader.Column());
             }
             else if (token == 0xD1)
             {

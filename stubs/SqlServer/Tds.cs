@@ -117,6 +117,19 @@ public class TdsReader
         }
     }
 
+    /// <summary>
+    /// One column of a COLMETADATA or TVP_COLMETADATA: user type and flags (skipped), TYPE_INFO and the name.
+    /// </summary>
+    public TdsParameter Column()
+    {
+        Int();
+        UShort();
+        var column = new TdsParameter();
+        TypeInfo(column);
+        column.Name = BVarChar();
+        return column;
+    }
+
     private static bool IsFixed(byte type) =>
         type is TdsType.Int1 or TdsType.Bit or TdsType.Int2 or TdsType.Int4 or TdsType.DateTime4 or TdsType.Float4 or TdsType.Money4
             or TdsType.Int8 or TdsType.DateTime or TdsType.Float8 or TdsType.Money;
@@ -208,11 +221,7 @@ public class TdsReader
         {
             for (var i = 0; i < count; i++)
             {
-                Int();
-                UShort();
-                var column = new TdsParameter();
-                TypeInfo(column);
-                column.Name = BVarChar();
+                var column = Column();
                 columns.Add(column);
                 table.Columns.Add(column.Name == "" ? "Column" + (i + 1) : column.Name, TdsWriter.ClrType(column.Type));
             }
