@@ -59,8 +59,7 @@ internal static class AddInHost
     public static List<string> Press(string name)
     {
         var dialogs = new List<string>();
-        var control = AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => All(g.Items))
-            .Single(c => c.Name == name);
+        var control = Control(name);
         using (ExcelHost.Program.AnswerDialogs(null, dialogs.Add))
         {
             if (control is RibbonToggleButton toggle && toggle.Enabled) toggle.Checked = !toggle.Checked;
@@ -68,6 +67,14 @@ internal static class AddInHost
         }
         return dialogs;
     }
+
+    /// <summary>
+    /// Every control of the add-in's ribbons, the items of menus included.
+    /// </summary>
+    public static IEnumerable<RibbonControl> Controls =>
+        AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => All(g.Items));
+
+    public static RibbonControl Control(string name) => Controls.Single(c => c.Name == name);
 
     public static IEnumerable<RibbonControl> All(IEnumerable<RibbonControl> controls) =>
         controls.SelectMany(c => c is RibbonMenu menu ? All(menu.Items).Prepend(c) : new[] { c });

@@ -3,7 +3,6 @@ namespace Lantalio.Library.Tests;
 using System;
 using System.Linq;
 using LanteNor.DataService;
-using Microsoft.Office.Tools.Ribbon;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -107,8 +106,7 @@ public class SheetFunctionTests
         Sheet.Range["A21"].Formula = "=CHOOSE(1,\"SolverenPublish\",\"1\",\"WORKSHEET\",\"WORKSHEET\",,,\"TRUE\",\"TRUE\",B8,\"TRUE\")";
         Sheet.Activate();
         var window = AddInHost.Application.ActiveWindow;
-        var toggle = AddInHost.AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups)
-            .SelectMany(g => AddInHost.All(g.Items)).Single(c => c.Name == "sbtnTogglePublishOptions");
+        var toggle = AddInHost.Control("sbtnTogglePublishOptions");
 
         AddInHost.Press("btnDoPublishOptions").ShouldBeEmpty();
         (window.DisplayGridlines, window.DisplayHeadings, window.FreezePanes, window.SplitRow, window.SplitColumn, Sheet.ProtectContents, toggle.Label)

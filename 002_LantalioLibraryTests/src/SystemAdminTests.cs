@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using LanteNor.Classes;
 using LanteNor.DataService;
-using Microsoft.Office.Tools.Ribbon;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -86,9 +85,7 @@ public class SystemAdminTests
         UserClientService.DeleteAndAddGroupsForUser("admin", list, (int)UserClientService.GetUserData(user).Tables[0].Rows[0]["ID"]);
     }
 
-    private static bool Enabled(string name) =>
-        AddInHost.AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => AddInHost.All(g.Items))
-            .Single(c => c.Name == name).Enabled;
+    private static bool Enabled(string name) => AddInHost.Control(name).Enabled;
 
     [Fact]
     public void Users_Adds_A_User_In_A_Group_Who_Logs_In_With_The_Password_Until_The_Last_Day_Then_Deletes_It()

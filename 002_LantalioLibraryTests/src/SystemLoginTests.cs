@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using LanteNor.Classes;
 using LanteNor.DataService;
-using Microsoft.Office.Tools.Ribbon;
 using PelbeRo.Classes;
 using PelbeRo.DataService;
 using Shouldly;
@@ -114,13 +113,7 @@ internal static class SystemDb
 [Collection("AddIn")]
 public class SystemLoginTests
 {
-    private static RibbonControl Control(string name) =>
-        AddInHost.AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => AddInHost.All(g.Items))
-            .Single(c => c.Name == name);
-
-    private static int Disabled() =>
-        AddInHost.AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => AddInHost.All(g.Items))
-            .Count(c => !c.Enabled);
+    private static int Disabled() => AddInHost.Controls.Count(c => !c.Enabled);
 
     private static IDisposable FillPassword(string title, string password) =>
         SystemDb.Fill(title, find =>
@@ -138,14 +131,14 @@ public class SystemLoginTests
         using (SystemDb.LogIn())
         {
             Disabled().ShouldBe(0);
-            Control("btnLogin").Label.ShouldBe("Logout");
+            AddInHost.Control("btnLogin").Label.ShouldBe("Logout");
             (AddInHost.AddIn.AdminConnection.Username, AddInHost.AddIn.DbUser.Id > 0).ShouldBe(("admin", true));
             (UserClientService.connstring, InfoSetService.connectionString, TraceLogService.connstring).ShouldBe(
                 (SystemDb.ConnectionString, SystemDb.ConnectionString, SystemDb.ConnectionString));
         }
 
         Disabled().ShouldBe(14);
-        Control("btnLogin").Label.ShouldBe("Login");
+        AddInHost.Control("btnLogin").Label.ShouldBe("Login");
         AddInHost.AddIn.AdminConnection.ShouldBeNull();
         AddInHost.AddIn.DbUser.ShouldBeNull();
         UserClientService.connstring.ShouldBeNull();
@@ -297,9 +290,9 @@ public class SystemLoginTests
         {
             AddInHost.Press("btnAdminMode");
         }
-        (settings.LocalAdminMode, Control("btnAdminMode").Label, Control("btnRepoDBConnections").Enabled).ShouldBe((true, "&Local Admin Mode (on)", true));
+        (settings.LocalAdminMode, AddInHost.Control("btnAdminMode").Label, AddInHost.Control("btnRepoDBConnections").Enabled).ShouldBe((true, "&Local Admin Mode (on)", true));
         AddInHost.Press("btnAdminMode");
-        (settings.LocalAdminMode, Control("btnRepoDBConnections").Enabled).ShouldBe((false, false));
+        (settings.LocalAdminMode, AddInHost.Control("btnRepoDBConnections").Enabled).ShouldBe((false, false));
         using (FillPassword("Local Admin password", "wrong"))
         {
             AddInHost.Press("btnAdminMode").ShouldContain(d => d.Contains("Wrong Local Admin password."));
@@ -320,7 +313,7 @@ public class SystemLoginTests
 
         AddInHost.Press("btnAdminMode");
         AddInHost.Press("btnDevMode");
-        (settings.LocalAdminMode, settings.DeveloperMode, Control("btnDevMode").Label).ShouldBe((false, false, "Developer Mode"));
+        (settings.LocalAdminMode, settings.DeveloperMode, AddInHost.Control("btnDevMode").Label).ShouldBe((false, false, "Developer Mode"));
     }
 
     [Fact]
