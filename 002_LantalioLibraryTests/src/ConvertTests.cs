@@ -23,22 +23,16 @@ public class ConvertTests
     private static string PressConvert(params string[] buttons)
     {
         string preview = null;
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
+        using (ToolsMenuTests.Fill("Convert EOX4 to EOX6", (form, find) =>
         {
-            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && f.Text == "Convert EOX4 to EOX6");
-            if (form == null) return;
-            timer.Stop();
             foreach (var button in buttons)
             {
-                ((Button)form.Controls.Find(button, true).Single()).PerformClick();
-                preview = form.Controls.Find("txtPreview", true).Single().Text;
+                ((Button)find(button)).PerformClick();
+                preview = find("txtPreview").Text;
             }
             if (form.Visible) form.Close();
-        };
-        using (timer)
+        }))
         {
-            timer.Start();
             AddInHost.Press("btnConvert");
         }
         return preview;

@@ -125,36 +125,24 @@ public class ReportingTests
     public void Connections_Editor_Tests_And_Saves_A_Connection_With_Its_Credential_Placeholders()
     {
         const string withPlaceholder = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=lantalio_example;Uid=#SolverenCredUserName;Pwd=x;";
-        // The editor is filled in before the press's own answering of dialogs (every 300 ms) comes to it.
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Text == "Connections" && f.Modal).ToList())
-            {
-                Control Find(string name) => form.Controls.Find(name, true).Single();
-                Find("txtName").Text = "Pg";
-                Find("txtConnectionString").Text = AddInHost.ExampleConnectionString;
-                Find("txtServer").Text = "127.0.0.1";
-                Find("txtPort").Text = "5432";
-                ((Button)Find("btnTest")).PerformClick();
-                ((Button)Find("btnSave")).PerformClick();
-                ((Button)Find("btnNew")).PerformClick();
-                Find("txtName").Text = "Template";
-                Find("txtConnectionString").Text = withPlaceholder;
-                ((Button)Find("btnSave")).PerformClick();
-                form.Close();
-            }
-        };
-        timer.Start();
         System.Collections.Generic.List<string> dialogs;
-        try
+        using (ToolsMenuTests.Fill("Connections", (form, find) =>
+        {
+            find("txtName").Text = "Pg";
+            find("txtConnectionString").Text = AddInHost.ExampleConnectionString;
+            find("txtServer").Text = "127.0.0.1";
+            find("txtPort").Text = "5432";
+            ((Button)find("btnTest")).PerformClick();
+            ((Button)find("btnSave")).PerformClick();
+            ((Button)find("btnNew")).PerformClick();
+            find("txtName").Text = "Template";
+            find("txtConnectionString").Text = withPlaceholder;
+            ((Button)find("btnSave")).PerformClick();
+            form.Close();
+        }))
         {
             AddInHost.AddIn.Connections.RemoveAll(c => c.ConnectionName == "Pg" || c.ConnectionName == "Template");
             dialogs = AddInHost.Press("btnConnections");
-        }
-        finally
-        {
-            timer.Dispose();
         }
 
         dialogs.ShouldContain(d => d.Contains("The connection works."));
