@@ -19,11 +19,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 [Collection("AddIn")]
 public class ToolsMenuTests
 {
-    /// <summary>
-    /// The system database stand-in (README), started by .ci/run.
-    /// </summary>
-    private const string SystemConnectionString = "Data Source=127.0.0.1,14330;Initial Catalog=SolverenSystem;User ID=solveren;Password=solveren";
-
     private readonly Excel.Workbook _workbook = AddInHost.OpenExample();
 
     /// <summary>
@@ -117,7 +112,7 @@ public class ToolsMenuTests
     [Fact]
     public void List_Database_Lists_The_Tables_And_Columns_Of_A_System_Database_Connection()
     {
-        AddInHost.AddIn.Connections.Add(SolverenConnectionService.GetSolverenConnection("ListSystem", SystemConnectionString, "MSSQL", "127.0.0.1", "14330", "public"));
+        AddInHost.AddIn.Connections.Add(SolverenConnectionService.GetSolverenConnection("ListSystem", SystemDb.ConnectionString, "MSSQL", "127.0.0.1", "14330", "public"));
         try
         {
             AddInHost.Press("btnListDatabase").ShouldBeEmpty();
