@@ -40,12 +40,12 @@ public class DocumentTests
         }
     }
 
-    private static TreeView Tree(Func<string, Control> find) => (TreeView)find("treeDocuments");
+    internal static TreeView Tree(Func<string, Control> find) => (TreeView)find("treeDocuments");
 
     /// <summary>
     /// The node of a document in the folders' tree (a favourite is also under Favourites, first).
     /// </summary>
-    private static TreeNode Node(Func<string, Control> find, int id) => Tree(find).Nodes.Find(id.ToString(), true).Last();
+    internal static TreeNode Node(Func<string, Control> find, int id) => Tree(find).Nodes.Find(id.ToString(), true).Last();
 
     /// <summary>
     /// Publishes the active workbook under the name, into the folder of that ID (the top folder when 0); returns the
@@ -76,16 +76,14 @@ public class DocumentTests
         }
     }
 
-    private static void Delete(int id)
-    {
-        using (var connection = new SqlConnection(SystemDb.ConnectionString))
-        using (var command = new SqlCommand("delete from SOLVEREN_Document where ID = @ID", connection))
-        {
-            command.Parameters.AddWithValue("@ID", id);
-            connection.Open();
-            command.ExecuteNonQuery();
-        }
-    }
+    /// <summary>
+    /// A published report of that name in the top folder, put into the stand-in directly; its ID.
+    /// </summary>
+    internal static int Report(string name) => (int)LogTests.SystemSql(
+        "insert into SOLVEREN_Document (ParentId, Published, Description, Status, CreatedBY, ClientId) output inserted.ID " +
+        "select min(ID), 1, @Value, 'file', 'admin', 59 from SOLVEREN_Document where ParentId is null", name);
+
+    internal static void Delete(int id) => LogTests.SystemSql("delete from SOLVEREN_Document where ID = @Value", id);
 
     [Fact]
     public void Publish_Uploads_The_Active_Workbook_And_Asks_Before_It_Replaces_A_Report()

@@ -155,9 +155,7 @@ public class LogTests
         var report = Fresh("Report ") + ".xlsx";
         using (SystemDb.LogIn())
         {
-            // A published report in the root folder.
-            var document = SystemSql("insert into SOLVEREN_Document (ParentId, Published, Description, Status, CreatedBY, ClientId) output inserted.ID " +
-                "select min(ID), 1, @Value, 'file', 'admin', 59 from SOLVEREN_Document where ParentId is null", report);
+            var document = DocumentTests.Report(report);
             try
             {
                 Window("btnJobs", "RDI Jobs", find =>
@@ -189,7 +187,7 @@ public class LogTests
             }
             finally
             {
-                SystemSql("delete from SOLVEREN_Document where ID = @Value", document);
+                DocumentTests.Delete(document);
             }
         }
     }

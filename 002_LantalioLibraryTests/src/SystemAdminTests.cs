@@ -183,37 +183,34 @@ public class SystemAdminTests
     {
         string user = Fresh("reader"), group = Fresh("Group "), report = Fresh("Report ") + ".xlsx", other = Fresh("Other ") + ".xlsx";
         string[] ticked = null, shown = null;
-        const string insert = "insert into SOLVEREN_Document (ParentId, Published, Description, Status, CreatedBY, ClientId) output inserted.ID " +
-                              "select min(ID), 1, @Value, 'file', 'admin', 59 from SOLVEREN_Document where ParentId is null";
-        TreeView Tree(Func<string, Control> find) => (TreeView)find("treeDocuments");
-        TreeNode Node(Func<string, Control> find, object id) => Tree(find).Nodes.Find(id.ToString(), true).Last();
-        object id = null, otherId = null;
+        int id = 0, otherId = 0;
         try
         {
             using (SystemDb.LogIn())
             {
                 NewUser(user, "pw", UserClientService.SaveGroup("admin", "c", 0, group, ""));
-                (id, otherId) = (LogTests.SystemSql(insert, report), LogTests.SystemSql(insert, other));
+                (id, otherId) = (DocumentTests.Report(report), DocumentTests.Report(other));
                 Dialog("btnReportRights", "Document Permissions", find =>
                 {
-                    Tree(find).SelectedNode = Node(find, id);
+                    DocumentTests.Tree(find).SelectedNode = DocumentTests.Node(find, id);
                     Tick(find, "lstGroups", group, true);
                 }, "btnOK");
                 Dialog("btnReportRights", "Document Permissions", find =>
                 {
-                    Tree(find).SelectedNode = Node(find, id);
+                    DocumentTests.Tree(find).SelectedNode = DocumentTests.Node(find, id);
                     ticked = Ticked(find, "lstGroups");
                 }, "btnCancel");
             }
             using (SystemDb.LogIn(user, "pw"))
             {
                 Dialog("btnOpenDocument", "Open Document", find =>
-                    shown = Tree(find).Nodes.Cast<TreeNode>().Where(n => n.Name != "Favourites").Select(n => n.Text).ToArray(), "btnCancel");
+                    shown = DocumentTests.Tree(find).Nodes.Cast<TreeNode>().Where(n => n.Name != "Favourites").Select(n => n.Text).ToArray(), "btnCancel");
             }
         }
         finally
         {
-            LogTests.SystemSql("delete from SOLVEREN_Document where ID in (@Value, " + (otherId ?? 0) + ")", id ?? 0);
+            DocumentTests.Delete(id);
+            DocumentTests.Delete(otherId);
         }
         ticked.ShouldBe(new[] { group });
         shown.ShouldBe(new[] { report });
