@@ -27,15 +27,11 @@ public class LogTests
     private static DataTable Window(string control, string title, Action<Func<string, Control>> act)
     {
         DataTable rows = null;
-        using (SystemDb.Fill(title, find =>
+        SystemAdminTests.Dialog(control, title, find =>
         {
             act(find);
             rows = ((DataTable)((DataGridView)find("grid")).DataSource).Copy();
-            ((Button)find("btnClose")).PerformClick();
-        }))
-        {
-            AddInHost.Press(control).ShouldBeEmpty();
-        }
+        });
         return rows;
     }
 

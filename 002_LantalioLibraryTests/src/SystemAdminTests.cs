@@ -23,7 +23,7 @@ public class SystemAdminTests
     /// <summary>
     /// Opens the dialog of the control, acts in it (find gives its controls by name) and closes it with the button.
     /// </summary>
-    private static void Dialog(string control, string title, Action<Func<string, Control>> act, string close = "btnClose")
+    internal static void Dialog(string control, string title, Action<Func<string, Control>> act, string close = "btnClose")
     {
         using (SystemDb.Fill(title, find =>
         {
