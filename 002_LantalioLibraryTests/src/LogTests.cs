@@ -27,15 +27,11 @@ public class LogTests
     private static DataTable Window(string control, string title, Action<Func<string, Control>> act)
     {
         DataTable rows = null;
-        using (SystemDb.Fill(title, find =>
+        SystemAdminTests.Dialog(control, title, find =>
         {
             act(find);
             rows = ((DataTable)((DataGridView)find("grid")).DataSource).Copy();
-            ((Button)find("btnClose")).PerformClick();
-        }))
-        {
-            AddInHost.Press(control).ShouldBeEmpty();
-        }
+        });
         return rows;
     }
 
@@ -155,9 +151,7 @@ public class LogTests
         var report = Fresh("Report ") + ".xlsx";
         using (SystemDb.LogIn())
         {
-            // A published report in the root folder.
-            var document = SystemSql("insert into SOLVEREN_Document (ParentId, Published, Description, Status, CreatedBY, ClientId) output inserted.ID " +
-                "select min(ID), 1, @Value, 'file', 'admin', 59 from SOLVEREN_Document where ParentId is null", report);
+            var document = DocumentTests.Report(report);
             try
             {
                 Window("btnJobs", "RDI Jobs", find =>
@@ -189,7 +183,7 @@ public class LogTests
             }
             finally
             {
-                SystemSql("delete from SOLVEREN_Document where ID = @Value", document);
+                DocumentTests.Delete(document);
             }
         }
     }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using LanteNor.Classes;
 using LanteNor.DataService;
-using Microsoft.Office.Tools.Ribbon;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -24,7 +23,7 @@ public class SystemAdminTests
     /// <summary>
     /// Opens the dialog of the control, acts in it (find gives its controls by name) and closes it with the button.
     /// </summary>
-    private static void Dialog(string control, string title, Action<Func<string, Control>> act, string close = "btnClose")
+    internal static void Dialog(string control, string title, Action<Func<string, Control>> act, string close = "btnClose")
     {
         using (SystemDb.Fill(title, find =>
         {
@@ -86,9 +85,7 @@ public class SystemAdminTests
         UserClientService.DeleteAndAddGroupsForUser("admin", list, (int)UserClientService.GetUserData(user).Tables[0].Rows[0]["ID"]);
     }
 
-    private static bool Enabled(string name) =>
-        AddInHost.AddIn.Ribbons.OfType<RibbonBase>().SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => AddInHost.All(g.Items))
-            .Single(c => c.Name == name).Enabled;
+    private static bool Enabled(string name) => AddInHost.Control(name).Enabled;
 
     [Fact]
     public void Users_Adds_A_User_In_A_Group_Who_Logs_In_With_The_Password_Until_The_Last_Day_Then_Deletes_It()
@@ -186,37 +183,34 @@ public class SystemAdminTests
     {
         string user = Fresh("reader"), group = Fresh("Group "), report = Fresh("Report ") + ".xlsx", other = Fresh("Other ") + ".xlsx";
         string[] ticked = null, shown = null;
-        const string insert = "insert into SOLVEREN_Document (ParentId, Published, Description, Status, CreatedBY, ClientId) output inserted.ID " +
-                              "select min(ID), 1, @Value, 'file', 'admin', 59 from SOLVEREN_Document where ParentId is null";
-        TreeView Tree(Func<string, Control> find) => (TreeView)find("treeDocuments");
-        TreeNode Node(Func<string, Control> find, object id) => Tree(find).Nodes.Find(id.ToString(), true).Last();
-        object id = null, otherId = null;
+        int id = 0, otherId = 0;
         try
         {
             using (SystemDb.LogIn())
             {
                 NewUser(user, "pw", UserClientService.SaveGroup("admin", "c", 0, group, ""));
-                (id, otherId) = (LogTests.SystemSql(insert, report), LogTests.SystemSql(insert, other));
+                (id, otherId) = (DocumentTests.Report(report), DocumentTests.Report(other));
                 Dialog("btnReportRights", "Document Permissions", find =>
                 {
-                    Tree(find).SelectedNode = Node(find, id);
+                    DocumentTests.Tree(find).SelectedNode = DocumentTests.Node(find, id);
                     Tick(find, "lstGroups", group, true);
                 }, "btnOK");
                 Dialog("btnReportRights", "Document Permissions", find =>
                 {
-                    Tree(find).SelectedNode = Node(find, id);
+                    DocumentTests.Tree(find).SelectedNode = DocumentTests.Node(find, id);
                     ticked = Ticked(find, "lstGroups");
                 }, "btnCancel");
             }
             using (SystemDb.LogIn(user, "pw"))
             {
                 Dialog("btnOpenDocument", "Open Document", find =>
-                    shown = Tree(find).Nodes.Cast<TreeNode>().Where(n => n.Name != "Favourites").Select(n => n.Text).ToArray(), "btnCancel");
+                    shown = DocumentTests.Tree(find).Nodes.Cast<TreeNode>().Where(n => n.Name != "Favourites").Select(n => n.Text).ToArray(), "btnCancel");
             }
         }
         finally
         {
-            LogTests.SystemSql("delete from SOLVEREN_Document where ID in (@Value, " + (otherId ?? 0) + ")", id ?? 0);
+            DocumentTests.Delete(id);
+            DocumentTests.Delete(otherId);
         }
         ticked.ShouldBe(new[] { group });
         shown.ShouldBe(new[] { report });
