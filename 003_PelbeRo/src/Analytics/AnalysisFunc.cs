@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using Lantalio.Library.Data;
@@ -26,45 +25,19 @@ namespace Lantalio.Report.Analytics
             }
             var views = new Dictionary<string, SolverenViewItem>();
             InfoSetService.ReadInfoSetsFromDb(connection.UserName, views, 0);
-            Dictionary<string, int> groups = UserClientService.SelectGroupWhereClient(connection.UserName)?.Tables[0].Rows.Cast<DataRow>()
-                .GroupBy(r => r["Name"].ToString()).ToDictionary(g => g.Key, g => (int)g.First()["ID"]) ?? new Dictionary<string, int>();
             var lstViews = new ListBox { Name = "lstViews", Height = 160 };
-            var lstGroups = new CheckedListBox { Name = "lstGroups", Height = 160, CheckOnClick = true };
+            var groups = new GroupList(SystemAdmin.ClientGroups()) { Height = 160 };
             lstViews.Items.AddRange(views.Keys.ToArray<object>());
-            lstGroups.Items.AddRange(groups.Keys.ToArray<object>());
-            bool showing = false;
             lstViews.SelectedIndexChanged += (s, e) =>
             {
-                showing = true;
-                for (int i = 0; i < lstGroups.Items.Count; i++)
-                {
-                    lstGroups.SetItemChecked(i, views[(string)lstViews.SelectedItem].Groups.ContainsKey((string)lstGroups.Items[i]));
-                }
-                showing = false;
-            };
-            lstGroups.ItemCheck += (s, e) =>
-            {
-                if (showing || lstViews.SelectedItem == null)
-                {
-                    return;
-                }
                 SolverenViewItem view = views[(string)lstViews.SelectedItem];
-                string group = (string)lstGroups.Items[e.Index];
-                if (e.NewValue == CheckState.Checked)
-                {
-                    view.Groups[group] = groups[group];
-                }
-                else
-                {
-                    view.Groups.Remove(group);
-                }
-                view.Status = "u";
+                groups.ShowGroups(view.Groups, () => view.Status = "u");
             };
             if (lstViews.Items.Count > 0)
             {
                 lstViews.SelectedIndex = 0;
             }
-            using (var dialog = new FieldsDialog("View Permissions", ("View", lstViews), ("Groups that may use it", lstGroups)))
+            using (var dialog = new FieldsDialog("View Permissions", ("View", lstViews), ("Groups that may use it", groups)))
             {
                 if (dialog.Ask())
                 {

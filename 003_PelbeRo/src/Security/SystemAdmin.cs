@@ -55,7 +55,7 @@ namespace Lantalio.Report.Security
         /// <summary>
         /// The client's groups by name.
         /// </summary>
-        private static Dictionary<string, int> ClientGroups() =>
+        internal static Dictionary<string, int> ClientGroups() =>
             UserClientService.SelectGroupWhereClient(UserName)?.Tables[0].Rows.Cast<DataRow>()
                 .GroupBy(r => r["Name"].ToString()).ToDictionary(g => g.Key, g => (int)g.First()["ID"]) ?? new Dictionary<string, int>();
 
