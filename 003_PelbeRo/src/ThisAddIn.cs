@@ -116,8 +116,7 @@ namespace PelbeRo
         private void SetPublishOptions(bool apply)
         {
             Excel.Worksheet sheet = Application.ActiveSheet;
-            SolverenSpreadSheet.setWorksheet(sheet);
-            SolverenPublish publish = SolverenSpreadSheet.FindFunctions(null, false).OfType<SolverenPublish>().FirstOrDefault();
+            SolverenPublish publish = Lantalio.Report.Reporting.ReportingFunc.PublishOf(sheet);
             if (publish == null)
             {
                 throw new InvalidOperationException("The sheet " + sheet.Name + " has no SolverenPublish function.");
@@ -155,7 +154,7 @@ namespace PelbeRo
                 sheet.Outline.ShowLevels(apply ? 1 : 8, apply ? 1 : 8);
             }
             _publishOptionsDone = apply;
-            Ribbons.OfType<LantaLioRibbon>().Single().sbtnTogglePublishOptions.Label = apply ? "Undo Pub.Opt." : "Do Pub.Opt.";
+            Globals.Ribbons.LantaLioRibbon.sbtnTogglePublishOptions.Label = apply ? "Undo Pub.Opt." : "Do Pub.Opt.";
         }
 
         public void changePassword()

@@ -51,11 +51,16 @@ namespace Lantalio.Report.Reporting
             return PublishesWorkbook(application.ActiveSheet, store) ? application.ActiveWorkbook.Worksheets : new[] { application.ActiveSheet };
         }
 
-        private static bool PublishesWorkbook(Excel.Worksheet sheet, bool store)
+        private static bool PublishesWorkbook(Excel.Worksheet sheet, bool store) => PublishOf(sheet)?.PublishesWorkbook(store) ?? false;
+
+        /// <summary>
+        /// The sheet's SolverenPublish function, or null; the shared sheet is set to the sheet.
+        /// </summary>
+        internal static SolverenPublish PublishOf(Excel.Worksheet sheet)
         {
             var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
             spreadSheet.setWorksheet(sheet);
-            return spreadSheet.FindFunctions(null, false).OfType<SolverenPublish>().FirstOrDefault()?.PublishesWorkbook(store) ?? false;
+            return spreadSheet.FindFunctions(null, false).OfType<SolverenPublish>().FirstOrDefault();
         }
 
         private static int Position(string[] types, AProviderFunction function)
