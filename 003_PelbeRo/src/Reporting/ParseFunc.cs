@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using LanteNor.Classes;
-using LanteNor.Classes.SolverenLog;
 using LanteNor.Providers.LantaLioSystems;
 using PelbeRo;
 using PelbeRo.DataService;
@@ -33,17 +31,7 @@ namespace Lantalio.Report.Reporting
         public static void execFunc()
         {
             string address = SelectedRange().get_Address(false, false);
-            var errors = new List<string>();
-            SolverenLogger.Run();
-            try
-            {
-                ReportingFunc.RunFunctions(Globals.PelbeRo.SolverenSpreadSheet.FindFunctions(address, false), errors);
-            }
-            finally
-            {
-                SolverenLogger.EndRun();
-            }
-            ReportingFunc.ShowErrors("Run Function", errors);
+            ReportingFunc.RunLogged("Run Function", errors => ReportingFunc.RunFunctions(Globals.PelbeRo.SolverenSpreadSheet.FindFunctions(address, false), errors));
         }
 
         /// <summary>

@@ -72,28 +72,36 @@ namespace Lantalio.Report.Reporting
         /// <summary>
         /// A sheet's stores run only when its verify functions find no wrong value.
         /// </summary>
-        private static void Run(string label, IEnumerable<Excel.Worksheet> sheets, string[] types)
+        private static void Run(string label, IEnumerable<Excel.Worksheet> sheets, string[] types) => RunLogged(label, errors =>
         {
             var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
+            foreach (Excel.Worksheet sheet in sheets.ToList())
+            {
+                spreadSheet.setWorksheet(sheet);
+                List<AProviderFunction> functions = spreadSheet.FindFunctions(null, false);
+                if (types == StoreTypes)
+                {
+                    int errorCount = errors.Count;
+                    RunFunctions(functions.Where(f => f.FunctionType == AProviderFunction.VerifyFunctionType), errors, VerifyBeforeStore);
+                    if (errors.Count > errorCount)
+                    {
+                        continue;
+                    }
+                }
+                RunFunctions(functions.Where(f => Position(types, f) >= 0).OrderBy(f => Position(types, f)), errors);
+            }
+        });
+
+        /// <summary>
+        /// One run of SolverenLogger around run, which adds its errors to the list; they are shown at the end.
+        /// </summary>
+        internal static void RunLogged(string label, Action<List<string>> run)
+        {
             var errors = new List<string>();
             SolverenLogger.Run();
             try
             {
-                foreach (Excel.Worksheet sheet in sheets.ToList())
-                {
-                    spreadSheet.setWorksheet(sheet);
-                    List<AProviderFunction> functions = spreadSheet.FindFunctions(null, false);
-                    if (types == StoreTypes)
-                    {
-                        int errorCount = errors.Count;
-                        RunFunctions(functions.Where(f => f.FunctionType == AProviderFunction.VerifyFunctionType), errors, VerifyBeforeStore);
-                        if (errors.Count > errorCount)
-                        {
-                            continue;
-                        }
-                    }
-                    RunFunctions(functions.Where(f => Position(types, f) >= 0).OrderBy(f => Position(types, f)), errors);
-                }
+                run(errors);
             }
             finally
             {
@@ -149,7 +157,7 @@ namespace Lantalio.Report.Reporting
             }
         }
 
-        internal static void ShowErrors(string label, List<string> errors)
+        private static void ShowErrors(string label, List<string> errors)
         {
             if (errors.Count > 0)
             {
