@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
+using Lantalio.Report.Security;
 using LanteNor.Classes;
 using LanteNor.Providers.LantaLioSystems;
 using PelbeRo;
@@ -137,19 +138,15 @@ namespace Lantalio.Report.Reporting
         /// </summary>
         private static string ChooseConnection()
         {
-            using (var form = new Form { Text = "Run the query on", Width = 360, Height = 120, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
+            var list = new ComboBox { Name = "cmbConnection", DropDownStyle = ComboBoxStyle.DropDownList };
+            list.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
+            if (list.Items.Count > 0)
             {
-                var list = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Top };
-                list.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
-                if (list.Items.Count > 0)
-                {
-                    list.SelectedIndex = 0;
-                }
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                form.Controls.Add(list);
-                form.Controls.Add(ok);
-                form.AcceptButton = ok;
-                return form.ShowDialog(new PelbeRo.LantaLioRibbon.ParentWnd()) == DialogResult.OK ? list.SelectedItem as string : null;
+                list.SelectedIndex = 0;
+            }
+            using (var dialog = new FieldsDialog("Run the query on", ("Connection", list)))
+            {
+                return dialog.Ask() ? list.SelectedItem as string : null;
             }
         }
     }

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Lantalio.Report.Security;
 using LanteNor.Classes;
 using PelbeRo;
 using PelbeRo.DataService;
@@ -22,26 +22,14 @@ namespace Lantalio.Report.Reporting
         public static void ShowValidationList()
         {
             Excel.Range selection = Globals.PelbeRo.Application.Selection;
-            using (var form = new Form { Text = "Validation List", Size = new Size(520, 200), FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
+            var txtSource = new TextBox { Name = "txtSource" };
+            var cmbConnection = new ComboBox { Name = "cmbConnection", DropDownStyle = ComboBoxStyle.DropDownList };
+            cmbConnection.Items.Add("");
+            cmbConnection.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
+            cmbConnection.SelectedIndex = 0;
+            using (var dialog = new FieldsDialog("Validation List", ("Range or query", txtSource), ("Connection (none for a range)", cmbConnection)))
             {
-                var txtSource = new TextBox { Name = "txtSource", Dock = DockStyle.Fill };
-                var cmbConnection = new ComboBox { Name = "cmbConnection", DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
-                cmbConnection.Items.Add("");
-                cmbConnection.Items.AddRange(Globals.PelbeRo.Connections.Select(c => (object)c.ConnectionName).ToArray());
-                cmbConnection.SelectedIndex = 0;
-                var fields = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
-                fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 170));
-                fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-                fields.Controls.AddRange(new Control[]
-                {
-                    new Label { Text = "Range or query", AutoSize = true }, txtSource,
-                    new Label { Text = "Connection (none for a range)", AutoSize = true }, cmbConnection
-                });
-                var ok = new Button { Name = "btnOK", Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-                form.Controls.Add(fields);
-                form.Controls.Add(ok);
-                form.AcceptButton = ok;
-                if (form.ShowDialog(new LantaLioRibbon.ParentWnd()) != DialogResult.OK || txtSource.Text == "")
+                if (!dialog.Ask() || txtSource.Text == "")
                 {
                     return;
                 }
