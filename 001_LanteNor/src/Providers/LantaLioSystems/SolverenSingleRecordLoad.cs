@@ -55,7 +55,7 @@ namespace LanteNor.Providers.LantaLioSystems
             // Returned table may have no rows; the loop below clears every configured output cell
             // in that case.
             var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned 0 Rows");
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
             for (var step = 0; step < 10; step++)
             {
                 // Empty output arguments are skipped entirely, so unused slots are neither written
