@@ -107,6 +107,7 @@ public class ToolsMenuTests
         ini.ShouldStartWith("[Settings]");
         ini.ShouldNotContain("Pwd");
         ini.ShouldNotContain("Key=");
+        ini.ShouldNotContain("LocalAdminPasswordHash");
     }
 
     [Fact]

@@ -85,8 +85,8 @@ namespace Lantalio.Report.Reporting
         }
 
         /// <summary>
-        /// Writes the local settings and the connections (no connection strings, so no credentials, and not the
-        /// keys that encrypt the connection files) as an INI file where the user chooses: a section each.
+        /// Writes the local settings and the connections (no connection strings, so no credentials, and neither the
+        /// keys that encrypt the connection files nor the Local Admin password's hash) as an INI file where the user chooses: a section each.
         /// </summary>
         public static void execGenInit()
         {
@@ -97,7 +97,7 @@ namespace Lantalio.Report.Reporting
                     return;
                 }
                 var ini = new System.Text.StringBuilder("[Settings]" + Environment.NewLine);
-                foreach (var setting in Globals.PelbeRo.Settings.GetSettings().Where(s => !s.Key.EndsWith("Key")))
+                foreach (var setting in Globals.PelbeRo.Settings.GetSettings().Where(s => !s.Key.EndsWith("Key") && s.Key != nameof(PelbeRo.Classes.Settings.LocalAdminPasswordHash)))
                 {
                     ini.AppendLine(setting.Key + "=" + setting.Value);
                 }
