@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -121,7 +122,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Reads the values and formulas of every sheet of an .xlsx file.
+        /// Reads the values, formulas and cell formats (fill, bold, italic) of every sheet of an .xlsx file.
         /// </summary>
         public Workbook Open(string filename)
         {
@@ -158,6 +159,14 @@ namespace Microsoft.Office.Interop.Excel
                     foreach (var column in xlSheet.ColumnsUsed(c => c.OutlineLevel > 0)) sheet.ColumnLevels[column.ColumnNumber()] = column.OutlineLevel;
                     foreach (var xlCell in xlSheet.CellsUsed(XLCellsUsedOptions.All, c => !c.Style.Protection.Locked))
                         sheet.GetCell(xlCell.Address.RowNumber, xlCell.Address.ColumnNumber, true).Unlocked = true;
+                    // A cell's fill colour (not a theme's) and bold or italic font.
+                    foreach (var xlCell in xlSheet.CellsUsed(XLCellsUsedOptions.All, c => c.Style.Fill.PatternType != XLFillPatternValues.None || c.Style.Font.Bold || c.Style.Font.Italic))
+                    {
+                        var cell = sheet.GetCell(xlCell.Address.RowNumber, xlCell.Address.ColumnNumber, true);
+                        var fill = xlCell.Style.Fill;
+                        if (fill.PatternType != XLFillPatternValues.None && fill.BackgroundColor.ColorType != XLColorType.Theme) cell.Color = ColorTranslator.ToWin32(fill.BackgroundColor.Color);
+                        (cell.Bold, cell.Italic) = (xlCell.Style.Font.Bold, xlCell.Style.Font.Italic);
+                    }
                     sheet.ProtectContents = xlSheet.IsProtected;
                 }
                 var active = xl.Worksheets.FirstOrDefault(s => s.TabActive) ?? xl.Worksheets.FirstOrDefault();
@@ -214,7 +223,8 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Writes the values and formulas of every sheet to an .xlsx file; the workbook keeps its name.
+        /// Writes the values, formulas, cell formats, links and pictures of every sheet to an .xlsx file; the workbook
+        /// keeps its name.
         /// </summary>
         public void SaveCopyAs(string filename)
         {
@@ -233,6 +243,14 @@ namespace Microsoft.Office.Interop.Excel
                     foreach (var row in sheet.RowLevels) xlSheet.Row(row.Key).OutlineLevel = row.Value;
                     foreach (var column in sheet.ColumnLevels) xlSheet.Column(column.Key).OutlineLevel = column.Value;
                     foreach (var entry in sheet.AllCells.Where(c => c.Value.Unlocked)) xlSheet.Cell(entry.Key.Item1, entry.Key.Item2).Style.Protection.Locked = false;
+                    foreach (var entry in sheet.AllCells.Where(c => c.Value.Color.HasValue || c.Value.Bold || c.Value.Italic || c.Value.Hyperlink != null))
+                    {
+                        var xlCell = xlSheet.Cell(entry.Key.Item1, entry.Key.Item2);
+                        if (entry.Value.Color.HasValue) xlCell.Style.Fill.SetBackgroundColor(XLColor.FromColor(ColorTranslator.FromWin32(entry.Value.Color.Value)));
+                        xlCell.Style.Font.SetBold(entry.Value.Bold).Font.SetItalic(entry.Value.Italic);
+                        if (entry.Value.Hyperlink != null) xlCell.Hyperlink = new XLHyperlink(entry.Value.Hyperlink);
+                    }
+                    foreach (var shape in sheet.Shapes) xlSheet.AddPicture(new MemoryStream(shape.Data)).MoveTo(xlSheet.Cell(shape.TopLeftCell.Row, shape.TopLeftCell.Column));
                     if (sheet.ProtectContents) xlSheet.Protect();
                     xlSheet.TabActive = sheet == ActiveSheet;
                 }
@@ -282,25 +300,30 @@ namespace Microsoft.Office.Interop.Excel
                 foreach (var xlSheet in _calculation.Worksheets) RegisterChoose(xlSheet);
                 _calculationVersion = CellValue.Version;
             }
+            string error;
             try
             {
                 var value = _calculation.Worksheet(sheet.Name).Cell(row, column).Value;
-                return value is DateTime date ? date.ToOADate() : value is string || value is bool ? value : System.Convert.ToDouble(value);
+                if (!(value is Enum)) return value is DateTime date ? date.ToOADate() : value is string || value is bool ? value : System.Convert.ToDouble(value);
+                // An error value the engine gives instead of throwing, as NA()'s NoValueAvailable.
+                error = value + "Exception";
             }
             catch (Exception ex)
             {
                 while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
-                switch (ex.GetType().Name)
-                {
-                    case "DivisionByZeroException": return "#DIV/0!";
-                    case "CellReferenceException": return "#REF!";
-                    case "NoValueAvailableException": return "#N/A";
-                    case "NumberException": return "#NUM!";
-                    case "NullValueException": return "#NULL!";
-                    case "NameNotRecognizedException":
-                    case "ExpressionParseException": return "#NAME?";
-                    default: return "#VALUE!";
-                }
+                error = ex.GetType().Name;
+            }
+            switch (error)
+            {
+                case "DivisionByZeroException": return "#DIV/0!";
+                case "CellReferenceException": return "#REF!";
+                case "NoValueAvailableException": return "#N/A";
+                case "NumberInvalidException":
+                case "NumberException": return "#NUM!";
+                case "NullValueException": return "#NULL!";
+                case "NameNotRecognizedException":
+                case "ExpressionParseException": return "#NAME?";
+                default: return "#VALUE!";
             }
         }
 
