@@ -179,9 +179,11 @@ namespace ExcelHost
             foreach (var view in _views)
             {
                 if (view.Value is Control c) c.Enabled = view.Key.Enabled;
-                if (view.Value is ToolStripItem i) i.Enabled = view.Key.Enabled;
-                // A handler may change a label, such as the publish options toggle's.
+                // A handler may change a label, such as the publish options toggle's or Local Admin Mode's.
+                if (view.Value is ToolStripItem i) (i.Enabled, i.Text) = (view.Key.Enabled, view.Key.Label);
                 if (view.Value is Button b) b.Text = view.Key.Label + (view.Key is RibbonMenu ? " \u25BE" : "");
+                // A pressed toggle button is drawn pressed in.
+                if (view.Value is Button t && view.Key is RibbonToggleButton toggle) t.BackColor = toggle.Checked ? SystemColors.ControlDark : SystemColors.Control;
             }
             _status.Text = _application.StatusBar is string text ? text : "Ready";
         }
@@ -248,18 +250,24 @@ namespace ExcelHost
             {
                 _grid[cell.Key.Item2 - 1, cell.Key.Item1 - 1].Value = sheet.Cells[cell.Key.Item1, cell.Key.Item2].Text;
             }
-            // A cell with a list validation offers its values in a drop-down.
+            // A cell with a list validation offers its values in a drop-down; a cell's fill and bold or italic font show.
             for (var row = 1; row <= rows; row++)
                 for (var column = 1; column <= columns; column++)
                 {
-                    var formula = sheet.GetCell(row, column, false)?.Validation;
-                    if (formula == null) continue;
-                    var list = new DataGridViewComboBoxCell { DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox };
-                    list.Items.AddRange(ListValues(formula));
-                    list.Value = _grid[column - 1, row - 1].Value;
-                    _grid[column - 1, row - 1] = list;
-                    // Mono's cell collection inserts a cell set by index: the old one, now after it, goes.
-                    if (_grid.Rows[row - 1].Cells.Count > columns) _grid.Rows[row - 1].Cells.RemoveAt(column);
+                    var cell = sheet.GetCell(row, column, false);
+                    if (cell?.Validation != null)
+                    {
+                        var list = new DataGridViewComboBoxCell { DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox };
+                        list.Items.AddRange(ListValues(cell.Validation));
+                        list.Value = _grid[column - 1, row - 1].Value;
+                        _grid[column - 1, row - 1] = list;
+                        // Mono's cell collection inserts a cell set by index: the old one, now after it, goes.
+                        if (_grid.Rows[row - 1].Cells.Count > columns) _grid.Rows[row - 1].Cells.RemoveAt(column);
+                    }
+                    if (cell == null) continue;
+                    var style = _grid[column - 1, row - 1].Style;
+                    if (cell.Color.HasValue) style.BackColor = ColorTranslator.FromWin32(cell.Color.Value);
+                    if (cell.Bold || cell.Italic) style.Font = new Font(_grid.Font, (cell.Bold ? FontStyle.Bold : FontStyle.Regular) | (cell.Italic ? FontStyle.Italic : FontStyle.Regular));
                 }
             var window = _application.ActiveWindow;
             _grid.CellBorderStyle = window.DisplayGridlines ? DataGridViewCellBorderStyle.Single : DataGridViewCellBorderStyle.None;
