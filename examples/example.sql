@@ -23,9 +23,9 @@ INSERT INTO links VALUES (1, 'https://www.postgresql.org', 'PostgreSQL'), (2, 'h
 
 -- The sheet Store (the store and import functions): plan for the matrix import and store (one scenario each),
 -- prices for the column import and store, visits for the row import and store, staff for the record import, the
--- list store and the single-record import; picture 2 for the picture delete.
+-- list store and the single-record import; picture 2 (the same image as picture 1) for the picture load and delete.
 CREATE TABLE plan (scenario text, region text, month integer, amount numeric(12, 2));
 CREATE TABLE prices (product text, price numeric(12, 2), stock integer);
 CREATE TABLE visits (month integer, visitors integer, orders integer);
 CREATE TABLE staff (id integer, name text, city text);
-INSERT INTO pictures VALUES (2, '\x89504e47');
+INSERT INTO pictures SELECT 2, image FROM pictures WHERE id = 1;

@@ -62,6 +62,7 @@ public class SheetFunctionTests
         Sheet.Range["E3"].Interior.Color = 255;
         Sheet.Range["E3"].Font.Bold = true;
         Sheet.Range["E4"].Font.Italic = true;
+        Sheet.Range["E4"].Font.Bold = false;
 
         LoadDataSheet();
 
