@@ -181,9 +181,12 @@ namespace ExcelHost
                 if (view.Value is Control c) c.Enabled = view.Key.Enabled;
                 // A handler may change a label, such as the publish options toggle's or Local Admin Mode's.
                 if (view.Value is ToolStripItem i) (i.Enabled, i.Text) = (view.Key.Enabled, view.Key.Label);
-                if (view.Value is Button b) b.Text = view.Key.Label + (view.Key is RibbonMenu ? " \u25BE" : "");
-                // A pressed toggle button is drawn pressed in.
-                if (view.Value is Button t && view.Key is RibbonToggleButton toggle) t.BackColor = toggle.Checked ? SystemColors.ControlDark : SystemColors.Control;
+                if (view.Value is Button b)
+                {
+                    b.Text = view.Key.Label + (view.Key is RibbonMenu ? " \u25BE" : "");
+                    // A pressed toggle button is drawn pressed in.
+                    if (view.Key is RibbonToggleButton toggle) b.BackColor = toggle.Checked ? SystemColors.ControlDark : SystemColors.Control;
+                }
             }
             _status.Text = _application.StatusBar is string text ? text : "Ready";
         }
@@ -255,7 +258,8 @@ namespace ExcelHost
                 for (var column = 1; column <= columns; column++)
                 {
                     var cell = sheet.GetCell(row, column, false);
-                    if (cell?.Validation != null)
+                    if (cell == null) continue;
+                    if (cell.Validation != null)
                     {
                         var list = new DataGridViewComboBoxCell { DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox };
                         list.Items.AddRange(ListValues(cell.Validation));
@@ -264,7 +268,6 @@ namespace ExcelHost
                         // Mono's cell collection inserts a cell set by index: the old one, now after it, goes.
                         if (_grid.Rows[row - 1].Cells.Count > columns) _grid.Rows[row - 1].Cells.RemoveAt(column);
                     }
-                    if (cell == null) continue;
                     var style = _grid[column - 1, row - 1].Style;
                     if (cell.Color.HasValue) style.BackColor = ColorTranslator.FromWin32(cell.Color.Value);
                     if (cell.Bold || cell.Italic) style.Font = new Font(_grid.Font, (cell.Bold ? FontStyle.Bold : FontStyle.Regular) | (cell.Italic ? FontStyle.Italic : FontStyle.Regular));

@@ -86,7 +86,8 @@ namespace Lantalio.Report.Reporting
 
         /// <summary>
         /// Writes the local settings and the connections (no connection strings, so no credentials, and neither the
-        /// keys that encrypt the connection files nor the Local Admin password's hash) as an INI file where the user chooses: a section each.
+        /// keys that encrypt the connection files nor the Local Admin password's hash) as an INI file where the user
+        /// chooses: a section each.
         /// </summary>
         public static void execGenInit()
         {
