@@ -44,12 +44,14 @@ public class LoadFunctionTests
     }
 
     [Fact]
-    public void Column_Load_Writes_Each_Keys_Value_Beside_It_And_Warns_Of_A_Missing_And_A_Twice_Matched_Key()
+    public void Column_Load_Writes_Each_Keys_Value_Beside_It_Warns_Of_A_Missing_And_A_Twice_Matched_Key_And_Times_Its_Rows_And_Matches()
     {
         var warnings = Run("A9");
 
         Cells("C9:C12").ShouldBe(new object[] { 2180.5, 450.25, 2180.5, null });
         warnings.ShouldBe(new[] { "V duplicate: 1", "V no match: 3" }, ignoreOrder: true);
+        // Customer 3's row matches no key: 2 matches of 3 rows, a third unused.
+        SolverenLogger.GetTimingsHTML().ShouldMatch("<td >A9</td><td >SolverenColumnLoad</td><td >2</td><td >3</td><td >33[.,]33</td>");
     }
 
     [Fact]

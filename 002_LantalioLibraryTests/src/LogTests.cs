@@ -90,7 +90,7 @@ public class LogTests
         }
 
         text.ShouldContain("sheet Report");
-        text.ShouldMatch(@"(?m)^A4 +SolverenSingleRecordLoad +0 +\d+ +\d+ +\d+$");
+        text.ShouldMatch(@"(?m)^A4 +SolverenSingleRecordLoad +1 +\d+ +\d+ +\d+$");
         text.ShouldMatch(@"(?m)^A12 +SolverenSingleRecordLoad +Connection NOWHERE not found!");
         (error, timing).ShouldBe((Color.Red, Color.Black));
         trace.ShouldContain("(A4) SolverenSingleRecordLoad" + Environment.NewLine + "Returned 1 Rows");

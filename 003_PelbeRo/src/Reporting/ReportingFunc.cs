@@ -138,9 +138,10 @@ namespace Lantalio.Report.Reporting
                     {
                         function.CheckOfArguments = true;
                         function.CheckArgumentList();
-                        var timing = new SolverenLog_Timing(function);
+                        var timing = function.Timing = new SolverenLog_Timing(function);
                         run(function);
                         timing.Stop();
+                        function.Timing = null;
                     }
                     catch (Exception ex)
                     {

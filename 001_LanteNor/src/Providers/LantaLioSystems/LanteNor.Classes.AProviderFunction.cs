@@ -403,6 +403,11 @@ namespace LanteNor.Providers.LantaLioSystems
 
         public int ReturnValue;
 
+        /// <summary>
+        /// The timing of this run, which the loads mark; null for a run that is not logged (Drill Down, a direct call).
+        /// </summary>
+        public SolverenLog_Timing Timing;
+
         protected object[] WarningKeys;
 
         public string WorkSheetName;

@@ -45,6 +45,7 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
 
             int levels = Math.Min(int.TryParse(GetValueOrRef(IdxGroupingLevels), out var given) ? given : 1, dt.Columns.Count);
             var lines = new List<object[]>();
@@ -80,6 +81,7 @@ namespace LanteNor.Providers.LantaLioSystems
             string hideTrailing = ArgumentList[IdxHideTrailing];
             if (hideTrailing == TrueArg || hideTrailing == RowsArg || hideTrailing == RowsAndColumnsArg)
                 SolverenSpreadSheet.Hide(Enumerable.Range(0, printArea.RowsCount()).Select(i => i >= lines.Count).ToArray(), null, ArgumentList[IdxPrintArea]);
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 

@@ -39,6 +39,7 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
             SolverenRange area = SolverenSpreadSheet.get_Range(ArgumentList[IdxOutputArea]);
             int columns = area.ColumnsCount();
             if (dt.Rows.Count > area.RowsCount() * columns)
@@ -52,6 +53,7 @@ namespace LanteNor.Providers.LantaLioSystems
                 area.SetHyperlink(k / columns + SolverenSpreadSheet.GetRangeRowStartIndex(),
                     k % columns + SolverenSpreadSheet.GetRangeColumnStartIndex(), new[] { address, text });
             }
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 

@@ -42,10 +42,12 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
             // An empty orientation is the default, vertical.
             SolverenSpreadSheet.SetRangeValue2(dt, ArgumentList[IdxPrintArea], ArgumentList[IdxHideTrailing],
                 ArgumentList[IdxPrintOrientation] == "" ? VerticalArg : ArgumentList[IdxPrintOrientation],
                 ArgumentList[IdxPrintHeaders].EqualsTrimArgCi(TrueArg), null);
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 

@@ -80,7 +80,9 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
             LoadValues(dt, drillDownRange, inspect);
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 
@@ -136,8 +138,10 @@ namespace LanteNor.Providers.LantaLioSystems
             bool trimAll = Arg(IdxTrimOutput) == TrimAll[1];
             var single = new List<Tuple<int, bool, string>> { Tuple.Create(0, true, (string)null) };
             DataTable drilled = IsDrillDown ? dt.Clone() : null;
+            int matchedRows = 0;
             foreach (DataRow row in dt.Rows)
             {
+                bool matched = false;
                 var vMatches = vKeys ? SolverenCore.GetMatches(true, vSheet, row, 0, valueFields, vNames) : single;
                 var hMatches = hKeys ? SolverenCore.GetMatches(false, hSheet, row, vKeyColumns, valueFields, hNames) : single;
                 if (warning != "")
@@ -155,6 +159,7 @@ namespace LanteNor.Providers.LantaLioSystems
                     {
                         string field = v.Item3 ?? h.Item3;
                         if (field != null && !valueFields.Contains(field, StringComparer.OrdinalIgnoreCase)) continue;
+                        matched = true;
                         object value = field != null ? row[field] : row[vKeyColumns + hKeyColumns];
                         if (value is DBNull) continue;
                         if (IsDrillDown)
@@ -169,7 +174,9 @@ namespace LanteNor.Providers.LantaLioSystems
                         values[v.Item1, h.Item1] = value;
                         markers[v.Item1, h.Item1] = 1;
                     }
+                if (matched) matchedRows++;
             }
+            Timing?.MatchDataEnd(matchedRows);
 
             if (IsDrillDown)
             {

@@ -40,6 +40,7 @@ namespace LanteNor.Providers.LantaLioSystems
             GetAndSetQuery();
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
             if (dt.Rows.Count > 0 && dt.Columns.Count > 0 && dt.Rows[0][0] is byte[] picture)
             {
                 SolverenSpreadSheet.SetPicture(new MemoryStream(picture), ArgumentList[IdxOutputArea]);
@@ -48,6 +49,7 @@ namespace LanteNor.Providers.LantaLioSystems
             {
                 SolverenSpreadSheet.DeletePicture(ArgumentList[IdxOutputArea]);
             }
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 

@@ -56,6 +56,7 @@ namespace LanteNor.Providers.LantaLioSystems
             // in that case.
             var dt = ActiveConnection.getDbData(true);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
             for (var step = 0; step < 10; step++)
             {
                 // Empty output arguments are skipped entirely, so unused slots are neither written
@@ -84,6 +85,7 @@ namespace LanteNor.Providers.LantaLioSystems
                     }
             }
 
+            Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 
