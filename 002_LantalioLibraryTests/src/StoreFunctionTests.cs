@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using LanteNor.DataService;
 using Shouldly;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -69,6 +70,29 @@ public class StoreFunctionTests
 
         Rows("select count(*) from pictures where id = 2").ShouldBe("0");
         _store.Shapes.Count.ShouldBe(0);
+    }
+
+    [Fact]
+    public void Single_Picture_Store_Sends_The_Picture_As_A_Row_Of_Its_Table_Type_To_An_MSSQL_Connection()
+    {
+        var bytes = Guid.NewGuid().ToByteArray();
+        var picture = Path.GetTempFileName();
+        File.WriteAllBytes(picture, bytes);
+        _store.Shapes.AddPicture(picture, false, true, (float)_store.Range["B50"].Left, (float)_store.Range["B50"].Top, -1, -1);
+        Set("H50", "insert into dbo.examplepicture (picture) select picture from @t");
+        _store.Range["A50"].Formula = "=CHOOSE(1,\"SolverenSinglePictureStore\",\"1\",\"StandIn\",H50,B50,\"dbo.PictureTable\")";
+        _store.Range["A50"].Select();
+        AddInHost.AddIn.Connections.Add(SolverenConnectionService.GetSolverenConnection("StandIn", SystemDb.ConnectionString, "MSSQL", "127.0.0.1", "14330", ""));
+        try
+        {
+            AddInHost.Press("btnExecFuncStore").ShouldBeEmpty();
+        }
+        finally
+        {
+            AddInHost.AddIn.Connections.RemoveAll(c => c.ConnectionName == "StandIn");
+        }
+
+        LogTests.SystemSql("select count(*) from dbo.examplepicture where picture = @Value", bytes).ShouldBe(1L);
     }
 
     [Fact]

@@ -122,7 +122,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Reads the values, formulas and cell formats (fill, bold, italic) of every sheet of an .xlsx file.
+        /// Reads the values, formulas, cell formats (fill, bold, italic) and pictures of every sheet of an .xlsx file.
         /// </summary>
         public Workbook Open(string filename)
         {
@@ -167,6 +167,8 @@ namespace Microsoft.Office.Interop.Excel
                         if (fill.PatternType != XLFillPatternValues.None && fill.BackgroundColor.ColorType != XLColorType.Theme) cell.Color = ColorTranslator.ToWin32(fill.BackgroundColor.Color);
                         (cell.Bold, cell.Italic) = (xlCell.Style.Font.Bold, xlCell.Style.Font.Italic);
                     }
+                    foreach (var picture in xlSheet.Pictures)
+                        sheet.Shapes.Add(CellRange.At(sheet, picture.TopLeftCell.Address.RowNumber, picture.TopLeftCell.Address.ColumnNumber), picture.ImageStream.ToArray());
                     sheet.ProtectContents = xlSheet.IsProtected;
                 }
                 var active = xl.Worksheets.FirstOrDefault(s => s.TabActive) ?? xl.Worksheets.FirstOrDefault();
@@ -765,7 +767,12 @@ namespace Microsoft.Office.Interop.Excel
         public Shape AddPicture(string filename, object linkToFile, object saveWithDocument, float left, float top, float width, float height)
         {
             var cell = CellRange.At(_sheet, (int)top / CellRange.RowHeight + 1, (int)left / CellRange.ColumnWidth + 1);
-            var shape = new Shape(this, cell, File.ReadAllBytes(filename));
+            return Add(cell, File.ReadAllBytes(filename));
+        }
+
+        internal Shape Add(Range topLeftCell, byte[] data)
+        {
+            var shape = new Shape(this, topLeftCell, data);
             _shapes.Add(shape);
             return shape;
         }

@@ -66,12 +66,33 @@ public class Storage
         return (result.Tables, result.Affected);
     }
 
+    private const string Declare = @"\bdeclare\s+@(\w+)\s+([\w.]+)\s*;";
+
     /// <summary>
-    /// Runs PostgreSQL statements with the parameters bound by name; every result set comes back as a table.
+    /// Runs PostgreSQL statements with the parameters bound by name; every result set comes back as a table. A table
+    /// variable, declared ("declare @t type;") or sent as a table-valued parameter that the statements name, is a
+    /// temporary table of its user-defined table type (a composite type of schema.sql), which holds the parameter's
+    /// rows; the statements read it in its place.
     /// </summary>
     public (List<DataTable> Tables, int Affected) Run(string sql, IEnumerable<TdsParameter> parameters)
     {
         using var connection = Open();
+        var variables = Regex.Matches(sql, Declare, RegexOptions.IgnoreCase).Select(m => (Name: m.Groups[1].Value, Type: m.Groups[2].Value, Rows: new DataTable()))
+            .Concat(parameters.Where(p => p.Value is DataTable && Regex.IsMatch(sql, p.Name + @"\b", RegexOptions.IgnoreCase))
+                .Select(p => (Name: p.Name.TrimStart('@'), Type: p.TypeName, Rows: (DataTable)p.Value))).ToList();
+        sql = Regex.Replace(sql, Declare, "", RegexOptions.IgnoreCase);
+        foreach (var variable in variables)
+        {
+            new NpgsqlCommand("create temp table " + variable.Name + " of " + variable.Type, connection).ExecuteNonQuery();
+            foreach (DataRow row in variable.Rows.Rows)
+            {
+                using var insert = new NpgsqlCommand("insert into pg_temp." + variable.Name + " values (" +
+                    string.Join(", ", row.ItemArray.Select((_, i) => "@c" + i)) + ")", connection);
+                for (var i = 0; i < row.ItemArray.Length; i++) insert.Parameters.AddWithValue("c" + i, row[i]);
+                insert.ExecuteNonQuery();
+            }
+            sql = Regex.Replace(sql, "@" + variable.Name + @"\b", "pg_temp." + variable.Name, RegexOptions.IgnoreCase);
+        }
         using var command = new NpgsqlCommand(sql, connection);
         foreach (var p in parameters.Where(p => p.Value is not DataTable))
         {

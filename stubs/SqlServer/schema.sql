@@ -47,6 +47,12 @@ CREATE TABLE IF NOT EXISTS solveren_dimension (id serial PRIMARY KEY, clientid i
 CREATE TABLE IF NOT EXISTS solveren_documentgroup (documentid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (documentid, groupid));
 CREATE TABLE IF NOT EXISTS solveren_accountingobjectgroup (accobjid int NOT NULL, groupid int NOT NULL, PRIMARY KEY (accobjid, groupid));
 
+-- The example's (README): a user-defined table type of SQL Server's schema dbo, for SolverenSinglePictureStore's
+-- table-valued parameter (one varbinary column, the picture), and a table to store the pictures in.
+CREATE SCHEMA IF NOT EXISTS dbo;
+DO $$ BEGIN CREATE TYPE dbo.picturetable AS (picture bytea); EXCEPTION WHEN duplicate_object THEN NULL; END $$;
+CREATE TABLE IF NOT EXISTS dbo.examplepicture (id serial PRIMARY KEY, picture bytea NOT NULL, storedby text);
+
 INSERT INTO solveren_client (id, name) SELECT 59, 'Example client' WHERE NOT EXISTS (SELECT 1 FROM solveren_client);
 INSERT INTO solveren_role (id, name, securitylevel) SELECT 1, 'Administrator', 100 WHERE NOT EXISTS (SELECT 1 FROM solveren_role);
 INSERT INTO solveren_role (id, name, securitylevel) SELECT 2, 'User', 10 WHERE NOT EXISTS (SELECT 1 FROM solveren_role WHERE id = 2);
