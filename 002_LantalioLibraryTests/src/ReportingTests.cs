@@ -71,6 +71,39 @@ public class ReportingTests
 
         AddInHost.Query("select account, amount from budget order by account")
             .Select(r => r[0] + "=" + Convert.ToDecimal(r[1])).ShouldBe(new[] { "Marketing=250.00", "Sales=1000.00" });
+        // Without "LOADAFTERSTORE" the sheet is not loaded after its stores.
+        Cell("Report", "B4").ShouldBeNull();
+    }
+
+    [Fact]
+    public void Store_Data_Sheet_Loads_The_Sheet_Again_When_Its_Publish_Holds_Load_After_Store()
+    {
+        AddInHost.Query("delete from budget");
+        Sheet("Report").Range["A11"].Formula = "=CHOOSE(1,\"SolverenPublish\",\"1\",\"WORKSHEET\",\"WORKSHEET\",,\"LOADAFTERSTORE\")";
+        Sheet("Report").Range["A12"].Formula = "=CHOOSE(1,\"SolverenSingleRecordLoad\",\"1\",\"Example\",H12,B12)";
+        Sheet("Report").Range["H12"].Value2 = "select sum(amount) from budget";
+
+        AddInHost.Press("btnSave").ShouldBeEmpty();
+
+        (Cell("Report", "B4"), Convert.ToDouble(Cell("Report", "B12"))).ShouldBe(("Nordic Boats", 1250.0));
+    }
+
+    [Fact]
+    public void A_Sheet_Whose_Publish_Holds_Load_On_Open_Is_Loaded_When_Its_Workbook_Opens()
+    {
+        Sheet("Report").Range["A11"].Formula = "=CHOOSE(1,\"SolverenPublish\",\"1\",\"WORKSHEET\",\"WORKSHEET\",\"LOADONOPEN\")";
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+        _workbook.SaveCopyAs(path);
+        var dialogs = new System.Collections.Generic.List<string>();
+
+        Excel.Workbook opened;
+        using (ExcelHost.Program.AnswerDialogs(null, dialogs.Add))
+        {
+            opened = AddInHost.Application.Workbooks.Open(path);
+        }
+
+        dialogs.ShouldBeEmpty();
+        (opened.Worksheets["Report"].Range["B4"].Value2, opened.Worksheets["Tromso"].Range["B1"].Value2).ShouldBe(("Nordic Boats", (object)null));
     }
 
     [Fact]

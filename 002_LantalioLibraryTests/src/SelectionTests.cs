@@ -65,9 +65,9 @@ public class SelectionTests
         cities.Items.Cast<string>().ShouldBe(new[] { "Bergen", "Oslo", "Tromso" });
         cities.SelectionMode.ShouldBe(SelectionMode.One);
         cities.SelectedIndex = 0;
-        (Cell("B3"), Cell("C3")).ShouldBe(("Bergen", "Bergen"));
+        (Cell("B3"), Cell("C3")).ShouldBe(("Bergen", null));
         AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
-        (Cell("B7"), Cell("C7")).ShouldBe(("Fjord Foods", "Bergen"));
+        (Cell("C3"), Cell("B7"), Cell("C7")).ShouldBe(("Bergen", "Fjord Foods", "Bergen"));
     }
 
     [Fact]
@@ -92,7 +92,7 @@ public class SelectionTests
 
         note.Text.ShouldBe("urgent");
         note.Text = "call back";
-        (Cell("B4"), Cell("C4")).ShouldBe(("call back", "call back"));
+        (Cell("B4"), Cell("C4")).ShouldBe(("call back", null));
         _sheet.Range["B3"].Value2 = "Oslo";
         AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
         (Cell("B7"), Cell("D7")).ShouldBe(("Nordic Boats", "call back"));
@@ -107,7 +107,34 @@ public class SelectionTests
 
         (date.CustomFormat, date.Value).ShouldBe(("yyyy-MM-dd HH:mm", new DateTime(2024, 2, 29, 8, 15, 0)));
         date.Value = new DateTime(2024, 3, 1, 17, 30, 0);
-        (Cell("B5"), Cell("C5")).ShouldBe(("2024-03-01 17:30", "2024-03-01 17:30"));
+        (Cell("B5"), Cell("C5")).ShouldBe(("2024-03-01 17:30", null));
+    }
+
+    [Fact]
+    public void Store_Data_Stops_While_The_Choice_Differs_From_The_Loaded_One_Or_The_Verify_Area_Is_Empty()
+    {
+        AddInHost.Query("delete from budget");
+        _sheet.Range["A9"].Formula = "=CHOOSE(1,\"SolverenListImport\",\"1\",\"Example\",H9,A10:B10)";
+        _sheet.Range["H9"].Value2 = "select account, amount from budget";
+        _sheet.Range["A10"].Formula = "=C3";
+        _sheet.Range["B10"].Value2 = 100;
+        var cities = Input<ListBox>(ShowPane(), "A3");
+        cities.SelectedItem = "Oslo";
+        AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
+        cities.SelectedItem = "Bergen";
+
+        AddInHost.Press("btnSave").Single().ShouldContain("(Selections!A3) SolverenInputFilter: The selections have changed since update! City Store Data is stopped.");
+        AddInHost.Query("select count(*) from budget").Single()[0].ShouldBe(0L);
+
+        AddInHost.Press("btnUpdateReport").ShouldBeEmpty();
+        AddInHost.Press("btnSave").ShouldBeEmpty();
+        AddInHost.Query("select account from budget").Single()[0].ShouldBe("Bergen");
+
+        // An empty verify area: its warning at Load Data, whose loads run, and Store Data stopped.
+        _sheet.Range["A3"].Formula = "=CHOOSE(1,\"SolverenInputFilter\",\"1\",\"Example\",H3,B3,\"City\",C3,D3,,,,\"Pick a city\")";
+        AddInHost.Press("btnUpdateReport").Single().ShouldContain("(Selections!A3) SolverenInputFilter: Pick a city");
+        Cell("B7").ShouldBe("Fjord Foods");
+        AddInHost.Press("btnSave").Single().ShouldContain("(Selections!A3) SolverenInputFilter: Pick a city Store Data is stopped.");
     }
 
     [Fact]

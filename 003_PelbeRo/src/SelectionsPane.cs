@@ -170,14 +170,14 @@ namespace PelbeRo
         }
 
         /// <summary>
-        /// Prints the change through the function to its print and output areas, and keeps it under its input tag.
+        /// Prints the change through the function to its print area, which Load Data copies to the output area, and
+        /// keeps it under its input tag.
         /// </summary>
         private static void Changed(AProviderSelectionFunction function, string value, Action print)
         {
             try
             {
                 print();
-                function.PrintToOutputArea();
                 function.InputTagValue = value;
                 if (function.Tag != "" && UserName != null)
                 {

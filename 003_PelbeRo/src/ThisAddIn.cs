@@ -68,6 +68,7 @@ namespace PelbeRo
             new SolverenConnectionServiceExcel().ReadConnectionsFromFile();
             SolverenAdminConnectionService.ReadConnectionsFromFile();
             SolverenHelpService.ReadHelpFromFile();
+            Application.WorkbookOpen += Lantalio.Report.Reporting.ReportingFunc.LoadOnOpen;
         }
 
         private CustomTaskPane _selectionsPane;

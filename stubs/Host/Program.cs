@@ -37,10 +37,14 @@ namespace ExcelHost
 
             System.Windows.Forms.Application.EnableVisualStyles();
             var application = new Excel.Application();
-            if (workbookPath != null) application.Workbooks.Open(workbookPath);
-            else application.Workbooks.Add();
-
+            // The add-in starts before the workbook opens, as in Excel, and sees it open; a scripted run answers the
+            // dialogs of what it runs then.
             var addIn = StartAddIn(application, addInPath);
+            using (scripted ? AnswerDialogs(null, Console.WriteLine) : null)
+            {
+                if (workbookPath != null) application.Workbooks.Open(workbookPath);
+                else application.Workbooks.Add();
+            }
             var form = new HostForm(application, addIn.Ribbons.OfType<RibbonBase>().ToList());
             application.ActiveWindow.Hwnd = (int)form.Handle;
 

@@ -66,6 +66,16 @@ namespace Microsoft.Office.Interop.Excel
 
         internal void OnSheetChange(Worksheet sheet, Range target) => SheetChange?.Invoke(sheet, target);
 
+        /// <summary>
+        /// Raised after Workbooks.Open has opened a workbook and made it the active one, while events are enabled.
+        /// </summary>
+        public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
+
+        internal void OnWorkbookOpen(Workbook workbook)
+        {
+            if (EnableEvents) WorkbookOpen?.Invoke(workbook);
+        }
+
         private Range _selection;
 
         /// <summary>
@@ -81,6 +91,8 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     public delegate void AppEvents_SheetChangeEventHandler(object Sh, Range Target);
+
+    public delegate void AppEvents_WorkbookOpenEventHandler(Workbook Wb);
 
     public class Window
     {
@@ -175,7 +187,9 @@ namespace Microsoft.Office.Interop.Excel
                 if (active != null) workbook.ActiveSheet = workbook.Worksheets[active.Name];
             }
             if (workbook.Worksheets.Count == 0) workbook.Worksheets.Add();
-            return Activate(workbook);
+            Activate(workbook);
+            _application.OnWorkbookOpen(workbook);
+            return workbook;
         }
 
         private Workbook Activate(Workbook workbook)

@@ -70,27 +70,71 @@ namespace Lantalio.Report.Reporting
         }
 
         /// <summary>
-        /// A sheet's stores run only when its verify functions find no wrong value.
+        /// A sheet's stores run only when its verify and selection functions find no wrong value; then a sheet whose
+        /// SolverenPublish holds "LOADAFTERSTORE" is loaded again, and one that holds "LOADWORKBOOKAFTERSTORE" its
+        /// workbook.
         /// </summary>
-        private static void Run(string label, IEnumerable<Excel.Worksheet> sheets, string[] types) => RunLogged(label, errors =>
+        private static void Run(string label, IEnumerable<Excel.Worksheet> sheets, string[] types)
         {
-            var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
-            foreach (Excel.Worksheet sheet in sheets.ToList())
+            var stored = new List<Excel.Worksheet>();
+            RunLogged(label, errors =>
             {
-                spreadSheet.setWorksheet(sheet);
-                List<AProviderFunction> functions = spreadSheet.FindFunctions(null, false);
-                if (types == StoreTypes)
+                var spreadSheet = Globals.PelbeRo.SolverenSpreadSheet;
+                foreach (Excel.Worksheet sheet in sheets.ToList())
                 {
-                    int errorCount = errors.Count;
-                    RunFunctions(functions.Where(f => f.FunctionType == AProviderFunction.VerifyFunctionType), errors, VerifyBeforeStore);
-                    if (errors.Count > errorCount)
+                    spreadSheet.setWorksheet(sheet);
+                    List<AProviderFunction> functions = spreadSheet.FindFunctions(null, false);
+                    if (types == StoreTypes)
                     {
-                        continue;
+                        int errorCount = errors.Count;
+                        RunFunctions(functions.Where(f => f.FunctionType == AProviderFunction.VerifyFunctionType || f is AProviderSelectionFunction), errors, VerifyBeforeStore);
+                        if (errors.Count > errorCount)
+                        {
+                            continue;
+                        }
+                        stored.Add(sheet);
                     }
+                    RunFunctions(functions.Where(f => Position(types, f) >= 0).OrderBy(f => Position(types, f)), errors, function =>
+                    {
+                        function.Run(null, new Inspect());
+                        VerifySelection(function, AProviderFunction.LoadFunctionType);
+                    });
                 }
-                RunFunctions(functions.Where(f => Position(types, f) >= 0).OrderBy(f => Position(types, f)), errors);
+            });
+            var loads = stored.Select(sheet => (Sheet: sheet, Publish: PublishOf(sheet))).Where(p => p.Publish?.LoadsAfterStore(false) == true || p.Publish?.LoadsAfterStore(true) == true).ToList();
+            if (loads.Count > 0)
+            {
+                Run("Load Data", loads.Any(p => p.Publish.LoadsAfterStore(true)) ? Globals.PelbeRo.Application.ActiveWorkbook.Worksheets : loads.Select(p => p.Sheet), LoadTypes);
             }
-        });
+        }
+
+        /// <summary>
+        /// When a workbook opens, the sheets whose SolverenPublish holds "LOADONOPEN" are loaded, or the workbook when
+        /// one of them names it for Load Data.
+        /// </summary>
+        internal static void LoadOnOpen(Excel.Workbook workbook)
+        {
+            var loads = workbook.Worksheets.Select(sheet => (Sheet: sheet, Publish: PublishOf(sheet))).Where(p => p.Publish?.LoadsOnOpen() == true).ToList();
+            if (loads.Count > 0)
+            {
+                Run("Load Data", loads.Any(p => p.Publish.PublishesWorkbook(false)) ? workbook.Worksheets : loads.Select(p => p.Sheet), LoadTypes);
+            }
+        }
+
+        /// <summary>
+        /// A selection function's check, where its events argument names the mode (UPDATE, SAVE) or is empty: its
+        /// verify area must be filled, else its warning message is an error; before the stores also its print area
+        /// must not differ from the output area that the last load copied it to.
+        /// </summary>
+        private static void VerifySelection(AProviderFunction function, string mode)
+        {
+            if (!(function is AProviderSelectionFunction selection)) return;
+            string events = selection.IdxOnEvents < selection.ArgumentList.Length ? selection.ArgumentList[selection.IdxOnEvents].TrimArg() : "";
+            if (events != "" && !events.ContainsCi(mode)) return;
+            bool store = mode == AProviderFunction.StoreFunctionType;
+            string message = selection.Verify() ?? (store ? selection.VerifyNotChanged() : null);
+            if (message != null) throw new ArgumentException(store ? message + " Store Data is stopped." : message);
+        }
 
         /// <summary>
         /// One run of SolverenLogger around run, which adds its errors to the list; they are shown at the end.
@@ -112,6 +156,7 @@ namespace Lantalio.Report.Reporting
 
         private static void VerifyBeforeStore(AProviderFunction function)
         {
+            VerifySelection(function, AProviderFunction.StoreFunctionType);
             var inspect = new Inspect();
             if (!function.Verify(inspect, AProviderFunction.StoreFunctionType))
             {

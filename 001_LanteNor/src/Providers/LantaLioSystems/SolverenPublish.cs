@@ -36,6 +36,17 @@ namespace LanteNor.Providers.LantaLioSystems
         /// </summary>
         public bool PublishesWorkbook(bool store) => ArgumentList[store ? IdxStoreDefaultMode : IdxLoadDefaultMode].EqualsTrimArgCi(WorkbookArg);
 
+        /// <summary>
+        /// Whether the sheet is loaded when its workbook opens ("LOADONOPEN").
+        /// </summary>
+        public bool LoadsOnOpen() => ArgumentList[IdxUpdateOnOpen].EqualsTrimArgCi(LoadOnOpenArg);
+
+        /// <summary>
+        /// Whether Store Data loads the sheet ("LOADAFTERSTORE"), or its workbook ("LOADWORKBOOKAFTERSTORE"), after
+        /// the stores.
+        /// </summary>
+        public bool LoadsAfterStore(bool workbook) => ArgumentList[IdxUpdateAfterSave].EqualsTrimArgCi(workbook ? LoadWorkbookAfterStore[2] : LoadAfterStoreArg);
+
         public bool IsSet(int idx) => ArgumentList[idx].EqualsTrimArgCi(TrueArg);
 
         /// <summary>
