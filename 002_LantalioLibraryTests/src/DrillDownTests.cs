@@ -46,13 +46,17 @@ public class DrillDownTests
     }
 
     [Fact]
-    public void A_Cell_Outside_Every_Load_Function_Is_Told_So()
+    public void A_Cell_Outside_Every_Load_Function_Or_Without_Its_Key_Is_Told_So()
     {
         var sheets = _workbook.Worksheets.Count;
+        _workbook.Worksheets["Drill"].Range["B5"].Value2 = null;
 
         Press("Drill", "H10", "btnDrillDown2").Single().ShouldContain("No load function has H10 in its output.");
+        Press("Drill", "C5", "btnDrillDown2").Single().ShouldContain("No load function has C5 in its output.");
 
         _workbook.Worksheets.Count.ShouldBe(sheets);
+        Press("Drill", "C4", "btnDrillDown2").ShouldBeEmpty();
+        Cells("A1:C2").ShouldBe(new object[] { "customer_id", "month", "amount", 1, 1, 1200.50m });
     }
 
     [Fact]

@@ -218,6 +218,7 @@ public class SystemLoginTests
                 {
                     find("txtComputerName").Text = "Tested";
                     find("txtDefaultSmartScreen").Text = "77";
+                    find("txtMinPasswordLength").Text = "6";
                     ((CheckedListBox)find("lstLevel")).SetItemChecked(2, true);
                     ((Button)find("btnOK")).PerformClick();
                 }))
@@ -226,13 +227,17 @@ public class SystemLoginTests
                 }
 
                 ((int)CommonSettings()["DefaultSmartScreenID"], (int)CommonSettings()["LantaLioDbLevel"]).ShouldBe((77, (int)before["LantaLioDbLevel"] | 4));
+                (CommonSettings()["MinPasswordLength"], CommonSettings()["SolverenCloudImageURI"]).ShouldBe((6, before["SolverenCloudImageURI"]));
+                AddInHost.AddIn.DbUser.TestPassword("abcd", "admin").ShouldContain("at least 6 characters");
                 TraceInfo.traceInfoImp.GetSendTraceInfoRunningToDatabase().ShouldBeTrue();
                 SolverenSettingService.ReadOrCreateSettingsFromFileWithDecryption();
                 AddInHost.AddIn.Settings.ComputerName.ShouldBe("Tested");
             }
             finally
             {
-                SolverenDbSettingService.SaveLantaLioDbSettingsToDb("admin", (int)before["DefaultSmartScreenID"], (int)before["LantaLioDbLevel"], null);
+                SolverenDbSettingService.SaveLantaLioDbSettingsToDb("admin", (int)before["DefaultSmartScreenID"], (int)before["LantaLioDbLevel"], null,
+                    before["SolverenCloudImageURI"] as string, before["SolverenCloudImageQS"] as string, before["SolverenCloudImageContentType"] as string,
+                    (int)before["MinPasswordLength"]);
                 AddInHost.AddIn.Settings.ComputerName = computerName;
                 SolverenSettingService.SaveSettingsToFileWithEncryption();
             }

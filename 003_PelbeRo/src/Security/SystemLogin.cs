@@ -149,8 +149,8 @@ namespace Lantalio.Report.Security
         }
 
         /// <summary>
-        /// The common settings of the logged-in user; their level bits are the user's (trace to SolverenSystem,
-        /// password rules). Null when SolverenSystem gives none.
+        /// The common settings of the logged-in user; their level bits and minimum password length are the user's
+        /// (trace to SolverenSystem, password rules). Null when SolverenSystem gives none.
         /// </summary>
         private static DataRow ReadUserSettings()
         {
@@ -159,6 +159,7 @@ namespace Lantalio.Report.Security
             if (row != null)
             {
                 Globals.PelbeRo.DbUser.GlobalLantaLioDbLevel = (int)row["LantaLioDbLevel"];
+                Globals.PelbeRo.DbUser.PasswordLength = SolverenCommon.ConvertToIntNullAsZero(row["MinPasswordLength"].ToString());
             }
             return row;
         }
@@ -175,6 +176,7 @@ namespace Lantalio.Report.Security
             var txtDefaultSmartScreen = new TextBox { Name = "txtDefaultSmartScreen" };
             var lstLevel = new CheckedListBox { Name = "lstLevel", Height = 230, CheckOnClick = true };
             var txtDefaultConnection = new TextBox { Name = "txtDefaultConnection" };
+            var txtMinPasswordLength = new TextBox { Name = "txtMinPasswordLength" };
             var fields = new List<(string, Control)> { ("Computer name", txtComputerName), ("Current user", txtCurrentUser), ("Licence service", txtLicenseService) };
             DataRow common = Globals.PelbeRo.AdminConnection == null ? null : ReadUserSettings();
             if (common != null)
@@ -185,9 +187,11 @@ namespace Lantalio.Report.Security
                     lstLevel.Items.Add(bit.Label, ((int)common["LantaLioDbLevel"] & bit.Bit) != 0);
                 }
                 txtDefaultConnection.Text = common["DefaultConnectionId"].ToString();
+                txtMinPasswordLength.Text = common["MinPasswordLength"].ToString();
                 fields.Add(("Default smart screen (id)", txtDefaultSmartScreen));
                 fields.Add(("Level", lstLevel));
                 fields.Add(("Default connection (id)", txtDefaultConnection));
+                fields.Add(("Minimum password length", txtMinPasswordLength));
             }
             using (var dialog = new FieldsDialog("Settings", fields.ToArray()))
             {
@@ -207,8 +211,11 @@ namespace Lantalio.Report.Security
                     {
                         level = lstLevel.GetItemChecked(i) ? level | LevelBits[i].Bit : level & ~LevelBits[i].Bit;
                     }
+                    // The cloud image settings, which the dialog does not show, are sent as they were read.
                     SolverenDbSettingService.SaveLantaLioDbSettingsToDb(Globals.PelbeRo.AdminConnection.Username,
-                        SolverenCommon.ConvertToIntNullAsZero(txtDefaultSmartScreen.Text), level, SolverenCommon.ConvertToIntNullAsNull(txtDefaultConnection.Text));
+                        SolverenCommon.ConvertToIntNullAsZero(txtDefaultSmartScreen.Text), level, SolverenCommon.ConvertToIntNullAsNull(txtDefaultConnection.Text),
+                        common["SolverenCloudImageURI"] as string, common["SolverenCloudImageQS"] as string, common["SolverenCloudImageContentType"] as string,
+                        SolverenCommon.ConvertToIntNullAsZero(txtMinPasswordLength.Text));
                     ReadUserSettings();
                 }
             }

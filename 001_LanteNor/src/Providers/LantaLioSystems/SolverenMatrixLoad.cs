@@ -228,11 +228,15 @@ namespace LanteNor.Providers.LantaLioSystems
         }
 
         /// <summary>
-        /// A drill down reaches the cells of the output area; a trace also the query and the keys.
+        /// A drill down reaches the cells of the output area, with both key ranges only where the cell's keys are
+        /// filled; a trace also the query and the keys.
         /// </summary>
         public override bool FunctionIntersects(SolverenRange cell, string type)
         {
-            if (type.Equals("DrillDown", StringComparison.OrdinalIgnoreCase)) return GetFunctionIntersects(cell, OutputRows(), OutputColumns());
+            if (type.Equals("DrillDown", StringComparison.OrdinalIgnoreCase))
+                return IdxVerticalRange < ArgumentList.Length && IdxHorizontalRange < ArgumentList.Length
+                    ? GetFunctionIntersects(cell, ArgumentList[IdxVerticalRange], ArgumentList[IdxHorizontalRange], null, null, false)
+                    : GetFunctionIntersects(cell, OutputRows(), OutputColumns());
             if (!type.Equals("Trace", StringComparison.OrdinalIgnoreCase)) return false;
             foreach (var idx in new[] { IdxQueryArea, IdxVerticalRange, IdxHorizontalRange })
                 if (Arg(idx) != "" && GetFunctionIntersects(cell, ArgumentList[idx]))
