@@ -101,23 +101,26 @@ namespace Lantalio.Report.Reporting
                     });
                 }
             });
-            var loads = stored.Select(sheet => (Sheet: sheet, Publish: PublishOf(sheet))).Where(p => p.Publish?.LoadsAfterStore(false) == true || p.Publish?.LoadsAfterStore(true) == true).ToList();
-            if (loads.Count > 0)
-            {
-                Run("Load Data", loads.Any(p => p.Publish.LoadsAfterStore(true)) ? Globals.PelbeRo.Application.ActiveWorkbook.Worksheets : loads.Select(p => p.Sheet), LoadTypes);
-            }
+            LoadPublished(stored, Globals.PelbeRo.Application.ActiveWorkbook, p => p.LoadsAfterStore(false) || p.LoadsAfterStore(true), p => p.LoadsAfterStore(true));
         }
 
         /// <summary>
         /// When a workbook opens, the sheets whose SolverenPublish holds "LOADONOPEN" are loaded, or the workbook when
         /// one of them names it for Load Data.
         /// </summary>
-        internal static void LoadOnOpen(Excel.Workbook workbook)
+        internal static void LoadOnOpen(Excel.Workbook workbook) =>
+            LoadPublished(workbook.Worksheets, workbook, p => p.LoadsOnOpen(), p => p.PublishesWorkbook(false));
+
+        /// <summary>
+        /// Loads, in one run, the sheets whose SolverenPublish asks for it (loads), or their whole workbook when one of
+        /// them asks for that (wholeWorkbook).
+        /// </summary>
+        private static void LoadPublished(IEnumerable<Excel.Worksheet> sheets, Excel.Workbook workbook, Func<SolverenPublish, bool> loads, Func<SolverenPublish, bool> wholeWorkbook)
         {
-            var loads = workbook.Worksheets.Select(sheet => (Sheet: sheet, Publish: PublishOf(sheet))).Where(p => p.Publish?.LoadsOnOpen() == true).ToList();
-            if (loads.Count > 0)
+            var published = sheets.Select(sheet => (Sheet: sheet, Publish: PublishOf(sheet))).Where(p => p.Publish != null && loads(p.Publish)).ToList();
+            if (published.Count > 0)
             {
-                Run("Load Data", loads.Any(p => p.Publish.PublishesWorkbook(false)) ? workbook.Worksheets : loads.Select(p => p.Sheet), LoadTypes);
+                Run("Load Data", published.Any(p => wholeWorkbook(p.Publish)) ? workbook.Worksheets : published.Select(p => p.Sheet), LoadTypes);
             }
         }
 

@@ -885,6 +885,20 @@ namespace LanteNor.Providers.LantaLioSystems
                    cell.Column() >= left && cell.Column() <= (left + noCols - 1);
         }
 
+        /// <summary>
+        /// A load's query phase: its connection and query are set, the query's rows are read and traced, and the
+        /// run's timing marks their count.
+        /// </summary>
+        protected DataTable LoadQueryData()
+        {
+            GetAndSetConnection();
+            GetAndSetQuery();
+            var dt = ActiveConnection.getDbData(true);
+            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
+            Timing?.LoadDataEnd(dt.Rows.Count);
+            return dt;
+        }
+
         public virtual void GetAndSetConnection()
         {
             string cnName = GetConnectionName();

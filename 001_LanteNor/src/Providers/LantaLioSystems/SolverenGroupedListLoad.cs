@@ -41,11 +41,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            GetAndSetConnection();
-            GetAndSetQuery();
-            var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            Timing?.LoadDataEnd(dt.Rows.Count);
+            var dt = LoadQueryData();
 
             int levels = Math.Min(int.TryParse(GetValueOrRef(IdxGroupingLevels), out var given) ? given : 1, dt.Columns.Count);
             var lines = new List<object[]>();

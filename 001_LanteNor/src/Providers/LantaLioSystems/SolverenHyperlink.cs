@@ -35,11 +35,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            GetAndSetConnection();
-            GetAndSetQuery();
-            var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            Timing?.LoadDataEnd(dt.Rows.Count);
+            var dt = LoadQueryData();
             SolverenRange area = SolverenSpreadSheet.get_Range(ArgumentList[IdxOutputArea]);
             int columns = area.ColumnsCount();
             if (dt.Rows.Count > area.RowsCount() * columns)

@@ -38,11 +38,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            GetAndSetConnection();
-            GetAndSetQuery();
-            var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            Timing?.LoadDataEnd(dt.Rows.Count);
+            var dt = LoadQueryData();
             // An empty orientation is the default, vertical.
             SolverenSpreadSheet.SetRangeValue2(dt, ArgumentList[IdxPrintArea], ArgumentList[IdxHideTrailing],
                 ArgumentList[IdxPrintOrientation] == "" ? VerticalArg : ArgumentList[IdxPrintOrientation],

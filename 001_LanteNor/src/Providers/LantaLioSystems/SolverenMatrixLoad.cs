@@ -76,11 +76,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            GetAndSetConnection();
-            GetAndSetQuery();
-            var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            Timing?.LoadDataEnd(dt.Rows.Count);
+            var dt = LoadQueryData();
             LoadValues(dt, drillDownRange, inspect);
             Timing?.PrintDataEnd();
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");

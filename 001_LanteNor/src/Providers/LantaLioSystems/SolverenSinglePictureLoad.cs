@@ -36,11 +36,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            GetAndSetConnection();
-            GetAndSetQuery();
-            var dt = ActiveConnection.getDbData(true);
-            TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Returned " + dt.Rows.Count + " Rows");
-            Timing?.LoadDataEnd(dt.Rows.Count);
+            var dt = LoadQueryData();
             if (dt.Rows.Count > 0 && dt.Columns.Count > 0 && dt.Rows[0][0] is byte[] picture)
             {
                 SolverenSpreadSheet.SetPicture(new MemoryStream(picture), ArgumentList[IdxOutputArea]);
