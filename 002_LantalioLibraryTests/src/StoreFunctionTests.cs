@@ -1,6 +1,8 @@
 namespace Lantalio.Library.Tests;
 
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -62,7 +64,7 @@ public class StoreFunctionTests
     {
         AddInHost.Query("delete from pictures where id = 2; insert into pictures values (2, '\\x00')");
         var picture = Path.GetTempFileName();
-        File.WriteAllBytes(picture, new byte[] { 1 });
+        File.WriteAllBytes(picture, Picture());
         _store.Shapes.AddPicture(picture, false, true, (float)_store.Range["B45"].Left, (float)_store.Range["B45"].Top, -1, -1);
         _store.Range["A45"].Select();
 
@@ -75,7 +77,7 @@ public class StoreFunctionTests
     [Fact]
     public void Single_Picture_Store_Sends_The_Picture_As_A_Row_Of_Its_Table_Type_To_An_MSSQL_Connection()
     {
-        var bytes = Guid.NewGuid().ToByteArray();
+        var bytes = Picture();
         var picture = Path.GetTempFileName();
         File.WriteAllBytes(picture, bytes);
         _store.Shapes.AddPicture(picture, false, true, (float)_store.Range["B50"].Left, (float)_store.Range["B50"].Top, -1, -1);
@@ -93,6 +95,21 @@ public class StoreFunctionTests
         }
 
         LogTests.SystemSql("select count(*) from dbo.examplepicture where picture = @Value", bytes).ShouldBe(1L);
+        LogTests.SystemSql("delete from dbo.examplepicture where picture = @Value", bytes);
+    }
+
+    /// <summary>
+    /// A picture of one pixel of a colour of its own, as a PNG file's bytes.
+    /// </summary>
+    private static byte[] Picture()
+    {
+        using (var bitmap = new Bitmap(1, 1))
+        using (var stream = new MemoryStream())
+        {
+            bitmap.SetPixel(0, 0, Color.FromArgb(new Random().Next()));
+            bitmap.Save(stream, ImageFormat.Png);
+            return stream.ToArray();
+        }
     }
 
     [Fact]

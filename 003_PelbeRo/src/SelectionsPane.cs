@@ -14,8 +14,8 @@ namespace PelbeRo
 {
     /// <summary>
     /// The Selections pane: one input control per selection function of a sheet, under the function's label. A
-    /// change is printed to the sheet through the function, to its print and output areas, so the next Load Data
-    /// reads it; a function with an input tag keeps its value per user in the system DB while the user is logged in.
+    /// change is printed to the sheet through the function, to its print area, and the next Load Data copies it to
+    /// the output area; a function with an input tag keeps its value per user in the system DB while the user is logged in.
     /// </summary>
     public class SelectionsPane : UserControl
     {

@@ -37,16 +37,16 @@ namespace ExcelHost
 
             System.Windows.Forms.Application.EnableVisualStyles();
             var application = new Excel.Application();
-            // The add-in starts before the workbook opens, as in Excel, and sees it open; a scripted run answers the
-            // dialogs of what it runs then.
+            // The add-in starts before the workbook opens, as in Excel, and sees it open in the window that is already
+            // there (the owner of its messages); a scripted run answers the dialogs of what it runs then.
             var addIn = StartAddIn(application, addInPath);
-            using (scripted ? AnswerDialogs(null, Console.WriteLine) : null)
+            var form = new HostForm(application, addIn.Ribbons.OfType<RibbonBase>().ToList());
+            application.ActiveWindow.Hwnd = (int)form.Handle;
+            using (scripted ? AnswerDialogs(form, Console.WriteLine) : null)
             {
                 if (workbookPath != null) application.Workbooks.Open(workbookPath);
                 else application.Workbooks.Add();
             }
-            var form = new HostForm(application, addIn.Ribbons.OfType<RibbonBase>().ToList());
-            application.ActiveWindow.Hwnd = (int)form.Handle;
 
             var exitCode = 0;
             if (scripted)
@@ -54,16 +54,25 @@ namespace ExcelHost
                 AnswerDialogs(form, Console.WriteLine);
                 form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
                 {
-                    foreach (var step in steps)
+                    try
                     {
-                        Console.WriteLine(step.Item1.Substring(2) + " " + step.Item2);
-                        if (step.Item1 == "--select") application.ActiveSheet.Range[step.Item2].Select();
-                        else if (!form.Press(step.Item2)) exitCode = 1;
+                        foreach (var step in steps)
+                        {
+                            Console.WriteLine(step.Item1.Substring(2) + " " + step.Item2);
+                            if (step.Item1 == "--select") application.ActiveSheet.Range[step.Item2].Select();
+                            else if (!form.Press(step.Item2)) exitCode = 1;
+                        }
+                        if (savePath != null)
+                        {
+                            application.ActiveWorkbook.SaveAs(savePath);
+                            Console.WriteLine("saved " + Path.GetFullPath(savePath));
+                        }
                     }
-                    if (savePath != null)
+                    catch (Exception ex)
                     {
-                        application.ActiveWorkbook.SaveAs(savePath);
-                        Console.WriteLine("saved " + Path.GetFullPath(savePath));
+                        // A step or the save that fails ends the run, as a missing control fails it.
+                        Console.WriteLine("failed: " + ex.Message);
+                        exitCode = 1;
                     }
                     form.Close();
                 }));

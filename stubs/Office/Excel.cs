@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 
@@ -240,10 +241,12 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>
         /// Writes the values, formulas, cell formats, links and pictures of every sheet to an .xlsx file; the workbook
-        /// keeps its name.
+        /// keeps its name. A folder that is not there is refused, as Excel refuses it (ClosedXML would make it).
         /// </summary>
         public void SaveCopyAs(string filename)
         {
+            var folder = Path.GetDirectoryName(Path.GetFullPath(filename));
+            if (!Directory.Exists(folder)) throw new COMException("The folder " + folder + " is not there: the workbook can't be saved.");
             using (var xl = ToClosedXml())
             {
                 foreach (var sheet in Worksheets)
@@ -776,12 +779,21 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>
         /// Places the picture of the file in the cell at left (column) and top (row), in the units Range.Left and
-        /// Range.Top give.
+        /// Range.Top give. A file that is no picture is refused, as Excel refuses it.
         /// </summary>
         public Shape AddPicture(string filename, object linkToFile, object saveWithDocument, float left, float top, float width, float height)
         {
             var cell = CellRange.At(_sheet, (int)top / CellRange.RowHeight + 1, (int)left / CellRange.ColumnWidth + 1);
-            return Add(cell, File.ReadAllBytes(filename));
+            var data = File.ReadAllBytes(filename);
+            try
+            {
+                Image.FromStream(new MemoryStream(data)).Dispose();
+            }
+            catch (ArgumentException)
+            {
+                throw new COMException("The picture can't be inserted: the file is no picture.");
+            }
+            return Add(cell, data);
         }
 
         internal Shape Add(Range topLeftCell, byte[] data)
