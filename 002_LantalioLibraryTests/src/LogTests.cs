@@ -19,8 +19,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 [Collection("AddIn")]
 public class LogTests
 {
-    private static string Fresh(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
-
     /// <summary>
     /// Opens the window of the control, acts in it, reads its grid's rows and closes it.
     /// </summary>
@@ -100,7 +98,7 @@ public class LogTests
     [Fact]
     public void A_Runs_Trace_Sent_To_The_System_Log_Is_Shown_By_User_Date_And_Source_And_Deleted()
     {
-        var user = Fresh("log");
+        var user = SystemAdminTests.Fresh("log");
         int level;
         using (SystemDb.LogIn())
         {
@@ -147,8 +145,8 @@ public class LogTests
     [Fact]
     public void Jobs_Keeps_A_New_Job_Then_Edits_And_Deletes_It()
     {
-        var name = Fresh("Job ");
-        var report = Fresh("Report ") + ".xlsx";
+        var name = SystemAdminTests.Fresh("Job ");
+        var report = SystemAdminTests.Fresh("Report ") + ".xlsx";
         using (SystemDb.LogIn())
         {
             var document = DocumentTests.Report(report);
@@ -193,8 +191,8 @@ public class LogTests
     {
         AddInHost.Press("btnAnaViewRights").Single().ShouldContain("Nobody is logged in to SolverenSystem");
 
-        var view = Fresh("View ");
-        var group = Fresh("Group ");
+        var view = SystemAdminTests.Fresh("View ");
+        var group = SystemAdminTests.Fresh("Group ");
         string[] shown = null;
         using (SystemDb.LogIn())
         {

@@ -18,7 +18,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 [Collection("AddIn")]
 public class SystemAdminTests
 {
-    private static string Fresh(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+    internal static string Fresh(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
 
     /// <summary>
     /// Opens the dialog of the control, acts in it (find gives its controls by name) and closes it with the button.

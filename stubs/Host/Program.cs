@@ -38,20 +38,17 @@ namespace ExcelHost
             System.Windows.Forms.Application.EnableVisualStyles();
             var application = new Excel.Application();
             // The add-in starts before the workbook opens, as in Excel, and sees it open in the window that is already
-            // there (the owner of its messages); a scripted run answers the dialogs of what it runs then.
+            // there (the owner of its messages); a scripted run answers the dialogs from then on.
             var addIn = StartAddIn(application, addInPath);
             var form = new HostForm(application, addIn.Ribbons.OfType<RibbonBase>().ToList());
             application.ActiveWindow.Hwnd = (int)form.Handle;
-            using (scripted ? AnswerDialogs(form, Console.WriteLine) : null)
-            {
-                if (workbookPath != null) application.Workbooks.Open(workbookPath);
-                else application.Workbooks.Add();
-            }
+            if (scripted) AnswerDialogs(form, Console.WriteLine);
+            if (workbookPath != null) application.Workbooks.Open(workbookPath);
+            else application.Workbooks.Add();
 
             var exitCode = 0;
             if (scripted)
             {
-                AnswerDialogs(form, Console.WriteLine);
                 form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
                 {
                     try
