@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using LanteNor.Classes;
 using LanteNor.DataService;
 using Shouldly;
 using Xunit;
@@ -147,6 +148,23 @@ public class StoreFunctionTests
 
         // UPDATEONLY inserts nothing; ZERONOTEMPTY writes zero as a value.
         Rows("select region, month, amount from plan where scenario = 'import' order by 1, 2").ShouldBe("North/1/0");
+    }
+
+    /// <summary>
+    /// The table and the where parts (column, operator, value) that the stores read from their query, as
+    /// LantaLioImportHelper reads them. A cell's line break ("\n") stays in the query where the newline is "\r\n".
+    /// </summary>
+    [Theory]
+    [InlineData("select id\nfrom staff\nwhere city = 'Oslo'", "staff: city = Oslo")]
+    [InlineData("select id from staff where id >= 3 and city <= 'M'", "staff: id >= 3, city <= M")]
+    [InlineData("select id from staff where brand = 'Iceland Air' or color = 'red'", "staff: brand = Iceland Air, color = red")]
+    public void Store_Query_Parts_Keep_Their_Columns_Operators_And_Values(string query, string expected)
+    {
+        var parser = new SimpleParser("", "");
+        var tables = parser.GetFromTables(parser.GetClause(query, " FROM "));
+        var where = parser.GetWhereParts(parser.GetClause(query, " WHERE"), tables);
+
+        (tables[0].Item1 + ": " + string.Join(", ", where.Select(w => w.ColumnName + " " + w.WhereType + " " + w.WhereText1))).ShouldBe(expected);
     }
 
     [Fact]

@@ -15,12 +15,11 @@ namespace LanteNor.Classes
         private readonly string[] _fromSeparators = new[] { "INNER JOIN ", "LEFT JOIN ", "CROSS JOIN ", "RIGHT JOIN ", "OUTER JOIN " };
 
         /// <summary>
-        /// "=" must be checked before "&gt;=" and "&lt;=" so that "a &gt;= 1" is typed as "=" with
-        /// left part "a &gt;" only if the order changes; as listed, "=" matches first and the
-        /// operator becomes "=", which the caller relies on. BETWEEN and IN carry spaces so they do
+        /// "&gt;=" and "&lt;=" must be checked before "=" so that "a &gt;= 1" is typed as "&gt;=" with
+        /// left part "a", not as "=" with left part "a &gt;". BETWEEN and IN carry spaces so they do
         /// not match inside names.
         /// </summary>
-        private readonly string[] _comparisonSeparators = new[] { "=", ">=", "<=", " BETWEEN ", " IN " }; // the order is important
+        private readonly string[] _comparisonSeparators = new[] { ">=", "<=", "=", " BETWEEN ", " IN " }; // the order is important
 
         /// <summary>
         /// A SELECT item is treated as grouped only when its text starts with one of these names
@@ -53,8 +52,9 @@ namespace LanteNor.Classes
         /// </summary>
         public string GetClause(string query, string tag)
         {
-            // A leading space lets " SELECT " match at the very start of the query.
-            query = " " + query;
+            // A leading space lets " SELECT " match at the very start of the query. Line breaks
+            // become spaces so the tags, and later searches for " ON " and " AND ", match across lines.
+            query = " " + query.Replace("\n", " ");
             var tagIndex = query.IndexOf(tag, StringComparison.OrdinalIgnoreCase);
             if (tagIndex != -1)
             {
@@ -75,10 +75,6 @@ namespace LanteNor.Classes
                 // whole instead of cut to "".
                 if (endIndex != 0)
                     query = query.Substring(0, endIndex);
-
-                // Line breaks become spaces so later searches for " ON " and " AND " work across
-                // lines.
-                query = query.Replace("\n", " ");
 
                 return query;
             }
@@ -802,6 +798,10 @@ namespace LanteNor.Classes
                 if (actualChar == ' ')
                     continue;
 
+                // AND and OR count only as words of their own, not as the end of a name or value
+                // such as "brand" or 'Iceland Air'.
+                var wordStart = i == 0 || !char.IsLetterOrDigit(wherePart[i - 1]) && wherePart[i - 1] != '_';
+
                 if (actualChar == '(')
                 {
                     // A parenthesis opening a condition marks it as a bracketed group; later ones
@@ -822,7 +822,7 @@ namespace LanteNor.Classes
                     else
                         bracketEnds--;
                 }
-                else if ((andOpenBrackets == 0) && (bracketEnds == 0) && (i >= lastSplittedIndex) && (wherePart.ToUpper().IndexOf("AND ", i) == i))
+                else if ((andOpenBrackets == 0) && (bracketEnds == 0) && (i >= lastSplittedIndex) && wordStart && (wherePart.ToUpper().IndexOf("AND ", i) == i))
                 {
                     splittedWhereParts.Add(new Tuple<string, bool, string>(wherePart.Substring(lastSplittedIndex, i - lastSplittedIndex).Trim(), wholeBracketSection, conditionOperator));
 
@@ -831,7 +831,7 @@ namespace LanteNor.Classes
                     wholeBracketSection = false;
                     conditionOperator = "AND";
                 }
-                else if ((andOpenBrackets == 0) && (bracketEnds == 0) && (i >= lastSplittedIndex) && (wherePart.ToUpper().IndexOf("OR ", i) == i))
+                else if ((andOpenBrackets == 0) && (bracketEnds == 0) && (i >= lastSplittedIndex) && wordStart && (wherePart.ToUpper().IndexOf("OR ", i) == i))
                 {
                     splittedWhereParts.Add(new Tuple<string, bool, string>(wherePart.Substring(lastSplittedIndex, i - lastSplittedIndex).Trim(), wholeBracketSection, conditionOperator));
 
@@ -847,7 +847,7 @@ namespace LanteNor.Classes
                     if ((wherePart.ToUpper().IndexOf("BETWEEN ", i) == i) && i >= lastSplittedIndex && bracketEnds == 0)
                         andOpenBrackets++;
 
-                    if ((wherePart.ToUpper().IndexOf("AND ", i) == i) && i >= lastSplittedIndex && andOpenBrackets > 0 && bracketEnds == 0)
+                    if (wordStart && (wherePart.ToUpper().IndexOf("AND ", i) == i) && i >= lastSplittedIndex && andOpenBrackets > 0 && bracketEnds == 0)
                         andOpenBrackets--;
 
                     sectionIsStart = false;
