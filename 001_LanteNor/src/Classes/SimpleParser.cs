@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using LanteNor.Providers.LantaLioSystems;
 
 namespace LanteNor.Classes
@@ -191,14 +192,14 @@ namespace LanteNor.Classes
                 escape = true;
 
                 foreach (var separator in _fromSeparators)
-                    if (fromClause.IndexOf(separator, separator.Length > fromClause.Length ? 0 : separator.Length, StringComparison.OrdinalIgnoreCase) !=
+                    if (fromClause.IndexOf(separator, fromClause.Length == 0 ? 0 : 1, StringComparison.OrdinalIgnoreCase) !=
                         -1)
                     {
-                        parts.Add(fromClause.Substring(0, fromClause.IndexOf(separator, separator.Length, StringComparison.OrdinalIgnoreCase)).Replace("\n", "")
+                        parts.Add(fromClause.Substring(0, fromClause.IndexOf(separator, 1, StringComparison.OrdinalIgnoreCase)).Replace("\n", "")
                                             .Trim());
                         // Unlike GetFromTables, the join keyword stays at the front of the next
                         // segment so ParseOnPart can read the join type.
-                        fromClause = fromClause.Substring(fromClause.IndexOf(separator, separator.Length, StringComparison.OrdinalIgnoreCase)).Replace("\n", "")
+                        fromClause = fromClause.Substring(fromClause.IndexOf(separator, 1, StringComparison.OrdinalIgnoreCase)).Replace("\n", "")
                                                .Trim();
 
                         escape = false;
@@ -236,7 +237,7 @@ namespace LanteNor.Classes
                 return result;
 
             var distinctSelectIndex = selectClause.IndexOf("DISTINCT ", StringComparison.OrdinalIgnoreCase);
-            if (distinctSelectIndex != -1)
+            if (distinctSelectIndex == 0)
                 selectClause = selectClause.Substring(distinctSelectIndex + 9).Trim();
 
             var selectPart = "";
@@ -245,7 +246,7 @@ namespace LanteNor.Classes
             var selectPartLength = 0;
 
             var topPartIndex = selectClause.IndexOf("TOP ", StringComparison.OrdinalIgnoreCase);
-            if (topPartIndex != -1)
+            if (topPartIndex == 0)
             {
                 var topIndex = selectClause.IndexOf(' ', topPartIndex);
                 var topTypeIndex = selectClause.IndexOf(' ', topIndex + 1);
@@ -604,11 +605,11 @@ namespace LanteNor.Classes
                 }
 
             var tableDef = onPart.Substring(onPart.ToUpper().IndexOf(joinPart) + joinPart.Length);
-            tableDef = tableDef.Substring(0, tableDef.ToUpper().IndexOf(" ON")).Trim();
+            tableDef = tableDef.Substring(0, tableDef.ToUpper().IndexOf(" ON ")).Trim();
             var tDefParts = tableDef.Split(' ');
 
             // get ON conditions
-            var joinColumns = onPart.Substring(onPart.ToUpper().IndexOf(" ON ") + 3).Split(new[] { " AND " }, StringSplitOptions.None);
+            var joinColumns = Regex.Split(onPart.Substring(onPart.ToUpper().IndexOf(" ON ") + 3), " AND ", RegexOptions.IgnoreCase);
 
             foreach (var column in joinColumns)
             {
@@ -616,8 +617,8 @@ namespace LanteNor.Classes
                 // is out of range.
                 var colParts = column.Split(_comparisonSeparators, StringSplitOptions.None);
 
-                var left = colParts[0].Split('.');
-                var right = colParts[1].Split('.');
+                var left = colParts[0].Trim().Split('.');
+                var right = colParts[1].Trim().Split('.');
 
                 var tableDefiner = new Tuple<string, string>("", "");
                 var leftTuple = new Tuple<string, string>("", "");
@@ -630,11 +631,11 @@ namespace LanteNor.Classes
                     // The table defining the join is the alias in the condition that is not the
                     // joined table's own alias (or name, when it has none).
                     if (GetTableNameWithoutBrackets(left).ToUpper() == table.Item2.ToUpper())
-                        if (GetTableNameWithoutBrackets(left).ToUpper() != (tDefParts.Count() > 1 ? tDefParts[1] : tDefParts[0]).ToUpper().Replace("[", "").Replace("]", ""))
+                        if (GetTableNameWithoutBrackets(left).ToUpper() != tDefParts[tDefParts.Count() - 1].ToUpper().Replace("[", "").Replace("]", ""))
                             tableDefiner = table;
 
                     if (GetTableNameWithoutBrackets(right).ToUpper() == table.Item2.ToUpper())
-                        if (GetTableNameWithoutBrackets(right).ToUpper() != (tDefParts.Count() > 1 ? tDefParts[1] : tDefParts[0]).ToUpper().Replace("[", "").Replace("]", ""))
+                        if (GetTableNameWithoutBrackets(right).ToUpper() != tDefParts[tDefParts.Count() - 1].ToUpper().Replace("[", "").Replace("]", ""))
                             tableDefiner = table;
 
                     if (tDefParts[0].ToUpper().Replace("[", "").Replace("]", "") == table.Item1.ToUpper())
@@ -644,7 +645,7 @@ namespace LanteNor.Classes
                         nextRightTuple = table;
 
                     if (GetTableNameWithoutBrackets(right).ToUpper() == table.Item2.ToUpper())
-                        nextRightTuple = table;
+                        rightTuple = table;
                 }
 
                 result.Columns.Add(new Tuple<SimpleQueryBuilderObject, SimpleQueryBuilderObject>(
