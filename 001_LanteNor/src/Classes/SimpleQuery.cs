@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace LanteNor.Classes
@@ -141,7 +142,7 @@ namespace LanteNor.Classes
             {
                 if (node.ColumnAlias == removeNode.ColumnAlias)
                 {
-                    _simpleQueryDrillDownSelectParts.Remove(node);
+                    _simpleQueryConditions.Remove(node);
                     break;
                 }
             }
@@ -541,8 +542,8 @@ namespace LanteNor.Classes
                                 }
                                 for (int m = 0; m < _fromTables.Count; m++)
                                 {
-                                    if (_fromTables[m].TableName == _joins[k].TableDefinition.Item3.TableName
-                                        && _fromTables[m].TableAlias == _joins[k].TableDefinition.Item3.TableAlias)
+                                    if (_fromTables[m].TableName == _joins[k].TableDefinition.Item1.TableName
+                                        && _fromTables[m].TableAlias == _joins[k].TableDefinition.Item1.TableAlias)
                                     {
                                         handledTables[m] = true;
                                     }
@@ -868,9 +869,9 @@ namespace LanteNor.Classes
                 queryAsStrB.AppendLine();
                 queryAsStrB.Append(_orderBy);
             }
-            queryAsStrB = queryAsStrB.Replace(conn.RightIdentifier + "." + conn.LeftIdentifier, ".");
-            queryAsStrB = queryAsStrB.Replace(".", conn.RightIdentifier + "." + conn.LeftIdentifier);
-            return queryAsStrB.ToString();
+            // Only a dot inside one identifier, as in a table name with its schema, splits it into two.
+            return Regex.Replace(queryAsStrB.ToString(), Regex.Escape(conn.LeftIdentifier) + "[^'\r\n]*?" + Regex.Escape(conn.RightIdentifier),
+                identifier => identifier.Value.Replace(".", conn.RightIdentifier + "." + conn.LeftIdentifier));
         }
         public void moveItem(string list, int oldIndex, int newIndex)
         {

@@ -68,6 +68,11 @@ namespace LanteNor.Classes
                 Broken = Broken,
                 BrokenExpression = BrokenExpression,
                 ConditionOperator = ConditionOperator,
+                Grouping = Grouping,
+                WhereConditionIsParenthesis = WhereConditionIsParenthesis,
+                WhereConditionParenthesis = WhereConditionParenthesis,
+                WhereParenthesisId = WhereParenthesisId,
+                Position = Position,
                 SubselectStart = SubselectStart,
                 SubselectLength = SubselectLength
             };
