@@ -158,6 +158,7 @@ public class StoreFunctionTests
     [InlineData("select id\nfrom staff\nwhere city = 'Oslo'", "staff: city = Oslo")]
     [InlineData("select id from staff where id >= 3 and city <= 'M'", "staff: id >= 3, city <= M")]
     [InlineData("select id from staff where brand = 'Iceland Air' or color = 'red'", "staff: brand = Iceland Air, color = red")]
+    [InlineData("select id from staff where city = 'Moss and Rygge'", "staff: city = Moss and Rygge")]
     public void Store_Query_Parts_Keep_Their_Columns_Operators_And_Values(string query, string expected)
     {
         var parser = new SimpleParser("", "");

@@ -773,8 +773,8 @@ namespace LanteNor.Classes
         }
 
         /// <summary>
-        /// Splits a WHERE clause on top-level AND and OR. Each item holds the text, whether it is
-        /// wholly bracketed, and the operator before it; the first gets "AND".
+        /// Splits a WHERE clause on top-level AND and OR outside quotes. Each item holds the text,
+        /// whether it is wholly bracketed, and the operator before it; the first gets "AND".
         /// </summary>
         private List<Tuple<string, bool, string>> SplitWherePart(string wherePart)
         {
@@ -789,12 +789,18 @@ namespace LanteNor.Classes
             var functionBrackets = 0;
 
             var wholeBracketSection = false;
+            var quoted = false;
 
             var conditionOperator = "AND";
 
             for (var i = 0; i < wherePart.Length; i++)
             {
                 var actualChar = wherePart[i];
+
+                if (actualChar == '\'')
+                    quoted = !quoted;
+                else if (quoted)
+                    continue;
 
                 if (actualChar == ' ')
                     continue;
