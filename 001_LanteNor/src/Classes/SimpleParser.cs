@@ -805,8 +805,8 @@ namespace LanteNor.Classes
                 if (actualChar == ' ')
                     continue;
 
-                // AND and OR count only as words of their own, not as the end of a name or value
-                // such as "brand" or 'Iceland Air'.
+                // AND and OR count only as words of their own, not as the end of a name such as
+                // "brand" or "color".
                 var wordStart = i == 0 || !char.IsLetterOrDigit(wherePart[i - 1]) && wherePart[i - 1] != '_';
 
                 if (actualChar == '(')
