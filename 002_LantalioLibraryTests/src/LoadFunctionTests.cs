@@ -172,6 +172,19 @@ public class LoadFunctionTests
         Cells("C9:C12").ShouldBe(new object[] { 2630.75, 2630.75, 19.5, null });
     }
 
+    [Theory]
+    [InlineData("select 1 as a, 1 as b, 5 as v union all select 2, 2, 100", "1<3-2", "1<3-2", 5.0)]
+    [InlineData("select 2.5 as a, 3000000000 as b, 7 as v", 2.5, "2999999999<3000000001", 7.0)]
+    public void Keys_Of_Two_Columns_Take_Each_Pair_Of_Their_Parts_Once_And_Match_Any_Number(string query, object first, object second, double expected)
+    {
+        _sheet.Range["J70"].Value2 = query;
+        _sheet.Range["B70:C70"].Value2 = new[,] { { first, second } };
+
+        Run("A70", "=CHOOSE(1,\"SolverenColumnLoad\",\"1\",\"Example\",J70,B70:C70)");
+
+        Cell("D70").ShouldBe(expected);
+    }
+
     [Fact]
     public void Output_Operations_Add_To_Old_Values_And_Else_Erase_Them()
     {

@@ -190,10 +190,12 @@ namespace LanteNor.Classes
                     {
                         bool matched = true;
                         string country = null;
+                        int stride = allCombinations;
                         for (int jj = 0; jj < allindexers.Count(); jj++)
                         {
                             var cellmat = allindexers[jj];
-                            int selectedMatch = (int)Math.Ceiling((decimal)currentIndexer / ((decimal)allCombinations / (decimal)cellmat.Count()));
+                            stride = stride / cellmat.Count();
+                            int selectedMatch = (currentIndexer - 1) / stride % cellmat.Count() + 1;
                             var Result = (Tuple<bool, string>)cellmat[selectedMatch - 1];
                             if (!Result.Item1 && matched)
                             {
@@ -649,9 +651,9 @@ namespace LanteNor.Classes
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
-                        int ValueN;
-                        int CellValueN;
-                        if ((isNumeric && int.TryParse(value2.Trim(), out ValueN) && int.TryParse(whereClauseparts[k * 2 + 1].Trim(), out CellValueN)) && (!(value2.ToUpper() == "SUM") && ((ValueN == CellValueN) || (whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM"))))
+                        double ValueN;
+                        double CellValueN;
+                        if ((isNumeric && double.TryParse(value2.Trim(), out ValueN) && double.TryParse(whereClauseparts[k * 2 + 1].Trim(), out CellValueN)) && (!(value2.ToUpper() == "SUM") && ((ValueN == CellValueN) || (whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM"))))
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
@@ -662,10 +664,10 @@ namespace LanteNor.Classes
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
-                        int minN;
-                        int ValueN;
-                        int maxN;
-                        if ((isNumeric && (int.TryParse(value2.Trim(), out ValueN) && (int.TryParse(interval[0].Trim(), out minN) && (int.TryParse(interval[1].Trim(), out maxN))) && (ValueN >= minN && ValueN <= maxN))))
+                        double minN;
+                        double ValueN;
+                        double maxN;
+                        if ((isNumeric && (double.TryParse(value2.Trim(), out ValueN) && (double.TryParse(interval[0].Trim(), out minN) && (double.TryParse(interval[1].Trim(), out maxN))) && (ValueN >= minN && ValueN <= maxN))))
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
