@@ -150,6 +150,27 @@ public class StoreFunctionTests
     }
 
     [Fact]
+    public void A_Date_And_A_Time_Given_As_Text_Are_Stored_And_Then_Found_Unchanged()
+    {
+        AddInHost.Query("drop table if exists shifts; create table shifts (id integer, day date, starts time)");
+        Set("H55", "select id, day, starts from shifts");
+        Set("A56:C56", new object[,] { { 1, "43831", "08:30" } });
+        _store.Range["A55"].Formula = "=CHOOSE(1,\"SolverenListStore\",\"1\",\"Example\",H55,A56:C56,\"id\")";
+        _store.Range["A55"].Select();
+        try
+        {
+            AddInHost.Press("btnExecFuncStore").ShouldBeEmpty();
+            AddInHost.Press("btnExecFuncStore").ShouldBeEmpty();
+
+            Rows("select id, day::text, starts::text from shifts").ShouldBe("1/2020-01-01/08:30:00");
+        }
+        finally
+        {
+            AddInHost.Query("drop table shifts");
+        }
+    }
+
+    [Fact]
     public void Mapping_By_Header_Needs_Every_Column_Of_The_Query()
     {
         Set("C35", "town");

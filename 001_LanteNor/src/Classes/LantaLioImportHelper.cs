@@ -1283,6 +1283,10 @@ namespace LanteNor.Classes
             throw new Exception("Unknown date format " + matchValue);
           }
         }
+        else if (matchValue != null && dataBaseVal is TimeSpan)
+        {
+          matchValue = DateTime.Parse(matchValue.ToString()).TimeOfDay;
+        }
       }
 
       if (Convert.ChangeType(matchValue ?? GetMatchDefaultValueAsString(dataBaseVal.GetType()), dataBaseVal.GetType()).Equals(dataBaseVal))
