@@ -482,7 +482,7 @@ namespace LanteNor.Classes
         if (solverenFunctionName == "SolverenMatrixImport")
         {
           var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType) + Environment.NewLine;
+          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item2, matchValue.Item3, itmp, crudType, "Access") + Environment.NewLine;
         }
         else
         {
@@ -491,7 +491,7 @@ namespace LanteNor.Classes
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
             var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType) + Environment.NewLine;
+            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item1[i], false, itmp, crudType, "Access") + Environment.NewLine;
             first = false;
           }
         }
@@ -726,8 +726,9 @@ namespace LanteNor.Classes
           var first = true;
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + table.Columns[i].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType) + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            strQuery = strQuery + (first ? "" : ", ") + column.ColumnName + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, crudType) + Environment.NewLine;
             first = false;
           }
         }
@@ -736,7 +737,10 @@ namespace LanteNor.Classes
         {
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            strQuery = strQuery + "AND " + table.Columns[i].ColumnName + " = " + (!SolverenCore.IsNumeric(table.Columns[i].DataType) ? "'" + matchValue.Item1[i]?.ToString().Replace("'", "''") + "'" : NumericLiteral(matchValue.Item1[i]?.ToString())) + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            var ss = GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, "I").ToString();
+            strQuery = strQuery + "AND " + column.ColumnName + (ss.Equals("null", StringComparison.OrdinalIgnoreCase) ? " is " : " = ") + ss + Environment.NewLine;
           }
         }
 
@@ -753,7 +757,10 @@ namespace LanteNor.Classes
         {
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-             strQuery = strQuery + "AND " + table.Columns[i].ColumnName + " = " + (!SolverenCore.IsNumeric(table.Columns[i].DataType) ? "'" + matchValue.Item1[i]?.ToString().Replace("'", "''") + "'" : NumericLiteral(matchValue.Item1[i]?.ToString())) + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            var ss = GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, "I").ToString();
+            strQuery = strQuery + "AND " + column.ColumnName + (ss.Equals("null", StringComparison.OrdinalIgnoreCase) ? " is " : " = ") + ss + Environment.NewLine;
           }
         }
 
@@ -848,9 +855,10 @@ namespace LanteNor.Classes
           var first = true;
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " 
-                       + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType) + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(column.ColumnName, leftIdentifier, rightIdentifier) + " = " 
+                       + GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, crudType) + Environment.NewLine;
             first = false;
           }
         }
@@ -859,9 +867,11 @@ namespace LanteNor.Classes
         {
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            strQuery = strQuery + "AND " + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " 
-                                + (!SolverenCore.IsNumeric(table.Columns[i].DataType) ? "'" + matchValue.Item1[i]?.ToString().Replace("'", "''") + "'" : NumericLiteral(matchValue.Item1[i]?.ToString())) 
-                                + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            var ss = GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, "I").ToString();
+            strQuery = strQuery + "AND " + SolverenCore.Columnfixer(column.ColumnName, leftIdentifier, rightIdentifier)
+                                + (ss.Equals("null", StringComparison.OrdinalIgnoreCase) ? " is " : " = ") + ss + Environment.NewLine;
           }
         }
 
@@ -879,8 +889,11 @@ namespace LanteNor.Classes
         {
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            strQuery = strQuery + "AND " + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " 
-                                + (!SolverenCore.IsNumeric(table.Columns[i].DataType) ? "'" + matchValue.Item1[i]?.ToString().Replace("'", "''") + "'" : NumericLiteral(matchValue.Item1[i]?.ToString())) + Environment.NewLine;
+            var column = table.Columns[headers[i] ?? ""];
+            if (column == null) continue;
+            var ss = GetImportValuesForQuery(matchValue.Item1[i], false, column.DataType, "I").ToString();
+            strQuery = strQuery + "AND " + SolverenCore.Columnfixer(column.ColumnName, leftIdentifier, rightIdentifier)
+                                + (ss.Equals("null", StringComparison.OrdinalIgnoreCase) ? " is " : " = ") + ss + Environment.NewLine;
           }
         }
 
