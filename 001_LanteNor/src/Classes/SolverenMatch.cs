@@ -601,24 +601,24 @@ namespace LanteNor.Classes {
 
             var xsets = new List<SinglePart>[sets];
 
-            // Unlike match, ranges here always compare as text, even when the cell is numeric. A
-            // cell value of 5 with the range 10..20 therefore matches, because "5" sorts after "1"
-            // and before "2".
+            // As in match, numeric cells compare against the parsed bounds and all other cells
+            // compare as text.
             for (var i = 0; i < sets; i++) {
                 xsets[i] = singleparts[i][datarow[i + offset].ToString()].ToList();
                 xsets[i].AddRange(singleparts[i]["SUM"].ToList());
 
                 foreach (var part in rangeparts[i]) {
-                    if (string.Compare(datarow[i + offset].ToString(), part.part1, StringComparison.OrdinalIgnoreCase) >= 0 &&
+                    if (SolverenCore.IsNumeric(datarow[i + offset].GetType())
+                        ? Convert.ToDouble(datarow[i + offset]) >= part.part1Numeric && Convert.ToDouble(datarow[i + offset]) <= part.part2Numeric
+                        : string.Compare(datarow[i + offset].ToString(), part.part1, StringComparison.OrdinalIgnoreCase) >= 0 &&
                         string.Compare(datarow[i + offset].ToString(), part.part2, StringComparison.OrdinalIgnoreCase) <= 0) {
                         xsets[i].Add(new SinglePart { row = part.row, isPositive = part.isPositive });
                     }
                 }
             }
 
-            // Only 1 to 6 dimensions are handled. Every sets value from 6 up reaches the final
-            // join, which stops after xsets[4], so the criteria of dimensions 6 and higher are
-            // ignored.
+            // From 6 dimensions up, the dimensions after the fifth are joined in turn before the
+            // last one.
             if (sets == 1) {
                 return xsets[0].Select(sp => new MatchPart { Row = sp.row, Ispositive = sp.isPositive }).ToList();
             } else if (sets == 2) {
@@ -688,7 +688,18 @@ namespace LanteNor.Classes {
                         }).ToList();
                 }
 
-                return Join.Join(xsets[4],
+                for (var i = 4; i < sets - 1; i++) {
+                    Join = Join.Join(xsets[i],
+                        singlepart1 => singlepart1.row,
+                        singlepart2 => singlepart2.row,
+                        (singlepart1, singlepart2) => new SinglePart {
+                            row = singlepart1.row,
+                            isPositive = ((singlepart1.isPositive ? 1 : -1) * (singlepart2.isPositive ? 1 : -1)) == 1
+                        }
+                    );
+                }
+
+                return Join.Join(xsets[sets - 1],
                     singlepart1 => singlepart1.row,
                     singlepart2 => singlepart2.row,
                     (singlepart1, singlepart2) => new MatchPart {
