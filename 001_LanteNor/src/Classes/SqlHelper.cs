@@ -55,7 +55,7 @@ namespace LanteNor.Classes
                 [SqlDbType.Money] = typeof(decimal),
                 [SqlDbType.Real] = typeof(float),
                 [SqlDbType.Float] = typeof(double),
-                [SqlDbType.Decimal] = typeof(double)
+                [SqlDbType.Decimal] = typeof(decimal)
             };
             //XML NTEXT BINARY VARBINARY(max)
             typeMap3 = new Dictionary<string, Type>

@@ -195,10 +195,9 @@ namespace LanteNor.Classes.SolverenLog
                             timePrintDataWarning = "class=\"error\" title=\"Printing exceeds 1 minute!\"";
                         }
 
-                        // Totals between 270000 and 280000 ms get no mark; only values over 280000
-                        // ms are errors.
+                        // Totals over 280000 ms are errors.
                         string timeTotalDataWarning = "";
-                        if (timing.TimeTotal > 120000 && timing.TimeTotal < 270000)
+                        if (timing.TimeTotal > 120000 && timing.TimeTotal < 280000)
                         {
                             timeTotalDataWarning = "class=\"warning\" title=\"Function exceeds 2 minutes!\"";
                         }

@@ -213,6 +213,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             // The sheet array is 1-based, hence the i + 1 and j + 1. A row is skipped when its
             // first cell is empty.
+            var inserted = 0;
             for (int i = 0; i < o.GetLength(0); i++)
             {
                 if (o[i + 1, 1] != null)
@@ -221,7 +222,7 @@ namespace LanteNor.Providers.LantaLioSystems
                     for (int j = 0; j < dt.Columns.Count; j++)
                         dr[j] = o[i + 1, j + 1] ?? DBNull.Value;
                     if (atTop)
-                        dt.Rows.InsertAt(dr, i);
+                        dt.Rows.InsertAt(dr, inserted++);
                     else
                         dt.Rows.Add(dr);
                 }

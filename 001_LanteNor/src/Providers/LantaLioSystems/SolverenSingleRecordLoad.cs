@@ -40,9 +40,7 @@ namespace LanteNor.Providers.LantaLioSystems
             if (!CheckOfArguments) return;
             var err = $"({FunctionAddress}) {FunctionName}: Not all ranges are valid!";
             if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[IdxQueryArea], false)) throw new ArgumentException(err);
-            // Only output areas one to five are validated here; areas six to ten are not checked
-            // before Run writes to them.
-            for (var i = IdxOutputArea1; i <= IdxOutputArea5; i++)
+            for (var i = IdxOutputArea1; i <= IdxOutputArea10; i++)
                 if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[i])) throw new ArgumentException(err);
         }
 
@@ -91,7 +89,7 @@ namespace LanteNor.Providers.LantaLioSystems
             if (!type.Equals("Trace", StringComparison.OrdinalIgnoreCase)) return false;
             // Query area counts as well as the outputs, so tracing a query cell finds this
             // function.
-            if (ArgumentList[IdxQueryArea] != "" && type == "Trace")
+            if (ArgumentList[IdxQueryArea] != "")
                 if (GetFunctionIntersects(cell, ArgumentList[IdxQueryArea]))
                     return true;
             if (ArgumentList[IdxOutputArea1] != "")
