@@ -46,5 +46,17 @@ namespace Lantalio.Library.Tests
                 this._testOutputHelper.WriteLine($"{parameter.Type}: {parameter.Name}");
             }
         }
+
+        [Fact]
+        public void TestParameterUsedTwice()
+        {
+            var connection = new SolverenConnectionOdbc();
+            connection.Connectionstring = "Uid=$$SolverenParam:String=Username$$;Schema=$$SolverenParam:String=Username$$";
+            connection.SolverenConnectionStringParameters["Username"].Value = "anna";
+
+            SolverenConnectionStringParameter.ReplaceInConnectionString(connection.Connectionstring, connection.SolverenConnectionStringParameters)
+                .Should()
+                .Be("Uid=anna;Schema=anna");
+        }
     }
 }

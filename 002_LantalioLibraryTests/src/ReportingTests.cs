@@ -155,6 +155,13 @@ public class ReportingTests
     }
 
     [Fact]
+    public void The_Table_Size_Of_A_Table_Without_A_Schema_Counts_Its_Rows()
+    {
+        LanteNor.DataService.SolverenConnectionService.GetSolverenConnection("Size", AddInHost.ExampleConnectionString, "ODBC", "127.0.0.1", "5432", "")
+            .getTableSize("", "customers").ShouldBe(3);
+    }
+
+    [Fact]
     public void Connections_Editor_Tests_And_Saves_A_Connection_With_Its_Credential_Placeholders()
     {
         const string withPlaceholder = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=lantalio_example;Uid=#SolverenCredUserName;Pwd=x;";

@@ -139,7 +139,7 @@ namespace LanteNor.Classes
                                 {
                                     if (parameter.Trim() != "")
                                     {
-                                        paramInParam.Add(parameter.Split('='));
+                                        paramInParam.Add(parameter.Split(new[] { '=' }, 2));
                                         // A single entry without "@" switches the whole call to
                                         // positional binding. For example, "EXEC p @a=1, 2" is
                                         // bound by position.
@@ -161,7 +161,7 @@ namespace LanteNor.Classes
                                     {
                                         if (parameter.IndexOf("@") != -1 && parameter.IndexOf("=") != -1)
                                         {
-                                            var column = parameter.Split('=');
+                                            var column = parameter.Split(new[] { '=' }, 2);
                                             if (column[0].Trim().ToUpper() == "@EOSUSERVARIABLE")
                                             {
                                                 com.Parameters.Add(new SqlParameter("@EosUserVariable", SqlDbType.NVarChar));
@@ -332,7 +332,7 @@ namespace LanteNor.Classes
         /// </summary>
         public override DataTable getDbSchema()
         {
-            var connection = new SqlConnection();
+            using var connection = new SqlConnection();
             connection.ConnectionString = Connectionstring;
             connection.Open();
             SqlCommand cmd = connection.CreateCommand();
@@ -350,8 +350,8 @@ namespace LanteNor.Classes
         public override List<Tuple<string, SqlDbType>> getImportProcedureSchema(string procedureName)
         {
             var out_list = new List<Tuple<string, SqlDbType>>();
-            var conn = new SqlConnection(Connectionstring);
-            var com = new SqlCommand(procedureName, conn) { CommandType = CommandType.StoredProcedure }; ;
+            using var conn = new SqlConnection(Connectionstring);
+            using var com = new SqlCommand(procedureName, conn) { CommandType = CommandType.StoredProcedure }; ;
             conn.Open();
             SqlCommandBuilder.DeriveParameters(com);
             foreach (SqlParameter val in com.Parameters)
@@ -706,7 +706,7 @@ namespace LanteNor.Classes
         /// </summary>
         public override DataTable getDbSchema(bool addExec)
         {
-            var connection = new SqlConnection();
+            using var connection = new SqlConnection();
             connection.ConnectionString = Connectionstring;
             connection.Open();
             SqlCommand cmd = connection.CreateCommand();

@@ -155,11 +155,11 @@ namespace LanteNor.Classes
 
         public override DataTable getDbSchema()
         {
-            OdbcConnection myConnection = new OdbcConnection();
+            using OdbcConnection myConnection = new OdbcConnection();
             myConnection.ConnectionString = Connectionstring;
             myConnection.Open();
 
-            OdbcCommand myCommand = myConnection.CreateCommand();
+            using OdbcCommand myCommand = myConnection.CreateCommand();
             myCommand.CommandText = Query;
 
             // SchemaOnly runs the query for its result shape only, so no rows come back, and
@@ -239,7 +239,7 @@ namespace LanteNor.Classes
                                     if (tableIdentifier == ((string.IsNullOrEmpty(this.DefaultSchema) ? tableResourceRow["TABLE_SCHEM"]?.ToString() + "." : "") + tableResourceRow[TABLE_NAME].ToString()))
                                     {
                                         tableType = (string)tableResourceRow[TABLE_TYPE];
-                                        tableSchemaFromResource = (string)tableResourceRow["TABLE_SCHEM"];
+                                        tableSchemaFromResource = tableResourceRow["TABLE_SCHEM"] as string;
                                         break;
                                     }
                                 }
@@ -658,25 +658,25 @@ namespace LanteNor.Classes
 
         public override int getTableSize(string tableSchema, string tableName)
         {
-            OdbcConnection myConnection = new OdbcConnection(Connectionstring);
-            OdbcCommand myCommand = new OdbcCommand();
+            using OdbcConnection myConnection = new OdbcConnection(Connectionstring);
+            using OdbcCommand myCommand = new OdbcCommand();
             myCommand.Connection = myConnection;
             myCommand.CommandTimeout = TimeOut;
             myCommand.CommandType = CommandType.Text;
             myConnection.Open();
             using (OdbcCommandBuilder builder = new OdbcCommandBuilder())
             {
-                // The schema prefix is used only when no default schema is set; an empty
-                // tableSchema then gives a leading "." with no name before it. QuoteIdentifier
+                // The schema prefix is used only when no default schema is set and tableSchema is
+                // not empty (a driver without schemas gives none). QuoteIdentifier
                 // needs the open connection to learn the driver's quote character, so Open must
                 // come first. For example, "sales" and "Orders" with a driver that quotes with
                 // double quotes give SELECT Count(*) FROM "sales"."Orders".
                 string schemaPrefix = string.IsNullOrEmpty(DefaultSchema)
-                    ? (string.IsNullOrEmpty(tableSchema) ? "" : builder.QuoteIdentifier(tableSchema, myConnection)) + "."
+                    ? (string.IsNullOrEmpty(tableSchema) ? "" : builder.QuoteIdentifier(tableSchema, myConnection) + ".")
                     : "";
                 myCommand.CommandText = $"SELECT Count(*) FROM {schemaPrefix}{builder.QuoteIdentifier(tableName, myConnection)}";
             }
-            OdbcDataAdapter myAdapter = new OdbcDataAdapter(myCommand);
+            using OdbcDataAdapter myAdapter = new OdbcDataAdapter(myCommand);
             DataTable targetSystemTableData = new DataTable();
             myAdapter.Fill(targetSystemTableData);
             myConnection.Close();
@@ -702,11 +702,11 @@ namespace LanteNor.Classes
 
         public override DataTable getDbSchema(bool addExec)
         {
-            OdbcConnection myConnection = new OdbcConnection();
+            using OdbcConnection myConnection = new OdbcConnection();
             myConnection.ConnectionString = Connectionstring;
             myConnection.Open();
 
-            OdbcCommand myCommand = myConnection.CreateCommand();
+            using OdbcCommand myCommand = myConnection.CreateCommand();
             myCommand.CommandText = Query;
 
             DataTable schemaTable = myCommand.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo).GetSchemaTable();

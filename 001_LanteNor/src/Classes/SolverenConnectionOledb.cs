@@ -208,7 +208,7 @@ namespace LanteNor.Classes
         /// </summary>
         public override DataTable getDbSchema()
         {
-            OleDbConnection oleConnection = new OleDbConnection();
+            using OleDbConnection oleConnection = new OleDbConnection();
 
             oleConnection.ConnectionString = this.Connectionstring;
             oleConnection.Open();
@@ -280,7 +280,7 @@ namespace LanteNor.Classes
                             if (parentName == (string.IsNullOrEmpty(DefaultSchema) ? parent[TABLE_SCHEMA]?.ToString() + "." : "") + parent[TABLE_NAME]?.ToString())
                             {
                                 type = (string)parent[TABLE_TYPE];
-                                schema = (string)parent[TABLE_SCHEMA];
+                                schema = parent[TABLE_SCHEMA] as string;
                                 break;
                             }
                         }
@@ -354,7 +354,7 @@ namespace LanteNor.Classes
                             if (parentName == (string.IsNullOrEmpty(DefaultSchema) ? parent[TABLE_SCHEMA]?.ToString() + "." : "") + parent[TABLE_NAME]?.ToString())
                             {
                                 type = (string)parent[TABLE_TYPE];
-                                schema = (string)parent[TABLE_SCHEMA];
+                                schema = parent[TABLE_SCHEMA] as string;
                                 break;
                             }
                         }
@@ -385,7 +385,7 @@ namespace LanteNor.Classes
         /// </summary>
         public override DataTable getDbSchema(bool addExec)
         {         
-            OleDbConnection oleConnection = new OleDbConnection();
+            using OleDbConnection oleConnection = new OleDbConnection();
             oleConnection.ConnectionString = this.Connectionstring;
             oleConnection.Open();
             OleDbCommand oleCmd = oleConnection.CreateCommand();

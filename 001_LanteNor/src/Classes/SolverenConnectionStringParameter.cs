@@ -38,7 +38,8 @@ namespace LanteNor.Classes
             {
                 var type = match.Groups["ParameterType"].Value;
                 var name = match.Groups["ParameterName"].Value;
-                result.Add(name, new SolverenConnectionStringParameter(type, name));
+                // A placeholder used more than once is one parameter; the replace fills every use.
+                result[name] = new SolverenConnectionStringParameter(type, name);
             }
 
             return result;

@@ -37,9 +37,8 @@ public class SolverenConnectionOdbcTests
         Console.WriteLine($"Table schema: {watch.Elapsed:G}");
         watch.Restart();
         
-        // This second call passes the same argument as the first, so the "View schema" timing
-        // measures a repeat of the table schema read.
-        myConnection.GetSimpleTableSchema(true);
+        // The view schema read replaces the tables in DbSchema with the views.
+        myConnection.GetSimpleViewSchema(true);
 
         watch.Stop();
         Console.WriteLine($"View schema: {watch.Elapsed:G}");
