@@ -361,4 +361,31 @@ public class SystemAdminTests
             read.ShouldNotContainKey(infoSet);
         }
     }
+
+    [Fact]
+    public void A_System_DB_That_Does_Not_Answer_Gives_No_Users_Nor_Infosets_And_Fails_The_Infoset_Save()
+    {
+        var (users, infoSets) = (UserClientService.connstring, InfoSetService.connectionString);
+        UserClientService.connstring = InfoSetService.connectionString = SystemDb.ConnectionString.Replace("14330", "1");
+        try
+        {
+            var readUsers = new System.Collections.Generic.Dictionary<string, SolverenUser>();
+            var list = new DataTable();
+            UserClientService.ReadUsersFromDb("admin", readUsers);
+            UserClientService.ReadUsersFromDb("admin", readUsers, ref list);
+            (readUsers.Count, list).ShouldBe((0, null));
+            var read = new System.Collections.Generic.Dictionary<string, SolverenViewItem>();
+            InfoSetService.ReadInfoSetsFromDb("admin", read, 0);
+            read.ShouldBeEmpty();
+            foreach (string status in new[] { "c", "u", "d" })
+            {
+                read["0"] = new SolverenViewItem(1, "Infoset", "", "select 1", "Example") { Status = status };
+                Should.Throw<Exception>(() => InfoSetService.SaveInfoSetsToDb("admin", read));
+            }
+        }
+        finally
+        {
+            (UserClientService.connstring, InfoSetService.connectionString) = (users, infoSets);
+        }
+    }
 }

@@ -16,14 +16,13 @@ namespace LanteNor.DataService
         /// <summary>
         /// Rebuilds dic from the database and keys it by Name. When two rows have the same Name,
         /// the first one is kept and later ones only add their group. If the select failed and returned
-        /// null, the Tables access throws a NullReferenceException, and dic is left already
-        /// cleared.
+        /// null, dic is left empty.
         /// </summary>
         public static void ReadInfoSetsFromDb(string userName, Dictionary<string, SolverenViewItem> dic, int seeAllInfoSet)
         {
             dic.Clear();
 
-            foreach (DataRow row in SelectInfoSetWhereClient(userName, seeAllInfoSet).Tables[0].Rows)
+            foreach (DataRow row in (SelectInfoSetWhereClient(userName, seeAllInfoSet)?.Tables[0] ?? new DataTable()).Rows)
             {
                 // This TryGetValue check is what keeps a duplicate Name from making Add throw an
                 // ArgumentException.
@@ -91,7 +90,7 @@ namespace LanteNor.DataService
             UserClientService.DeleteAndAddGroups(connectionString, "SOLVEREN_uspDeleteAndAddGroupsForInfoSet", userName, "@InfoSetID", infoSet.ID, infoSet.Groups.Values);
 
         /// <summary>
-        /// Returns null on any error. ReadInfoSetsFromDb does not check for that null.
+        /// Returns null on any error, which ReadInfoSetsFromDb reads as no info sets.
         /// </summary>
         public static DataSet SelectInfoSetWhereClient(string userName, int seeAllInfoSets)
         {
@@ -182,9 +181,8 @@ namespace LanteNor.DataService
         }
 
         /// <summary>
-        /// Creates or updates one info set through SOLVEREN_uspInfoSet. Errors are only traced, with
-        /// text that says InsertUpdateGroup, and nothing tells the caller whether the write
-        /// succeeded.
+        /// Creates or updates one info set through SOLVEREN_uspInfoSet. Errors are traced, with
+        /// text that says InsertUpdateGroup, and thrown on to the caller.
         /// </summary>
         public static void InsertUpdateView(string userName, string mode, int id, string name, string description, string sql, string connectionName)
         {
@@ -227,6 +225,7 @@ namespace LanteNor.DataService
             catch (Exception ex)
             {
                 TraceInfo.DebugTraceInfo("Error in InsertUpdateGroup! " + ex);
+                throw;
             }
             finally
             {
@@ -238,7 +237,7 @@ namespace LanteNor.DataService
 
         /// <summary>
         /// Deletes one info set by sending mode "d" with only the user and the ID. Errors are
-        /// traced and swallowed.
+        /// traced and thrown on to the caller.
         /// </summary>
         public static void DeleteInfoSet(string userName, int id)
         {
@@ -269,6 +268,7 @@ namespace LanteNor.DataService
             catch (Exception ex)
             {
                 TraceInfo.DebugTraceInfo("Error in DeleteInfoSet! " + ex);
+                throw;
             }
             finally
             {

@@ -166,21 +166,21 @@ namespace LanteNor.DataService
                 cmd.Parameters["@userName"].Value = userName;
                 cmd.Parameters["@DefaultSmartScreenID"].Value = defaultSmartScreenId;
                 cmd.Parameters["@LantaLioDbLevel"].Value = iLantaLioDbLevel;
-                // The nullable connection id goes straight into Value.
-                cmd.Parameters["@DefaultConnectionId"].Value = iDefaultConnectionId;
+                // No connection id is sent as database null; a null Value would ask for the
+                // procedure's default instead.
+                cmd.Parameters["@DefaultConnectionId"].Value = (object)iDefaultConnectionId ?? DBNull.Value;
                 // The connection is opened only after every parameter is filled, so it stays open
                 // just for the call.
                 cnn.Open();
                 cmd.ExecuteNonQuery();
                 cnn.Close();
-                // Errors are logged and swallowed, so the caller cannot tell whether the save
-                // succeeded.
+                // Errors are logged and thrown on, so the caller learns that the save failed.
                 return;
             }
             catch (Exception oExp)
             {
                 TraceInfo.DebugTraceInfo("Error in SaveSolverenSystemSettingsToDB! " + oExp);
-                return;
+                throw;
             }
             finally
             {
@@ -214,7 +214,7 @@ namespace LanteNor.DataService
                 cmd.Parameters["@userName"].Value = userName;
                 cmd.Parameters["@DefaultSmartScreenID"].Value = defaultSmartScreenId;
                 cmd.Parameters["@LantaLioDbLevel"].Value = iLantaLioDbLevel;
-                cmd.Parameters["@DefaultConnectionId"].Value = iDefaultConnectionId;
+                cmd.Parameters["@DefaultConnectionId"].Value = (object)iDefaultConnectionId ?? DBNull.Value;
                 cmd.Parameters["@SolverenCloudImageURI"].Value = SolverenCloudImageURI;
                 cmd.Parameters["@SolverenCloudImageQS"].Value = SolverenCloudImageQS;
                 cmd.Parameters["@SolverenCloudImageContentType"].Value = SolverenCloudImageContentType;
@@ -226,7 +226,7 @@ namespace LanteNor.DataService
             catch (Exception oExp)
             {
                 TraceInfo.DebugTraceInfo("Error in SaveSolverenSystemSettingsToDB! " + oExp);
-                return;
+                throw;
             }
             finally
             {
@@ -260,7 +260,7 @@ namespace LanteNor.DataService
                 cmd.Parameters["@userName"].Value = userName;
                 cmd.Parameters["@DefaultSmartScreenID"].Value = defaultSmartScreenId;
                 cmd.Parameters["@LantaLioDbLevel"].Value = iLantaLioDbLevel;
-                cmd.Parameters["@DefaultConnectionId"].Value = iDefaultConnectionId;
+                cmd.Parameters["@DefaultConnectionId"].Value = (object)iDefaultConnectionId ?? DBNull.Value;
                 cmd.Parameters["@SolverenCloudImageURI"].Value = SolverenCloudImageURI;
                 cmd.Parameters["@SolverenCloudImageQS"].Value = SolverenCloudImageQS;
                 cmd.Parameters["@SolverenCloudImageContentType"].Value = SolverenCloudImageContentType;
@@ -273,7 +273,7 @@ namespace LanteNor.DataService
             catch (Exception oExp)
             {
                 TraceInfo.DebugTraceInfo("Error in SaveSolverenSystemSettingsToDB! " + oExp);
-                return;
+                throw;
             }
             finally
             {
@@ -310,7 +310,7 @@ namespace LanteNor.DataService
                 cmd.Parameters["@userName"].Value = userName;
                 cmd.Parameters["@DefaultSmartScreenID"].Value = defaultSmartScreenId;
                 cmd.Parameters["@LantaLioDbLevel"].Value = iLantaLioDbLevel;
-                cmd.Parameters["@DefaultConnectionId"].Value = iDefaultConnectionId;
+                cmd.Parameters["@DefaultConnectionId"].Value = (object)iDefaultConnectionId ?? DBNull.Value;
                 cmd.Parameters["@SolverenCloudImageURI"].Value = SolverenCloudImageURI;
                 cmd.Parameters["@SolverenCloudImageQS"].Value = SolverenCloudImageQS;
                 cmd.Parameters["@SolverenCloudImageContentType"].Value = SolverenCloudImageContentType;
@@ -324,7 +324,7 @@ namespace LanteNor.DataService
             catch (Exception oExp)
             {
                 TraceInfo.DebugTraceInfo("Error in SaveSolverenSystemSettingsToDB! " + oExp);
-                return;
+                throw;
             }
             finally
             {

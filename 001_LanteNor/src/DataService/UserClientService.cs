@@ -33,7 +33,7 @@ namespace LanteNor.DataService
         public static void ReadUsersFromDb(string userName, Dictionary<string, SolverenUser> dicUsers)
         {
             dicUsers.Clear();
-            DataTable dtUsers = SelectUserWithGroupWhereClient(userName).Tables[0];
+            DataTable dtUsers = SelectUserWithGroupWhereClient(userName)?.Tables[0] ?? new DataTable();
             foreach (DataRow dr in dtUsers.Rows)
             {
                 SolverenUser user;
@@ -99,7 +99,7 @@ namespace LanteNor.DataService
 
             // listUsers briefly holds the joined user and group rows. They are used only to build
             // the dictionary.
-            listUsers = SelectUserWithGroupWhereClient(userName).Tables[0];
+            listUsers = SelectUserWithGroupWhereClient(userName)?.Tables[0] ?? new DataTable();
             foreach (DataRow dr in listUsers.Rows)
             {
                 SolverenUser user;
@@ -139,8 +139,8 @@ namespace LanteNor.DataService
             }
 
             // listUsers is then replaced with one row per user, whatever their groups. If this
-            // query fails, listUsers is left as null and cannot be used for Tables[0].
-            listUsers = SelectUserWhereClient(userName).Tables[0];
+            // query fails, listUsers is left as null.
+            listUsers = SelectUserWhereClient(userName)?.Tables[0];
         }
 
         /// <summary>
