@@ -160,6 +160,39 @@ public class SheetLayerTests
     }
 
     [Fact]
+    public void SetRangeValue2_Hides_Only_Past_The_Data_With_A_Header_Map_An_Exact_Fit_Or_No_Table()
+    {
+        // Vertical with mapped headers in B40:C40, not printed: the data takes rows 41-42, rows 43-45 are hidden.
+        _sheet.Range["B40:C40"].Value2 = new object[,] { { "Name", "Amount" } };
+        _spreadSheet.SetRangeValue2(Table(), "B40:C45", "\"ROWS\"", AProviderFunction.VerticalArg, false, new List<string> { "Name", "Amount" });
+        (Cell("B42"), RowHidden(42), RowHidden(43), RowHidden(45)).ShouldBe(("b", false, true, true));
+
+        // A printed header and the data fill the area: nothing is hidden.
+        _spreadSheet.SetRangeValue2(Table(), "B50:C52", "\"ROWS\"", AProviderFunction.VerticalArg, true, null);
+        (Cell("B52"), RowHidden(52), RowHidden(53)).ShouldBe(("b", false, false));
+
+        // Horizontal with mapped headers in B60:B61, in an area wider than tall: the data takes columns C-D, the
+        // old value in F61 is cleared and columns E-F are hidden.
+        _sheet.Range["B60:B61"].Value2 = new object[,] { { "Amount" }, { "Name" } };
+        _sheet.Range["F61"].Value2 = "old";
+        _spreadSheet.SetRangeValue2(Table(), "B60:F61", "\"COLUMNS\"", AProviderFunction.HorizontalArg, false, new List<string> { "Amount", "Name" });
+        (Cell("D61"), Cell("F61")).ShouldBe(("b", null));
+        _sheet.HiddenColumns.OrderBy(c => c).ShouldBe(new[] { 5, 6 });
+
+        // No table: the area is cleared and hidden as for an empty one.
+        _sheet.Range["H70"].Value2 = "old";
+        _spreadSheet.SetRangeValue2(null, "H70:H72", "\"ROWS\"", AProviderFunction.VerticalArg, false, null);
+        (Cell("H70"), RowHidden(70), RowHidden(72)).ShouldBe((null, true, true));
+    }
+
+    [Fact]
+    public void SetTextToRange_Writes_Each_Piece_As_Text_Quotes_Included()
+    {
+        _spreadSheet.SetTextToRange("B2:B4", "say \"hi\";007", new[] { ";" });
+        (Cell("B2"), Cell("B3"), Cell("B4")).ShouldBe(("say \"hi\"", "007", null));
+    }
+
+    [Fact]
     public void Cell_Writes_Clears_And_Hide_Reach_The_Right_Cells()
     {
         _spreadSheet.SetCellValue2(7d, "C3");

@@ -315,6 +315,9 @@ namespace PelbeRo.Classes
                 }
 
                 //Shows or hides rows/columns, these are printed to give dimensions of total area of report. Should not show when in 'normal' run mode.
+                // No table hides as an empty one; a printed or mapped header takes the first row
+                // (column when horizontal), as the write puts the data one cell in then.
+                var printedCount = (dataBaseTable?.Rows.Count ?? 0) + (printHeaders || headers != null ? 1 : 0);
                 if (orientation == "\"VERTICAL\"")
                 {
                     // The flags are compared with their surrounding double quotes included, as in
@@ -325,11 +328,11 @@ namespace PelbeRo.Classes
                         // Rows from just past the data through the last range row are hidden.
                         // Hiding starts at row count plus 1, plus 1 more with headers. For
                         // example, 3 rows with headers in 10 hides rows 5:10.
-                        if (dataBaseTable.Rows.Count != range.Rows.Count)
+                        if (printedCount != range.Rows.Count)
                         {
                             Excel.Range trailing =
                                 range.Rows[
-                                    (1 + dataBaseTable.Rows.Count + (printHeaders ? 1 : 0)) + ":" +
+                                    (1 + printedCount) + ":" +
                                     range.Rows.Count,
                                     Type.Missing];
                             trailing.EntireRow.Hidden = true;
@@ -347,11 +350,11 @@ namespace PelbeRo.Classes
                         hideTrailing == "\"ROWSANDCOLUMNS\"")
                     {
                         range.EntireColumn.Hidden = false;
-                        if (dataBaseTable.Rows.Count != range.Columns.Count)
+                        if (printedCount != range.Columns.Count)
                         {
                             Excel.Range trailing =
                                 range.Columns[
-                                    GetColumnName(1 + dataBaseTable.Rows.Count + (printHeaders ? 1 : 0)) + ":" +
+                                    GetColumnName(1 + printedCount) + ":" +
                                     GetColumnName(range.Columns.Count), Type.Missing];
                             trailing.EntireColumn.Hidden = true;
                         }
@@ -480,9 +483,9 @@ namespace PelbeRo.Classes
                 if (i <= maxRows)
                 {
                     // The text is written as a string formula so Excel keeps it as text rather
-                    // than converting it to a number or date. A double quote inside s ends the
-                    // string literal early.
-                    RangeToPopulate.Cells[i, j].Formula = "=\"" + s + "\"";
+                    // than converting it to a number or date. A double quote inside s is doubled,
+                    // as a string literal writes it.
+                    RangeToPopulate.Cells[i, j].Formula = "=\"" + s.Replace("\"", "\"\"") + "\"";
                     i++;
                     continue;
                 }
@@ -523,10 +526,10 @@ namespace PelbeRo.Classes
             // gives C4:C8.
             range = GetColumnName((Column + horizontalOffset)) + (startRow + verticalOffset).ToString() + ":" +
                     GetColumnName((Column + horizontalOffset)) + (endRow + verticalOffset).ToString();
-            // Only the exact upper-case token is replaced, even though the check ignores case.
+            // The token is found and replaced in any case.
             if (formula.ToUpper().Contains("@RANGE@"))
             {
-                formula = formula.Replace("@RANGE@", range);
+                formula = System.Text.RegularExpressions.Regex.Replace(formula, "@RANGE@", range, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
 
             if (formula.ToUpper().Contains("$"))
