@@ -62,8 +62,8 @@ public class ConvertTests
     }
 
     /// <summary>
-    /// InQuery and InUserKeys keep the text around the call; MatrixExport maps its options; DrillDown spreads its
-    /// range lists over its fixed and target cell slots.
+    /// InQuery and InUserKeys keep the text around the call; MatrixExport and Matrix map their options; DrillDown
+    /// spreads its range lists over its fixed and target cell slots.
     /// </summary>
     [Theory]
     [InlineData("J3", "=\"select id, name from customers where id \"&CHOOSE(1,\"SolverenInQuery\",,\"EXAMPLE\",J6,\"NUMERIC\",)&\" order by id\"")]
@@ -71,6 +71,10 @@ public class ConvertTests
     [InlineData("A8", "=CHOOSE(1,\"SolverenMatrixLoad\",,\"EXAMPLE\",J8,B9:B11,C8:D8,,,\"ROWS\",,,\"VERTICALNOMATCH\",,2,\"MATCH\",\"ALWAYS\")")]
     [InlineData("A40", "=CHOOSE(1,\"SolverenDrillDown\",,C9:D11,B9:B11,C8:D8,\"\",\"SALES\",B8,C8,,,,,,,,,E1,F1,,,,,,,,,\"\")",
         "=LantaLioDrillDown(\"\",\"Sales\",LantaLioRangeList(E1,F1),B9:B11,C8:D8,C9:D11,LantaLioRangeList(B8,C8),,)")]
+    [InlineData("A40", "=CHOOSE(1,\"SolverenDrillDown\",,C9:D11,B9:B11,C8:D8,\"\",\"SALES\",B8,C8,,,,,,,,,E1,,,,,,,,,,\"\")",
+        "=LantaLioDrillDown(\"\",\"Sales\",E1,B9:B11,C8:D8,C9:D11,LantaLioRangeList(B8,C8),,)")]
+    [InlineData("A15", "=CHOOSE(1,\"SolverenMatrixMultiLoad\",,\"EXAMPLE\",J15,B17:B18,C15:F16,,,\"ROWSANDCOLUMNS\",,,,,,,\"DATA\",,\"INROWREF\")",
+        "=LantaLioMatrix(\"Example\",J15,B17:B18,C15:F16,H15:H17,EmptyColumns:EmptyRows,,,,,,,,,ShowZeroOnData)")]
     public void A_Converter_Maps_Its_Arguments_By_Its_Own_Rule(string cell, string formula, string old = null)
     {
         if (old != null) _sheet.Range[cell].Formula = old;

@@ -82,8 +82,9 @@ namespace PelbeRo.Converters.LantaLioSystems
             string[] extraFields = this.ArgumentList[(int)Fields.TargetCells].ToUpper().Replace("LANTALIORANGELIST(", "").Replace(")", "").Split('|');
             // Fixed cells are shifted right by the excess of target cells, so the two lists end
             // aligned. For example, 3 target cells and 2 fixed cells give offset 1, filling slots
-            // 7 and 8.
-            int offset = extraFields.Length - fromFixed.Length;
+            // 7 and 8. More fixed cells than target cells shift nothing: those past the targets
+            // have no target.
+            int offset = System.Math.Max(0, extraFields.Length - fromFixed.Length);
 
             for (int i = 6 + offset; i <= 15; i++)
                 theProvider.ArgumentList[i] = (i - (6 + offset)) < fromFixed.Length ? fromFixed[i - (6 + offset)] : "";

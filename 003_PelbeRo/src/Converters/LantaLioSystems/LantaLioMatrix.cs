@@ -102,10 +102,8 @@ namespace PelbeRo.Converters.LantaLioSystems
                 case "EMPTYROWS":
                     excoMatrixMultiLoad.ArgumentList[excoMatrixMultiLoad.IdxHideEmpty] = "\"ROWS\"";
                     break;
-                // Both flags map to "ROWS" alone, so empty columns are no longer hidden after
-                // conversion.
                 case "EMPTYCOLUMNS:EMPTYROWS":
-                    excoMatrixMultiLoad.ArgumentList[excoMatrixMultiLoad.IdxHideEmpty] = "\"ROWS\"";
+                    excoMatrixMultiLoad.ArgumentList[excoMatrixMultiLoad.IdxHideEmpty] = "\"ROWSANDCOLUMNS\"";
                     break;
                 default:
                     TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress,
@@ -146,13 +144,13 @@ namespace PelbeRo.Converters.LantaLioSystems
                     break;
             }
 
-            // Only the exact text TRUE, in any case, selects show-always. Otherwise the new
-            // formula's slot 14 is checked for a show-on-data marker, and the never option is the
-            // fallback.
+            // Only the exact text TRUE, in any case, selects show-always. Otherwise the old
+            // formula's special options are checked for a show-on-data marker, and the never
+            // option is the fallback.
             if (ArgumentList[(int) Fields.ShowZeroValue]?.ToUpper() == "TRUE")
                 excoMatrixMultiLoad.ArgumentList[excoMatrixMultiLoad.IdxZero] =
                     AProviderFunction.ShowZeroAlways[1];
-            else if (excoMatrixMultiLoad.ArgumentList[14].ToUpper()
+            else if ((ArgumentList[(int) Fields.SpecialOptions]?.ToUpper() ?? "")
                 .Contains("SHOWZEROONDATA"))
                 excoMatrixMultiLoad.ArgumentList[excoMatrixMultiLoad.IdxZero] =
                     AProviderFunction.ShowZeroOnData[1];
