@@ -160,6 +160,28 @@ public class DocumentTests
     }
 
     [Fact]
+    public void A_Later_System_Database_Version_Lists_The_Reports_Named_With_An_Underscore_To_The_Rdi_Jobs()
+    {
+        var name = NewName("_Hidden") + ".xlsx";
+        using (SystemDb.LogIn())
+        {
+            int id = Report(name);
+            object[] reports = null;
+            try
+            {
+                // As read at the login from a system database of version 6.10, which is later than 6.3.
+                AddInHost.AddIn.DbUser.LantaLioDbVersionId = "6.10.0.0";
+                SystemAdminTests.Dialog("btnJobs", "RDI Jobs", find => reports = ((ComboBox)find("cmbReport")).Items.Cast<object>().ToArray());
+            }
+            finally
+            {
+                Delete(id);
+            }
+            reports.ShouldContain(name);
+        }
+    }
+
+    [Fact]
     public void Manage_Makes_A_Folder_Renames_Favours_And_Deletes_Reports_And_Keeps_The_Open_Folders()
     {
         string folder = NewName("Folder"), name = NewName("Manage") + ".xlsx", renamed = NewName("Renamed") + ".xlsx";

@@ -20,8 +20,8 @@ namespace PelbeRo.DataService
 
 
         /// <summary>
-        /// Reads one document row through SOLVEREN_uspDoc with CRUD status "r". Any failure is swallowed
-        /// without a trace and the caller gets null instead of a DataSet.
+        /// Reads one document row through SOLVEREN_uspDoc with CRUD status "r". Any failure is traced
+        /// and the caller gets null instead of a DataSet.
         /// </summary>
         public static DataSet SelectDoc(string userName, int id)
         {
@@ -51,8 +51,9 @@ namespace PelbeRo.DataService
 
                 return ds;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DebugTraceInfo("Error in SelectDoc! " + ex.ToString());
                 return null;
             }
             finally
@@ -97,7 +98,7 @@ namespace PelbeRo.DataService
                     cmd.Parameters["@HistoryId"].Value = historyId;
                 }
 
-                if (string.Compare(lantaLioDbVersionId, "6.3.0.0", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (Version.TryParse(lantaLioDbVersionId, out Version dbVersion) && dbVersion >= new Version("6.3.0.0"))
                 {
                     cmd.Parameters.Add(new SqlParameter("@ShowUnderscore", SqlDbType.Int));
                     cmd.Parameters["@ShowUnderscore"].Value = showUnderscore;
@@ -569,7 +570,7 @@ namespace PelbeRo.DataService
 
                 cmd.Parameters["@UserName"].Value = userName;
 
-                if (string.Compare(lantaLioDbVersionId, "6.3.0.0", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (Version.TryParse(lantaLioDbVersionId, out Version dbVersion) && dbVersion >= new Version("6.3.0.0"))
                 {
                     cmd.Parameters.Add(new SqlParameter("@ShowUnderscore", SqlDbType.Int));
                     cmd.Parameters["@ShowUnderscore"].Value = showUnderscore;
