@@ -6,6 +6,8 @@ using System.Linq;
 using LanteNor.Classes;
 using PelbeRo;
 using PelbeRo.Classes;
+using PelbeRo.DataService;
+using System.Windows.Forms;
 using Shouldly;
 using Xunit;
 
@@ -27,5 +29,41 @@ public class AddInStartTests
         var ribbon = addIn.Ribbons.OfType<LantaLioRibbon>().Single();
         ribbon.Tabs.Single().Label.ShouldBe("Lantalio Report");
         ribbon.Tabs.Single().Groups.SelectMany(g => AddInHost.All(g.Items)).Count(c => !c.Enabled).ShouldBe(14);
+    }
+
+    [Fact]
+    public void A_Connections_File_That_The_Start_Cannot_Read_Is_Not_Saved_Over_By_Admin_Connections()
+    {
+        AddInHost.OpenExample();
+        string path = Path.Combine(AddInHost.AddIn.DataDirectory, "SolverenDBC.xml");
+        string stored = File.ReadAllText(path), cut = stored.Substring(0, stored.Length / 2), refused = null;
+        try
+        {
+            File.WriteAllText(path, cut);
+            new SolverenConnectionServiceExcel().ReadConnectionsFromFile();
+            using (SystemDb.Fill("Connections", find =>
+            {
+                find("txtName").Text = "New";
+                // Save's error reaches the window's message loop, which shows it.
+                try
+                {
+                    ((Button)find("btnSave")).PerformClick();
+                }
+                catch (IOException e)
+                {
+                    refused = e.Message;
+                }
+                ((Button)find("btnClose")).PerformClick();
+            }))
+            {
+                AddInHost.Press("btnConnections");
+            }
+            (File.ReadAllText(path), refused).ShouldBe((cut, "The connections file SolverenDBC.xml could not be read, so it is not saved over."));
+        }
+        finally
+        {
+            File.WriteAllText(path, stored);
+            new SolverenConnectionServiceExcel().ReadConnectionsFromFile();
+        }
     }
 }

@@ -183,7 +183,7 @@ namespace PelbeRo.Classes
                                 // Attributes are read by position, not by name: attribute 0 must
                                 // be IndexName and attribute 1 Helpstring, the order
                                 // SaveHelpToFileWithoutEncryption writes them. A Help element with
-                                // fewer than two attributes throws, and the empty catch below then
+                                // fewer than two attributes throws, and the catch below traces it and
                                 // stops loading, keeping only the topics added so far. Header ID
                                 // is always 1 and the to-do, to-test and priority fields are
                                 // empty, because the file stores none of them.
@@ -194,9 +194,9 @@ namespace PelbeRo.Classes
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                TraceInfo.DebugTraceInfo("Error in ReadHelpFromFile! " + ex.ToString());
             }
         }
 

@@ -19,6 +19,8 @@ namespace PelbeRo.DataService
         /// methods here.
         /// </summary>
         private static readonly bool useEncryption = true;
+        // Set while the file is there but could not be read, so that no save writes over it.
+        private static bool unreadFile;
         public static string FileName
         {
             get;
@@ -28,8 +30,9 @@ namespace PelbeRo.DataService
         public static void ReadConnectionsFromFile()
         {
             // The list is cleared before reading, so a missing or unreadable file leaves no
-            // profiles at all.
+            // profiles at all; an unreadable one is kept from being saved over.
             Globals.PelbeRo.AdminConnections.Clear();
+            unreadFile = false;
 
             if (useEncryption)
             {
@@ -103,7 +106,8 @@ namespace PelbeRo.DataService
 
         /// <summary>
         /// Any error, such as a missing file, wrong key or short attribute list, is swallowed and
-        /// leaves whatever profiles were added before it.
+        /// leaves whatever profiles were added before it; an error on a file that is there is traced
+        /// and keeps the file from being saved over.
         /// </summary>
         public static void ReadConnectionsFromFileWithDecryption()
         {
@@ -148,12 +152,17 @@ namespace PelbeRo.DataService
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                unreadFile = File.Exists(Path.Combine(Globals.PelbeRo.DataDirectory, FileName));
+                if (unreadFile)
+                    TraceInfo.DebugTraceInfo("Error in ReadConnectionsFromFile! " + ex.ToString());
             }
         }
         public static void SaveConnectionsToFile()
         {
+            if (unreadFile)
+                throw new IOException("The connections file " + FileName + " could not be read, so it is not saved over.");
             // A key is made and saved into the settings file before the connections file is
             // encrypted with it, so the two files stay matched.
             if (useEncryption)

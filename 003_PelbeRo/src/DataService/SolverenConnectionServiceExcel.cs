@@ -11,6 +11,8 @@ namespace PelbeRo.DataService
     {
         private static string fileName = "SolverenDBC.xml";
         private static bool useEncryption = true;
+        // Set while the file is there but could not be read, so that no save writes over it.
+        private static bool unreadFile;
 
         public SolverenConnectionServiceExcel()
         {
@@ -25,8 +27,10 @@ namespace PelbeRo.DataService
         public override void ReadConnectionsFromFile()
         {
             // The list is cleared first, so if reading fails the list stays empty rather than
-            // holding stale entries; both readers swallow every exception.
+            // holding stale entries; both readers swallow every exception, and a file that the
+            // encrypted reader fails on is kept from being saved over.
             Globals.PelbeRo.Connections.Clear();
+            unreadFile = false;
             if (useEncryption)
                 ReadConnectionsFromFileWithDecryption();
             else
@@ -163,13 +167,17 @@ namespace PelbeRo.DataService
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                unreadFile = true;
+                TraceInfo.DebugTraceInfo("Error in ReadConnectionsFromFile! " + ex.ToString());
             }
         }      
         
         public override void SaveConnectionsToFile()
         {
+            if (unreadFile)
+                throw new IOException("The connections file " + fileName + " could not be read, so it is not saved over.");
             if (useEncryption)
             {
                 // A key is created on first save and the settings file is stored before the
