@@ -1,6 +1,7 @@
 namespace Lantalio.Library.Tests;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LanteNor.Classes;
@@ -36,29 +37,23 @@ public class AddInStartTests
     {
         AddInHost.OpenExample();
         string path = Path.Combine(AddInHost.AddIn.DataDirectory, "SolverenDBC.xml");
-        string stored = File.ReadAllText(path), cut = stored.Substring(0, stored.Length / 2), refused = null;
+        string stored = File.ReadAllText(path), cut = stored.Substring(0, stored.Length / 2);
         try
         {
             File.WriteAllText(path, cut);
             new SolverenConnectionServiceExcel().ReadConnectionsFromFile();
+            List<string> dialogs;
             using (SystemDb.Fill("Connections", find =>
             {
                 find("txtName").Text = "New";
-                // Save's error reaches the window's message loop, which shows it.
-                try
-                {
-                    ((Button)find("btnSave")).PerformClick();
-                }
-                catch (IOException e)
-                {
-                    refused = e.Message;
-                }
+                ((Button)find("btnSave")).PerformClick();
                 ((Button)find("btnClose")).PerformClick();
             }))
             {
-                AddInHost.Press("btnConnections");
+                dialogs = AddInHost.Press("btnConnections");
             }
-            (File.ReadAllText(path), refused).ShouldBe((cut, "The connections file SolverenDBC.xml could not be read, so it is not saved over."));
+            File.ReadAllText(path).ShouldBe(cut);
+            dialogs.ShouldContain(d => d.Contains("The connections file SolverenDBC.xml could not be read, so it is not saved over."));
         }
         finally
         {

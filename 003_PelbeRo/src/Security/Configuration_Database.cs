@@ -217,7 +217,15 @@ namespace Lantalio.Report.Security
                 MessageBox.Show(this, "A connection needs a name.", Text);
                 return;
             }
-            Store(lstConnections.SelectedItem as string ?? name);
+            try
+            {
+                Store(lstConnections.SelectedItem as string ?? name);
+            }
+            catch (System.IO.IOException ex)
+            {
+                // The connections file could not be read at the start, so it is not saved over.
+                MessageBox.Show(this, ex.Message, Text);
+            }
             ListConnections(name);
         }
 
@@ -225,7 +233,14 @@ namespace Lantalio.Report.Security
         {
             if (lstConnections.SelectedItem is string name)
             {
-                Remove(name);
+                try
+                {
+                    Remove(name);
+                }
+                catch (System.IO.IOException ex)
+                {
+                    MessageBox.Show(this, ex.Message, Text);
+                }
                 ListConnections(null);
             }
         }

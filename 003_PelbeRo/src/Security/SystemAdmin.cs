@@ -513,9 +513,17 @@ namespace Lantalio.Report.Security
                 if (Table != null)
                 {
                     BindingContext[Table].EndCurrentEdit();
-                    if (Write(Table))
+                    try
                     {
-                        Reload();
+                        if (Write(Table))
+                        {
+                            Reload();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A save that failed keeps the edits in the grid.
+                        MessageBox.Show(this, ex.Message, Text);
                     }
                 }
             };
