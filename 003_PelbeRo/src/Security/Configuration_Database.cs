@@ -217,15 +217,7 @@ namespace Lantalio.Report.Security
                 MessageBox.Show(this, "A connection needs a name.", Text);
                 return;
             }
-            try
-            {
-                Store(lstConnections.SelectedItem as string ?? name);
-            }
-            catch (System.IO.IOException ex)
-            {
-                // The connections file could not be read at the start, so it is not saved over.
-                MessageBox.Show(this, ex.Message, Text);
-            }
+            Saving(() => Store(lstConnections.SelectedItem as string ?? name));
             ListConnections(name);
         }
 
@@ -233,15 +225,24 @@ namespace Lantalio.Report.Security
         {
             if (lstConnections.SelectedItem is string name)
             {
-                try
-                {
-                    Remove(name);
-                }
-                catch (System.IO.IOException ex)
-                {
-                    MessageBox.Show(this, ex.Message, Text);
-                }
+                Saving(() => Remove(name));
                 ListConnections(null);
+            }
+        }
+
+        /// <summary>
+        /// Runs a change that saves the connections file; a file that could not be read, and so is not saved over,
+        /// says so in a message.
+        /// </summary>
+        private void Saving(Action change)
+        {
+            try
+            {
+                change();
+            }
+            catch (System.IO.IOException ex)
+            {
+                MessageBox.Show(this, ex.Message, Text);
             }
         }
     }
