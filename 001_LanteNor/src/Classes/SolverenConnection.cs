@@ -74,7 +74,7 @@ namespace LanteNor.Classes
         public DataSet DbSchema;
         public DataSet DbSchemaTables;
         public DataSet DbSchemaViews;
-        public SolverenShema SolverenSchema;
+        public SolverenSchema SolverenSchema;
         private string _defaultschema;
         private string port;
         private string query;
@@ -451,9 +451,9 @@ namespace LanteNor.Classes
       }
         }
 
-        public abstract DataTable GetSolverenTableShema(bool showTables);
+        public abstract DataTable GetSolverenTableSchema(bool showTables);
 
-        public abstract DataTable GetSolverenColumnShema();
+        public abstract DataTable GetSolverenColumnSchema();
 
         public abstract int getTableSize(string schema, string tableName);
 

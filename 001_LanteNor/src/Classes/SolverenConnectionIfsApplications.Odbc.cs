@@ -34,9 +34,9 @@ namespace LanteNor.Classes
 
         public override DataTable GetColumnsSchema(string schema, string tableOrView) => Odbc().GetColumnsSchema(schema, tableOrView);
 
-        public override DataTable GetSolverenTableShema(bool showTables) => Odbc().GetSolverenTableShema(showTables);
+        public override DataTable GetSolverenTableSchema(bool showTables) => Odbc().GetSolverenTableSchema(showTables);
 
-        public override DataTable GetSolverenColumnShema() => Odbc().GetSolverenColumnShema();
+        public override DataTable GetSolverenColumnSchema() => Odbc().GetSolverenColumnSchema();
 
         public override int getTableSize(string schema, string tableName) => Odbc().getTableSize(schema, tableName);
 

@@ -628,7 +628,7 @@ namespace LanteNor.Classes
         /// When showTables is true, views are removed and base tables kept. When it is false, base
         /// tables are removed and views kept. Other table types stay in both cases.
         /// </summary>
-        public override DataTable GetSolverenTableShema(bool showTables)
+        public override DataTable GetSolverenTableSchema(bool showTables)
         {
             using (SqlConnection connection = new SqlConnection(Connectionstring))
             {
@@ -689,7 +689,7 @@ namespace LanteNor.Classes
         /// <summary>
         /// Returns the columns of every table the connection can see, without a schema filter.
         /// </summary>
-        public override DataTable GetSolverenColumnShema()
+        public override DataTable GetSolverenColumnSchema()
         {
             using (SqlConnection connection = new SqlConnection(Connectionstring))
             {

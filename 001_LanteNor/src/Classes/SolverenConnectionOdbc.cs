@@ -640,7 +640,7 @@ namespace LanteNor.Classes
             return true;
         }
 
-        public override DataTable GetSolverenTableShema(bool showTables)
+        public override DataTable GetSolverenTableSchema(bool showTables)
         {
             OdbcConnection myConnection = new OdbcConnection();
             myConnection.ConnectionString = Connectionstring;
@@ -685,7 +685,7 @@ namespace LanteNor.Classes
             return int.Parse(targetSystemTableData.Rows[0][0].ToString());
         }
 
-        public override DataTable GetSolverenColumnShema()
+        public override DataTable GetSolverenColumnSchema()
         {
             OdbcConnection myConnection = new OdbcConnection();
             myConnection.ConnectionString = Connectionstring;

@@ -421,7 +421,7 @@ namespace LanteNor.Classes
             }
         }
 
-        public override DataTable GetSolverenColumnShema()
+        public override DataTable GetSolverenColumnSchema()
         {
             using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
             {
@@ -433,7 +433,7 @@ namespace LanteNor.Classes
         /// <summary>
         /// The whole list of tables or of views, narrowed to DefaultSchema when one is set.
         /// </summary>
-        public override DataTable GetSolverenTableShema(bool showTables)
+        public override DataTable GetSolverenTableSchema(bool showTables)
         {
             using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
             {

@@ -25,7 +25,7 @@ namespace LanteNor.Classes
     /// <summary>
     /// Schema of a connection as the Solveren tools see it.
     /// </summary>
-    public class SolverenShema
+    public class SolverenSchema
     {
     }
 }
