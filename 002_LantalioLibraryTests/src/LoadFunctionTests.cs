@@ -30,7 +30,7 @@ public class LoadFunctionTests
         if (formula != null) _sheet.Range[cell].Formula = formula;
         _sheet.Range[cell].Select();
         AddInHost.Press("btnExecFunc").ShouldBeEmpty();
-        return SolverenLogger._workbooRuns.SelectMany(r => r.sheetRuns).SelectMany(s => s._warnings).Select(w => w.Message).ToList();
+        return SolverenLogger._workbookRuns.SelectMany(r => r.sheetRuns).SelectMany(s => s._warnings).Select(w => w.Message).ToList();
     }
 
     [Fact]

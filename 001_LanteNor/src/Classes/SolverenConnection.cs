@@ -60,8 +60,8 @@ namespace LanteNor.Classes
         public const string TABLE_TYPE = "TABLE_TYPE";
         public const string VIEW = "VIEW";
         private int? _connectionId;
-        private string _requireUserAutheticationUsername = "";
-        private string _requireUserAutheticationPassword = "";
+        private string _requireUserAuthenticationUsername = "";
+        private string _requireUserAuthenticationPassword = "";
         public string connectionName;
         public List<Tuple<string,string>> SelectParts = new List<Tuple<string,string>>();
         private string _leftIdentifier = ""; 
@@ -138,18 +138,18 @@ namespace LanteNor.Classes
             }
         }
         public string RequireUserAuthenticationUsername {
-            get { return _requireUserAutheticationUsername; }
+            get { return _requireUserAuthenticationUsername; }
             set {
-                if (value != _requireUserAutheticationUsername) {
-                    _requireUserAutheticationUsername = value;
+                if (value != _requireUserAuthenticationUsername) {
+                    _requireUserAuthenticationUsername = value;
                 }
             }
         }
         public string RequireUserAuthenticationPassword {
-            get { return _requireUserAutheticationPassword; }
+            get { return _requireUserAuthenticationPassword; }
             set {
-                if (value != _requireUserAutheticationPassword) {
-                    _requireUserAutheticationPassword = value;
+                if (value != _requireUserAuthenticationPassword) {
+                    _requireUserAuthenticationPassword = value;
                 }
             }
         }
@@ -413,7 +413,7 @@ namespace LanteNor.Classes
                     wheres = wheres + "AND " + row.ItemArray[0] + " = ? ";
                 i++;
             }
-            string whereClause = SolverenCore.StipWhereClause(query);
+            string whereClause = SolverenCore.StripWhereClause(query);
             if (whereClause == "")
                 whereClause = "WHERE 1 = 1 ";
             return output + whereClause + " " + wheres;

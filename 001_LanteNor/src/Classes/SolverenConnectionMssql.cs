@@ -131,7 +131,7 @@ namespace LanteNor.Classes
                         {
                             com.CommandTimeout = TimeOut;
                             com.CommandType = CommandType.StoredProcedure;
-                            var sqlStyleParamters = true;
+                            var sqlStyleParameters = true;
                             var paramInParam = new List<string[]>();
                             foreach (var param in procedureParams)
                             {
@@ -145,12 +145,12 @@ namespace LanteNor.Classes
                                         // bound by position.
                                         if (parameter.IndexOf("@") == -1)
                                         {
-                                            sqlStyleParamters = false;
+                                            sqlStyleParameters = false;
                                         }
                                     }
                                 }
                             }
-                            if (sqlStyleParamters)
+                            if (sqlStyleParameters)
                             {
                                 var sp = new SqlParameter("@ReturnValue", SqlDbType.Int);
                                 sp.Direction = ParameterDirection.ReturnValue;

@@ -471,7 +471,7 @@ namespace LanteNor.Classes
 
         public static List<Tuple<string, string>> GetWhereParts(string sqlQuery)
         {
-            string[] whereParts = Regex.Split(StipWhereClause(sqlQuery), "\\s(?![^\\[]*\\])");
+            string[] whereParts = Regex.Split(StripWhereClause(sqlQuery), "\\s(?![^\\[]*\\])");
             List<Tuple<string, string>> WhereParts = new List<Tuple<string, string>>();
             foreach (string s in whereParts)
             {
@@ -1055,7 +1055,7 @@ namespace LanteNor.Classes
             return SplittedString.ToArray();
         }
 
-        public static string StipWhereClause(string sqlQuery)
+        public static string StripWhereClause(string sqlQuery)
         {
             string WhereClause = "";
             int start = sqlQuery.ToUpper().IndexOf("WHERE", 0);

@@ -25,7 +25,7 @@ namespace LanteNor.Classes
         public int RequireUpperCase { get; set; }
         public int RequireLowerCase { get; set; }
         public int RequireDigits { get; set; }
-        public int RequireNonAlpa { get; set; }
+        public int RequireNonAlpha { get; set; }
         public int PasswordLength { get; set; }
 
         public SolverenDbUser(DataSet dsUser)

@@ -82,11 +82,11 @@ namespace LanteNor.Classes {
                 // than once.
                 foreach (var simplepart in xsets[0].Join(xsets[1],
                         singlepart1 => singlepart1.row,
-                        singelpart2 => singelpart2.row,
-                        (singlepart1, singelpart2) => new SimplePart {
+                        singlepart2 => singlepart2.row,
+                        (singlepart1, singlepart2) => new SimplePart {
                             row = singlepart1.row,
                             b1 = singlepart1.isPositive,
-                            b2 = singelpart2.isPositive
+                            b2 = singlepart2.isPositive
                         })
                     ) {
                     var answ = true;

@@ -117,7 +117,7 @@ namespace LanteNor.Classes
             return traceInfoImp.GetEosUserVariable();
         }
 
-        public static string GetAosUserVariableReal()
+        public static string GetEosUserVariableReal()
         {
             return traceInfoImp.GetEosUserVariableReal();
         }

@@ -238,7 +238,7 @@ namespace LanteNor.DataService
         /// <summary>
         /// Same as the cloud image save, plus the minimum password length.
         /// </summary>
-        public static void SaveLantaLioDbSettingsToDb(string userName, int defaultSmartScreenId, int iLantaLioDbLevel, int? iDefaultConnectionId, string SolverenCloudImageURI, string SolverenCloudImageQS, string SolverenCloudImageContentType,int MinPaswordLength)
+        public static void SaveLantaLioDbSettingsToDb(string userName, int defaultSmartScreenId, int iLantaLioDbLevel, int? iDefaultConnectionId, string SolverenCloudImageURI, string SolverenCloudImageQS, string SolverenCloudImageContentType,int MinPasswordLength)
         {
             SqlConnection cnn = null;
             SqlCommand cmd = null;
@@ -264,7 +264,7 @@ namespace LanteNor.DataService
                 cmd.Parameters["@SolverenCloudImageURI"].Value = SolverenCloudImageURI;
                 cmd.Parameters["@SolverenCloudImageQS"].Value = SolverenCloudImageQS;
                 cmd.Parameters["@SolverenCloudImageContentType"].Value = SolverenCloudImageContentType;
-                cmd.Parameters["@MinPasswordLength"].Value = MinPaswordLength;
+                cmd.Parameters["@MinPasswordLength"].Value = MinPasswordLength;
                 cnn.Open();
                 cmd.ExecuteNonQuery();
                 cnn.Close();
@@ -285,7 +285,7 @@ namespace LanteNor.DataService
         /// <summary>
         /// Same as the password length save, plus the integration API key.
         /// </summary>
-        public static void SaveLantaLioDbSettingsToDb(string userName, int defaultSmartScreenId, int iLantaLioDbLevel, int? iDefaultConnectionId, string SolverenCloudImageURI, string SolverenCloudImageQS, string SolverenCloudImageContentType, int MinPaswordLength,string FusionApiKey)
+        public static void SaveLantaLioDbSettingsToDb(string userName, int defaultSmartScreenId, int iLantaLioDbLevel, int? iDefaultConnectionId, string SolverenCloudImageURI, string SolverenCloudImageQS, string SolverenCloudImageContentType, int MinPasswordLength,string FusionApiKey)
         {
             SqlConnection cnn = null;
             SqlCommand cmd = null;
@@ -314,7 +314,7 @@ namespace LanteNor.DataService
                 cmd.Parameters["@SolverenCloudImageURI"].Value = SolverenCloudImageURI;
                 cmd.Parameters["@SolverenCloudImageQS"].Value = SolverenCloudImageQS;
                 cmd.Parameters["@SolverenCloudImageContentType"].Value = SolverenCloudImageContentType;
-                cmd.Parameters["@MinPasswordLength"].Value = MinPaswordLength;
+                cmd.Parameters["@MinPasswordLength"].Value = MinPasswordLength;
                 cmd.Parameters["@FusionApiKey"].Value = FusionApiKey;
                 cnn.Open();
                 cmd.ExecuteNonQuery();

@@ -115,7 +115,7 @@ namespace Lantalio.Report.Reporting
                 Log.Error(string.Format("Log: {0}", ex));
                 TraceInfo.MessageBoxShow("The trace could not be sent to SolverenSystem: " + ex.Message, "Log", "OK");
             }
-            SolverenLogger._workbooRuns.Clear();
+            SolverenLogger._workbookRuns.Clear();
             ShowLog();
         }
     }

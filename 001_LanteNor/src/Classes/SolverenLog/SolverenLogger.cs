@@ -14,7 +14,7 @@ namespace LanteNor.Classes.SolverenLog
         /// <summary>
         /// Holds only the last finished run, because EndRun clears the list before adding.
         /// </summary>
-        public static List<SolverenLog_WorkbookRun> _workbooRuns = new List<SolverenLog_WorkbookRun>();
+        public static List<SolverenLog_WorkbookRun> _workbookRuns = new List<SolverenLog_WorkbookRun>();
         static SolverenLog_WorkbookRun _activeSolverenLogRunWorkbook;
         static SolverenLog _activelogItem;
 
@@ -30,8 +30,8 @@ namespace LanteNor.Classes.SolverenLog
             if (_activeSolverenLogRunWorkbook != null)
             {
                 _activeSolverenLogRunWorkbook.endRun();
-                _workbooRuns.Clear();
-                _workbooRuns.Add(_activeSolverenLogRunWorkbook);
+                _workbookRuns.Clear();
+                _workbookRuns.Add(_activeSolverenLogRunWorkbook);
                 _activeSolverenLogRunWorkbook = null;
             }
         }
@@ -83,7 +83,7 @@ namespace LanteNor.Classes.SolverenLog
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Resources.LogHead);
-            foreach (var workbookRun in _workbooRuns)
+            foreach (var workbookRun in _workbookRuns)
             {
                 foreach (var sheetRun in workbookRun.sheetRuns)
                 {
@@ -104,7 +104,7 @@ namespace LanteNor.Classes.SolverenLog
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Resources.LogHead);
-            foreach (var workbookRun in _workbooRuns)
+            foreach (var workbookRun in _workbookRuns)
             {
                 foreach (var sheetRun in workbookRun.sheetRuns)
                 {
@@ -125,7 +125,7 @@ namespace LanteNor.Classes.SolverenLog
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Resources.LogHead);
-            foreach (var workbookRun in _workbooRuns)
+            foreach (var workbookRun in _workbookRuns)
             {
                 foreach (var sheetRun in workbookRun.sheetRuns)
                 {

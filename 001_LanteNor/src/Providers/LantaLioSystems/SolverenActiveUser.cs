@@ -34,7 +34,7 @@ namespace LanteNor.Providers.LantaLioSystems
         {
             TraceInfo.StatusBar($"Running {FunctionName} ({FunctionAddress}) ...");
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Start");
-            SolverenSpreadSheet.SetCellValue2(TraceInfo.GetAosUserVariableReal(), ArgumentList[IdxUserNameOutputRange]);
+            SolverenSpreadSheet.SetCellValue2(TraceInfo.GetEosUserVariableReal(), ArgumentList[IdxUserNameOutputRange]);
             TraceInfo.RunningTraceInfo(FunctionName, FunctionAddress, "Run Finished");
         }
 
