@@ -12,95 +12,95 @@ namespace LanteNor.Classes
     #region Datetime / TimeSpan format recognition
 
     /// <summary>
-    /// Converts the object mob to a DateTime or a Timespan object.
-    /// The object mob is compared against known date/time formats, which include: ISO 8601, .NET serialization, and "standard usage" (Swedish/English).
+    /// Converts the object value to a DateTime or a Timespan object.
+    /// The object value is compared against known date/time formats, which include: ISO 8601, .NET serialization, and "standard usage" (Swedish/English).
     /// Revert to comparison of floating point numbers with known UTC base (1899-12-30:000.00 = 1900-01-00:000.00 = 1900-01-01).
     /// Due to the removed UTC, some minor pre-1900 support is left as-is due to no requirement on UTC support, thus obsolete edge cases *might* occur.
     /// </summary>
-    private static object GetValueAsDateTime(Type dataType, object mob)
+    private static object GetValueAsDateTime(Type dataType, object value)
     {
       if (dataType == typeof(DateTime) || dataType == typeof(TimeSpan))
       {
         DateTime newDt;
-        if (mob != null && !DateTime.TryParse(mob.ToString(), out newDt))
+        if (value != null && !DateTime.TryParse(value.ToString(), out newDt))
         {
           //Seems to be something to convert else try to convert this according to UTC 1899-12-30 that converts the time into fractions.
-          if (Double.TryParse(mob.ToString(), out _))
+          if (Double.TryParse(value.ToString(), out _))
           {
             // A TimeSpan can be represented as either floating point (1899-12-30:000) +time
             // or simply the time knowing that it is a full within a day as "0" as UTC, therefore we get only the full day.
             // 2020-01-01 02:00:10 as 2020-01-01 represented as float = 43831.0
             if (dataType == typeof(TimeSpan))
             {
-              newDt = DateTime.FromOADate(Convert.ToDouble(mob));
+              newDt = DateTime.FromOADate(Convert.ToDouble(value));
               return newDt.TimeOfDay;
             }
 
-            return DateTime.FromOADate(Convert.ToDouble(mob));
+            return DateTime.FromOADate(Convert.ToDouble(value));
           }
 
           throw new Exception("Unknown date format");
         }
 
-        return mob ?? Convert.DBNull;
+        return value ?? Convert.DBNull;
       }
 
-      return mob ?? Convert.DBNull;
+      return value ?? Convert.DBNull;
     }
 
     #endregion
 
-    public static object GetImportValuesForQuery(object item2, bool item3, Type dataType, string crudType)
+    public static object GetImportValuesForQuery(object value, bool negate, Type dataType, string crudType)
     {
       object ret;
-      if (item2 == null || item2.ToString() == "")
+      if (value == null || value.ToString() == "")
       {
         ret = GetImportDefaultValueAsString(dataType, crudType);
       }
       else if (dataType == typeof(DateTime) || dataType == typeof(TimeSpan))
       {
-          ret = GetValueAsDateTimeForQuery(dataType, item2);
+          ret = GetValueAsDateTimeForQuery(dataType, value);
       }
       else if (SolverenCore.IsNumeric(dataType))
       {
-        ret = item3 ? ((-Convert.ToDouble(item2))).ToString().Replace(',', '.') : NumericLiteral(item2.ToString().Replace(',', '.'));
+        ret = negate ? ((-Convert.ToDouble(value))).ToString().Replace(',', '.') : NumericLiteral(value.ToString().Replace(',', '.'));
       }
       else
       {
-        if (item2.ToString().Trim().Length == 19 && item2.ToString().Trim().EndsWith("00:00:00"))
+        if (value.ToString().Trim().Length == 19 && value.ToString().Trim().EndsWith("00:00:00"))
         {
-          return "'" + item2.ToString().Trim().Substring(0, 10).Replace("'", "''") + "'";
+          return "'" + value.ToString().Trim().Substring(0, 10).Replace("'", "''") + "'";
         }
 
-        ret = "'" + item2.ToString().Replace("'", "''") + "'";
+        ret = "'" + value.ToString().Replace("'", "''") + "'";
       }
 
       return ret;
     }
 
-    public static object GetImportValuesForQueryODBC(object item2, bool item3, Type dataType, string crudType, string dbType)
+    public static object GetImportValuesForQueryODBC(object value, bool negate, Type dataType, string crudType, string dbType)
     {
       object ret;
-      if (item2 == null || item2.ToString() == "")
+      if (value == null || value.ToString() == "")
       {
         ret = GetImportDefaultValueAsString(dataType, crudType);
       }
       else if (dataType == typeof(DateTime) || dataType == typeof(TimeSpan))
       {
-        ret = GetValueAsDateTimeForQueryODBC(dataType, item2);
+        ret = GetValueAsDateTimeForQueryODBC(dataType, value);
       }
       else if (SolverenCore.IsNumeric(dataType))
       {
-        ret = item3 ? ((-Convert.ToDouble(item2))).ToString().Replace(',', '.') : NumericLiteral(item2.ToString().Replace(',', '.'));
+        ret = negate ? ((-Convert.ToDouble(value))).ToString().Replace(',', '.') : NumericLiteral(value.ToString().Replace(',', '.'));
       }
       else
       {
-        if (item2.ToString().Trim().Length == 19 && item2.ToString().Trim().EndsWith("00:00:00"))
+        if (value.ToString().Trim().Length == 19 && value.ToString().Trim().EndsWith("00:00:00"))
         {
-          return "'" + item2.ToString().Trim().Substring(0, 10).Replace("'", "''") + "'";
+          return "'" + value.ToString().Trim().Substring(0, 10).Replace("'", "''") + "'";
         }
 
-        ret = "'" + item2.ToString().Replace("'", "''") + "'";
+        ret = "'" + value.ToString().Replace("'", "''") + "'";
       }
 
       return ret;
@@ -113,19 +113,19 @@ namespace LanteNor.Classes
       throw new FormatException("Not a numeric value: " + text);
     }
 
-    private static object GetValueAsDateTimeForQuery(Type dataType, object mob)
+    private static object GetValueAsDateTimeForQuery(Type dataType, object value)
     {
-      if (mob == null)
+      if (value == null)
         return Convert.DBNull;
       if (dataType == typeof(DateTime))
       {
-        if (DateTime.TryParse(mob.ToString(), out DateTime newDt))
+        if (DateTime.TryParse(value.ToString(), out DateTime newDt))
         {
           return "'" + newDt.ToString() + "'";
         }
-        else if(Double.TryParse(mob.ToString(), out _))
+        else if(Double.TryParse(value.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(value)).ToString() + "'";
         }
         else
         {
@@ -134,13 +134,13 @@ namespace LanteNor.Classes
       }
       else if (dataType == typeof(TimeSpan))
       {
-        if (DateTime.TryParse(mob.ToString(), out DateTime newDt))
+        if (DateTime.TryParse(value.ToString(), out DateTime newDt))
         {
           return "'" + newDt.TimeOfDay.ToString() + "'";
         }
-        else if (Double.TryParse(mob.ToString(), out _))
+        else if (Double.TryParse(value.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).TimeOfDay.ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(value)).TimeOfDay.ToString() + "'";
         }
         else
         {
@@ -149,27 +149,27 @@ namespace LanteNor.Classes
       }
       else
       {
-        if (mob.ToString().Trim().Length == 19 && mob.ToString().Trim().EndsWith("00:00:00"))
+        if (value.ToString().Trim().Length == 19 && value.ToString().Trim().EndsWith("00:00:00"))
         {
-          return "'" + mob.ToString().Trim().Substring(0, 10) + "'";
+          return "'" + value.ToString().Trim().Substring(0, 10) + "'";
         }
-        return mob;
+        return value;
       }
     }
 
-    private static object GetValueAsDateTimeForQueryODBC(Type dataType, object mob)
+    private static object GetValueAsDateTimeForQueryODBC(Type dataType, object value)
     {
-      if (mob == null)
+      if (value == null)
         return Convert.DBNull;
       if (dataType == typeof(DateTime))
       {
-        if (DateTime.TryParse(mob.ToString(), out DateTime newDt))
+        if (DateTime.TryParse(value.ToString(), out DateTime newDt))
         {
           return "#" + newDt.ToString("MM'/'dd'/'yyyy") + "#";
         }
-        else if (Double.TryParse(mob.ToString(), out _))
+        else if (Double.TryParse(value.ToString(), out _))
         {
-          return "#" + DateTime.FromOADate(Convert.ToDouble(mob)).ToString("MM'/'dd'/'yyyy") + "#";
+          return "#" + DateTime.FromOADate(Convert.ToDouble(value)).ToString("MM'/'dd'/'yyyy") + "#";
         }
         else
         {
@@ -178,13 +178,13 @@ namespace LanteNor.Classes
       }
       else if (dataType == typeof(TimeSpan))
       {
-        if (DateTime.TryParse(mob.ToString(), out DateTime newDt))
+        if (DateTime.TryParse(value.ToString(), out DateTime newDt))
         {
           return "'" + newDt.TimeOfDay.ToString() + "'";
         }
-        else if (Double.TryParse(mob.ToString(), out _))
+        else if (Double.TryParse(value.ToString(), out _))
         {
-          return "'" + DateTime.FromOADate(Convert.ToDouble(mob)).TimeOfDay.ToString() + "'";
+          return "'" + DateTime.FromOADate(Convert.ToDouble(value)).TimeOfDay.ToString() + "'";
         }
         else
         {
@@ -193,11 +193,11 @@ namespace LanteNor.Classes
       }
       else
       {
-        if (mob.ToString().Trim().Length == 19 && mob.ToString().Trim().EndsWith("00:00:00"))
+        if (value.ToString().Trim().Length == 19 && value.ToString().Trim().EndsWith("00:00:00"))
         {
-          return "'" + mob.ToString().Trim().Substring(0, 10) + "'";
+          return "'" + value.ToString().Trim().Substring(0, 10) + "'";
         }
-        return mob;
+        return value;
       }
     }
 
@@ -1191,20 +1191,20 @@ namespace LanteNor.Classes
       }
     }
 
-    public static object GetImportValues(object item2, bool item3, DbType dBType, Type dataType)
+    public static object GetImportValues(object value, bool negate, DbType dBType, Type dataType)
     {
       object ret;
-      if (item2 == null)
+      if (value == null)
       {
         ret = GetImportDefaultValue(dBType);
       }
-      else if (item3 && SolverenCore.IsNumeric(dataType))
+      else if (negate && SolverenCore.IsNumeric(dataType))
       {
-        ret = -Convert.ToDouble(item2);
+        ret = -Convert.ToDouble(value);
       }
       else
       {
-        ret = GetValueAsDateTime(dataType, item2);
+        ret = GetValueAsDateTime(dataType, value);
       }
 
       return ret;
