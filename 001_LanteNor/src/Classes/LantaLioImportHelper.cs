@@ -339,22 +339,19 @@ namespace LanteNor.Classes
           if (nTmp++ == 0)
           {
             strInsInto = strInsInto + table.Columns[i].ColumnName;
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+            strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType);
           }
           else
           {
             strInsInto = strInsInto + "," + table.Columns[i].ColumnName;
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+            strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType);
           }
         }
 
         if (solverenFunctionName == "SolverenMatrixImport")
         {
           strInsInto = strInsInto + "," + table.Columns[matchValue.Item1.Length].ColumnName;
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -374,8 +371,7 @@ namespace LanteNor.Classes
         strQuery = strQuery + "SET " + Environment.NewLine;
         if (solverenFunctionName == "SolverenMatrixImport")
         {
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strQuery = strQuery + table.Columns[matchValue.Item1.Length].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType) + Environment.NewLine;
+          strQuery = strQuery + table.Columns[matchValue.Item1.Length].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType) + Environment.NewLine;
         }
         else
         {
@@ -383,8 +379,7 @@ namespace LanteNor.Classes
           var first = true;
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + table.Columns[i].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType) + Environment.NewLine;
+            strQuery = strQuery + (first ? "" : ", ") + table.Columns[i].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType) + Environment.NewLine;
             first = false;
           }
         }
@@ -446,22 +441,19 @@ namespace LanteNor.Classes
           if (nTmp++ == 0)
           {
             strInsInto = strInsInto + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier);
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + GetImportValuesForQueryODBC(matchValue.Item1[i], false, itmp, crudType, "Access");
+            strValues = strValues + GetImportValuesForQueryODBC(matchValue.Item1[i], false, table.Columns[i].DataType, crudType, "Access");
           }
           else
           {
             strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier);
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + "," + GetImportValuesForQueryODBC(matchValue.Item1[i], false, itmp, crudType, "Access");
+            strValues = strValues + "," + GetImportValuesForQueryODBC(matchValue.Item1[i], false, table.Columns[i].DataType, crudType, "Access");
           }
         }
 
         if (solverenFunctionName == "SolverenMatrixImport")
         {
           strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier);
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strValues = strValues + "," + GetImportValuesForQueryODBC(matchValue.Item2, matchValue.Item3, itmp, crudType, "Access");
+          strValues = strValues + "," + GetImportValuesForQueryODBC(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType, "Access");
         }
 
         foreach (var structWhere in lstWhere)
@@ -481,8 +473,7 @@ namespace LanteNor.Classes
         strQuery = strQuery + "SET " + Environment.NewLine;
         if (solverenFunctionName == "SolverenMatrixImport")
         {
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item2, matchValue.Item3, itmp, crudType, "Access") + Environment.NewLine;
+          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType, "Access") + Environment.NewLine;
         }
         else
         {
@@ -490,8 +481,7 @@ namespace LanteNor.Classes
           var first = true;
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item1[i], false, itmp, crudType, "Access") + Environment.NewLine;
+            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQueryODBC(matchValue.Item1[i], false, table.Columns[i].DataType, crudType, "Access") + Environment.NewLine;
             first = false;
           }
         }
@@ -560,22 +550,19 @@ namespace LanteNor.Classes
           if (nTmp++ == 0)
           {
             strInsInto = strInsInto + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier);
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+            strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType);
           }
           else
           {
             strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier);
-            var itmp = table.Columns[i].DataType;
-            strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+            strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType);
           }
         }
 
         if (solverenFunctionName == "SolverenMatrixImport")
         {
           strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier);
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -595,8 +582,7 @@ namespace LanteNor.Classes
         strQuery = strQuery + "SET " + Environment.NewLine;
         if (solverenFunctionName == "SolverenMatrixImport")
         {
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType) + Environment.NewLine;
+          strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType) + Environment.NewLine;
         }
         else
         {
@@ -604,8 +590,7 @@ namespace LanteNor.Classes
           var first = true;
           for (var i = 0; i < matchValue.Item1.GetLength(0); ++i)
           {
-            var itmp = table.Columns[i].DataType;
-            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType) + Environment.NewLine;
+            strQuery = strQuery + (first ? "" : ", ") + SolverenCore.Columnfixer(table.Columns[i].ColumnName, leftIdentifier, rightIdentifier) + " = " + GetImportValuesForQuery(matchValue.Item1[i], false, table.Columns[i].DataType, crudType) + Environment.NewLine;
             first = false;
           }
         }
@@ -674,14 +659,12 @@ namespace LanteNor.Classes
             if (nTmp++ == 0)
             {
               strInsInto = strInsInto + dataCol.ColumnName;
-              var itmp = dataCol.DataType;
-              strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+              strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, dataCol.DataType, crudType);
             }
             else
             {
               strInsInto = strInsInto + "," + dataCol.ColumnName;
-              var itmp = dataCol.DataType;
-              strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+              strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, dataCol.DataType, crudType);
             }
 
             break;
@@ -696,8 +679,7 @@ namespace LanteNor.Classes
         if (matchValue.Item2 != null)
         {
           strInsInto = strInsInto + "," + table.Columns[matchValue.Item1.Length].ColumnName;
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -717,8 +699,7 @@ namespace LanteNor.Classes
         strQuery = strQuery + "SET " + Environment.NewLine;
         if (matchValue.Item2 != null)
         {
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strQuery = strQuery + table.Columns[matchValue.Item1.Length].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType) + Environment.NewLine;
+          strQuery = strQuery + table.Columns[matchValue.Item1.Length].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType) + Environment.NewLine;
         }
         else
         {
@@ -802,14 +783,12 @@ namespace LanteNor.Classes
             if (nTmp++ == 0)
             {
               strInsInto = strInsInto + SolverenCore.Columnfixer(dataCol.ColumnName, leftIdentifier, rightIdentifier);
-              var itmp = dataCol.DataType;
-              strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+              strValues = strValues + GetImportValuesForQuery(matchValue.Item1[i], false, dataCol.DataType, crudType);
             }
             else
             {
               strInsInto = strInsInto + "," + SolverenCore.Columnfixer(dataCol.ColumnName, leftIdentifier, rightIdentifier);
-              var itmp = dataCol.DataType;
-              strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, itmp, crudType);
+              strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item1[i], false, dataCol.DataType, crudType);
             }
 
             break;
@@ -824,8 +803,7 @@ namespace LanteNor.Classes
         if (matchValue.Item2 != null)
         {
           strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier);
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -845,9 +823,8 @@ namespace LanteNor.Classes
         strQuery = strQuery + "SET " + Environment.NewLine;
         if (matchValue.Item2 != null)
         {
-          var itmp = table.Columns[matchValue.Item1.Length].DataType;
           strQuery = strQuery + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length].ColumnName, leftIdentifier, rightIdentifier) + " = " 
-                     + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, itmp, crudType) + Environment.NewLine;
+                     + GetImportValuesForQuery(matchValue.Item2, matchValue.Item3, table.Columns[matchValue.Item1.Length].DataType, crudType) + Environment.NewLine;
         }
         else
         {
@@ -939,8 +916,7 @@ namespace LanteNor.Classes
         for (var i = 0; i < matchValue.Item2.GetLength(0); ++i)
         {
           strInsInto = strInsInto + "," + table.Columns[matchValue.Item1.Length + i].ColumnName;
-          var itmp = table.Columns[matchValue.Item1.Length + i].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, table.Columns[matchValue.Item1.Length + i].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -961,8 +937,7 @@ namespace LanteNor.Classes
         var first = true;
         for (var i = 0; i < matchValue.Item2.GetLength(0); ++i)
         {
-          var itmp = table.Columns[matchValue.Item1.Length + i].DataType;
-          strQuery = strQuery + (first ? "" : ",") + table.Columns[matchValue.Item1.Length + i].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, itmp, crudType) + Environment.NewLine;
+          strQuery = strQuery + (first ? "" : ",") + table.Columns[matchValue.Item1.Length + i].ColumnName + " = " + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, table.Columns[matchValue.Item1.Length + i].DataType, crudType) + Environment.NewLine;
           first = false;
         }
 
@@ -1034,8 +1009,7 @@ namespace LanteNor.Classes
         for (var i = 0; i < matchValue.Item2.GetLength(0); ++i)
         {
           strInsInto = strInsInto + "," + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length + i].ColumnName, leftIdentifier, rightIdentifier);
-          var itmp = table.Columns[matchValue.Item1.Length + i].DataType;
-          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, itmp, crudType);
+          strValues = strValues + "," + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, table.Columns[matchValue.Item1.Length + i].DataType, crudType);
         }
 
         foreach (var structWhere in lstWhere)
@@ -1056,9 +1030,8 @@ namespace LanteNor.Classes
         var first = true;
         for (var i = 0; i < matchValue.Item2.GetLength(0); ++i)
         {
-          var itmp = table.Columns[matchValue.Item1.Length + i].DataType;
           strQuery = strQuery + (first ? "" : ",") + SolverenCore.Columnfixer(table.Columns[matchValue.Item1.Length + i].ColumnName, leftIdentifier, rightIdentifier) 
-                              + " = " + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, itmp, crudType) + Environment.NewLine;
+                              + " = " + GetImportValuesForQuery(matchValue.Item2[i], matchValue.Item3, table.Columns[matchValue.Item1.Length + i].DataType, crudType) + Environment.NewLine;
           first = false;
         }
 
