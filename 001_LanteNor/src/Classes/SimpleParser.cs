@@ -621,10 +621,10 @@ namespace LanteNor.Classes
                 var right = colParts[1].Trim().Split('.');
 
                 var tableDefiner = new Tuple<string, string>("", "");
-                var leftTuple = new Tuple<string, string>("", "");
-                var rightTuple = new Tuple<string, string>("", "");
+                var joinedTable = new Tuple<string, string>("", "");
+                var rightColumnTable = new Tuple<string, string>("", "");
 
-                var nextRightTuple = new Tuple<string, string>("", "");
+                var leftColumnTable = new Tuple<string, string>("", "");
 
                 foreach (var table in tables)
                 {
@@ -639,13 +639,13 @@ namespace LanteNor.Classes
                             tableDefiner = table;
 
                     if (tDefParts[0].ToUpper().Replace("[", "").Replace("]", "") == table.Item1.ToUpper())
-                        leftTuple = table;
+                        joinedTable = table;
 
                     if (GetTableNameWithoutBrackets(left).ToUpper() == table.Item2.ToUpper())
-                        nextRightTuple = table;
+                        leftColumnTable = table;
 
                     if (GetTableNameWithoutBrackets(right).ToUpper() == table.Item2.ToUpper())
-                        rightTuple = table;
+                        rightColumnTable = table;
                 }
 
                 result.Columns.Add(new Tuple<SimpleQueryBuilderObject, SimpleQueryBuilderObject>(
@@ -653,15 +653,15 @@ namespace LanteNor.Classes
                     {
                         ColumnName = left[left.Count() - 1].Trim().Replace("[", "").Replace("]", ""),
                         ColumnAlias = left[left.Count() - 1].Trim().Replace("[", "").Replace("]", ""),
-                        TableAlias = nextRightTuple.Item2,
-                        TableName = nextRightTuple.Item1
+                        TableAlias = leftColumnTable.Item2,
+                        TableName = leftColumnTable.Item1
                     },
                     new SimpleQueryBuilderObject
                     {
                         ColumnName = right[right.Count() - 1].Trim().Replace("[", "").Replace("]", ""),
                         ColumnAlias = right[right.Count() - 1].Trim().Replace("[", "").Replace("]", ""),
-                        TableName = rightTuple.Item1,
-                        TableAlias = rightTuple.Item2
+                        TableName = rightColumnTable.Item1,
+                        TableAlias = rightColumnTable.Item2
                     }));
 
                 // The table definition is taken from the first ON condition only.
@@ -675,8 +675,8 @@ namespace LanteNor.Classes
                             }
                             , joinPart, new SimpleQueryBuilderObject
                             {
-                                TableName = leftTuple.Item1,
-                                TableAlias = leftTuple.Item2
+                                TableName = joinedTable.Item1,
+                                TableAlias = joinedTable.Item2
                             }
                         );
             }

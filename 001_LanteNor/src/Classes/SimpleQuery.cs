@@ -392,10 +392,10 @@ namespace LanteNor.Classes
                 }
 
                 //create values
-                int[] tmp = new int[_fromTables.Count];
+                int[] outerJoinCounts = new int[_fromTables.Count];
                 for (int i = 0; i < _fromTables.Count; i++)
                 {
-                    tmp[i] = 0;
+                    outerJoinCounts[i] = 0;
                     foreach (SimpleJoin join in _joins)
                     {
                         if (_fromTables[i].TableName == join.TableDefinition.Item3.TableName
@@ -403,12 +403,12 @@ namespace LanteNor.Classes
                         {
                             if (join.TableDefinition.Item2.ToUpper() == "LEFT JOIN" || join.TableDefinition.Item2.ToUpper() == "RIGHT JOIN")
                             {
-                                tmp[i]++;
+                                outerJoinCounts[i]++;
                             }
                         }
                     }
                 }
-                int index = System.Array.IndexOf(tmp, tmp.Min());
+                int index = System.Array.IndexOf(outerJoinCounts, outerJoinCounts.Min());
 
                 bool[] handledTables = new bool[_fromTables.Count];
                 bool[] added = new bool[_joins.Count];
@@ -559,32 +559,32 @@ namespace LanteNor.Classes
                         {
                             if (!added[x])
                             {
-                                bool itm = false;
-                                bool itm2 = false;
+                                bool definingTableHandled = false;
+                                bool joinedTableHandled = false;
                                 for (int y = 0; y < _fromTables.Count; y++)
                                 {
                                     if (_fromTables[y].TableName == _joins[x].TableDefinition.Item1.TableName
                                         && _fromTables[y].TableAlias == _joins[x].TableDefinition.Item1.TableAlias
                                         && handledTables[y])
                                     {
-                                        itm = true;
+                                        definingTableHandled = true;
                                     }
                                     if (_fromTables[y].TableName == _joins[x].TableDefinition.Item3.TableName
                                         && _fromTables[y].TableAlias == _joins[x].TableDefinition.Item3.TableAlias
                                         && handledTables[y])
                                     {
-                                        itm2 = true;
+                                        joinedTableHandled = true;
                                     }
                                 }
 
-                                if (itm || itm2)
+                                if (definingTableHandled || joinedTableHandled)
                                 {
                                     queryAsStrB.Append(" ");
                                     queryAsStrB.Append(_joins[x].TableDefinition.Item2);
                                     queryAsStrB.Append(" ");
                                     queryAsStrB.Append(conn.LeftIdentifier);
 
-                                    if (!itm)
+                                    if (!definingTableHandled)
                                     {
                                         queryAsStrB.Append(_joins[x].TableDefinition.Item1.TableName);
                                         queryAsStrB.Append(conn.RightIdentifier);
@@ -839,10 +839,10 @@ namespace LanteNor.Classes
                 bool firstGroup = true;
                 queryAsStrB.AppendLine();
                 queryAsStrB.Append("GROUP BY ");
-                List<string> handledtmp = new List<string>();
+                List<string> groupedColumns = new List<string>();
                 foreach (SimpleQueryBuilderObject sqbo in queryPartCollection)
                 {
-                    if (string.IsNullOrEmpty(sqbo.Grouping) && !handledtmp.Contains(sqbo.TableAlias + ":" + sqbo.ColumnName))
+                    if (string.IsNullOrEmpty(sqbo.Grouping) && !groupedColumns.Contains(sqbo.TableAlias + ":" + sqbo.ColumnName))
                     {
                         if (firstGroup)
                         {
@@ -860,7 +860,7 @@ namespace LanteNor.Classes
                         queryAsStrB.Append(sqbo.ColumnName);
                         queryAsStrB.Append(conn.RightIdentifier);
                         queryAsStrB.Append(" ");
-                        handledtmp.Add(sqbo.TableAlias + ":" + sqbo.ColumnName);
+                        groupedColumns.Add(sqbo.TableAlias + ":" + sqbo.ColumnName);
                     }
                 }
             }
@@ -949,14 +949,14 @@ namespace LanteNor.Classes
         {
             _isGrouping = false;
             int count = 0;
-            int max = 0;
+            int aggregated = 0;
             List<string> groupingList = new List<string> { "MAX", "MIN", "SUM", "AVG", "COUNT" };
             foreach (SimpleQueryBuilderObject sqbo in _simpleQueryVerticalSelectParts)
             {
                 count++;
                 if (sqbo.Grouping != "" && groupingList.Contains(sqbo.Grouping, System.StringComparer.OrdinalIgnoreCase))
                 {
-                    max++;
+                    aggregated++;
                 }
             }
             foreach (SimpleQueryBuilderObject sqbo in _simpleQueryHorizontalSelectParts)
@@ -964,7 +964,7 @@ namespace LanteNor.Classes
                 count++;
                 if (sqbo.Grouping != "" && groupingList.Contains(sqbo.Grouping, System.StringComparer.OrdinalIgnoreCase))
                 {
-                    max++;
+                    aggregated++;
                 }
             }
             foreach (SimpleQueryBuilderObject sqbo in _simpleQueryOutputSelectParts)
@@ -972,7 +972,7 @@ namespace LanteNor.Classes
                 count++;
                 if (sqbo.Grouping != "" && groupingList.Contains(sqbo.Grouping, System.StringComparer.OrdinalIgnoreCase))
                 {
-                    max++;
+                    aggregated++;
                 }
             }
             foreach (SimpleQueryBuilderObject sqbo in _simpleQueryDrillDownSelectParts)
@@ -980,10 +980,10 @@ namespace LanteNor.Classes
                 count++;
                 if (sqbo.Grouping != "" && groupingList.Contains(sqbo.Grouping, System.StringComparer.OrdinalIgnoreCase))
                 {
-                    max++;
+                    aggregated++;
                 }
             }
-            if (max > 0 & !(max == count))
+            if (aggregated > 0 & !(aggregated == count))
             {
                 _isGrouping = true;
             }
