@@ -17,14 +17,14 @@ namespace LanteNor.Classes
         public static string listSeparator;
         public static string listSeparator_intern;
         
-        public static string Tablefixer(this string fmt, string leftIdentifier, string rightIdentifier) //tabellerne skal der bruges quotes omkring dem.
+        public static string Tablefixer(this string tableName, string leftIdentifier, string rightIdentifier) //tabellerne skal der bruges quotes omkring dem.
         {
-            string[] s = fmt.Replace("]", "").Replace("[", "").Split('.');
-            for (int i = 0; i < s.Length; i++)
+            string[] parts = tableName.Replace("]", "").Replace("[", "").Split('.');
+            for (int i = 0; i < parts.Length; i++)
             {
-                s[i] = leftIdentifier + s[i] + rightIdentifier;
+                parts[i] = leftIdentifier + parts[i] + rightIdentifier;
             }
-            return string.Join(".", s);
+            return string.Join(".", parts);
         }
 
         public static string Columnfixer(this string columnName, string leftIdentifier, string rightIdentifier) // bruges til at tilføjet quotes til kolonne navne.
@@ -167,10 +167,10 @@ namespace LanteNor.Classes
                     if (SheetRange[(Orientation ? i : j), (Orientation ? j : i)] != null)
                     {
                         string[] whereClauseparts = SheetRange[(Orientation ? i : j), (Orientation ? j : i)];
-                        var value2 = theData[j + offset].ToString();
+                        var dataValue = theData[j + offset].ToString();
                         bool isnumeric = theData[j + offset].GetType().IsNumeric();
                         var Columns = (isNamesMatch && j + 1 == (Orientation ? ColMax : RowMax) ? theData.Table.Columns : null);
-                        object[] matched = match(whereClauseparts, value2, isnumeric, Columns);
+                        object[] matched = match(whereClauseparts, dataValue, isnumeric, Columns);
                         cellmatcher = matched;
                         if (cellmatcher.GetLength(0) != 0)
                         {
@@ -189,7 +189,7 @@ namespace LanteNor.Classes
                     for (int currentIndexer = 1; currentIndexer <= allCombinations; currentIndexer++)
                     {
                         bool matched = true;
-                        string country = null;
+                        string field = null;
                         int stride = allCombinations;
                         for (int jj = 0; jj < allindexers.Count(); jj++)
                         {
@@ -208,10 +208,10 @@ namespace LanteNor.Classes
 
                             if (Result.Item2 != null)
                             {
-                                country = Result.Item2;
+                                field = Result.Item2;
                             }
                         }
-                        thematches.Add(new Tuple<int, bool, string>(i, matched, country));
+                        thematches.Add(new Tuple<int, bool, string>(i, matched, field));
                     }
                 }
             }
@@ -636,7 +636,7 @@ namespace LanteNor.Classes
 
         private static readonly string AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
 
-        public static Tuple<bool, string>[] match(string[] whereClauseparts, string value2, bool isNumeric, DataColumnCollection Columns)
+        public static Tuple<bool, string>[] match(string[] whereClauseparts, string dataValue, bool isNumeric, DataColumnCollection Columns)
         {
             int count = whereClauseparts.Count();
             List<Tuple<bool, string>> matches = new List<Tuple<bool, string>>();
@@ -647,27 +647,27 @@ namespace LanteNor.Classes
                 {
                     if (interval == null)
                     {
-                        if ((!isNumeric && string.CompareOrdinal(value2.Trim(), whereClauseparts[k * 2 + 1].Trim()) == 0) || whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM")
+                        if ((!isNumeric && string.CompareOrdinal(dataValue.Trim(), whereClauseparts[k * 2 + 1].Trim()) == 0) || whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM")
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
                         double ValueN;
                         double CellValueN;
-                        if ((isNumeric && double.TryParse(value2.Trim(), out ValueN) && double.TryParse(whereClauseparts[k * 2 + 1].Trim(), out CellValueN)) && (!(value2.ToUpper() == "SUM") && ((ValueN == CellValueN) || (whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM"))))
+                        if ((isNumeric && double.TryParse(dataValue.Trim(), out ValueN) && double.TryParse(whereClauseparts[k * 2 + 1].Trim(), out CellValueN)) && (!(dataValue.ToUpper() == "SUM") && ((ValueN == CellValueN) || (whereClauseparts[k * 2 + 1].Trim().ToUpper() == "SUM"))))
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
                     }
                     else
                     {
-                        if ((!isNumeric && ((string.CompareOrdinal(value2.Trim(), interval[0].Trim()) >= 0) && (string.CompareOrdinal(value2.Trim(), interval[1].Trim()) <= 0))))
+                        if ((!isNumeric && ((string.CompareOrdinal(dataValue.Trim(), interval[0].Trim()) >= 0) && (string.CompareOrdinal(dataValue.Trim(), interval[1].Trim()) <= 0))))
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
                         double minN;
                         double ValueN;
                         double maxN;
-                        if ((isNumeric && (double.TryParse(value2.Trim(), out ValueN) && (double.TryParse(interval[0].Trim(), out minN) && (double.TryParse(interval[1].Trim(), out maxN))) && (ValueN >= minN && ValueN <= maxN))))
+                        if ((isNumeric && (double.TryParse(dataValue.Trim(), out ValueN) && (double.TryParse(interval[0].Trim(), out minN) && (double.TryParse(interval[1].Trim(), out maxN))) && (ValueN >= minN && ValueN <= maxN))))
                         {
                             matches.Add(new Tuple<bool, string>(!(whereClauseparts[k * 2] == "-"), null));
                         }
@@ -784,25 +784,25 @@ namespace LanteNor.Classes
             }
         }
 
-        public static string[,][] SplitInRangeArea(object[,] bbb, bool evaluateIntervals)
+        public static string[,][] SplitInRangeArea(object[,] area, bool evaluateIntervals)
         {
-            int RowMax = bbb.GetLength(0);
-            int ColMax = bbb.GetLength(1);
+            int RowMax = area.GetLength(0);
+            int ColMax = area.GetLength(1);
             string[,][] SheetRange = new string[RowMax, ColMax][];
             for (int i = 0; i < RowMax; i++)
             {
                 for (int j = 0; j < ColMax; j++)
                 {
-                    if (bbb[i + 1, j + 1] != null && bbb[i + 1, j + 1].ToString() != "")
+                    if (area[i + 1, j + 1] != null && area[i + 1, j + 1].ToString() != "")
                     {
                         if (evaluateIntervals)
                         {
-                            string[] stringSplit = SplitString(bbb[i + 1, j + 1].ToString(), false);
+                            string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), false);
                             SheetRange[i, j] = stringSplit;
                         }
                         else
                         {
-                            string[] stringSplit = SplitString(bbb[i + 1, j + 1].ToString(), true);
+                            string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), true);
                             SheetRange[i, j] = stringSplit;
                         }
                     }
@@ -824,18 +824,18 @@ namespace LanteNor.Classes
             return null;
         }
 
-        public static string[,][] SplitMatchArea(object[,] bbb)
+        public static string[,][] SplitMatchArea(object[,] area)
         {
-            int RowMax = bbb.GetLength(0);
-            int ColMax = bbb.GetLength(1);
+            int RowMax = area.GetLength(0);
+            int ColMax = area.GetLength(1);
             string[,][] SheetRange = new string[RowMax, ColMax][];
             for (int i = 0; i < RowMax; i++)
             {
                 for (int j = 0; j < ColMax; j++)
                 {
-                    if (bbb[i + 1, j + 1] != null)
+                    if (area[i + 1, j + 1] != null)
                     {
-                        string[] stringSplit = SplitString(bbb[i + 1, j + 1].ToString(), false);
+                        string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), false);
                         SheetRange[i, j] = stringSplit;
                     }
                 }

@@ -763,14 +763,14 @@ namespace LanteNor.Providers.LantaLioSystems
             }
             else
             {
-                string[] tmp = rangeString.Split('!');
-                string sheetName = tmp[0].Replace("\'", "");
-                string twoDigits = tmp[1];
+                string[] parts = rangeString.Split('!');
+                string sheetName = parts[0].Replace("\'", "");
+                string address = parts[1];
                 if (!sheetName.Equals(SolverenSpreadSheet.GetName(), StringComparison.OrdinalIgnoreCase))
                 {
                     return null;
                 }
-                range = SolverenSpreadSheet.get_Range(twoDigits);
+                range = SolverenSpreadSheet.get_Range(address);
             }
             return range;
         }
@@ -989,15 +989,15 @@ namespace LanteNor.Providers.LantaLioSystems
         public virtual string ToSolverenString(string formulaString)
         {
             var str = new System.Text.StringBuilder();
-            bool b = true;
+            bool first = true;
             // CHOOSE with index 1 makes the cell evaluate to the quoted function name. The
             // arguments follow in stored order, separated by commas.
             str.Append("=CHOOSE(1," + '\"'+ FunctionName + '\"' + ',');
             foreach (var t in ArgumentList)
             {
-                if (b)
+                if (first)
                 {
-                    b = false;
+                    first = false;
                 }
                 else
                 {

@@ -32,10 +32,10 @@ namespace LanteNor.Providers.LantaLioSystems
             // invalid.
             if (!CheckOfArguments) return;
 
-            string errApi = "(" + FunctionAddress + ") " + FunctionName + ": Not all ranges are valid!";
+            string errorMessage = "(" + FunctionAddress + ") " + FunctionName + ": Not all ranges are valid!";
 
             // Only the output cell is validated; index 0 is not checked.
-            if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[IdxOutputArea1], false)) throw new ArgumentException(errApi);
+            if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[IdxOutputArea1], false)) throw new ArgumentException(errorMessage);
         }
 
         /// <summary>

@@ -32,11 +32,11 @@ namespace LanteNor.Providers.LantaLioSystems
             // address reaches Run unchecked.
             if (!CheckOfArguments) return;
 
-            string errApi = "(" + FunctionAddress + ") " + FunctionName + ": Not all ranges are valid!";
+            string errorMessage = "(" + FunctionAddress + ") " + FunctionName + ": Not all ranges are valid!";
 
             // Only the output cell is validated; the version argument at index 0 is never checked
             // here.
-            if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[IdxOutputArea], false)) throw new ArgumentException(errApi);
+            if (!SolverenSpreadSheet.IsValidExcelRange(ArgumentList[IdxOutputArea], false)) throw new ArgumentException(errorMessage);
         }
 
         /// <summary>
