@@ -96,16 +96,16 @@ namespace LanteNor.Classes {
         /// </summary>
         private static string EncodeHashedPassword(string passText, string passwordSalt)
         {
-            byte[] bytes = System.Text.Encoding.Unicode.GetBytes(passText);
-            byte[] inArray = Convert.FromBase64String(passwordSalt);
-            byte[] inArray2 = new byte[checked(inArray.Length + bytes.Length + 1 - 1 + 1)];
+            byte[] passwordBytes = System.Text.Encoding.Unicode.GetBytes(passText);
+            byte[] salt = Convert.FromBase64String(passwordSalt);
+            byte[] saltedPassword = new byte[checked(salt.Length + passwordBytes.Length + 1)];
 
-            System.Buffer.BlockCopy(inArray, 0, inArray2, 0, inArray.Length);
-            System.Buffer.BlockCopy(bytes, 0, inArray2, inArray.Length, bytes.Length);
-            inArray2[inArray.Length + bytes.Length] = 0;
+            System.Buffer.BlockCopy(salt, 0, saltedPassword, 0, salt.Length);
+            System.Buffer.BlockCopy(passwordBytes, 0, saltedPassword, salt.Length, passwordBytes.Length);
+            saltedPassword[salt.Length + passwordBytes.Length] = 0;
 
             HashAlgorithm hashAlgorithm = HashAlgorithm.Create(System.Web.Security.Membership.HashAlgorithmType);
-            return Convert.ToBase64String(hashAlgorithm.ComputeHash(inArray2));
+            return Convert.ToBase64String(hashAlgorithm.ComputeHash(saltedPassword));
         }
 
         /// <summary>

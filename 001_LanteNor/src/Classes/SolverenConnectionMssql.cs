@@ -487,7 +487,7 @@ namespace LanteNor.Classes
         private DataTable GetColumnsSchema(SqlConnection conn, string restrictTable = null, string restrictSchema = null)
         {
             TraceInfo.DebugTraceInfo("SolverenConnectionOdbc.GetColumnsSchema(" + restrictTable + ", " + restrictSchema + "): Begin");
-            var c1 = System.DateTime.UtcNow;
+            var tsBefore = System.DateTime.UtcNow;
             DataTable ret;
             if (string.IsNullOrEmpty(restrictSchema) && string.IsNullOrEmpty(restrictTable))
             {
@@ -499,8 +499,8 @@ namespace LanteNor.Classes
                 ret = conn.GetSchema("Columns", restrictions);
             }
 
-            var c2 = System.DateTime.UtcNow;
-            TraceInfo.DebugTraceInfo( $"SolverenConnectionMsSql.GetColumnsSchema({restrictTable}, {restrictSchema})): {ret.Rows.Count} entries. Time elapsed: {(c2-c1):G}");
+            var tsAfter = System.DateTime.UtcNow;
+            TraceInfo.DebugTraceInfo( $"SolverenConnectionMsSql.GetColumnsSchema({restrictTable}, {restrictSchema})): {ret.Rows.Count} entries. Time elapsed: {(tsAfter-tsBefore):G}");
             return ret;
         }
 
@@ -658,21 +658,21 @@ namespace LanteNor.Classes
         {
             using (SqlConnection connection = new SqlConnection(Connectionstring))
             {
-                var count = "Select count(*) " +
+                var countQuery = "Select count(*) " +
                                 "FROM " +
                                     (string.IsNullOrEmpty(DefaultSchema) ? QuoteName(schema) + "." : "") +
                                     QuoteName(tableName);
 
-                var com = new SqlDataAdapter(new SqlCommand
+                var adapter = new SqlDataAdapter(new SqlCommand
                 {
                     Connection = connection,
                     CommandTimeout = TimeOut,
                     CommandType = CommandType.Text,
-                    CommandText = count
+                    CommandText = countQuery
                 });
 
                 DataTable dtCount = new DataTable();
-                com.Fill(dtCount);
+                adapter.Fill(dtCount);
                 return int.Parse(dtCount.Rows[0][0].ToString());
             }
         }

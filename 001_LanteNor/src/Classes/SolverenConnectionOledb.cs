@@ -178,10 +178,10 @@ namespace LanteNor.Classes
                     DbData = new DataSet();
                     SQLDA.Fill(DbData);
                 }
-                catch (System.Data.OleDb.OleDbException etf)
+                catch (System.Data.OleDb.OleDbException ex)
                 {
 
-                    TraceInfo.DebugTraceInfo("Error in getDbData! " + etf);
+                    TraceInfo.DebugTraceInfo("Error in getDbData! " + ex);
                 }
                 catch (Exception ex)
                 {
@@ -447,11 +447,11 @@ namespace LanteNor.Classes
         {
             using (OleDbConnection oleConnection = new OleDbConnection(this.Connectionstring))
             {
-                var count = "SELECT Count(*) FROM " +
+                var countQuery = "SELECT Count(*) FROM " +
                     (string.IsNullOrEmpty(DefaultSchema) && !string.IsNullOrEmpty(schema) ? LeftIdentifier + schema + RightIdentifier + "." : "") +
                     LeftIdentifier + tableName + RightIdentifier;
                 oleConnection.Open();
-                var oleCmd = new OleDbCommand(count, oleConnection) { CommandTimeout = this.TimeOut };
+                var oleCmd = new OleDbCommand(countQuery, oleConnection) { CommandTimeout = this.TimeOut };
                 return Convert.ToInt32(oleCmd.ExecuteScalar());
             }
         }

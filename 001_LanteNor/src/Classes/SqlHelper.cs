@@ -10,8 +10,8 @@ namespace LanteNor.Classes
     public static class SqlHelper
     {
         private static readonly Dictionary<Type, SqlDbType> typeMap;
-        private static readonly Dictionary<SqlDbType, Type> typeMap2;
-        private static readonly Dictionary<string, Type> typeMap3;
+        private static readonly Dictionary<SqlDbType, Type> typeBySqlDbType;
+        private static readonly Dictionary<string, Type> typeBySqlTypeName;
 
         static SqlHelper()
         {
@@ -35,7 +35,7 @@ namespace LanteNor.Classes
                 [typeof(TimeSpan)] = SqlDbType.Time
             };
             //do not support for Udt/Xml
-            typeMap2 = new Dictionary<SqlDbType, Type>
+            typeBySqlDbType = new Dictionary<SqlDbType, Type>
             {
                 [SqlDbType.NVarChar] = typeof(string),
                 [SqlDbType.NChar] = typeof(string),
@@ -58,7 +58,7 @@ namespace LanteNor.Classes
                 [SqlDbType.Decimal] = typeof(decimal)
             };
             //XML NTEXT BINARY VARBINARY(max)
-            typeMap3 = new Dictionary<string, Type>
+            typeBySqlTypeName = new Dictionary<string, Type>
             {
                 ["bigint"] = typeof(long), // 64-bit
                 ["binary"] = typeof(byte[]),
@@ -115,9 +115,9 @@ namespace LanteNor.Classes
 
         public static Type GetDotNetType(SqlDbType giveType)
         {
-            if (typeMap2.ContainsKey(giveType))
+            if (typeBySqlDbType.ContainsKey(giveType))
             {
-                return typeMap2[giveType];
+                return typeBySqlDbType[giveType];
             }
 
             throw new ArgumentException(giveType + " is not a supported SQL Type");
@@ -128,9 +128,9 @@ namespace LanteNor.Classes
         /// </summary>
         public static Type GetDotNetType(string dataType)
         {
-            if (typeMap3.ContainsKey(dataType))
+            if (typeBySqlTypeName.ContainsKey(dataType))
             {
-                return typeMap3[dataType];
+                return typeBySqlTypeName[dataType];
             }
 
             return typeof(string);

@@ -26,22 +26,22 @@ namespace LanteNor.DataService
             {
                 // This TryGetValue check is what keeps a duplicate Name from making Add throw an
                 // ArgumentException.
-                if (!dic.TryGetValue(row["Name"].ToString(), out var _item))
+                if (!dic.TryGetValue(row["Name"].ToString(), out var item))
                 {
                     // An ID that is null or not numeric becomes 0, according to the helper's name.
-                    _item = new SolverenViewItem(
+                    item = new SolverenViewItem(
                         SolverenCommon.ConvertToIntNullAsZero(row["ID"].ToString()),
                         row["Name"].ToString(),
                         row["Description"].ToString(),
                         row["Sql"].ToString(),
                         row["ConnectionName"].ToString()
                         );
-                    dic.Add(_item.Name, _item);
+                    dic.Add(item.Name, item);
                 }
                 // A row per group that may use the info set; none gives a row without a group.
                 if (row.Table.Columns.Contains("GroupID") && row["GroupID"] != DBNull.Value)
                 {
-                    _item.Groups[row["GroupName"].ToString()] = SolverenCommon.ConvertToIntNullAsZero(row["GroupID"].ToString());
+                    item.Groups[row["GroupName"].ToString()] = SolverenCommon.ConvertToIntNullAsZero(row["GroupID"].ToString());
                 }
             }
         }
