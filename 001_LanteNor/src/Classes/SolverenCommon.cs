@@ -246,7 +246,7 @@ namespace LanteNor.Classes {
             while (dividend > 0) {
                 modulo = (dividend - 1) % 26;
                 columnName = (Convert.ToChar(65 + modulo)).ToString(CultureInfo.InvariantCulture) + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;

@@ -46,7 +46,7 @@ namespace LanteNor.Classes
                 {
                     if (log2TraceInfo == true)
                     {
-                        TraceInfo.DebugTraceInfo(string.Format($"SolverenConnectionOdbc.getDbData: Begin. DT={before:O}."));
+                        TraceInfo.DebugTraceInfo($"SolverenConnectionOdbc.getDbData: Begin. DT={before:O}.");
                     }
                     myConnection = new OdbcConnection(Connectionstring);
                     myCommand = new OdbcCommand();
@@ -99,7 +99,7 @@ namespace LanteNor.Classes
                     if (log2TraceInfo == true)
                     {
                         DateTime after = DateTime.Now;
-                        TraceInfo.DebugTraceInfo(string.Format($"SolverenConnectionOdbc.getDbData: End. DT={after:O}. Elapsed={(after - before):c}."));
+                        TraceInfo.DebugTraceInfo($"SolverenConnectionOdbc.getDbData: End. DT={after:O}. Elapsed={(after - before):c}.");
                     }
                 }
             }

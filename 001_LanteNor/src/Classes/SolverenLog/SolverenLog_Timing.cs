@@ -54,7 +54,7 @@ namespace LanteNor.Classes.SolverenLog
             Matches = usedRows;
             // With Rows 200 and 50 matches this gives 75.0. When Rows is 0 the floating-point
             // division gives NaN or infinity instead of throwing.
-            usedRowsPercentage = Math.Round((((double)(Rows - Matches)) / (double)Rows * 100.0), 2);
+            usedRowsPercentage = Math.Round((((double)(Rows - Matches)) / Rows * 100.0), 2);
 
 
             LastTime = matchDataEnd;

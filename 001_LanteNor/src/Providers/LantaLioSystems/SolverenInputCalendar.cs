@@ -125,7 +125,7 @@ namespace LanteNor.Providers.LantaLioSystems
         }
         private object[] ReadAll(string rangeString)
         {
-            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(rangeString) as object[,];
+            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(rangeString);
             object[] values = null;
             switch (orientation)
             {
@@ -168,7 +168,7 @@ namespace LanteNor.Providers.LantaLioSystems
             if (ArgumentList[IdxVerifyArea] == "")
                 return true;
 
-            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxVerifyArea]) as object[,];
+            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxVerifyArea]);
             int i1 = values2.GetUpperBound(0);
             int j1 = values2.GetUpperBound(1);
             for (int i = values2.GetLowerBound(0); i <= i1; i++)

@@ -262,7 +262,7 @@ namespace LanteNor.Providers.LantaLioSystems
         }
         public override string ReadOne()
         {
-            var values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxPrintArea]) as object[,];
+            var values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxPrintArea]);
             // Only the top-left cell is read; an empty cell gives "".
             if (values2[1, 1] == null)
                 return "";
@@ -275,7 +275,7 @@ namespace LanteNor.Providers.LantaLioSystems
         }
         private object[] ReadAll(string rangeString)
         {
-            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(rangeString) as object[,];
+            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(rangeString);
             object[] values = null;
             switch (orientation)
             {
@@ -319,7 +319,7 @@ namespace LanteNor.Providers.LantaLioSystems
             if (ArgumentList[IdxVerifyArea] == "")
                 return true;
 
-            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxVerifyArea]) as object[,];
+            object[,] values2 = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxVerifyArea]);
             // The bounds are taken from the array itself rather than assumed to start at 1.
             int i1 = values2.GetUpperBound(0);
             int j1 = values2.GetUpperBound(1);
