@@ -192,7 +192,7 @@ namespace LanteNor.Classes
         /// </summary>
         public static DataTable GetDataTable()
         {
-            var dt = new DataTable
+            return new DataTable
             {
                 Columns =
                     {
@@ -203,7 +203,6 @@ namespace LanteNor.Classes
                         {"FilterType", typeof(string)}
                     }
             };
-            return dt;
         }
 
         public static void SetDataRow(DataTable dt, string field, string area, int areaIndex, string filterValues, string filterType)
@@ -223,9 +222,7 @@ namespace LanteNor.Classes
         /// </summary>
         public static string DataTable2Json(DataTable table)
         {
-            var result = string.Empty;
-            result = JsonConvert.SerializeObject(table);
-            return result;
+            return JsonConvert.SerializeObject(table);
         }
 
         /// <summary>

@@ -170,8 +170,7 @@ namespace LanteNor.Classes
                         var dataValue = theData[j + offset].ToString();
                         bool isnumeric = theData[j + offset].GetType().IsNumeric();
                         var Columns = (isNamesMatch && j + 1 == (Orientation ? ColMax : RowMax) ? theData.Table.Columns : null);
-                        object[] matched = match(whereClauseparts, dataValue, isnumeric, Columns);
-                        cellmatcher = matched;
+                        cellmatcher = match(whereClauseparts, dataValue, isnumeric, Columns);
                         if (cellmatcher.GetLength(0) != 0)
                         {
                             allindexers.Add(cellmatcher);
@@ -797,13 +796,11 @@ namespace LanteNor.Classes
                     {
                         if (evaluateIntervals)
                         {
-                            string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), false);
-                            SheetRange[i, j] = stringSplit;
+                            SheetRange[i, j] = SplitString(area[i + 1, j + 1].ToString(), false);
                         }
                         else
                         {
-                            string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), true);
-                            SheetRange[i, j] = stringSplit;
+                            SheetRange[i, j] = SplitString(area[i + 1, j + 1].ToString(), true);
                         }
                     }
                 }
@@ -835,8 +832,7 @@ namespace LanteNor.Classes
                 {
                     if (area[i + 1, j + 1] != null)
                     {
-                        string[] stringSplit = SplitString(area[i + 1, j + 1].ToString(), false);
-                        SheetRange[i, j] = stringSplit;
+                        SheetRange[i, j] = SplitString(area[i + 1, j + 1].ToString(), false);
                     }
                 }
             }

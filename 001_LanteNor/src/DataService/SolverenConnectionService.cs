@@ -239,13 +239,6 @@ namespace LanteNor.DataService
                 solverenConnection.ConnectionType = "ODBC";
             }
 
-            // The "decrypted" values are the hash arguments passed through unchanged. No
-            // transformation is done here.
-            string decryptedUserName = userNameHash;
-            string decryptedPassword = passwordHash;
-
-            string tempConnectionString = connectionstring;
-
             solverenConnection.ConnectionName = connectionName;
             // The template with its placeholders is kept separately, so saving it back does not
             // write the filled-in credentials.
@@ -254,7 +247,7 @@ namespace LanteNor.DataService
             // contains "#SolverenCredPassword", that text is then replaced by the password too.
             // String.Replace throws if connectionstring is null. A null replacement value removes
             // the placeholder.
-            solverenConnection.Connectionstring = tempConnectionString.Replace("#SolverenCredUserName", decryptedUserName).Replace("#SolverenCredPassword", decryptedPassword);
+            solverenConnection.Connectionstring = connectionstring.Replace("#SolverenCredUserName", userNameHash).Replace("#SolverenCredPassword", passwordHash);
             solverenConnection.Server = server;
             solverenConnection.Port = port;
             solverenConnection.DefaultSchema = defaultschema;
@@ -308,14 +301,9 @@ namespace LanteNor.DataService
                 solverenConnection.ConnectionType = "ODBC";
             }
 
-            string decryptedUserName = userNameHash;
-            string decryptedPassword = passwordHash;
-
-            string tempConnectionString = connectionstring;
-
             solverenConnection.ConnectionName = connectionName;
             solverenConnection._storedConnectionstring = connectionstring;
-            solverenConnection.Connectionstring = tempConnectionString.Replace("#SolverenCredUserName", decryptedUserName).Replace("#SolverenCredPassword", decryptedPassword);
+            solverenConnection.Connectionstring = connectionstring.Replace("#SolverenCredUserName", userNameHash).Replace("#SolverenCredPassword", passwordHash);
             solverenConnection.Server = server;
             solverenConnection.Port = port;
             solverenConnection.DefaultSchema = defaultschema;

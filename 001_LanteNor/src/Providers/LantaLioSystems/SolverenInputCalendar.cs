@@ -113,11 +113,8 @@ namespace LanteNor.Providers.LantaLioSystems
         }
         public override string ReadOne()
         {
-            string returnString;
             // The print-area cells are read as a single string joined with ";".
-            returnString = SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxPrintArea], ";");
-
-            return returnString;
+            return SolverenSpreadSheet.GetRangeValue2(ArgumentList[IdxPrintArea], ";");
         }
         public override object[] ReadAll()
         {

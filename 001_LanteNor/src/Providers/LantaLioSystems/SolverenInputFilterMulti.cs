@@ -142,8 +142,7 @@ namespace LanteNor.Providers.LantaLioSystems
             {
                 var s = SolverenSpreadSheet.GetEvaluatedQuery(ArgumentList[IdxQueryArea]);
                 // The evaluated query rows are joined with CRLF into one query text.
-                var whatToSend = string.Join("\r\n", s);
-                ActiveConnection.Query = whatToSend;
+                ActiveConnection.Query = string.Join("\r\n", s);
             }
         }
         public override void Print(string s)
