@@ -193,7 +193,7 @@ namespace LanteNor.Providers.LantaLioSystems
             // Trailing: the key rows (columns) after the last filled one.
             if (hideTrailing != "" && hideTrailing != FalseArg)
             {
-                if (vKeys && hideTrailing != "\"COLUMNS\"")
+                if (vKeys && hideTrailing != ColumnsArg)
                     SolverenSpreadSheet.Hide(Trailing(vSheet, true), null, ArgumentList[IdxVerticalRange]);
                 if (hKeys && hideTrailing != RowsArg)
                     SolverenSpreadSheet.Hide(null, Trailing(hSheet, false), ArgumentList[IdxHorizontalRange]);
