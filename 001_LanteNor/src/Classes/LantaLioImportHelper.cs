@@ -323,10 +323,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser queryCraftAids = new SimpleParser("", "");
-      var qqAux = queryCraftAids.GetClause(query, " FROM ");
-      var lstTables = queryCraftAids.GetFromTables(qqAux);
-      var qwAux = queryCraftAids.GetClause(query, " WHERE");
-      var lstWhere = queryCraftAids.GetWhereParts(qwAux, lstTables);
+      var fromClause = queryCraftAids.GetClause(query, " FROM ");
+      var lstTables = queryCraftAids.GetFromTables(fromClause);
+      var whereClause = queryCraftAids.GetClause(query, " WHERE");
+      var lstWhere = queryCraftAids.GetWhereParts(whereClause, lstTables);
 
 
       if (crudType == "I")
@@ -424,10 +424,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser queryCraftAids = new SimpleParser(leftIdentifier, rightIdentifier);
-      var qqAux = queryCraftAids.GetClause(query, " FROM ");
-      var lstTables = queryCraftAids.GetFromTables(qqAux);
-      var qwAux = queryCraftAids.GetClause(query, " WHERE");
-      var lstWhere = queryCraftAids.GetWhereParts(qwAux, lstTables);
+      var fromClause = queryCraftAids.GetClause(query, " FROM ");
+      var lstTables = queryCraftAids.GetFromTables(fromClause);
+      var whereClause = queryCraftAids.GetClause(query, " WHERE");
+      var lstWhere = queryCraftAids.GetWhereParts(whereClause, lstTables);
 
 
       if (crudType == "I")
@@ -533,10 +533,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser queryCraftAids = new SimpleParser(leftIdentifier, rightIdentifier);
-      var qqAux = queryCraftAids.GetClause(query, " FROM ");
-      var lstTables = queryCraftAids.GetFromTables(qqAux);
-      var qwAux = queryCraftAids.GetClause(query, " WHERE");
-      var lstWhere = queryCraftAids.GetWhereParts(qwAux, lstTables);
+      var fromClause = queryCraftAids.GetClause(query, " FROM ");
+      var lstTables = queryCraftAids.GetFromTables(fromClause);
+      var whereClause = queryCraftAids.GetClause(query, " WHERE");
+      var lstWhere = queryCraftAids.GetWhereParts(whereClause, lstTables);
 
 
       if (crudType == "I")
@@ -636,10 +636,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser queryCraftAids = new SimpleParser("", "");
-      var qqAux = queryCraftAids.GetClause(query, " FROM ");
-      var lstTables = queryCraftAids.GetFromTables(qqAux);
-      var qwAux = queryCraftAids.GetClause(query, " WHERE");
-      var lstWhere = queryCraftAids.GetWhereParts(qwAux, lstTables);
+      var fromClause = queryCraftAids.GetClause(query, " FROM ");
+      var lstTables = queryCraftAids.GetFromTables(fromClause);
+      var whereClause = queryCraftAids.GetClause(query, " WHERE");
+      var lstWhere = queryCraftAids.GetWhereParts(whereClause, lstTables);
 
 
       if (crudType == "I")
@@ -759,10 +759,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser queryCraftAids = new SimpleParser(leftIdentifier, rightIdentifier);
-      var qqAux = queryCraftAids.GetClause(query, " FROM ");
-      var lstTables = queryCraftAids.GetFromTables(qqAux);
-      var qwAux = queryCraftAids.GetClause(query, " WHERE");
-      var lstWhere = queryCraftAids.GetWhereParts(qwAux, lstTables);
+      var fromClause = queryCraftAids.GetClause(query, " FROM ");
+      var lstTables = queryCraftAids.GetFromTables(fromClause);
+      var whereClause = queryCraftAids.GetClause(query, " WHERE");
+      var lstWhere = queryCraftAids.GetWhereParts(whereClause, lstTables);
 
 
       if (crudType == "I")
@@ -889,10 +889,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser qb = new SimpleParser("", "");
-      var qqAux = qb.GetClause(query, " FROM ");
-      var lstTables = qb.GetFromTables(qqAux);
-      var qwAux = qb.GetClause(query, " WHERE");
-      var lstWhere = qb.GetWhereParts(qwAux, lstTables);
+      var fromClause = qb.GetClause(query, " FROM ");
+      var lstTables = qb.GetFromTables(fromClause);
+      var whereClause = qb.GetClause(query, " WHERE");
+      var lstWhere = qb.GetWhereParts(whereClause, lstTables);
 
       if (crudType == "I")
       {
@@ -981,10 +981,10 @@ namespace LanteNor.Classes
     {
       var strQuery = "";
       SimpleParser qb = new SimpleParser(leftIdentifier, rightIdentifier);
-      var qqAux = qb.GetClause(query, " FROM ");
-      var lstTables = qb.GetFromTables(qqAux);
-      var qwAux = qb.GetClause(query, " WHERE");
-      var lstWhere = qb.GetWhereParts(qwAux, lstTables);
+      var fromClause = qb.GetClause(query, " FROM ");
+      var lstTables = qb.GetFromTables(fromClause);
+      var whereClause = qb.GetClause(query, " WHERE");
+      var lstWhere = qb.GetWhereParts(whereClause, lstTables);
 
       if (crudType == "I")
       {

@@ -196,7 +196,7 @@ namespace LanteNor.Providers.LantaLioSystems
                         {
                             var hasValue = false;
                             Tuple<Object[], object, bool> importValues;
-                            var hDat = new List<object>();
+                            var recordValues = new List<object>();
                             for (var j = 0; j < rng.GetLength(ArgumentList[IdxOrientation] == "TRUE" ? 0 : 1); j++)
                             {
                                 var valueObject = ArgumentList[IdxOrientation] == "TRUE" ? rng[j + 1, i + 1] : rng[i + 1, j + 1];
@@ -209,14 +209,14 @@ namespace LanteNor.Providers.LantaLioSystems
                                 }
                                 if (valueObject != null && valueObject.ToString() != "" && valueObject.ToString().Trim() != "")
                                 {
-                                    hDat.Add(valueObject);
+                                    recordValues.Add(valueObject);
                                     hasValue = true;
                                 }
-                                else hDat.Add(DBNull.Value);
+                                else recordValues.Add(DBNull.Value);
                             }
                             // Records with no non-blank cell produce no insert.
                             if (!hasValue) continue;
-                            importValues = new Tuple<Object[], object, bool>(hDat.ToArray(), null, false);
+                            importValues = new Tuple<Object[], object, bool>(recordValues.ToArray(), null, false);
                             if (ArgumentList[IdxFieldNames] == "MAP") cmd.CommandText = LantaLioImportHelper.GenerateQueryWithMap(dtt, ActiveConnection.Query, "I", importValues, columns, ActiveConnection.LeftIdentifier, ActiveConnection.RightIdentifier);
                             else cmd.CommandText = LantaLioImportHelper.GenerateQuery(dtt, ActiveConnection.Query, "I", importValues, FunctionName, ActiveConnection.LeftIdentifier, ActiveConnection.RightIdentifier);
                             cmd.ExecuteNonQuery();
@@ -252,7 +252,7 @@ namespace LanteNor.Providers.LantaLioSystems
                         {
                             var hasValue = false;
                             Tuple<Object[], object, bool> importValues;
-                            var hDat = new List<object>();
+                            var recordValues = new List<object>();
                             for (var j = 0; j < rng.GetLength(ArgumentList[IdxOrientation] == "TRUE" ? 0 : 1); j++)
                             {
                                 var valueObject = ArgumentList[IdxOrientation] == "TRUE" ? rng[j + 1, i + 1] : rng[i + 1, j + 1];
@@ -265,14 +265,14 @@ namespace LanteNor.Providers.LantaLioSystems
                                 }
                                 if (valueObject != null && valueObject.ToString() != "" && valueObject.ToString().Trim() != "")
                                 {
-                                    hDat.Add(valueObject);
+                                    recordValues.Add(valueObject);
                                     hasValue = true;
                                 }
-                                else hDat.Add(DBNull.Value);
+                                else recordValues.Add(DBNull.Value);
                             }
                             if (hasValue)
                             {
-                                importValues = new Tuple<Object[], object, bool>(hDat.ToArray(), null, false);
+                                importValues = new Tuple<Object[], object, bool>(recordValues.ToArray(), null, false);
                                 if (ArgumentList[IdxFieldNames] == "MAP") cmd.CommandText = LantaLioImportHelper.GenerateQueryWithMap(dtt, ActiveConnection.Query, "I", importValues, columns, ActiveConnection.LeftIdentifier, ActiveConnection.RightIdentifier);
                                 else cmd.CommandText = LantaLioImportHelper.GenerateQuery(dtt, ActiveConnection.Query, "I", importValues, FunctionName, ActiveConnection.LeftIdentifier, ActiveConnection.RightIdentifier);
                                 cmd.ExecuteNonQuery();
