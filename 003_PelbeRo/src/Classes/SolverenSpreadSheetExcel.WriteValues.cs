@@ -8,7 +8,6 @@ using Microsoft.Office.Core;
 using NLog.Fluent;
 using System.Data;
 using System.Linq;
-using SolverenSpreadSheetExcel = PelbeRo.Classes.SolverenSpreadSheetExcel;
 using PelbeRo.Classes;
 using System.Data.SqlClient;
 
