@@ -44,7 +44,7 @@ namespace PelbeRo.Classes
             {
                 range.ClearHyperlinks();
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 // MergeCells returns DBNull when the range holds both merged and unmerged cells.
                 // In that case, and when everything is merged, each cell is cleared one at a time
@@ -119,13 +119,13 @@ namespace PelbeRo.Classes
                         // is treated as nothing to clear.
                         range.SpecialCells(XlCellType.xlCellTypeConstants).ClearContents();
                     }
-                    catch (Exception ex2)
+                    catch (Exception)
                     {
                         return message;
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 object mergeCells = range.MergeCells;
                 if (mergeCells == System.DBNull.Value || (bool)mergeCells)
@@ -169,7 +169,7 @@ namespace PelbeRo.Classes
                     {
                         range.SpecialCells(XlCellType.xlCellTypeConstants).ClearContents();
                     }
-                    catch (Exception ex2)
+                    catch (Exception)
                     {
                         return message;
                     }
