@@ -13,7 +13,7 @@ namespace PelbeRo.Guide
         /// warning appears here. The arrays are shared references from AProviderFunction, so
         /// changing an element changes every list that holds it.
         /// </summary>
-        public static readonly List<string[]> LWarningsHorizontal =
+        public static readonly List<string[]> LWarningsVertical =
             new List<string[]>
             {
                 AProviderFunction.WarningNone,
@@ -54,9 +54,9 @@ namespace PelbeRo.Guide
 
         /// <summary>
         /// Holds only the no-warning entry and the three horizontal match warnings, the mirror of
-        /// LWarningsHorizontal.
+        /// LWarningsVertical.
         /// </summary>
-        public static readonly List<string[]> LWarningsVertical =
+        public static readonly List<string[]> LWarningsHorizontal =
             new List<string[]>
             {
                 AProviderFunction.WarningNone,

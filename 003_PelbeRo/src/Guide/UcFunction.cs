@@ -59,7 +59,7 @@ namespace PelbeRo.Guide
                     return Globals.PelbeRo.Connections.Select(c => new[] { c.ConnectionName, c.ConnectionName.AddArg() }).ToList();
                 case "MatchWarning":
                     bool vertical = _func.IdxVerticalRange != 1000, horizontal = _func.IdxHorizontalRange != 1000;
-                    return vertical && horizontal ? FrmGuide.LWarnings : vertical ? FrmGuide.LWarningsHorizontal : FrmGuide.LWarningsVertical;
+                    return vertical && horizontal ? FrmGuide.LWarnings : vertical ? FrmGuide.LWarningsVertical : FrmGuide.LWarningsHorizontal;
                 case "TrimOutput":
                 case "TrimMatch":
                     return FrmGuide.LTrim;
