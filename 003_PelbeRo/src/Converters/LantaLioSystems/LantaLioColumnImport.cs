@@ -39,24 +39,24 @@ namespace PelbeRo.Converters.LantaLioSystems
         {
             TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress, $"Converting {LantaLioFormula}");
 
-            var solverenInvQuery = new SolverenColumnImport();
+            var solverenConvert = new SolverenColumnImport();
             // The version argument is always left empty in the converted formula.
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxVer] = "";
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxConnection] = ArgumentList[(int)Fields.Connection];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxQueryArea] = ArgumentList[(int)Fields.QueryRef];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxVerticalRange] = ArgumentList[(int)Fields.ColumnFields];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxHorizontalRange] = ArgumentList[(int)Fields.RowValues];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxUpdateMode] = ArgumentList[(int)Fields.UpdateMode];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxMarkUpdatedCells] = ArgumentList[(int)Fields.MarkUpdatedCells];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxTransactionsOff] = ArgumentList[(int)Fields.TransactionsOff];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxImportFromColor] = ArgumentList[(int)Fields.ImportFromColor];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxIgnoreMinus] = ArgumentList[(int)Fields.IgnoreMinus];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxAutoFieldId] = ArgumentList[(int)Fields.AutoIdField];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxSpecialOptions] = ArgumentList[(int)Fields.SpecialOptions];
+            solverenConvert.ArgumentList[solverenConvert.IdxVer] = "";
+            solverenConvert.ArgumentList[solverenConvert.IdxConnection] = ArgumentList[(int)Fields.Connection];
+            solverenConvert.ArgumentList[solverenConvert.IdxQueryArea] = ArgumentList[(int)Fields.QueryRef];
+            solverenConvert.ArgumentList[solverenConvert.IdxVerticalRange] = ArgumentList[(int)Fields.ColumnFields];
+            solverenConvert.ArgumentList[solverenConvert.IdxHorizontalRange] = ArgumentList[(int)Fields.RowValues];
+            solverenConvert.ArgumentList[solverenConvert.IdxUpdateMode] = ArgumentList[(int)Fields.UpdateMode];
+            solverenConvert.ArgumentList[solverenConvert.IdxMarkUpdatedCells] = ArgumentList[(int)Fields.MarkUpdatedCells];
+            solverenConvert.ArgumentList[solverenConvert.IdxTransactionsOff] = ArgumentList[(int)Fields.TransactionsOff];
+            solverenConvert.ArgumentList[solverenConvert.IdxImportFromColor] = ArgumentList[(int)Fields.ImportFromColor];
+            solverenConvert.ArgumentList[solverenConvert.IdxIgnoreMinus] = ArgumentList[(int)Fields.IgnoreMinus];
+            solverenConvert.ArgumentList[solverenConvert.IdxAutoFieldId] = ArgumentList[(int)Fields.AutoIdField];
+            solverenConvert.ArgumentList[solverenConvert.IdxSpecialOptions] = ArgumentList[(int)Fields.SpecialOptions];
             // Trim matching is always switched on, whatever the old formula said.
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxTrimMatch] = "\"TRUE\"";
+            solverenConvert.ArgumentList[solverenConvert.IdxTrimMatch] = "\"TRUE\"";
 
-            var returnString = solverenInvQuery.ToSolverenString();
+            var returnString = solverenConvert.ToSolverenString();
 
             // In a pre-conversion pass the formula is only built and traced, the cell stays
             // unchanged.

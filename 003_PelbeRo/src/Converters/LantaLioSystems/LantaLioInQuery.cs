@@ -33,10 +33,10 @@ namespace PelbeRo.Converters.LantaLioSystems
         {
             TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress, $"Converting {LantaLioFormula}");
 
-            var solverenInvQuery = new SolverenInQuery();
+            var solverenConvert = new SolverenInQuery();
 
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxConnection] = ArgumentList[(int)Fields.Connection];
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxQueryArea] = ArgumentList[(int)Fields.QueryRange];
+            solverenConvert.ArgumentList[solverenConvert.IdxConnection] = ArgumentList[(int)Fields.Connection];
+            solverenConvert.ArgumentList[solverenConvert.IdxQueryArea] = ArgumentList[(int)Fields.QueryRange];
 
             // Unlike the user-key variant, FALSE or empty leaves the numeric slot empty rather
             // than writing "TEXT".
@@ -44,10 +44,10 @@ namespace PelbeRo.Converters.LantaLioSystems
             {
                 case "FALSE":
                 case "":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxNumeric] = "";
+                    solverenConvert.ArgumentList[solverenConvert.IdxNumeric] = "";
                     break;
                 case "TRUE":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxNumeric] = "\"NUMERIC\"";
+                    solverenConvert.ArgumentList[solverenConvert.IdxNumeric] = "\"NUMERIC\"";
                     break;
                 default:
                     TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress, $"!!!Warning not supported field: {Fields.NumericField} = {ArgumentList[(int)Fields.NumericField]}");
@@ -59,10 +59,10 @@ namespace PelbeRo.Converters.LantaLioSystems
             {
                 case "FALSE":
                 case "":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxTrueIfEmpty] = "";
+                    solverenConvert.ArgumentList[solverenConvert.IdxTrueIfEmpty] = "";
                     break;
                 case "TRUE":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxTrueIfEmpty] = "\"TRUEIFEMPTY\"";
+                    solverenConvert.ArgumentList[solverenConvert.IdxTrueIfEmpty] = "\"TRUEIFEMPTY\"";
                     break;
                 // Unknown values leave the slot unset and are only traced, so conversion
                 // continues.
@@ -87,7 +87,7 @@ namespace PelbeRo.Converters.LantaLioSystems
 
             // Drops the leading character of the generated formula because the kept prefix already
             // starts the formula.
-            var firstParenthesis = solverenInvQuery.ToSolverenString().Substring(1);
+            var firstParenthesis = solverenConvert.ToSolverenString().Substring(1);
             // For example "=IF(LantaLioInQuery(a,b),1,0)" keeps "=IF(" before and ",1,0)" after
             // the new call.
             var beginningOfFormula = startOrdText == -1 ? "=\"" : LantaLioFormula.Substring(0, startOrdText);

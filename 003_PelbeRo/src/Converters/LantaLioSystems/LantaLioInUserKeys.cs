@@ -36,13 +36,13 @@ namespace PelbeRo.Converters.LantaLioSystems
         {
             TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress, $"Converting {LantaLioFormula}");
 
-            var solverenInvQuery = new SolverenInPermission();
+            var solverenConvert = new SolverenInPermission();
             // The user key is passed on unchanged as the dimension, so it usually needs manual
             // adjusting afterwards.
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxDimension] = ArgumentList[(int)Fields.UserKey];
+            solverenConvert.ArgumentList[solverenConvert.IdxDimension] = ArgumentList[(int)Fields.UserKey];
             TraceInfo.DebugTraceInfo(FunctionName, FunctionAddress, $"!!!Warning you have to adjust this dimension: {Fields.UserKey} = {ArgumentList[(int)Fields.UserKey]}");
 
-            solverenInvQuery.ArgumentList[solverenInvQuery.IdxColumnName] = ArgumentList[(int)Fields.RealFieldName];
+            solverenConvert.ArgumentList[solverenConvert.IdxColumnName] = ArgumentList[(int)Fields.RealFieldName];
 
             // Quotes are stripped before matching, so "TRUE" and TRUE map alike; a missing or
             // empty value counts as FALSE.
@@ -50,10 +50,10 @@ namespace PelbeRo.Converters.LantaLioSystems
             {
                 case "FALSE":
                 case "":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxNumeric] = "\"TEXT\"";
+                    solverenConvert.ArgumentList[solverenConvert.IdxNumeric] = "\"TEXT\"";
                     break;
                 case "TRUE":
-                    solverenInvQuery.ArgumentList[solverenInvQuery.IdxNumeric] = "\"NUMERIC\"";
+                    solverenConvert.ArgumentList[solverenConvert.IdxNumeric] = "\"NUMERIC\"";
                     break;
                 // Any other value leaves the numeric slot unset and is only traced.
                 default:
@@ -78,7 +78,7 @@ namespace PelbeRo.Converters.LantaLioSystems
 
             // Substring(1) drops the first character of the new formula, its leading "=", because
             // the original prefix already supplies it.
-            var firstParenthesis = solverenInvQuery.ToSolverenString().Substring(1);
+            var firstParenthesis = solverenConvert.ToSolverenString().Substring(1);
 
 
 
