@@ -402,12 +402,12 @@ namespace PelbeRo.DataService
                     {
                         // The cast fails if DocBytes is DBNull. That error is caught and traced
                         // below, and no file is written.
-                        byte[] array = (byte[])reader.GetValue(0);
+                        byte[] docBytes = (byte[])reader.GetValue(0);
                         using (FileStream fStream = new FileStream(tmpPath, FileMode.Create, FileAccess.ReadWrite))
                         {
                             using (BinaryWriter writer = new BinaryWriter(fStream))
                             {
-                                writer.Write(array);
+                                writer.Write(docBytes);
                                 writer.Close();
                             }
                         }
@@ -526,12 +526,12 @@ namespace PelbeRo.DataService
                 {
                     if (reader.Read())
                     {
-                        byte[] array = (byte[])reader.GetValue(0);
+                        byte[] docBytes = (byte[])reader.GetValue(0);
                         using (FileStream fStream = new FileStream(tmpPath, FileMode.Create, FileAccess.ReadWrite))
                         {
                             using (BinaryWriter writer = new BinaryWriter(fStream))
                             {
-                                writer.Write(array);
+                                writer.Write(docBytes);
                                 writer.Close();
                             }
                         }
