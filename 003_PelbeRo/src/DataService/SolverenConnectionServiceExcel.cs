@@ -63,8 +63,7 @@ namespace PelbeRo.DataService
             {
                 if (c.ConnectionName.Equals(connectionName, StringComparison.OrdinalIgnoreCase))
                 {
-                    var n = SolverenConnectionService.GetSolverenConnection(c.ConnectionName, c.Connectionstring, c.ConnectionType, c.Server, c.Port, c.DefaultSchema, null, c.TimeOut, 0, "", "", null, c.LeftIdentifier, c.RightIdentifier);
-                      return n;
+                    return SolverenConnectionService.GetSolverenConnection(c.ConnectionName, c.Connectionstring, c.ConnectionType, c.Server, c.Port, c.DefaultSchema, null, c.TimeOut, 0, "", "", null, c.LeftIdentifier, c.RightIdentifier);
                 }
             }
           
