@@ -1,6 +1,5 @@
 using LanteNor.Classes;
 using LanteNor.Providers.LantaLioSystems;
-using System.Linq;
 
 namespace PelbeRo.Converters.LantaLioSystems
 {
@@ -50,7 +49,7 @@ namespace PelbeRo.Converters.LantaLioSystems
             if (end <= start)
                 return;
 
-            string[] theArgsArray = theText.Substring(start, end - start).Split(',').ToArray();
+            string[] theArgsArray = theText.Substring(start, end - start).Split(',');
 
             // A plain cell reference in the target cells argument loses its quotes and has ':'
             // turned into '|', matching the range-list separator.
