@@ -39,7 +39,7 @@ namespace PelbeRo.Classes
 
             bool origScreenUpdating = GetScreenUpdating();
             bool origEnableEvents = GetEnableEvents();
-            Excel.XlCalculation dCal = GetCalculation();
+            Excel.XlCalculation origCalculation = GetCalculation();
             try
             {
                 SetScreenUpdating(false);
@@ -159,7 +159,7 @@ namespace PelbeRo.Classes
             {
                 SetScreenUpdating(origScreenUpdating);
                 SetEnableEvents(origEnableEvents);
-                SetCalculation(dCal);
+                SetCalculation(origCalculation);
             }
         }
 
@@ -185,7 +185,7 @@ namespace PelbeRo.Classes
             }
             bool origScreenUpdating = GetScreenUpdating();
             bool origEnableEvents = GetEnableEvents();
-            Excel.XlCalculation dCal = GetCalculation();
+            Excel.XlCalculation origCalculation = GetCalculation();
 
             string rangeString = "";
 
@@ -513,7 +513,7 @@ namespace PelbeRo.Classes
             {
                 SetScreenUpdating(origScreenUpdating);
                 SetEnableEvents(origEnableEvents);
-                SetCalculation(dCal);
+                SetCalculation(origCalculation);
             }
         }
     }
