@@ -25,7 +25,7 @@ namespace PelbeRo.DataService
 
         public static void ReadOrCreateSettingsFromFileWithDecryption()
         {
-            Dictionary<string, string> params_a = new Dictionary<string, string>();
+            Dictionary<string, string> settings = new Dictionary<string, string>();
 
             //Just create new settings file if it does not exist
             if (!File.Exists(Path.Combine(Globals.PelbeRo.DataDirectory, fileName)))
@@ -52,13 +52,13 @@ namespace PelbeRo.DataService
 
                     // Name and value are read by position; a repeated setting name throws, and the
                     // catch then drops every setting read so far.
-                    params_a.Add(node.Attributes[0].InnerText, node.Attributes[1].InnerText);
+                    settings.Add(node.Attributes[0].InnerText, node.Attributes[1].InnerText);
 
                 }
 
                 // Settings are applied only when the whole file reads without error; any failure
                 // keeps the current in-memory values.
-                Globals.PelbeRo.Settings.SetSettings(params_a);
+                Globals.PelbeRo.Settings.SetSettings(settings);
 
             }
             catch 
