@@ -199,17 +199,17 @@ namespace PelbeRo.DataService
         public void SaveConnectionsToFileWithoutEncryption()
         {
             XDocument xDoc = new XDocument();
-            XElement xEl = new XElement("Connections");
+            XElement parent = new XElement("Connections");
 
             foreach (SolverenConnection c in Globals.PelbeRo.Connections)
             {
-                XElement xEl2 = new XElement("Connection");
-                xEl2.SetAttributeValue("ConnectionName", c.ConnectionName);
-                xEl2.SetAttributeValue("ConnectionString", c.Connectionstring);
-                xEl.Add(xEl2);
+                XElement child = new XElement("Connection");
+                child.SetAttributeValue("ConnectionName", c.ConnectionName);
+                child.SetAttributeValue("ConnectionString", c.Connectionstring);
+                parent.Add(child);
             }
 
-            xDoc.Add(xEl);
+            xDoc.Add(parent);
             xDoc.Save(System.IO.Path.Combine(Globals.PelbeRo.DataDirectory, fileName));
         }
 
@@ -222,24 +222,24 @@ namespace PelbeRo.DataService
         public void SaveConnectionsToFileWithEncryption()
         {
             XmlDocument xmlDoc = new XmlDocument();
-            XmlElement el = xmlDoc.CreateElement("Connections");
-            xmlDoc.AppendChild(el);
+            XmlElement parent = xmlDoc.CreateElement("Connections");
+            xmlDoc.AppendChild(parent);
 
             foreach (SolverenConnection c in Globals.PelbeRo.Connections)
             {
-                XmlElement el2 = xmlDoc.CreateElement("Connection");
+                XmlElement child = xmlDoc.CreateElement("Connection");
 
-                el2.SetAttribute("ConnectionName", c.ConnectionName);
-                el2.SetAttribute("ConnectionString", c._storedConnectionstring ?? c.Connectionstring);
-                el2.SetAttribute("ConnectionType", c.ConnectionType);
-                el2.SetAttribute("ConnectionServer", c.Server);
-                el2.SetAttribute("ConnectionPort", c.Port);
-                el2.SetAttribute("ConnectionDefaultSchema", c.DefaultSchema);
-                el2.SetAttribute("ConnectionTimeout", c.TimeOut.ToString());
-                el2.SetAttribute("ConnectionLeftIdentifier", c.LeftIdentifier);
-                el2.SetAttribute("ConnectionRightIdentifier", c.RightIdentifier);
+                child.SetAttribute("ConnectionName", c.ConnectionName);
+                child.SetAttribute("ConnectionString", c._storedConnectionstring ?? c.Connectionstring);
+                child.SetAttribute("ConnectionType", c.ConnectionType);
+                child.SetAttribute("ConnectionServer", c.Server);
+                child.SetAttribute("ConnectionPort", c.Port);
+                child.SetAttribute("ConnectionDefaultSchema", c.DefaultSchema);
+                child.SetAttribute("ConnectionTimeout", c.TimeOut.ToString());
+                child.SetAttribute("ConnectionLeftIdentifier", c.LeftIdentifier);
+                child.SetAttribute("ConnectionRightIdentifier", c.RightIdentifier);
 
-                el.AppendChild(el2);
+                parent.AppendChild(child);
             }
 
             // Encrypts the "Connections" element with the current key; changing ConnectionKey
