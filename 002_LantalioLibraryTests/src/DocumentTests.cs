@@ -99,7 +99,7 @@ public class DocumentTests
                 Documents("Documents").ShouldContain(top => top.Id == published.ParentId);
                 workbook.Name.ShouldBe("Example.xlsx");
 
-                ((Excel.Worksheet)workbook.Worksheets["Report"]).Range["B2"].Value2 = 3;
+                workbook.Worksheets["Report"].Range["B2"].Value2 = 3;
                 Publish(name.Replace(".xlsx", "")).ShouldHaveSingleItem().ShouldContain("A report named " + name + " exists in SolverenSystem. Replace it?");
                 Documents(name).ShouldHaveSingleItem().Id.ShouldBe(published.Id);
                 using (SystemDb.Fill("Open Document", find =>
@@ -110,7 +110,7 @@ public class DocumentTests
                 {
                     AddInHost.Press("btnOpenDocument");
                 }
-                ((object)((Excel.Worksheet)AddInHost.Application.ActiveWorkbook.Worksheets["Report"]).Range["B2"].Value2).ShouldBe(3.0);
+                ((object)AddInHost.Application.ActiveWorkbook.Worksheets["Report"].Range["B2"].Value2).ShouldBe(3.0);
             }
             finally
             {
@@ -150,7 +150,7 @@ public class DocumentTests
                 opened.Worksheets.Select(s => s.Name).ShouldBe(example.Worksheets.Select(s => s.Name));
                 Excel.Worksheet report = opened.Worksheets["Report"];
                 (report.Range["H3"].Formula, (object)report.Range["A8"].Value2).ShouldBe(
-                    (((Excel.Worksheet)example.Worksheets["Report"]).Range["H3"].Formula, ((Excel.Worksheet)example.Worksheets["Report"]).Range["A8"].Value2));
+                    (example.Worksheets["Report"].Range["H3"].Formula, example.Worksheets["Report"].Range["A8"].Value2));
             }
             finally
             {
