@@ -65,11 +65,11 @@ namespace LanteNor.Classes {
             if (sets == 1) {
                 foreach (var simplepart in xsets[0].Select(singlepart1 => new SimplePart {
                     row = singlepart1.row,
-                    b1 = singlepart1.isPositive,
+                    isPositive1 = singlepart1.isPositive,
                 })) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
@@ -85,17 +85,17 @@ namespace LanteNor.Classes {
                         singlepart2 => singlepart2.row,
                         (singlepart1, singlepart2) => new SimplePart {
                             row = singlepart1.row,
-                            b1 = singlepart1.isPositive,
-                            b2 = singlepart2.isPositive
+                            isPositive1 = singlepart1.isPositive,
+                            isPositive2 = singlepart2.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
@@ -113,22 +113,22 @@ namespace LanteNor.Classes {
                         singlepart3 => singlepart3.row,
                         (e, singlepart3) => new SimplePart {
                             row = e.singlepart1.row,
-                            b1 = e.singlepart1.isPositive,
-                            b2 = e.singlepart2.isPositive,
-                            b3 = singlepart3.isPositive
+                            isPositive1 = e.singlepart1.isPositive,
+                            isPositive2 = e.singlepart2.isPositive,
+                            isPositive3 = singlepart3.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
@@ -147,27 +147,27 @@ namespace LanteNor.Classes {
                         singlepart4 => singlepart4.row,
                         (e, singlepart4) => new SimplePart {
                             row = e.e.singlePart1.row,
-                            b1 = e.e.singlePart1.isPositive,
-                            b2 = e.e.singlePart2.isPositive,
-                            b3 = e.singlePart3.isPositive,
-                            b4 = singlepart4.isPositive
+                            isPositive1 = e.e.singlePart1.isPositive,
+                            isPositive2 = e.e.singlePart2.isPositive,
+                            isPositive3 = e.singlePart3.isPositive,
+                            isPositive4 = singlepart4.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
@@ -189,32 +189,32 @@ namespace LanteNor.Classes {
                             singlepart5 => singlepart5.row,
                             (e, singlepart5) => new SimplePart {
                                 row = e.e.e.singlepart1.row,
-                                b1 = e.e.e.singlepart1.isPositive,
-                                b2 = e.e.e.singlepart2.isPositive,
-                                b3 = e.e.singlepart3.isPositive,
-                                b4 = e.singlepart4.isPositive,
-                                b5 = singlepart5.isPositive
+                                isPositive1 = e.e.e.singlepart1.isPositive,
+                                isPositive2 = e.e.e.singlepart2.isPositive,
+                                isPositive3 = e.e.singlepart3.isPositive,
+                                isPositive4 = e.singlepart4.isPositive,
+                                isPositive5 = singlepart5.isPositive
                             })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
@@ -239,37 +239,37 @@ namespace LanteNor.Classes {
                             singlepart6 => singlepart6.row,
                             (e, singlepart6) => new SimplePart {
                                 row = e.e.e.e.singlepart1.row,
-                                b1 = e.e.e.e.singlepart1.isPositive,
-                                b2 = e.e.e.e.singlepart2.isPositive,
-                                b3 = e.e.e.singlepart3.isPositive,
-                                b4 = e.e.singlepart4.isPositive,
-                                b5 = e.singlepart5.isPositive,
-                                b6 = singlepart6.isPositive
+                                isPositive1 = e.e.e.e.singlepart1.isPositive,
+                                isPositive2 = e.e.e.e.singlepart2.isPositive,
+                                isPositive3 = e.e.e.singlepart3.isPositive,
+                                isPositive4 = e.e.singlepart4.isPositive,
+                                isPositive5 = e.singlepart5.isPositive,
+                                isPositive6 = singlepart6.isPositive
                             })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b6) {
+                    if (!simplepart.isPositive6) {
                         answ = !answ;
                     }
 
@@ -301,44 +301,44 @@ namespace LanteNor.Classes {
                         singlepart7 => singlepart7.row,
                         (e, singlepart7) => new SimplePart {
                             row = e.e.e.e.e.singlepart1.row,
-                            b1 = e.e.e.e.e.singlepart1.isPositive,
-                            b2 = e.e.e.e.e.singlepart2.isPositive,
-                            b3 = e.e.e.e.singlepart3.isPositive,
-                            b4 = e.e.e.singlepart4.isPositive,
-                            b5 = e.e.singlepart5.isPositive,
-                            b6 = e.singlepart6.isPositive,
-                            b7 = singlepart7.isPositive
+                            isPositive1 = e.e.e.e.e.singlepart1.isPositive,
+                            isPositive2 = e.e.e.e.e.singlepart2.isPositive,
+                            isPositive3 = e.e.e.e.singlepart3.isPositive,
+                            isPositive4 = e.e.e.singlepart4.isPositive,
+                            isPositive5 = e.e.singlepart5.isPositive,
+                            isPositive6 = e.singlepart6.isPositive,
+                            isPositive7 = singlepart7.isPositive
                         })
                     ) {
-                    // Worked example: with b1 false, b2 true and b3 false, the sign flips twice
+                    // Worked example: with isPositive1 false, isPositive2 true and isPositive3 false, the sign flips twice
                     // and ends true. The sign is the product of the individual signs.
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b6) {
+                    if (!simplepart.isPositive6) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b7) {
+                    if (!simplepart.isPositive7) {
                         answ = !answ;
                     }
 
@@ -371,47 +371,47 @@ namespace LanteNor.Classes {
                         singlepart8 => singlepart8.row,
                         (e, singlepart8) => new SimplePart {
                             row = e.e.e.e.e.e.singlepart1.row,
-                            b1 = e.e.e.e.e.e.singlepart1.isPositive,
-                            b2 = e.e.e.e.e.e.singlepart2.isPositive,
-                            b3 = e.e.e.e.e.singlepart3.isPositive,
-                            b4 = e.e.e.e.singlepart4.isPositive,
-                            b5 = e.e.e.singlepart5.isPositive,
-                            b6 = e.e.singlepart6.isPositive,
-                            b7 = e.singlepart7.isPositive,
-                            b8 = singlepart8.isPositive
+                            isPositive1 = e.e.e.e.e.e.singlepart1.isPositive,
+                            isPositive2 = e.e.e.e.e.e.singlepart2.isPositive,
+                            isPositive3 = e.e.e.e.e.singlepart3.isPositive,
+                            isPositive4 = e.e.e.e.singlepart4.isPositive,
+                            isPositive5 = e.e.e.singlepart5.isPositive,
+                            isPositive6 = e.e.singlepart6.isPositive,
+                            isPositive7 = e.singlepart7.isPositive,
+                            isPositive8 = singlepart8.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b6) {
+                    if (!simplepart.isPositive6) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b7) {
+                    if (!simplepart.isPositive7) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b8) {
+                    if (!simplepart.isPositive8) {
                         answ = !answ;
                     }
 
@@ -447,52 +447,52 @@ namespace LanteNor.Classes {
                         singlepart9 => singlepart9.row,
                         (e, singlepart9) => new SimplePart {
                             row = e.e.e.e.e.e.e.singlepart1.row,
-                            b1 = e.e.e.e.e.e.e.singlepart1.isPositive,
-                            b2 = e.e.e.e.e.e.e.singlepart2.isPositive,
-                            b3 = e.e.e.e.e.e.singlepart3.isPositive,
-                            b4 = e.e.e.e.e.singlepart4.isPositive,
-                            b5 = e.e.e.e.singlepart5.isPositive,
-                            b6 = e.e.e.singlepart6.isPositive,
-                            b7 = e.e.singlepart7.isPositive,
-                            b8 = e.singlepart8.isPositive,
-                            b9 = singlepart9.isPositive
+                            isPositive1 = e.e.e.e.e.e.e.singlepart1.isPositive,
+                            isPositive2 = e.e.e.e.e.e.e.singlepart2.isPositive,
+                            isPositive3 = e.e.e.e.e.e.singlepart3.isPositive,
+                            isPositive4 = e.e.e.e.e.singlepart4.isPositive,
+                            isPositive5 = e.e.e.e.singlepart5.isPositive,
+                            isPositive6 = e.e.e.singlepart6.isPositive,
+                            isPositive7 = e.e.singlepart7.isPositive,
+                            isPositive8 = e.singlepart8.isPositive,
+                            isPositive9 = singlepart9.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b6) {
+                    if (!simplepart.isPositive6) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b7) {
+                    if (!simplepart.isPositive7) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b8) {
+                    if (!simplepart.isPositive8) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b9) {
+                    if (!simplepart.isPositive9) {
                         answ = !answ;
                     }
 
@@ -531,57 +531,57 @@ namespace LanteNor.Classes {
                         singlepart10 => singlepart10.row,
                         (e, singlepart10) => new SimplePart {
                             row = e.e.e.e.e.e.e.e.singlepart1.row,
-                            b1 = e.e.e.e.e.e.e.e.singlepart1.isPositive,
-                            b2 = e.e.e.e.e.e.e.e.singlepart2.isPositive,
-                            b3 = e.e.e.e.e.e.e.singlepart3.isPositive,
-                            b4 = e.e.e.e.e.e.singlepart4.isPositive,
-                            b5 = e.e.e.e.e.singlepart5.isPositive,
-                            b6 = e.e.e.e.singlepart6.isPositive,
-                            b7 = e.e.e.singlepart7.isPositive,
-                            b8 = e.e.singlepart8.isPositive,
-                            b9 = e.singlepart9.isPositive,
-                            b10 = singlepart10.isPositive
+                            isPositive1 = e.e.e.e.e.e.e.e.singlepart1.isPositive,
+                            isPositive2 = e.e.e.e.e.e.e.e.singlepart2.isPositive,
+                            isPositive3 = e.e.e.e.e.e.e.singlepart3.isPositive,
+                            isPositive4 = e.e.e.e.e.e.singlepart4.isPositive,
+                            isPositive5 = e.e.e.e.e.singlepart5.isPositive,
+                            isPositive6 = e.e.e.e.singlepart6.isPositive,
+                            isPositive7 = e.e.e.singlepart7.isPositive,
+                            isPositive8 = e.e.singlepart8.isPositive,
+                            isPositive9 = e.singlepart9.isPositive,
+                            isPositive10 = singlepart10.isPositive
                         })
                     ) {
                     var answ = true;
 
-                    if (!simplepart.b1) {
+                    if (!simplepart.isPositive1) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b2) {
+                    if (!simplepart.isPositive2) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b3) {
+                    if (!simplepart.isPositive3) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b4) {
+                    if (!simplepart.isPositive4) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b5) {
+                    if (!simplepart.isPositive5) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b6) {
+                    if (!simplepart.isPositive6) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b7) {
+                    if (!simplepart.isPositive7) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b8) {
+                    if (!simplepart.isPositive8) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b9) {
+                    if (!simplepart.isPositive9) {
                         answ = !answ;
                     }
 
-                    if (!simplepart.b10) {
+                    if (!simplepart.isPositive10) {
                         answ = !answ;
                     }
 

@@ -4,23 +4,23 @@ using System.Drawing;
 namespace LanteNor.Classes
 {
     /// <summary>
-    /// Holds one row number with ten flags; the shown code gives no rule for their order or
-    /// meaning.
+    /// Holds one rule row number with the sign of the criterion it matched in each of up to ten
+    /// dimensions (isPositive1 for the first).
     /// </summary>
     internal class SimplePart
     {
-        public bool b1 { get; set; }
-        public bool b10 { get; set; }
-        public bool b2 { get; set; }
-        public bool b3 { get; set; }
+        public bool isPositive1 { get; set; }
+        public bool isPositive10 { get; set; }
+        public bool isPositive2 { get; set; }
+        public bool isPositive3 { get; set; }
 
-        public bool b4 { get; set; }
+        public bool isPositive4 { get; set; }
 
-        public bool b5 { get; set; }
-        public bool b6 { get; set; }
-        public bool b7 { get; set; }
-        public bool b8 { get; set; }
-        public bool b9 { get; set; }
+        public bool isPositive5 { get; set; }
+        public bool isPositive6 { get; set; }
+        public bool isPositive7 { get; set; }
+        public bool isPositive8 { get; set; }
+        public bool isPositive9 { get; set; }
         public int row { get; set; }
     }
 
